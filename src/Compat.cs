@@ -5,7 +5,6 @@ using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 using MCI = Il2CppSystem;
 
 namespace CryptoMod
@@ -102,7 +101,7 @@ namespace CryptoMod
             catch { return o; }
         }
 
-        public static RectTransform RT(Transform t) => t == null ? null : t.TryCast<RectTransform>();
+        public static RectTransform RT(this Transform t) => t == null ? null : t.TryCast<RectTransform>();
 
         /// <summary>Casts to T directly, falling back to TryCast for Il2Cpp wrappers.</summary>
         public static T As<T>(object o) where T : Il2CppObjectBase

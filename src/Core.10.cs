@@ -6,19 +6,11 @@ using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Injection;
 using MelonLoader;
-using HarmonyLib;
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.PlayerScripts;
-using Il2CppScheduleOne.Audio;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.ItemFramework;
-using Il2CppScheduleOne.Lighting;
-using Il2CppScheduleOne.Building;
-using Il2CppInterop.Runtime.Runtime;
 using ItemInstanceD = Il2CppScheduleOne.ItemFramework.ItemInstance;
 using StorableItemDefinitionD = Il2CppScheduleOne.ItemFramework.StorableItemDefinition;
 
@@ -508,7 +500,7 @@ namespace CryptoMod
             }
         }
 
-        void ReopenApp(PcData pc, string msg)
+        void ReopenApp(PcData pc, string msg = "")
         {
             int was = pc.WinApp;
             // WinApp -1 means no window was open, so none is reopened.

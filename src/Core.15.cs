@@ -1,37 +1,22 @@
 using System;
-using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.Rendering;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppScheduleOne;
-using Il2CppScheduleOne.Audio;
 using Il2CppScheduleOne.Core;
-using Il2CppScheduleOne.Core.Input;
 using Il2CppScheduleOne.Core.Items.Framework;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.GameTime;
 using Il2CppScheduleOne.Interaction;
-using Il2CppScheduleOne.ItemFramework;
-using Il2CppScheduleOne.Law;
 using Il2CppScheduleOne.Persistence;
-using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne.Messaging;
-using Il2CppScheduleOne.Messaging.UI;
 using Il2CppScheduleOne.Money;
 using Il2CppScheduleOne.NPCs;
-using Il2CppScheduleOne.NPCs.Behaviour;
-using Il2CppScheduleOne.NPCs.CharacterClasses;
-using Il2CppScheduleOne.EntityFramework;
-using Il2CppScheduleOne.Buildables;
-using Il2CppScheduleOne.ObjectScripts;
-using Il2CppFishNet;
-using Il2CppFishNet.Object;
 
 
 namespace CryptoMod

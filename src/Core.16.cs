@@ -5,37 +5,22 @@ using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.UI;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Runtime;
-using Il2CppInterop.Runtime.Attributes;
-using Il2CppInterop.Runtime.Injection;
 using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppScheduleOne;
-using Il2CppScheduleOne.Audio;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Employees;
-using Il2CppScheduleOne.Equipping;
 using Il2CppScheduleOne.GameTime;
 using Il2CppScheduleOne.Interaction;
-using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Persistence;
-using Il2CppScheduleOne.Persistence.Datas;
-using Il2CppScheduleOne.Persistence.Loaders;
 using Il2CppScheduleOne.Storage;
 using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne.Money;
-using Il2CppScheduleOne.Noise;
-using Il2CppScheduleOne.ObjectScripts;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.Quests;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.UI.Phone.Messages;
-using Il2CppScheduleOne.UI.Shop;
 using Il2CppScheduleOne.NPCs;
-using Il2CppScheduleOne.NPCs.CharacterClasses;
-using Il2CppScheduleOne.NPCs.Responses;
 
 namespace CryptoMod
 {

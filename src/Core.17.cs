@@ -638,7 +638,7 @@ namespace CryptoMod
 			img.uvRect = new Rect(0f, 0f, 1f, lines);
 		}
 
-		private Text MText(string name, Transform p, float x0, float y0, float x1, float y1, string s, float size, Color c, TextAnchor a, bool glow = false)
+		private Text MText(string name, Transform p, float x0, float y0, float x1, float y1, string s, float size, Color c, TextAnchor a = TextAnchor.MiddleLeft, bool glow = false)
 		{
 			Text t = NewText(name, p, x0, y0, x1, y1, s, size, c, a, false);
 			t.font = Mono();

@@ -1,21 +1,15 @@
 using MelonLoader;
-using HarmonyLib;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SceneManagement;
 using System;
 using System.IO.Compression;
 using System.Collections.Generic;
 using System.Linq;
-using Il2CppInterop.Runtime.Injection;
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Economy;
-using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.NPCs;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.GameTime;
-using Il2CppScheduleOne.Law;
 using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne.UI;
 
@@ -396,8 +390,8 @@ namespace CryptoMod
             if (pc.WinMsgBg != null) pc.WinMsgBg.color = new Color(0f, 0f, 0f, string.IsNullOrEmpty(msg) ? 0f : 0.82f);
             PcLog(pc, msg);
         }
-        private UnityEngine.UI.Button CloseX(PcData pc, Transform t, float x0, float y0, float x1, float y1, Color fill, Color txt, string label = "X") {
-            return NewBtn("Close", t, x0, y0, x1, y1, fill, label, 2.2f, txt, () => ClosePcApp(pc), 0.9f);
+        private UnityEngine.UI.Button CloseX(PcData pc, Transform t, float x0, float y0, float x1, float y1, Color fill, Color? txt = null, string label = "X") {
+            return NewBtn("Close", t, x0, y0, x1, y1, fill, label, 2.2f, txt ?? Color.white, () => ClosePcApp(pc), 0.9f);
         }
     }
 }

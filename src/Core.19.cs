@@ -1,9 +1,7 @@
-using HarmonyLib;
 using MelonLoader;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace CryptoMod
@@ -59,7 +57,7 @@ namespace CryptoMod
                 // groups ignore both.
                 bool caseGroup=rep.Kind!=PartKind.ASIC;
                 Image spinner=NewIcon("Pic",sc,0.62f,0.05f,0.97f,0.42f,Hardware.Icon(rep),new Color(1,1,1,0.92f));
-                string title = rep.Kind==PartKind.Gpu ? grp.Count+" x GRAPHICS CARD"+(grp.Count>1?"S":"") : rep.Name.ToUpperInvariant();
+                string title = rep.Kind==PartKind.GPU ? grp.Count+" x GRAPHICS CARD"+(grp.Count>1?"S":"") : rep.Name.ToUpperInvariant();
                 MText("T",sc,0.05f,0.04f,0.62f,0.20f,title,2.2f,tGreen,TextAnchor.MiddleLeft,true);
                 MText("H",sc,0.05f,0.20f,0.62f,0.33f,Hardware.FmtHash(hash,rep.Algo)+"  "+Hardware.AlgoName(rep.Algo),1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
                 string sym=CoinFor(r,rep.Algo);

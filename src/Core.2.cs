@@ -2,7 +2,6 @@ using MelonLoader;
 using MelonLoader.Utils;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -13,7 +12,6 @@ using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 using Il2CppScheduleOne.UI.Phone;
-using Il2CppScheduleOne.Economy;
 
 namespace CryptoMod
 {

@@ -1,4 +1,3 @@
-using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,22 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using Il2Cpp;
-using Il2CppInterop.Runtime;
-using FishNet.Managing;
-using FishNet.Connection;
-using FishNet.Managing.Server;
-using ScheduleOne.PlayerScripts;
-using ScheduleOne.NPCs;
-using ScheduleOne.NPCs.Behaviour;
-using ScheduleOne.UI.Phone;
-using ScheduleOne.UI.Phone.Messages;
-using ScheduleOne.Messaging;
-using ScheduleOne.Money;
-using ScheduleOne.Economy;
-using ScheduleOne.UI.Phone.Banking;
-using ScheduleOne.ItemFramework;
-using ScheduleOne.DevUtilities;
 
 namespace CryptoMod
 {
@@ -140,7 +123,12 @@ namespace CryptoMod
             CloseX(pc, win, 0.92f, 0.005f, 0.975f, 0.045f, Hx("#c0303c"), Color.white, "X");   // the window's close button
             // The value and amount texts on the cards start empty and are filled only when this
             // runs.
-            pc.WinRefresh = () => { foreach (System.Action r in refresh) r(); };                // keeps the cards' values current
+            pc.WinRefresh = () =>                                                               // keeps the cards' values and the headline current
+            {
+                foreach (System.Action r in refresh) r();
+                total.text = Lang.T(Money(PendingUsd()));
+                today.text = Lang.T("+" + Money(Pcs.Sum(o => o.Rig != null ? o.Rig.Hour.Sum() : 0f)) + " mined in the last 24 h");
+            };
         }
 
         // One coin card: symbol, name, value and amount waiting, change today, and a Send

@@ -7,13 +7,10 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using MelonLoader;
 using MelonLoader.Utils;
-using Il2CppScheduleOne.Core;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 
 namespace CryptoMod
@@ -608,14 +605,14 @@ namespace CryptoMod
             return rt;
         }
 
-        Image NewImage(string name, Transform parent, float x0, float y0, float x1, float y1, Color c, bool round)
+        Image NewImage(string name, Transform parent, float x0, float y0, float x1, float y1, Color c, bool border = false)
         {
             RectTransform rt = NewRT(name, parent, x0, y0, x1, y1);
             Image img = rt.gameObject.AddComponent<Image>();
             img.color = c;
             // Plain images don't block clicks. Buttons and inputs turn this back on.
             img.raycastTarget = false;
-            if (round)
+            if (border)
             {
                 img.sprite = roundSprite;
                 img.type = Image.Type.Sliced;
@@ -645,7 +642,7 @@ namespace CryptoMod
         }
 
         Text NewText(string name, Transform parent, float x0, float y0, float x1, float y1,
-                     string s, float sizeU, Color col, TextAnchor anchor, bool bold)
+                     string s, float sizeU, Color? col = null, TextAnchor anchor = TextAnchor.MiddleLeft, bool bold = false)
         {
             RectTransform rt = NewRT(name, parent, x0, y0, x1, y1);
             Text t = rt.gameObject.AddComponent<Text>();
@@ -658,7 +655,7 @@ namespace CryptoMod
             t.resizeTextMaxSize = size;
             t.resizeTextMinSize = Mathf.Max(8, Mathf.RoundToInt(size * 0.72f));
             t.fontStyle = bold ? FontStyle.Bold : FontStyle.Normal;
-            t.color = col;
+            t.color = col ?? cText;
             t.alignment = anchor;
             t.horizontalOverflow = HorizontalWrapMode.Wrap;
             t.verticalOverflow = VerticalWrapMode.Truncate;
@@ -670,7 +667,7 @@ namespace CryptoMod
             return t;
         }
 
-        void Style(Selectable s, Graphic g, float normalTint)
+        void Style(Selectable s, Graphic g, float normalTint = 1f)
         {
             s.targetGraphic = g;
             s.transition = Selectable.Transition.ColorTint;

@@ -2,25 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using MelonLoader;
-using HarmonyLib;
-using Il2CppInterop.Runtime.Injection;
 using Il2CppScheduleOne.GameTime;
 using Il2CppScheduleOne.PlayerScripts;
-using Il2CppScheduleOne.Notifications;
 using Il2CppScheduleOne.Money;
-using Il2CppTMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Core.Components;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.UI.Phone.Messages;
-using Il2CppScheduleOne.UI.Phone.AppSettings;
-using Il2CppScheduleOne.UI.Phone.Compass;
-using Il2CppScheduleOne.UI.Notifications;
-using Il2CppScheduleOne.ObjectScripts;
 using Object = UnityEngine.Object;
 
 namespace CryptoMod

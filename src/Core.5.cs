@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using MelonLoader;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace CryptoMod
 {

@@ -2,25 +2,18 @@
 //  Crypto Trader: buyable computer(s) + in-game flow.
 // ==========================================================================
 using MelonLoader;
-using HarmonyLib;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Il2CppInterop.Runtime.Injection;
 using System;
 using System.Reflection;
 using System.Collections.Generic;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.PlayerScripts;
-using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.ItemFramework;
-using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.Money;
 using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne;
-using Il2CppScheduleOne.Variables;
-using Il2CppScheduleOne.Product;
 using Il2CppScheduleOne.Interaction;
 using Il2CppScheduleOne.State;
 using Property = Il2CppScheduleOne.Property.Property;

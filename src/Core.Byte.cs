@@ -3,22 +3,13 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Injection;
 using Il2CppScheduleOne.DevUtilities;
-using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.Interaction;
-using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Messaging;
-using Il2CppScheduleOne.NPCs.Relation;
-using Il2CppScheduleOne.Persistence.Datas;
-using Il2CppScheduleOne.PlayerTasks;
 using Il2CppScheduleOne.Quests;
 using Il2CppScheduleOne.UI;
-using Il2CppScheduleOne.UI.Phone;
-using Il2CppScheduleOne.VoiceOver;
 using MelonLoader;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace CryptoMod
 {

@@ -1,16 +1,10 @@
 using System;
 using MelonLoader;
-using Il2CppInterop.Runtime;
-using Il2CppScheduleOne.Economy;
 using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Money;
-using Il2CppScheduleOne.PlayerTasks;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
-using Il2CppScheduleOne.UI.Phone.CryptoTrading;
-using Il2CppScheduleOne.Vehicles;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace CryptoMod
 {
@@ -108,7 +102,7 @@ namespace CryptoMod
             float dt = Time.unscaledDeltaTime;
             // A failing shim is reported only once, not every frame.
             try { ShimHost.Tick(); }
-            catch (Exception e) { if (!warnedOnce) { warnedOnce = true; Warn("UI shim: " + e.Message); } }
+            catch (Exception e) { Warn("UI shim: " + e.Message); }
 
             UpdateItems(dt);
             ApplyPendingLanguage();

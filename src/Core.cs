@@ -6,12 +6,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Equipping;
-using Il2CppScheduleOne.GameInput;
 using Il2CppScheduleOne.Levelling;
 using Il2CppScheduleOne.Messaging;
 using Il2CppScheduleOne.State;
 using Il2CppScheduleOne.Storage;
-using Il2CppScheduleOne.UI.Compass;
 using Il2CppScheduleOne.UI.Phone.Messages;
 
 namespace CryptoMod;
@@ -129,7 +127,7 @@ public partial class Core : MelonMod
 
     // ============================================================ UI state
     private MethodInfo miTo24, miTo12;   // SettingsApp.To24Hour / To12Hour
-    private int sel = -1;        // coins[sel] is the open chart, -1 none
+    private int sel = 0;         // coins[sel] is the open chart; the first coin until one is picked (LoadSession reads it)
     private int page = PDash;     // current page, one of the P* constants
     private int stripScroll;     // first coin card shown in the market strip
     private int histScroll;      // first history row
@@ -212,7 +210,7 @@ public partial class Core : MelonMod
     private object hookedPhone;
     private Action closeAppsHandler;
     private Il2CppSystem.Action closeAppsIl;
-    private ExitDelegate exitIl;
+    private Il2CppScheduleOne.GameInput.ExitDelegate exitIl;
     private Delegate exitDelegate;
 
     private const BindingFlags AnyInst = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
@@ -796,11 +794,11 @@ public partial class Core : MelonMod
         // Nothing new until the current reply burst has actually gone out.
         if (byteQueue.Count > 0) return;
 
-        if (byteStage == ByteStage.Closed || byteStage == ByteStage.Ignored)
+        if (byteStage == ByteStage.NotMet || byteStage == ByteStage.Ignored)
         {
-            // A Closed contact opens only once unlocked or forced. An Ignored contact skips the
+            // A NotMet contact opens only once unlocked or forced. An Ignored contact skips the
             // unlock check and only waits out its retry delay.
-            if (byteStage == ByteStage.Closed && !byteForce && !ByteUnlocked(dt)) return;
+            if (byteStage == ByteStage.NotMet && !byteForce && !ByteUnlocked(dt)) return;
             if (byteForce)
             {
                 byteForce = false;
@@ -808,9 +806,9 @@ public partial class Core : MelonMod
                 // delay already scheduled.
                 byteNextMin = totalGameMin;
             }
-            // A negative byteNextMin means nothing is scheduled yet. From Closed the wait is 15
+            // A negative byteNextMin means nothing is scheduled yet. From NotMet the wait is 15
             // game minutes; from Ignored it is 24 * 60 = 1440, one game day.
-            if (byteNextMin < 0) byteNextMin = totalGameMin + (byteStage == ByteStage.Closed ? ByteFirstDelayMin : ByteRetryDelayMin);
+            if (byteNextMin < 0) byteNextMin = totalGameMin + (byteStage == ByteStage.NotMet ? ByteFirstDelayMin : ByteRetryDelayMin);
             if (totalGameMin >= byteNextMin) ByteOpening();
         }
 
@@ -863,8 +861,8 @@ public partial class Core : MelonMod
             byteConv.SetRead(byteRead);
             byteSendable = byteConv.CreateSendableMessage(Lang.T("Ok, what have you got?"));
             // This reply is offered only while the contact is active and waiting at the
-            // OpeningProve stage.
-            byteSendable.ShouldShowCheck = Check(m => byteActive && byteStage == ByteStage.OpeningProve);
+            // Introduced stage.
+            byteSendable.ShouldShowCheck = Check(m => byteActive && byteStage == ByteStage.Introduced);
             byteSendable.disableDefaultSendBehaviour = false;
             byteSendable.onSent = Compat.GA(ByteReplyChosen);
             ByteAddMeetingTexts();

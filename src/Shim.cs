@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using MelonLoader;
 using MelonLoader.Utils;
@@ -383,6 +382,39 @@ namespace CryptoMod
                 // Only the sign is accumulated, so each frame adds at most one step whatever the
                 // wheel delta.
                 if (Mathf.Abs(sdy) > 0.001f) { scroll += Mathf.Sign(sdy); GotScrollEvent = true; }
+            }
+        }
+    }
+
+    // ---- drives the charts and zones once a frame (Core.OnUpdate) ----
+    public static class ShimHost
+    {
+        public static readonly List<ChartBase> Charts = new List<ChartBase>();
+        public static readonly List<PointerZone> Zones = new List<PointerZone>();
+
+        public static void Tick()
+        {
+            // Entries whose object was destroyed (the phone app is rebuilt on a language switch)
+            // are dropped, and a dropped chart's texture goes with it.
+            for (int i = Zones.Count - 1; i >= 0; i--)
+            {
+                if (Zones[i].rt == null) Zones.RemoveAt(i);
+                else Zones[i].Poll();
+            }
+            for (int i = Charts.Count - 1; i >= 0; i--)
+            {
+                ChartBase c = Charts[i];
+                if (c.rt == null)
+                {
+                    if (c.tex != null) UnityEngine.Object.Destroy(c.tex);
+                    Charts.RemoveAt(i);
+                    continue;
+                }
+                if (!c.rt.gameObject.activeInHierarchy) continue;
+                // The same size rule as Redraw, so a chart redraws when its rect was resized.
+                Rect r = c.rt.rect;
+                int w = Mathf.Clamp(Mathf.RoundToInt(Mathf.Abs(r.width)), 8, 900), h = Mathf.Clamp(Mathf.RoundToInt(Mathf.Abs(r.height)), 8, 600);
+                if (c.dirty || c.tex == null || w != c.W || h != c.H) c.Redraw();
             }
         }
     }
