@@ -195,15 +195,12 @@ namespace Game
         {
             var cam = PlayerCamera.Instance;
             var n = arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            Vector3 p;
-            if (n.Length == 3 && float.TryParse(n[0], NumberStyles.Float, Inv, out _)) p = new Vector3(Num(n[0]), Num(n[1]), Num(n[2]));
-            else
-            {
-                var g = Find(arg);
-                var r = g.GetComponentInChildren<Renderer>();
-                var c = g.GetComponentInChildren<Collider>();
-                p = c != null ? c.bounds.center : r != null ? r.bounds.center : g.transform.position;
-            }
+            if (n.Length == 3 && float.TryParse(n[0], NumberStyles.Float, Inv, out _))
+            { if (!cam.LookAt(new Vector3(Num(n[0]), Num(n[1]), Num(n[2])))) Say("can't look now"); Frame(); return; }
+            var g = Find(arg);
+            var r = g.GetComponentInChildren<Renderer>();
+            var c = g.GetComponentInChildren<Collider>();
+            Vector3 p = c != null ? c.bounds.center : r != null ? r.bounds.center : g.transform.position;
             if (!cam.LookAt(p)) Say("can't look now");
             Frame();
         }
