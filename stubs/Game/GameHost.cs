@@ -342,7 +342,9 @@ namespace Game
             var args = p.Skip(1).ToArray();
             object result;
             var prop = t.GetProperty(name, BindingFlags.Public | BindingFlags.Static);
-            if (prop != null)
+            var field = t.GetField(name, BindingFlags.Public | BindingFlags.Static);
+            if (field != null) result = field.GetValue(null);
+            else if (prop != null)
             {
                 if (args.Length == 0) result = prop.GetValue(null);
                 else { prop.SetValue(null, Convert(args, prop.PropertyType)); result = prop.GetValue(null); }
@@ -358,20 +360,25 @@ namespace Game
                 for (int i = 0; i < ps.Length; i++)
                 {
                     if (ps[i].ParameterType.IsByRef) { call[i] = null; continue; }
-                    if (ps[i].ParameterType == typeof(Vector3)) { call[i] = new Vector3(Num(args[a]), Num(args[a + 1]), Num(args[a + 2])); a += 3; continue; }
-                    call[i] = a < args.Length ? Convert(new[] { args[a++] }, ps[i].ParameterType) : ps[i].DefaultValue;
+                    int w = Width(ps[i].ParameterType);
+                    call[i] = a < args.Length ? Convert(args.Skip(a).Take(w).ToArray(), ps[i].ParameterType) : ps[i].DefaultValue;
+                    a += w;
                 }
                 result = m.Invoke(null, call);
                 for (int i = 0; i < ps.Length; i++) if (ps[i].ParameterType.IsByRef) Say("  " + ps[i].Name + " = " + Show(call[i]));
+                if (m.ReturnType == typeof(void)) { Frame(); Say(name + ": done"); return; }
             }
             Frame();
             Say(name + " = " + Show(result));
         }
 
+        // How many typed words an argument takes: x y z for a Vector3, r g b a for a Color.
+        static int Width(Type t) => t == typeof(Vector3) ? 3 : t == typeof(Color) ? 4 : 1;
+
         static bool Arity(MethodInfo m, int n)
         {
             var ps = m.GetParameters().Where(x => !x.ParameterType.IsByRef).ToArray();
-            int need = ps.Sum(x => x.ParameterType == typeof(Vector3) ? 3 : 1), min = ps.Where(x => !x.HasDefaultValue).Sum(x => x.ParameterType == typeof(Vector3) ? 3 : 1);
+            int need = ps.Sum(x => Width(x.ParameterType)), min = ps.Where(x => !x.HasDefaultValue).Sum(x => Width(x.ParameterType));
             return n >= min && n <= need;
         }
 
@@ -381,6 +388,7 @@ namespace Game
             if (t == typeof(string)) return s;
             if (t == typeof(bool)) return bool.Parse(s);
             if (t.IsEnum) return Enum.Parse(t, s, true);
+            if (t == typeof(Vector3)) { var v = a.Select(Num).ToArray(); return new Vector3(v[0], v[1], v[2]); }
             if (t == typeof(Color)) { var c = a.Select(Num).ToArray(); return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1f); }
             return System.Convert.ChangeType(s, t, Inv);
         }
@@ -388,7 +396,7 @@ namespace Game
         static string Show(object r)
         {
             if (r == null) return "null";
-            if (r is string s) return "\"" + s + "\"";
+            if (r is string s) return "\"" + s.Replace("\n", " | ") + "\"";
             if (r is float f) return f.ToString("0.######", Inv);
             if (r is Vector3 v) return Fmt(v);
             if (r is Object uo) return uo == null ? "null" : uo.GetType().Name + " '" + uo.name + "'";
