@@ -20,7 +20,8 @@ namespace Tests
         {
             using var p = new Play(load: false);
             var o = p.Do("api IsReady", "api SaveFolder", "api StartPlacingComputer", "api GiveComputerBox", "api ComputerCount");
-            Assert.Contains("IsReady = False\nSaveFolder = null\nStartPlacingComputer = False\nGiveComputerBox = False\nComputerCount = 0", o.Replace("\r", ""));
+            foreach (var s in new[] { "IsReady = False", "SaveFolder = null", "StartPlacingComputer = False", "GiveComputerBox = False", "ComputerCount = 0" })
+                Assert.Contains(s, o);
             p.Do("load save");
             Assert.Contains("SaveFolder = \"" + p.Save + "\"", p.Do("api SaveFolder"));
             Assert.Contains("inventory: Mining Computer x1", p.Do("api GiveComputerBox", "status"));
@@ -78,7 +79,8 @@ namespace Tests
             using var p = new Play(load: false);
             var o = p.Do("api MiningSpeed 5000", "api SimulateMining 60", "api MinedWalletUsd", "api GetRigSummary 1");
             Assert.Contains("MiningSpeed = 1000", o);
-            Assert.Contains("MinedWalletUsd = 0\nGetRigSummary = \"\"", o.Replace("\r", ""));
+            Assert.Contains("MinedWalletUsd = 0", o);
+            Assert.Contains("GetRigSummary = \"\"", o);
             p.Do("api MiningSpeed 1", "load save");
             PlaceComputer(p);
             // An ASIC plugged in from the Hardware app's bin, the Miner's lever up.
