@@ -142,10 +142,12 @@ namespace Game
             return sb.ToString();
         }
 
-        // A full path, or its unique end; active objects only.
+        // A full path, or its unique end, or with "#N" the Nth of several (as `screen` lists them); active objects only.
         public static GameObject Find(string path)
         {
             if (string.IsNullOrEmpty(path)) throw new ArgumentException("no path given");
+            int k = path.LastIndexOf('#'), n = 0;
+            if (k > 0 && int.TryParse(path.Substring(k + 1), out n)) path = path.Substring(0, k);
             var hits = new List<GameObject>();
             foreach (var g in Resources.FindObjectsOfTypeAll<GameObject>())
             {
@@ -154,6 +156,7 @@ namespace Game
                 if (p == path) return g;
                 if (p.EndsWith("/" + path)) hits.Add(g);
             }
+            if (n > 0 && n <= hits.Count) return hits[n - 1];
             if (hits.Count == 1) return hits[0];
             if (hits.Count == 0) throw new ArgumentException("no active object at '" + path + "'");
             throw new ArgumentException(hits.Count + " objects end with '" + path + "': " + string.Join(", ", hits.Take(4).Select(h => PathOf(h.transform))));
