@@ -1,6 +1,6 @@
 // Stand-in for the game itself: the objects its scenes hold. The menu keeps the load and save
 // managers, the item registry, the exit input and the event system; loading a save builds the main
-// scene: the player with camera and inventory, an owned property with its floor, the street, the
+// scene: the player with camera and inventory, an owned property with its floor, the street (lower on the west side), the
 // phone with its home screen, apps canvas and Messages app, the money, time, rank and messaging
 // managers, notifications, compass, HUD, map, interaction, quest template, state stack and the
 // townspeople the mod copies.
@@ -119,8 +119,11 @@ namespace Game
             state.InGame._preset = EStatePreset.Gameplay;
 
             // The ground: the street everywhere, the owned property's floor around the start.
-            var street = Box("Street", null, new Vector3(0, -0.06f, 0), new Vector3(600, 0.1f, 600));
+            var street = Box("Street", null, new Vector3(0, -0.06f, 0), new Vector3(80, 0.1f, 600));
             street.transform.gameObject.layer = 0;
+            Box("Street_East", null, new Vector3(170, -0.06f, 0), new Vector3(260, 0.1f, 600));
+            // The west side lies 1.5 m lower, as the city's ground does there.
+            Box("Street_West", null, new Vector3(-170, -1.6f, 0), new Vector3(260, 0.1f, 600));
             var prop = Go("Property_Home", null, PropertyCenter).AddComponent<Il2CppScheduleOne.Property.Property>();
             prop.PropertyName = "Home";
             prop.BoundsCenter = new Vector3(0, 2, 0);
