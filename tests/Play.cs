@@ -13,10 +13,12 @@ namespace Tests
         public readonly string Dir;
         readonly TextWriter was = Console.Out;
 
-        public Play(bool load = true, string web = "http://127.0.0.1:9")
+        // files: writes into the working folder before the game starts (e.g. UserData/...).
+        public Play(bool load = true, string web = "http://127.0.0.1:9", Action<string> files = null)
         {
             Dir = Path.Combine(Path.GetTempPath(), "ct-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
+            files?.Invoke(Dir);
             Directory.SetCurrentDirectory(Dir);
             Environment.SetEnvironmentVariable("CRYPTOTRADER_WEB", web);
             Console.SetOut(Out);
