@@ -36,7 +36,7 @@ namespace Tests
         public void WithoutAReadableGameClockTheMarketRunsOnRealSeconds()
         {
             using var p = new Play();
-            UnityEngine.Object.Destroy(TimeManager.Instance);
+            UnityEngine.Object.Destroy(TimeManager.Instance);   // the game clock is gone: nothing to read
             Assert.Contains("Could not read the in-game clock, using real time (1 market minute per second).", p.Do("wait 9"));
             long m = T(p)[0];
             p.Do("wait 5");

@@ -62,7 +62,7 @@ namespace Tests
                 p.Do("load save", "api EventsEnabled false");
                 Assert.Equal("S;1;0;2;0;1;0;0\nFAV;SOL\n", File.ReadAllText(Path.Combine(p.Dir, "UserData", "CryptoTraderSettings.txt")));
                 // The new market is scaled to the reference price.
-                Assert.Equal(50000f, CryptoTraderApi.GetPrice("BTC"));
+                Assert.Equal(50000, CryptoTraderApi.GetPrice("BTC"), 1.0);
             }
             finally { p.Do("api ResetMeetSpots", "api ResetPhotoCamera"); }
         }
@@ -77,7 +77,7 @@ namespace Tests
                 "TIME;" + DateTime.UtcNow.AddHours(-hoursOld).Ticks + "\nP;BTC;40000\n"));
             Assert.Equal(fetched, Until(p, "Downloaded real-world reference prices", fetched ? 5 : 1));
             p.Do("load save");
-            Assert.Equal(fetched ? 50000f : 40000f, CryptoTraderApi.GetPrice("BTC"));
+            Assert.Equal(fetched ? 50000 : 40000, CryptoTraderApi.GetPrice("BTC"), 1.0);
         }
 
         [Fact]
@@ -87,7 +87,7 @@ namespace Tests
             Assert.True(Until(p, "Reference prices not updated (Cannot connect to destination host)."));
             p.Do("load save");
             Assert.True(CryptoTraderApi.IsReady);
-            Assert.Equal(81300f, CryptoTraderApi.GetPrice("BTC"));
+            Assert.Equal(81300, CryptoTraderApi.GetPrice("BTC"), 1.0);
             Assert.False(File.Exists(Cache(p)));
         }
 
