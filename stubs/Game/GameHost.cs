@@ -142,18 +142,22 @@ namespace Game
             return sb.ToString();
         }
 
-        // A full path, or its unique end; active objects only.
+        // A full path, or its unique end; active objects only. "PATH#N" picks the Nth object (in
+        // the order `screen` lists them) where several share that path.
         public static GameObject Find(string path)
         {
             if (string.IsNullOrEmpty(path)) throw new ArgumentException("no path given");
+            int h = path.LastIndexOf('#'), nth = 0;
+            if (h > 0 && int.TryParse(path.Substring(h + 1), out nth)) path = path.Substring(0, h);
             var hits = new List<GameObject>();
             foreach (var g in Resources.FindObjectsOfTypeAll<GameObject>())
             {
                 if (!g.activeInHierarchy) continue;
                 string p = PathOf(g.transform);
-                if (p == path) return g;
-                if (p.EndsWith("/" + path)) hits.Add(g);
+                if (p == path && nth == 0) return g;
+                if (p == path || p.EndsWith("/" + path)) hits.Add(g);
             }
+            if (nth > 0) return nth <= hits.Count ? hits[nth - 1] : throw new ArgumentException("no object #" + nth + " at '" + path + "'");
             if (hits.Count == 1) return hits[0];
             if (hits.Count == 0) throw new ArgumentException("no active object at '" + path + "'");
             throw new ArgumentException(hits.Count + " objects end with '" + path + "': " + string.Join(", ", hits.Take(4).Select(h => PathOf(h.transform))));

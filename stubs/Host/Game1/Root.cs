@@ -42,6 +42,8 @@ namespace Il2CppScheduleOne
             listeners.Insert(i < 0 ? listeners.Count : i, (d, priority));
         }
         public static void DeregisterExitListener(ExitDelegate d) => listeners.RemoveAll(l => l.d == d);
+        // A new start's exit input has no listeners yet (none left from an earlier start's objects).
+        void Awake() => listeners.Clear();
 
         // Stub hook: one exit press, as the Esc key gives.
         public static ExitAction Exit()

@@ -133,11 +133,10 @@ namespace Il2CppScheduleOne.UI.Phone
             SetOpen(false);
         }
 
-        // Opening claims the phone's screen from the home screen; closing gives it back.
+        // Opening claims the phone's screen (from the home screen or the app shown); closing gives it back.
         public virtual void SetOpen(bool open)
         {
             if (open == isOpen) return;
-            if (open && Phone.ActiveApp != null && Phone.ActiveApp != gameObject) return;
             isOpen = open;
             Phone.ActiveApp = open ? gameObject : (Phone.ActiveApp == gameObject ? null : Phone.ActiveApp);
             if (PlayerSingleton<HomeScreen>.InstanceExists) PlayerSingleton<HomeScreen>.Instance.SetIsOpen(!open);
