@@ -86,14 +86,16 @@ namespace Tests
         class BrokenChart : LineGraphic
         {
             public static new void Make(GameObject go) => new BrokenChart().Attach(go);
-            protected override void Draw(float unit) => throw new InvalidOperationException("drawing failed");
+            protected override void Draw(float unit) { SetVerticesDirty(); throw new InvalidOperationException("drawing failed"); } // fails each frame
         }
 
         [Fact]
         public void HomeShowsTheTotalWithTheBankHoldingsFavouritesAndNews()
         {
-            using var p = Open("click Fav0", "type Qty 0.005", "click PageCoin/Round#1", "click CStar",
-                               "click Back", "click Fav1", "type Qty 0.3", "click PageCoin/Round#1", "click Nav0", "set bank 5000");
+            using var p = Open();
+            Assert.Equal("You have no coins to sell yet", Line(p.Do("click PageHome/Round#2", "screen"), "Toast/T"));
+            p.Do("click Nav0", "click PageHome/Round#1", "type Qty 0.005", "click PageCoin/Round#1", "click CStar",
+                 "click Back", "click Fav1", "type Qty 0.3", "click PageCoin/Round#1", "click Nav0", "set bank 5000");
             string s = p.Do("wait 0.5", "screen");
             double total = 5000 + new[] { "BTC", "ETH" }.Sum(c => (double)CryptoTraderApi.GetOwned(c) * CryptoTraderApi.GetPrice(c));
             Assert.StartsWith("$" + Math.Floor(total).ToString("N0", CultureInfo.InvariantCulture) + "<size", Line(s, "PageHome/Bal"));
