@@ -30,11 +30,13 @@ namespace Tests
         // The text (or input field value) `screen` printed for the object whose path ends so.
         static string Line(string screen, string end)
         {
-            string l = screen.Split('\n').First(x => x.Contains("/" + end + ": ") || x.Contains("/" + end + " = "));
-            return l.Substring(l.IndexOf("/" + end + (l.Contains("/" + end + ": ") ? ":" : " =")) + end.Length + 1).TrimStart(':', '=', ' ').Trim();
+            foreach (var l in screen.Split('\n'))
+                foreach (var sep in new[] { ": ", " = " })
+                    if (l.Contains("/" + end + sep)) return l.Substring(l.IndexOf("/" + end + sep) + end.Length + 1 + sep.Length).Trim();
+            throw new Xunit.Sdk.XunitException("'" + end + "' is not on the screen");
         }
 
-        static object Field(Play p, string name) => typeof(Core).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p.Host.Mod);
+        static FieldInfo Field(string name) => typeof(Core).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 
         [Theory]
         [InlineData("key Escape", true)]   // the exit listener takes Esc: the phone stays out on its home screen
@@ -55,8 +57,9 @@ namespace Tests
         public void EscClosesTheAppByTheFallbackWhenNoExitListenerIsRegistered()
         {
             using var p = Open();
-            GameInput.DeregisterExitListener((GameInput.ExitDelegate)Field(p, "exitIl"));
-            typeof(Core).GetField("exitRegistered", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(p.Host.Mod, false);
+            // As when the game refused the listener: none registered, and the mod knows it.
+            GameInput.DeregisterExitListener((GameInput.ExitDelegate)Field("exitIl").GetValue(p.Host.Mod));
+            Field("exitRegistered").SetValue(p.Host.Mod, false);
             Assert.DoesNotContain("CryptoTrader_AppScreen", p.Do("key Escape", "screen"));
         }
 
@@ -138,20 +141,19 @@ namespace Tests
             p.Do("click StyleCandles", "hover Plot");
             Assert.True(Ink("Plot/Candles") > 0);
             Assert.StartsWith("High ", Line(p.Do("screen"), "TipL2"));
-            p.Do("click StyleLine");
         }
 
         [Fact]
         public void TheTradePanelFillsTheAmountBySteps()
         {
-            using var p = Open("click Fav0", "set bank 1000", "api GiveCoins BTC 0.1");
+            using var p = Open("click Fav0", "set bank 1000", "api GiveCoins BTC 0.1"); // BTC near $81,000: steps of 0.001
             string s = p.Do("click Pct3", "screen");
             Assert.Equal("BTC  =  $999.99", Line(s, "PageCoin/Worth"));
             Assert.Equal("0.051", Line(p.Do("click ModeOwn", "click Pct1", "click Plus", "screen"), "PageCoin/Qty"));
             Assert.Equal("0.05", Line(p.Do("click Minus", "screen"), "PageCoin/Qty"));
             Assert.Equal("0.075", Line(p.Do("click Pct2", "screen"), "PageCoin/Qty"));
         }
-    
+
         [Fact]
         public void TheMarketScrollsSearchesFiltersAndTradesFromTheDetailPanel()
         {
