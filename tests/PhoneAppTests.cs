@@ -24,8 +24,8 @@ namespace Tests
 
         static bool Shown(string path) { try { GameHost.Find(path); return true; } catch (ArgumentException) { return false; } }
 
-        // Pixels a chart or sparkline painted into its texture.
-        static int Ink(string path) => ((Texture2D)GameHost.Find(path).GetComponent<RawImage>().texture).GetPixels32().Count(c => c.a > 0);
+        // Solid pixels (the line or the bars, not the faint grid) a chart painted into its texture.
+        static int Ink(string path) => ((Texture2D)GameHost.Find(path).GetComponent<RawImage>().texture).GetPixels32().Count(c => c.a > 200);
 
         // The text (or input field value) `screen` printed for the object whose path ends so.
         static string Line(string screen, string end)
@@ -123,7 +123,7 @@ namespace Tests
         [Fact]
         public void TheCoinPageDrawsItsChartsAndFollowsRangesZoomPanAndHover()
         {
-            using var p = Open("click Fav0");
+            using var p = Open("click Fav0", "wait 0.5"); // the chart fades in
             Assert.True(Ink("Plot/Line") > 0);
             Assert.EndsWith("1h</color></size>", Line(p.Do("click Range0", "screen"), "CPrice"));
             Assert.Equal("Now", Line(p.Do("click Range3", "screen"), "PageCoin/X4"));
@@ -138,7 +138,7 @@ namespace Tests
             Assert.Contains("Live/Label: LIVE", s);                             // dragged back in time
             Assert.NotEqual("Now", Line(s, "PageCoin/X4"));
             Assert.DoesNotContain("Tip/TipL1", s);                               // the pointer left the chart
-            p.Do("click StyleCandles", "hover Plot");
+            p.Do("click StyleCandles", "hover Plot", "wait 0.5");
             Assert.True(Ink("Plot/Candles") > 0);
             Assert.StartsWith("High ", Line(p.Do("screen"), "TipL2"));
         }
