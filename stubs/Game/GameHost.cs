@@ -163,7 +163,7 @@ namespace Game
         static void Aim(GameObject g)
         {
             var rt = g.transform as RectTransform;
-            Vector3 w = rt != null ? rt.TransformPoint(new Vector3((rt.rect.xMin + rt.rect.xMax) / 2f, (rt.rect.yMin + rt.rect.yMax) / 2f, 0f)) : g.transform.position;
+            Vector3 w = rt != null ? rt.TransformPoint(new Vector3((rt.rect.xMin + rt.rect.xMax) / 2f, (rt.rect.yMin + rt.rect.yMax) / 2f, 0f)) : Centre(g);
             var canvas = g.GetComponentInParent<Canvas>();
             Vector3 s = w;
             if (rt == null || (canvas != null && canvas.renderMode == RenderMode.WorldSpace))
@@ -173,6 +173,16 @@ namespace Game
                 if (cam != null) s = cam.WorldToScreenPoint(w);
             }
             Input.mousePosition = new Vector3(s.x, s.y, 0);
+        }
+
+        // A world object's centre: the middle of its shown meshes, else its position.
+        static Vector3 Centre(GameObject g)
+        {
+            var rs = g.GetComponentsInChildren<Renderer>().Where(r => r.enabled).ToArray();
+            if (rs.Length == 0) return g.transform.position;
+            var b = rs[0].bounds;
+            foreach (var r in rs) b.Encapsulate(r.bounds);
+            return b.center;
         }
 
         void Click(GameObject g)

@@ -105,8 +105,9 @@ namespace UnityEngine.EventSystems
         // The hovered object, or any raycast-target graphic under the mouse.
         internal static bool PointerOverUi()
         {
-            if (over != null && Reachable(over)) return true;
             Vector2 p = Input.mousePosition;
+            // The hovered object counts while the mouse is still on it.
+            if (over != null && Reachable(over) && Hit(over.transform as RectTransform, p)) return true;
             foreach (var g in Object.live.OfType<Graphic>().ToArray())
                 if (!g.destroyed && g.raycastTarget && g.isActiveAndEnabled && Reachable(g.gameObject) && Hit(g.rectTransform, p)) return true;
             return false;
