@@ -285,7 +285,7 @@ namespace CryptoMod
                 float w = r.On ? r.WallWatts : 0f;
                 // Power is shown against PSU capacity. A capacity of zero shows an empty bar.
                 powT.text = Lang.T("POWER " + w.ToString("0", Inv).PadLeft(4) + "W" + CharBar(cap > 0 ? w / cap : 0f, SlotFan0));
-                dayT.text = Lang.T((mining ? "" : "est. ") + Money(mining ? r.UsdPerDay * r.Throttle : 0f) + "/DAY");
+                dayT.text = Lang.T((mining ? "" : "est. ") + Money(mining ? r.UsdPerDay : 0f) + "/DAY");
                 walT.text = Lang.T("WALLET " + Money(PendingUsd()) + " not sent yet");
                 string hintAsic = null; foreach (PartDef ha in Hardware.All) if (ha.Kind == PartKind.ASIC && SpareCount(ha.Id) > 0) { hintAsic = ha.Short; break; }
                 // The ASIC hint shows while either slot is empty and the bag holds a spare ASIC.

@@ -37,9 +37,8 @@ namespace CryptoMod
                 foreach (PartDef pd in CaseParts(other.Rig))
                     if (pd.Algo != Algo.None) { string n = CoinFor(other.Rig, pd.Algo); if (!earning.Contains(n)) earning.Add(n); }
                 foreach (string a in other.Rig.Asic) { PartDef pd = Hardware.Get(a); if (pd != null) { string n = CoinFor(other.Rig, pd.Algo); if (!earning.Contains(n)) earning.Add(n); } }
-                // A running case mines at its throttle, so 40 a day at throttle 0.5 counts as 20;
-                // otherwise the full rate counts.
-                if (other.Rig.On) dayUsd += other.Rig.UsdPerDay * (other.Rig.CaseRunning ? other.Rig.Throttle : 1f);
+                // UsdPerDay already counts a running case at its throttle.
+                if (other.Rig.On) dayUsd += other.Rig.UsdPerDay;
             }
             // Coins being mined with nothing waiting go after the waiting ones, each only once.
             // Names without a coin index are skipped.

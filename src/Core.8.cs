@@ -511,7 +511,7 @@ namespace CryptoMod
             bool powered = r.On && hasBoard && hasCpu && cooler != null && hasRam && hasSsd && psu != null && load <= psuWatts;
 
             // Temperature moves toward its target each step.
-            float target = powered ? RoomTemp + 48f * load / Mathf.Max(1f, cooling) : RoomTemp;
+            float target = powered && !r.Cooldown ? RoomTemp + 48f * load / Mathf.Max(1f, cooling) : RoomTemp;
             // Each advancing call closes 12% of the gap to the target, so 30° heading for 80°
             // becomes 36°. Calls without advance only refresh the derived fields.
             if (advance) r.Temp += (target - r.Temp) * 0.12f;
