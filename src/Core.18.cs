@@ -118,10 +118,10 @@ namespace CryptoMod
                 // main coin. For example, $144/day at full throttle for 20 min is $2, which is 0.5
                 // coins at $4. An unknown coin or a zero price skips the line to avoid dividing by
                 // zero, but the timer below still resets.
-                int ci = IndexOf(sym); if (ci >= 0 && coins[ci].Price > 0f) PcLog(pc, "share accepted  +" + FmtQty(r.UsdPerDay * r.Throttle * (totalGameMin - pc.LastShareMin) / 1440f / coins[ci].Price) + " " + sym);
+                int ci = IndexOf(sym); if (ci >= 0 && coins[ci].Price > 0f) PcLog(pc, "share accepted  +" + FmtQty(r.UsdPerDay * (totalGameMin - pc.LastShareMin) / 1440f / coins[ci].Price) + " " + sym);
                 pc.LastShareMin = totalGameMin;
             } else if (!r.On) pc.LastShareMin = totalGameMin;
-            if (pc.LockStatus != null) pc.LockStatus.text = Lang.T(r.On && r.Status == RigStatus.Mining ? "MINING  " + Money(r.UsdPerDay * r.Throttle) + "/DAY  " + r.Temp.ToString("0", Inv) + "C" : (r.On ? StatusText(r.Status) : "IDLE"));
+            if (pc.LockStatus != null) pc.LockStatus.text = Lang.T(r.On && r.Status == RigStatus.Mining ? "MINING  " + Money(r.UsdPerDay) + "/DAY  " + r.Temp.ToString("0", Inv) + "C" : (r.On ? StatusText(r.Status) : "IDLE"));
         }
 
         // YOUR WALLET log lines, each {amount, what, time, sign}, newest first, the last 20 kept
