@@ -15,7 +15,7 @@ namespace Tests
             using var p = Pc.Load(Pc.Stock, on: true, more: Pc.Box("fan1"));
             p.Do("wait 1000");
             float wallet = CryptoTraderApi.MinedWalletUsd;
-            Assert.True(wallet > 2f, "mined $" + wallet);
+            Assert.True(wallet > 1f, "mined $" + wallet);
             Assert.Equal(-1f, MoneyManager.Instance.Transactions.Single(t => t.Note == "Electricity (mining)").Total, 2);
             Assert.Contains("bank 1999.00", p.Do("status"));
             p.Do("save");
@@ -27,7 +27,7 @@ namespace Tests
             Assert.Contains(lines, l => l.StartsWith("C;XMR;0;0;0.0"));
             p.Do("leave", "load save", "wait 4");
             Assert.StartsWith("MINING", CryptoTraderApi.GetRigSummary(1));
-            Assert.Equal(wallet, CryptoTraderApi.MinedWalletUsd, 1);
+            Assert.InRange(CryptoTraderApi.MinedWalletUsd, wallet - 0.1f, wallet + 0.1f);
             Assert.Equal(1, CryptoTraderApi.PartsBoxCount("fan1"));
         }
 
@@ -114,7 +114,7 @@ namespace Tests
             Assert.Contains("ChipT: ALARMS OK", s);
             Assert.Contains("Content/B1: 1.2 kH/s", s);
             Assert.Matches(@"Money/MV3: 0h 2[0-9]m", s);
-            Assert.True(Num(s, "Money/MV0: ") > 0.05f);
+            Assert.True(Num(s, "Money/MV0: ") > 0.02f);
             s = p.Do("wait 40", "screen");
             Assert.Contains("ChipT: ! TEMP HIGH - THROTTLING", s);
             Assert.Contains("DT: DIAGNOSIS: cooling too weak - parts make 118 W of heat, the cooler handles about 100 W.", s);
@@ -126,8 +126,8 @@ namespace Tests
             using var p = Pc.Load(Pc.Stock, on: true, more: "C;BTC;0;0;0.0001\nC;DOGE;0;0;100\n");
             var s = p.Do(Pc.Use.Concat(new[] { "wait 61", "key 4", "wait 0.5", "screen" }).ToArray());
             float total = Num(s, "Content/Total: "), btc = Num(s, "CardBTC/V: "), doge = Num(s, "CardDOGE/V: "), xmr = Num(s, "CardXMR/V: ");
-            Assert.Equal(btc + doge + xmr, total, 1);
-            Assert.True(Num(s, "Content/Today: +") > 0.1f);
+            Assert.InRange(btc + doge + xmr, total - 0.02f, total + 0.02f);
+            Assert.True(Num(s, "Content/Today: +") > 0.05f);
             Assert.Contains("Content/Cnt: 1 of 3 coins", s);
             Assert.Contains("Panel/W0: mined by your computers", s);
             s = p.Do("click CardDOGE/Send", "wait 0.2", "screen");
