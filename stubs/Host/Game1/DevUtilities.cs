@@ -14,22 +14,8 @@ namespace Il2CppScheduleOne.DevUtilities
     }
 
     // Components on the local player (camera, movement, inventory, phone apps).
-    public abstract class PlayerSingleton<T> : MonoBehaviour where T : MonoBehaviour
-    {
-        static T instance;
-        public static T Instance { get => instance != null ? instance : null; set => instance = value; }
-        public static bool InstanceExists => instance != null;
-        protected virtual void Awake() { if (instance == null) instance = this as T; }
-        protected virtual void OnDestroy() { if ((object)instance == this) instance = null; }
-    }
+    public abstract class PlayerSingleton<T> : Singleton<T> where T : MonoBehaviour { }
 
     // Managers whose state the server owns (money, clock, rank); one process here, so the same as Singleton.
-    public abstract class NetworkSingleton<T> : MonoBehaviour where T : MonoBehaviour
-    {
-        static T instance;
-        public static T Instance { get => instance != null ? instance : null; set => instance = value; }
-        public static bool InstanceExists => instance != null;
-        protected virtual void Awake() { if (instance == null) instance = this as T; }
-        protected virtual void OnDestroy() { if ((object)instance == this) instance = null; }
-    }
+    public abstract class NetworkSingleton<T> : Singleton<T> where T : MonoBehaviour { }
 }
