@@ -11,15 +11,15 @@ namespace Il2CppScheduleOne
     public class Registry : Singleton<Registry>
     {
         readonly Dictionary<string, ItemDefinition> items = new Dictionary<string, ItemDefinition>(StringComparer.OrdinalIgnoreCase);
-        readonly Il2CppSystem.Collections.Generic.List<ItemDefinition> all = new Il2CppSystem.Collections.Generic.List<ItemDefinition>();
+        readonly Il2CppSystem.Collections.Generic.List<ItemDefinition> allItems = new Il2CppSystem.Collections.Generic.List<ItemDefinition>();
 
         public void AddToRegistry(ItemDefinition def)
         {
             if (def == null || string.IsNullOrEmpty(def.ID)) return;
-            if (items.TryGetValue(def.ID, out var old)) all.Remove(old);
-            items[def.ID] = def; all.Add(def);
+            if (items.TryGetValue(def.ID, out var old)) allItems.Remove(old);
+            items[def.ID] = def; allItems.Add(def);
         }
-        public Il2CppSystem.Collections.Generic.List<ItemDefinition> GetAllItems() => all;
+        public Il2CppSystem.Collections.Generic.List<ItemDefinition> GetAllItems() => allItems;
         public static bool ItemExists(string id) => GetItem(id) != null;
         public static ItemDefinition GetItem(string id) => id != null && InstanceExists && Instance.items.TryGetValue(id, out var d) && d != null ? d : null;
     }
