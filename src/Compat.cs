@@ -5,6 +5,7 @@ using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 using MCI = Il2CppSystem;
 
 namespace CryptoMod

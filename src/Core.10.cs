@@ -6,11 +6,14 @@ using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Il2CppInterop.Runtime;
 using MelonLoader;
+using HarmonyLib;
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.ItemFramework;
 using ItemInstanceD = Il2CppScheduleOne.ItemFramework.ItemInstance;
 using StorableItemDefinitionD = Il2CppScheduleOne.ItemFramework.StorableItemDefinition;
 

@@ -1,7 +1,9 @@
 using System;
+using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using Il2CppInterop.Runtime;
@@ -12,6 +14,7 @@ using Il2CppScheduleOne.Core.Items.Framework;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.GameTime;
 using Il2CppScheduleOne.Interaction;
+using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Persistence;
 using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne.Messaging;

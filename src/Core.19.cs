@@ -1,7 +1,9 @@
+using HarmonyLib;
 using MelonLoader;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace CryptoMod

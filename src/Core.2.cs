@@ -2,6 +2,7 @@ using MelonLoader;
 using MelonLoader.Utils;
 using HarmonyLib;
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 using System.IO;
 using System.IO.Compression;

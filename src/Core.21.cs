@@ -1,3 +1,4 @@
+using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.UI;
@@ -5,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
+using Il2CppInterop.Runtime;
 
 namespace CryptoMod
 {

@@ -7,10 +7,13 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using MelonLoader;
 using MelonLoader.Utils;
+using Il2CppScheduleOne.Core;
 using Il2CppScheduleOne.DevUtilities;
+using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 
 namespace CryptoMod

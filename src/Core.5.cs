@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using MelonLoader;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace CryptoMod
 {

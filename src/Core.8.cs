@@ -2,6 +2,7 @@ using MelonLoader;
 using UnityEngine;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.UI;
+using Il2CppScheduleOne.Messaging;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.UI.Compass;
 using Il2CppScheduleOne.Quests;

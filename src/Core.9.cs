@@ -2,13 +2,16 @@
 //  Crypto Trader: buyable computer(s) + in-game flow.
 // ==========================================================================
 using MelonLoader;
+using HarmonyLib;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
 using System.Reflection;
 using System.Collections.Generic;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.PlayerScripts;
+using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Money;

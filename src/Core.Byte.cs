@@ -5,11 +5,14 @@ using System.Text;
 using Il2CppInterop.Runtime;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Interaction;
+using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Messaging;
 using Il2CppScheduleOne.Quests;
 using Il2CppScheduleOne.UI;
+using Il2CppScheduleOne.UI.Phone;
 using MelonLoader;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace CryptoMod
 {

@@ -1,10 +1,12 @@
 using System;
 using MelonLoader;
+using Il2CppInterop.Runtime;
 using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.Money;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Phone;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace CryptoMod
 {

@@ -10,6 +10,7 @@ using Il2CppScheduleOne.Levelling;
 using Il2CppScheduleOne.Messaging;
 using Il2CppScheduleOne.State;
 using Il2CppScheduleOne.Storage;
+using Il2CppScheduleOne.UI.Compass;
 using Il2CppScheduleOne.UI.Phone.Messages;
 
 namespace CryptoMod;
