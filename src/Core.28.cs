@@ -199,8 +199,8 @@ namespace CryptoMod
 
         // ===================== Byte's chat and meetings =====================
 
-        // "Ok, what have you got?" is offered while the chat is live and nothing is still queued.
-        bool byteActive { get { return byteConv != null && byteQueue.Count == 0; } }
+        // "Ok, what have you got?" is offered while Byte can chat (nothing still queued).
+        bool byteActive { get { return ByteCanChat(null); } }
 
         void ByteReplyChosen()
         {
@@ -219,10 +219,9 @@ namespace CryptoMod
                 : Pick("on my way.", "almost there. relax.", "give me a minute.", "close. don't wander off."));
         }
 
-        // The meeting in its own terms: the area, the time, the marker back on the map, and a notice.
+        // The meeting in its own terms: the area, the time and a notice (MeetUpdate keeps the marker).
         void MeetTellSpot(string first)
         {
-            if (meetSpot < 0 || meetSpot >= MeetSpots.Count) return;
             string where = AreaName(MeetSpots[meetSpot].Pos);
             if (first != null) ByteSay(first, 1.5f, false);
             ByteSay(Pick("meet me in " + where + ".", where + ". you'll find me."), 2f, false);
@@ -231,7 +230,6 @@ namespace CryptoMod
             ByteThen(() =>
             {
                 if (meetStage != 1) return;
-                if (meetMarker == null) MeetShowMarker();
                 try
                 {
                     Singleton<NotificationsManager>.Instance.SendNotification(Lang.T("Meet Byte"),
