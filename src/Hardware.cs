@@ -94,7 +94,7 @@ namespace CryptoMod
             // Fans: ids follow their looks in Core.15 (fan2 the case's own ring fan), listed by tier.
             Add(F, "fan0", 0, "Case fan 120mm (stock)", "Stock fan", "Basic black 120 mm case fan.", 8, 2, cooling: 30);
             Add(F, "fan3", 1, "Arctic P12 Slim", "P12 Slim", "Thin 15 mm black fan. Cheap, a bit more air than the stock one.", 12, 1.5f, cooling: 35);
-            Add(F, "fan1", 2, "Arctic P12 PWM PST", "Arctic P12", "Black high-pressure fan. The best airflow for the money.", 18, 2, cooling: 55);
+            Add(F, "fan1", 2, "Arctic P12 PWM PST", "Arctic P12", "Black high-pressure fan. The best airflow for the money.", 18, 2, cooling: 65);
             Add(F, "fan2", 2, "Cooler Master MF120 Halo", "MF120 Halo", "Rainbow ring-light fan. Looks great through the glass.", 22, 3, cooling: 50, accent: 0xFF60C0);
             Add(F, "fan4", 3, "Lian Li UNI FAN AL120", "UNI FAN AL120", "RGB fan with strong airflow, lit on both edges.", 30, 3, cooling: 80, accent: 0x50D0FF);
             Add(F, "fan5", 4, "Noctua NF-A12x25", "NF-A12x25", "The quiet airflow king, in classic Noctua brown.", 38, 2, cooling: 120, accent: 0xB39470);
