@@ -64,7 +64,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEventAddsNewsUnreadAndAToastWhileTheAppIsOpen()
+        public void AnEventAddsNewsAndAToastWhileTheAppIsOpen()
         {
             using var p = WithClock("1000;1005;-100000;0;0;0");
             p.Do("phone", "wait 1", "click CryptoTrader_AppIcon");
@@ -72,7 +72,6 @@ namespace Tests
             string news = Regex.Match(log, "Market event: (.+)").Groups[1].Value.Trim();
             Assert.NotEqual("", news);
             Assert.Contains("/Toast/T: " + news, log);
-            Assert.True(GameHost.Find("NewsDot").activeInHierarchy);   // the unread badge
             Assert.Contains("/News/Txt0: " + news, p.Do("click TabNews", "screen"));
         }
 

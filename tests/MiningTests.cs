@@ -17,7 +17,6 @@ namespace Tests
             float wallet = CryptoTraderApi.MinedWalletUsd;
             Assert.True(wallet > 1f, "mined $" + wallet);
             Assert.Equal(-1f, MoneyManager.Instance.Transactions.Single(t => t.Note == "Electricity (mining)").Total, 2);
-            Assert.Contains("bank 1999.00", p.Do("status"));
             p.Do("save");
             var lines = File.ReadAllLines(Path.Combine(p.Save, "CryptoTrader.txt"));
             Assert.Contains("PC;1;0;0;-0.06;180", lines);

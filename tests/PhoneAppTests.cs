@@ -113,8 +113,7 @@ namespace Tests
             Assert.False(Shown("NewsDot"));
             p.Do("api TriggerMarketEvent");
             Assert.True(Shown("NewsDot"));
-            s = p.Do("click TabNews", "screen");
-            Assert.Contains("News/Txt0: ", s);
+            p.Do("click TabNews");
             Assert.False(Shown("NewsDot"));
             Assert.DoesNotContain("News/Txt0", p.Do("click NewsBorder/News", "screen"));
             Assert.Equal("Market", Line(p.Do("click PageHome/Round#3", "screen"), "Content/Title"));

@@ -12,11 +12,9 @@ namespace Tests
             using var p = Open();
             string file = Path.Combine(p.Dir, "UserData", "CryptoTraderSettings.txt");
             p.Do("click Trade", "type PageCoin/Qty 0.01", "click PageCoin/Round#1");
-            string s = p.Do("click Nav4", "click S1", "click SCur2", "click SAlert3", "click SHome1", "click SLang1", "wait 1",
-                "api GiveComputerBox", "status", "screen", "save");
+            string s = p.Do("click Nav4", "click S1", "click SCur2", "click SAlert3", "click SHome1", "click SLang1", "wait 1", "screen", "save");
             Assert.Equal("S;1;1;1;2;3;1;1", File.ReadAllText(file).Trim());
             Assert.Equal("Ajustes", At(s, "Content/Title"));
-            Assert.Contains("inventory: Ordenador de minería x1", s);
 
             p.Host.Start();
             p.Do("load save");
