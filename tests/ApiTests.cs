@@ -57,7 +57,7 @@ namespace Tests
             float was = CryptoTraderApi.GetPrice("BTC");
             p.Do("api FastForwardMarket 60", "save");
             Assert.NotEqual(was, CryptoTraderApi.GetPrice("BTC"));
-            Assert.Contains("\nC;BTC;2;", File.ReadAllText(Path.Combine(p.Save, "CryptoTrader.txt")));
+            Assert.Contains(p.SaveLines, l => l.StartsWith("C;BTC;2;"));
         }
 
         [Fact]
@@ -69,7 +69,7 @@ namespace Tests
             Assert.Contains("PartsBoxCount = 100", p.Do("api GivePart gpu1 100", "api PartsBoxCount gpu1"));
             Assert.Contains("ASUS TUF RTX 3060 12GB x10", p.Do("status"));
             p.Do("save");
-            Assert.Contains("\nBOX;gpu1;20", File.ReadAllText(Path.Combine(p.Save, "CryptoTrader.txt")));
+            Assert.Contains("BOX;gpu1;20", p.SaveLines);
             Assert.Contains("PartsBoxCount = 80", p.Do("api ClearPartsBox", "api PartsBoxCount gpu1"));
         }
 

@@ -19,11 +19,9 @@ namespace Tests
             var ps = parts.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string P(string k) => ps.FirstOrDefault(x => x.StartsWith(k)) ?? "-";
             string fans = string.Join(",", ps.Where(x => x == "-" || x.StartsWith("fan")).DefaultIfEmpty("-"));
-            var p = new Play(load: false);
-            Directory.CreateDirectory(p.Save);
-            File.WriteAllText(Path.Combine(p.Save, "CryptoTrader.txt"), "V;5\nPC;1;0;0;-0.06;180\n" +
+            var p = Play.WithSave("V;5\nPC;1;0;0;-0.06;180\n" +
                 $"PCH;1;{(on ? 1 : 0)};{P("gpu")},-,-,-;{P("cpu")};{P("asic")},-;{P("psu")};{P("cool")};BTC;LTC;26;0;0;0;-1;0;{P("ram")},-;{P("mb")};{P("ssd")};{P("hdd")};{fans};v2\n" + more);
-            p.Do("load save", "wait 4");
+            p.Do("wait 4");
             return p;
         }
 

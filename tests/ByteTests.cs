@@ -16,8 +16,7 @@ namespace Tests
         public const string Ask = "reply Ok, what have you got?";
 
         // Buys `units` of the second popular coin (Ethereum) in the phone app.
-        public static string Buy(Play p, string units) => p.Do("wait 2", "phone", "click CryptoTrader_AppIcon", "click PageHome/Fav1",
-            "type PageCoin/Qty " + units, "click PhoneCanvas/Screen/AppsCanvas/Messages/CryptoTrader_AppScreen/Screen/PageCoin/Round", "phone");
+        public static void Buy(Play p, string units) => p.App("click PageHome/Fav1", "type PageCoin/Qty " + units, "click PageCoin/Round#1", "phone");
 
         // Byte's first texts asked for by another mod, then the chat played to "Deal.".
         public static void Introduce(Play p) =>
@@ -61,7 +60,7 @@ namespace Tests
             Assert.Contains("me: Sounds shady.\n  them: it is. that's why it's cheap.\n  send> Ok, what have you got?", o);
             p.Do("save", "leave", "load save", "wait 2");
             Assert.Equal(o, Chat(p));
-            var lines = File.ReadAllLines(Path.Combine(p.Save, "CryptoTrader.txt"));
+            var lines = p.SaveLines;
             Assert.StartsWith("BYT;4;1;-1;", lines.Single(l => l.StartsWith("BYT;")));
             Assert.Equal(11, lines.Count(l => l.StartsWith("BYM;")));
         }
@@ -159,7 +158,7 @@ namespace Tests
             p.Do(ByteSteps.Ask, "wait 10");
             var before = CryptoTraderApi.MeetingState;
             p.Do("save");
-            Assert.Matches(@"^BMT;1;\d;\d+;\d+;-1;\d;0$", File.ReadAllLines(Path.Combine(p.Save, "CryptoTrader.txt")).Single(l => l.StartsWith("BMT;")));
+            Assert.Matches(@"^BMT;1;\d;\d+;\d+;-1;\d;0$", p.SaveLines.Single(l => l.StartsWith("BMT;")));
             p.Do("leave", "load save", "wait 1");
             Assert.Equal(before, CryptoTraderApi.MeetingState);
             Assert.NotNull(ByteSteps.Body());

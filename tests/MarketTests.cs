@@ -14,12 +14,12 @@ namespace Tests
         static long[] T(Play p)
         {
             p.Do("save");
-            string t = File.ReadAllLines(Path.Combine(p.Save, Core.SaveFileName)).First(l => l.StartsWith("T;"));
+            string t = p.SaveLines.First(l => l.StartsWith("T;"));
             return t.Split(';').Skip(1).Select(long.Parse).ToArray();
         }
 
         // A save whose crypto file holds only this T line (no identity: it counts as this game).
-        static Play WithClock(string t) => new Play(files: d => SessionTests.Write(d, "save/" + Core.SaveFileName, "T;" + t + "\n"));
+        static Play WithClock(string t) => Play.WithSave("T;" + t + "\n");
 
         [Fact]
         public void PricesStepOnceEachGameMinute()

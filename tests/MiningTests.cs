@@ -18,7 +18,7 @@ namespace Tests
             Assert.True(wallet > 1f, "mined $" + wallet);
             Assert.Equal(-1f, MoneyManager.Instance.Transactions.Single(t => t.Note == "Electricity (mining)").Total, 2);
             p.Do("save");
-            var lines = File.ReadAllLines(Path.Combine(p.Save, "CryptoTrader.txt"));
+            var lines = p.SaveLines;
             Assert.Contains("PC;1;0;0;-0.06;180", lines);
             Assert.Contains(lines, l => l.StartsWith("PCH;1;1;-,-,-,-;cpu0;-,-;psu0;cool0;") && l.EndsWith(";ram0,-;mb0;ssd0;-;fan0,fan0,fan0,-,-,-,-,-,-,-;v2"));
             Assert.Contains("BOX;fan1;1", lines);
@@ -65,7 +65,7 @@ namespace Tests
         {
             using var p = Pc.Load(Pc.Stock, more: "PWR;" + debt + "\n");
             Assert.Contains("bank " + bank, p.Do("wait 6", "status", "save"));
-            Assert.Equal(left, Num(File.ReadAllText(Path.Combine(p.Save, "CryptoTrader.txt")), "PWR;"), 4);
+            Assert.Equal(left, Num(string.Join("\n", p.SaveLines), "PWR;"), 4);
         }
 
         [Fact]
@@ -140,7 +140,7 @@ namespace Tests
             Assert.Equal(0.0001f, CryptoTraderApi.GetOwned("BTC"));
             Assert.Equal(0f, CryptoTraderApi.MinedWalletUsd, 2);
             p.Do("save");
-            Assert.Contains(File.ReadAllLines(Path.Combine(p.Save, "CryptoTrader.txt")), l => l.Contains(";MINED;DOGE;100;"));
+            Assert.Contains(p.SaveLines, l => l.Contains(";MINED;DOGE;100;"));
         }
 
         [Fact]

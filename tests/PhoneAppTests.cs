@@ -8,33 +8,17 @@ using Il2CppScheduleOne.UI.Phone.Messages;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
     // The phone's Crypto app: opening and closing it, the Home, coin and Market pages.
     public class PhoneAppTests
     {
-        static Play Open(params string[] more)
-        {
-            var p = new Play();
-            p.Do("wait 1.1", "phone", "click CryptoTrader_AppIcon");
-            p.Do(more);
-            return p;
-        }
-
         static bool Shown(string path) { try { GameHost.Find(path); return true; } catch (ArgumentException) { return false; } }
 
         // Solid pixels (the line or the bars, not the faint grid) a chart painted into its texture.
         static int Ink(string path) => ((Texture2D)GameHost.Find(path).GetComponent<RawImage>().texture).GetPixels32().Count(c => c.a > 200);
-
-        // The text (or input field value) `screen` printed for the object whose path ends so.
-        static string Line(string screen, string end)
-        {
-            foreach (var l in screen.Split('\n'))
-                foreach (var sep in new[] { ": ", " = " })
-                    if (l.Contains("/" + end + sep)) return l.Substring(l.IndexOf("/" + end + sep) + end.Length + 1 + sep.Length).Trim();
-            throw new Xunit.Sdk.XunitException("'" + end + "' is not on the screen");
-        }
 
         static FieldInfo Field(string name) => typeof(Core).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -44,7 +28,7 @@ namespace Tests
         [InlineData("phone", false)]       // putting the phone away
         public void TheIconOpensTheAppAndEachWayClosesIt(string close, bool homeShown)
         {
-            using var p = Open();
+            using var p = new Play().App();
             Assert.Contains("PageHome/Bal: $2,000", p.Do("screen"));
             string s = p.Do(close, "screen");
             Assert.DoesNotContain("CryptoTrader_AppScreen", s);
@@ -56,7 +40,7 @@ namespace Tests
         [Fact]
         public void EscClosesTheAppByTheFallbackWhenNoExitListenerIsRegistered()
         {
-            using var p = Open();
+            using var p = new Play().App();
             // As when the game refused the listener: none registered, and the mod knows it.
             GameInput.DeregisterExitListener((GameInput.ExitDelegate)Field("exitIl").GetValue(p.Host.Mod));
             Field("exitRegistered").SetValue(p.Host.Mod, false);
@@ -66,7 +50,7 @@ namespace Tests
         [Fact]
         public void AnotherAppOpeningDetachesTheScreenAndLeavesThePhoneToIt()
         {
-            using var p = Open();
+            using var p = new Play().App();
             MessagesApp.Instance.SetOpen(true); // as the game opens an app over this one
             Assert.DoesNotContain("CryptoTrader_AppScreen", p.Do("wait 0.1", "screen"));
             Assert.Same(MessagesApp.Instance.gameObject, Phone.ActiveApp);
@@ -77,7 +61,7 @@ namespace Tests
         [Fact]
         public void AFailingChartIsReportedOnce()
         {
-            using var p = Open();
+            using var p = new Play().App();
             var go = new GameObject("Broken");
             go.AddComponent<RectTransform>();
             BrokenChart.Make(go);
@@ -95,19 +79,19 @@ namespace Tests
         [Fact]
         public void HomeShowsTheTotalWithTheBankHoldingsFavouritesAndNews()
         {
-            using var p = Open();
-            Assert.Equal("You have no coins to sell yet", Line(p.Do("click PageHome/Round#2", "screen"), "Toast/T"));
+            using var p = new Play().App();
+            Assert.Equal("You have no coins to sell yet", At(p.Do("click PageHome/Round#2", "screen"), "Toast/T"));
             p.Do("click Nav0", "click PageHome/Round#1", "type Qty 0.005", "click PageCoin/Round#1", "click CStar",
                  "click Back", "click Fav1", "type Qty 0.3", "click PageCoin/Round#1", "click Nav0", "set bank 5000");
             string s = p.Do("wait 0.5", "screen");
             double total = 5000 + new[] { "BTC", "ETH" }.Sum(c => (double)CryptoTraderApi.GetOwned(c) * CryptoTraderApi.GetPrice(c));
-            Assert.StartsWith("$" + Math.Floor(total).ToString("N0", CultureInfo.InvariantCulture) + "<size", Line(s, "PageHome/Bal"));
-            Assert.EndsWith("today</color>", Line(s, "PageHome/Chg"));
-            Assert.Equal("ETH", Line(s, "Hold0/Sym")); // largest holding first
-            Assert.Equal("BTC", Line(s, "Hold1/Sym"));
-            Assert.Equal("Favourites", Line(s, "FavT"));
-            Assert.Equal("BTC", Line(s, "Fav0/Sym"));  // the favourite, then popular coins
-            Assert.Equal("ETH", Line(s, "Fav1/Sym"));
+            Assert.StartsWith("$" + Math.Floor(total).ToString("N0", CultureInfo.InvariantCulture) + "<size", At(s, "PageHome/Bal"));
+            Assert.EndsWith("today</color>", At(s, "PageHome/Chg"));
+            Assert.Equal("ETH", At(s, "Hold0/Sym")); // largest holding first
+            Assert.Equal("BTC", At(s, "Hold1/Sym"));
+            Assert.Equal("Favourites", At(s, "FavT"));
+            Assert.Equal("BTC", At(s, "Fav0/Sym"));  // the favourite, then popular coins
+            Assert.Equal("ETH", At(s, "Fav1/Sym"));
             Assert.True(Ink("Fav0/Spark") > 0);
 
             Assert.False(Shown("NewsDot"));
@@ -116,66 +100,66 @@ namespace Tests
             p.Do("click TabNews");
             Assert.False(Shown("NewsDot"));
             Assert.DoesNotContain("News/Txt0", p.Do("click NewsBorder/News", "screen"));
-            Assert.Equal("Market", Line(p.Do("click PageHome/Round#3", "screen"), "Content/Title"));
+            Assert.Equal("Market", At(p.Do("click PageHome/Round#3", "screen"), "Content/Title"));
         }
 
         [Fact]
         public void TheCoinPageDrawsItsChartsAndFollowsRangesZoomPanAndHover()
         {
-            using var p = Open("click Fav0", "wait 0.5"); // the chart fades in
+            using var p = new Play().App("click Fav0", "wait 0.5"); // the chart fades in
             Assert.True(Ink("Plot/Line") > 0);
-            Assert.EndsWith("1h</color></size>", Line(p.Do("click Range0", "screen"), "CPrice"));
-            Assert.Equal("Now", Line(p.Do("click Range3", "screen"), "PageCoin/X4"));
-            Assert.EndsWith("view</color></size>", Line(p.Do("click ZoomIn", "screen"), "CPrice"));
-            string before = Line(p.Do("screen"), "PageCoin/X0");
+            Assert.EndsWith("1h</color></size>", At(p.Do("click Range0", "screen"), "CPrice"));
+            Assert.Equal("Now", At(p.Do("click Range3", "screen"), "PageCoin/X4"));
+            Assert.EndsWith("view</color></size>", At(p.Do("click ZoomIn", "screen"), "CPrice"));
+            string before = At(p.Do("screen"), "PageCoin/X0");
             string s = p.Do("hover Plot", "wheel 1", "screen");               // zooms in around the pointer
-            Assert.NotEqual(before, Line(s, "PageCoin/X0"));
-            Assert.Contains("since view start", Line(s, "TipL2"));               // the hover tooltip
-            Assert.Equal("Now", Line(p.Do("click Live", "screen"), "PageCoin/X4"));
+            Assert.NotEqual(before, At(s, "PageCoin/X0"));
+            Assert.Contains("since view start", At(s, "TipL2"));               // the hover tooltip
+            Assert.Equal("Now", At(p.Do("click Live", "screen"), "PageCoin/X4"));
             Assert.False(Shown("PageCoin/Live"));
             s = p.Do("press Plot", "hover PageCoin/X4", "release", "screen");
             Assert.Contains("Live/Label: LIVE", s);                             // dragged back in time
-            Assert.NotEqual("Now", Line(s, "PageCoin/X4"));
+            Assert.NotEqual("Now", At(s, "PageCoin/X4"));
             Assert.DoesNotContain("Tip/TipL1", s);                               // the pointer left the chart
             p.Do("click StyleCandles", "hover Plot", "wait 0.5");
             Assert.True(Ink("Plot/Candles") > 0);
-            Assert.StartsWith("High ", Line(p.Do("screen"), "TipL2"));
+            Assert.StartsWith("High ", At(p.Do("screen"), "TipL2"));
         }
 
         [Fact]
         public void TheTradePanelFillsTheAmountBySteps()
         {
-            using var p = Open("click Fav0", "set bank 1000", "api GiveCoins BTC 0.1"); // BTC near $81,000: steps of 0.001
+            using var p = new Play().App("click Fav0", "set bank 1000", "api GiveCoins BTC 0.1"); // BTC near $81,000: steps of 0.001
             string s = p.Do("click Pct3", "screen");
-            Assert.Equal("BTC  =  $999.99", Line(s, "PageCoin/Worth"));
-            Assert.Equal("0.051", Line(p.Do("click ModeOwn", "click Pct1", "click Plus", "screen"), "PageCoin/Qty"));
-            Assert.Equal("0.05", Line(p.Do("click Minus", "screen"), "PageCoin/Qty"));
-            Assert.Equal("0.075", Line(p.Do("click Pct2", "screen"), "PageCoin/Qty"));
+            Assert.Equal("BTC  =  $999.99", At(s, "PageCoin/Worth"));
+            Assert.Equal("0.051", At(p.Do("click ModeOwn", "click Pct1", "click Plus", "screen"), "PageCoin/Qty"));
+            Assert.Equal("0.05", At(p.Do("click Minus", "screen"), "PageCoin/Qty"));
+            Assert.Equal("0.075", At(p.Do("click Pct2", "screen"), "PageCoin/Qty"));
         }
 
         [Fact]
         public void TheMarketScrollsSearchesFiltersAndTradesFromTheDetailPanel()
         {
-            using var p = Open("click Nav3");
-            Assert.Equal("1 | - | 9 |  | of | 40", Line(p.Do("screen"), "MCount"));
-            Assert.Equal("9 | - | 17 |  | of | 40", Line(p.Do("click MDown", "screen"), "MCount"));
-            Assert.Equal("7 | - | 15 |  | of | 40", Line(p.Do("hover MList", "wheel 1", "screen"), "MCount"));
-            Assert.Equal("1 | - | 9 |  | of | 40", Line(p.Do("click MUp", "screen"), "MCount"));
+            using var p = new Play().App("click Nav3");
+            Assert.Equal("1 | - | 9 |  | of | 40", At(p.Do("screen"), "MCount"));
+            Assert.Equal("9 | - | 17 |  | of | 40", At(p.Do("click MDown", "screen"), "MCount"));
+            Assert.Equal("7 | - | 15 |  | of | 40", At(p.Do("hover MList", "wheel 1", "screen"), "MCount"));
+            Assert.Equal("1 | - | 9 |  | of | 40", At(p.Do("click MUp", "screen"), "MCount"));
             string s = p.Do("type SearchInput doge", "screen");
-            Assert.Equal("DOGE", Line(s, "Row0/Sym"));
+            Assert.Equal("DOGE", At(s, "Row0/Sym"));
             Assert.False(Shown("MList/Row1"));
-            Assert.Equal("Dogecoin", Line(p.Do("click Row0", "screen"), "CName"));
-            Assert.Equal("Dogecoin", Line(p.Do("click Back", "screen"), "Detail/Name"));
+            Assert.Equal("Dogecoin", At(p.Do("click Row0", "screen"), "CName"));
+            Assert.Equal("Dogecoin", At(p.Do("click Back", "screen"), "Detail/Name"));
             p.Do("click MMax", "click MBuy");
             float owned = CryptoTraderApi.GetOwned("DOGE");
             Assert.InRange(owned * CryptoTraderApi.GetPrice("DOGE"), 1999f, 2000f);
-            Assert.StartsWith("Sold 1,000", Line(p.Do("type MQty 1000", "click MSell", "screen"), "Toast/T"));
+            Assert.StartsWith("Sold 1,000", At(p.Do("type MQty 1000", "click MSell", "screen"), "Toast/T"));
             Assert.Equal(owned - 1000f, CryptoTraderApi.GetOwned("DOGE"), 1f);
-            Assert.Equal(CryptoTraderApi.GetOwned("DOGE").ToString("0.##", CultureInfo.InvariantCulture), Line(p.Do("click MMax", "screen"), "MQty"));
+            Assert.Equal(CryptoTraderApi.GetOwned("DOGE").ToString("0.##", CultureInfo.InvariantCulture), At(p.Do("click MMax", "screen"), "MQty"));
             s = p.Do("click Detail/Fav", "type SearchInput", "click FavFilter", "screen");
-            Assert.Equal("DOGE", Line(s, "Row0/Sym"));
+            Assert.Equal("DOGE", At(s, "Row0/Sym"));
             Assert.False(Shown("MList/Row1"));
-            Assert.Equal("Dogecoin", Line(p.Do("click MChart", "screen"), "CName"));
+            Assert.Equal("Dogecoin", At(p.Do("click MChart", "screen"), "CName"));
         }
 
         [Theory]
@@ -185,11 +169,11 @@ namespace Tests
         [InlineData("Sort4", "C7", -1)]
         public void EachHeaderSortsItsColumnAndASecondClickReverses(string header, string column, int first)
         {
-            using var p = Open("click Nav3");
+            using var p = new Play().App("click Nav3");
             foreach (int dir in new[] { first, -first })
             {
                 string s = p.Do("click " + header, "screen");
-                var v = Enumerable.Range(0, 9).Select(i => Line(s, "Row" + i + "/" + column)).ToList();
+                var v = Enumerable.Range(0, 9).Select(i => At(s, "Row" + i + "/" + column)).ToList();
                 for (int i = 1; i < v.Count; i++) Assert.True(dir * Cmp(v[i - 1], v[i]) <= 0, header + ": " + string.Join(", ", v));
             }
         }

@@ -1,3 +1,4 @@
+using CryptoMod;
 using Game;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -28,6 +29,37 @@ namespace Tests
         }
 
         public string Save => Path.Combine(Dir, "save");
+
+        // The save's crypto file as the game last wrote it.
+        public string[] SaveLines => File.ReadAllLines(Path.Combine(Save, Core.SaveFileName));
+
+        // A started game with a save whose crypto file holds these lines, loaded.
+        public static Play WithSave(string crypto) => new Play(files: d => Write(d, "save/" + Core.SaveFileName, crypto));
+
+        public static void Write(string dir, string rel, string text)
+        {
+            string f = Path.Combine(dir, rel);
+            Directory.CreateDirectory(Path.GetDirectoryName(f));
+            File.WriteAllText(f, text);
+        }
+
+        // The phone taken out and the Crypto app opened by its icon (shown a second after the
+        // load), then the further commands.
+        public Play App(params string[] more)
+        {
+            Do("wait 1.1", "phone", "click CryptoTrader_AppIcon");
+            Do(more);
+            return this;
+        }
+
+        // The text (or input field value) `screen` printed last for the object whose path ends so.
+        public static string At(string screen, string end)
+        {
+            foreach (var l in screen.Split('\n').Reverse())
+                foreach (var sep in new[] { ": ", " = " })
+                    if (l.Contains("/" + end + sep)) return l.Substring(l.IndexOf("/" + end + sep) + end.Length + 1 + sep.Length).Trim();
+            throw new Xunit.Sdk.XunitException("'" + end + "' is not on the screen");
+        }
 
         // Runs the commands; returns what they printed.
         public string Do(params string[] commands)

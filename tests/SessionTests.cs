@@ -3,19 +3,13 @@ using System.Net.Sockets;
 using CryptoMod;
 using Il2CppScheduleOne.Persistence;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
     // Jobs 1 and 2: what the mod reads at load (UserData/, reference prices) and the per-save file.
     public class SessionTests
     {
-        internal static void Write(string dir, string rel, string text)
-        {
-            string f = Path.Combine(dir, rel);
-            Directory.CreateDirectory(Path.GetDirectoryName(f));
-            File.WriteAllText(f, text);
-        }
-
         // The price stand-in on a free port, answering from a file of "id price" lines.
         static Prices.PriceServer Server(string prices)
         {

@@ -1,5 +1,5 @@
 using Xunit;
-using static Tests.TradingTests;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void SettingsApplyAtOnceAreSavedAndReadBackAtTheNextStart()
         {
-            using var p = Open();
+            using var p = new Play().App();
             string file = Path.Combine(p.Dir, "UserData", "CryptoTraderSettings.txt");
             p.Do("click Trade", "type PageCoin/Qty 0.01", "click PageCoin/Round#1");
             string s = p.Do("click Nav4", "click S1", "click SCur2", "click SAlert3", "click SHome1", "click SLang1", "wait 1", "screen", "save");
@@ -18,7 +18,7 @@ namespace Tests
 
             p.Host.Start();
             p.Do("load save");
-            s = Open(p).Do("screen");
+            s = p.App().Do("screen");
             Assert.Equal("Mis monedas", At(s, "PageHome/FavT"));
             Assert.StartsWith("£", At(s, "Hold0/Val"));
             // Only the money sign and the language change here: the rest is written back as read.
@@ -30,7 +30,7 @@ namespace Tests
         [Fact]
         public void SpanishLooksUpWholeTextsFirstThenTemplatesThenRowsTagsAndPhrases()
         {
-            using var p = Open();
+            using var p = new Play().App();
             string s = p.Do("click Nav4", "click SLang1", "wait 1", "click Nav0", "screen");
             // Rows: each line of a two-line text is a sentence of its own.
             Assert.Equal("Aún no tienes monedas. | Elige una a la derecha y pulsa Comprar.", At(s, "NoCoins"));

@@ -1,31 +1,20 @@
 using CryptoMod;
 using Il2CppScheduleOne.Money;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
     // The phone app's Wallet and History pages, trading through the bank, and price alerts.
     public class TradingTests
     {
-        // A started game with the Crypto app open on its home page.
-        internal static Play Open(Play p = null)
-        {
-            p ??= new Play();
-            p.Do("wait 2", "phone", "click CryptoTrader_AppIcon");
-            return p;
-        }
-
-        // The text shown at the object whose path ends with `end`.
-        internal static string At(string screen, string end) =>
-            screen.Split('\n').Last(l => l.Contains("/" + end + ": ")).Split(": ", 2)[1].Trim();
-
         static string Trade(Play p, string qty, int round) =>
             At(p.Do("type PageCoin/Qty " + qty, "click PageCoin/Round#" + round, "screen"), "Toast/T");
 
         [Fact]
         public void WalletListsHoldingsLargestFirstSellsFromTheBarAndSellsAllOnTheSecondClick()
         {
-            using var p = Open();
+            using var p = new Play().App();
             p.Do("click Trade"); Trade(p, "0.01", 1);
             p.Do("click Nav0", "click Fav1"); Trade(p, "0.2", 1);
             string s = p.Do("click Nav1", "screen");
@@ -46,11 +35,7 @@ namespace Tests
         [Fact]
         public void HistoryListsBuySellAndMinedRowsNewestFirst()
         {
-            using var p = new Play(load: false);
-            Directory.CreateDirectory(p.Save);
-            File.WriteAllText(Path.Combine(p.Save, "CryptoTrader.txt"), "V;5\nH;Day 1, 6:00 AM;MINED;BTC;0.001;80000;80\n");
-            p.Do("load save");
-            Open(p).Do("click Trade");
+            using var p = Play.WithSave("V;5\nH;Day 1, 6:00 AM;MINED;BTC;0.001;80000;80\n").App("click Trade");
             Trade(p, "0.01", 1); Trade(p, "0.01", 2);
             string s = p.Do("click Nav0", "click PageHome/Round#4", "screen");
             Assert.Equal(("SELL", "BUY", "MINED"), (At(s, "HRow0/Kind/C1"), At(s, "HRow1/Kind/C1"), At(s, "HRow2/Kind/C1")));
@@ -60,7 +45,7 @@ namespace Tests
         [Fact]
         public void BuyingPaysFromTheBankAndSellingPaysBack()
         {
-            using var p = Open();
+            using var p = new Play().App();
             var mm = MoneyManager.Instance;
             p.Do("click Trade");
             string toast = Trade(p, "0.01", 1);
@@ -78,7 +63,7 @@ namespace Tests
         [Fact]
         public void EachRefusedTradeShowsItsToastAndMovesNoMoney()
         {
-            using var p = Open();
+            using var p = new Play().App();
             p.Do("click Trade", "set bank 100");
             var mm = MoneyManager.Instance;
             Assert.Equal("Enter an amount first", At(p.Do("click PageCoin/Round#1", "screen"), "Toast/T"));
@@ -96,14 +81,10 @@ namespace Tests
         [Fact]
         public void PriceAlertNotifiesOnceForAFavouriteThatMovedPastTheStep()
         {
-            using var p = new Play(load: false);
-            Directory.CreateDirectory(p.Save);
             string day = string.Join(",", Enumerable.Repeat("0.08", 24));
             // DOGE (to be a favourite) rose 10% in the last day, XRP (not one) doubled.
-            File.WriteAllText(Path.Combine(p.Save, "CryptoTrader.txt"), "V;5\nM;DOGE;0.088;0;0;0;1;0;" + day + ";0;0.088,0.088\n"
-                + "M;XRP;0.16;0;0;0;1;0;" + day + ";0;0.16,0.16\n");
-            p.Do("load save");
-            Open(p).Do("click Fav5", "click CStar", "click Nav4", "click SAlert3", "wait 12");
+            using var p = Play.WithSave("V;5\nM;DOGE;0.088;0;0;0;1;0;" + day + ";0;0.088,0.088\n"
+                + "M;XRP;0.16;0;0;0;1;0;" + day + ";0;0.16,0.16\n").App("click Fav5", "click CStar", "click Nav4", "click SAlert3", "wait 12");
             Assert.DoesNotContain("notification: ", p.Do("status"));
             p.Do("click SAlert1", "wait 12");
             Assert.Matches(@"notification: DOGE up \d+\.\d% today - Dogecoin is now \$0\.0", p.Do("status").Trim());
