@@ -35,11 +35,13 @@ namespace Tests
         {
             using var p = new Play();
             p.Do(Pc.Place);
-            var s = p.Do(Pc.Bench.Append("screen").ToArray());
+            p.Do(Pc.Bench);
+            var s = p.Do("screen");
             Assert.Contains("Steps/Row0/N: H610 board", s);
             Assert.Contains("Steps/Row0/S: open the case first", s);
             Assert.Contains("Hint: Click to unscrew", p.Do("hover CASE_Thumb_1", "screen"));
-            Assert.Contains("Row0/S: fits: motherboard", p.Do(Pc.Open.Append("screen").ToArray()));
+            p.Do(Pc.Open);
+            Assert.Contains("Row0/S: fits: motherboard", p.Do("screen"));
             // The board by drag, the processor, cooler, memory and SSD by selecting and clicking.
             p.Do("press Row0", "hover Ghost11", "release", "wait 3");
             foreach (var slot in new[] { 4, 8, 9, 12 }) p.Do("click Row0", "wait 0.1", "click Ghost" + slot, "wait 3");

@@ -22,7 +22,7 @@ namespace Tests
         public static void Introduce(Play p) =>
             p.Do("api ByteTextNow", "wait 6", "reply What kind of parts?", "wait 16", "reply Deal.", "wait 2");
 
-        public static GameObject Body() => GameObject.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == "CryptoTrader_Supplier");
+        public static GameObject Body() => GameObject.Find("CryptoTrader_Supplier");
 
         // Walks up to Byte (2 m in front on his level), looks at him; returns what `interact` printed.
         public static string ToByte(Play p, bool interact = true)

@@ -72,7 +72,8 @@ namespace Tests
         public void TheMinerAppSwitchesCoinAndTheLeverStopsAndStarts()
         {
             using var p = Pc.Load(Pc.Stock + " asic1", on: true);
-            var s = p.Do(Pc.Use.Concat(new[] { "key 1", "wait 0.5", "screen" }).ToArray());
+            p.Do(Pc.Use);
+            var s = p.Do("key 1", "wait 0.5", "screen");
             Assert.Contains("Mon1/Scr/C: coin: BTC", s);
             Assert.Contains("Content/Status: ● MINING", s);
             Assert.Contains("LampT0: 2 GROUPS ONLINE", s);
@@ -90,7 +91,8 @@ namespace Tests
         public void TheHardwareAppPlugsInAndUnplugsAnAsicAndPagesTheBin()
         {
             using var p = Pc.Load(Pc.Stock, on: true, more: Pc.Box("asic2", "gpu1", "hdd1", "fan1", "fan2"));
-            var s = p.Do(Pc.Use.Concat(new[] { "key 2", "wait 0.5", "screen" }).ToArray());
+            p.Do(Pc.Use);
+            var s = p.Do("key 2", "wait 0.5", "screen");
             Assert.Contains("Content/POWERV: 124 / 250 W", s);
             Assert.Contains("Content/COOLINGV: 124 / 190 W", s);
             Assert.Contains("Bin/BinH: PARTS BIN   5 items", s);
@@ -109,7 +111,8 @@ namespace Tests
         {
             // Without case fans the stock parts slowly heat past the throttle point.
             using var p = Pc.Load("mb0 cpu0 cool0 ram0 ssd0 psu0", on: true);
-            var s = p.Do(Pc.Use.Concat(new[] { "wait 20", "key 3", "wait 1", "screen" }).ToArray());
+            p.Do(Pc.Use);
+            var s = p.Do("wait 20", "key 3", "wait 1", "screen");
             Assert.Contains("ChipT: ALARMS OK", s);
             Assert.Contains("Content/B1: 1.2 kH/s", s);
             Assert.Matches(@"Money/MV3: 0h 2[0-9]m", s);
@@ -123,7 +126,8 @@ namespace Tests
         public void TheWalletAppSendsCoinsToThePhoneApp()
         {
             using var p = Pc.Load(Pc.Stock, on: true, more: "C;BTC;0;0;0.0001\nC;DOGE;0;0;100\n");
-            var s = p.Do(Pc.Use.Concat(new[] { "wait 61", "key 4", "wait 0.5", "screen" }).ToArray());
+            p.Do(Pc.Use);
+            var s = p.Do("wait 61", "key 4", "wait 0.5", "screen");
             float total = Num(s, "Content/Total: "), btc = Num(s, "CardBTC/V: "), doge = Num(s, "CardDOGE/V: "), xmr = Num(s, "CardXMR/V: ");
             Assert.InRange(btc + doge + xmr, total - 0.02f, total + 0.02f);
             Assert.True(Num(s, "Content/Today: +") > 0.05f);
@@ -149,7 +153,8 @@ namespace Tests
             using var p = Pc.Load("mb0 cpu0 cool0 ram0 ssd0 psu0", on: true);
             var s = p.Do("wait 60", "screen");
             Assert.Matches(@"Lock/Status: MINING  \$[0-9.]+/DAY  8[2-9]C", s);
-            s = p.Do(Pc.Use.Concat(new[] { "key 1", "wait 1.1", "screen" }).ToArray());
+            p.Do(Pc.Use);
+            s = p.Do("key 1", "wait 1.1", "screen");
             Assert.Contains("LiveIn/Chip/ChipT: HOT", s);
             Assert.Contains("LiveIn/Hash: HASH   1.2 kH/s", s);
             Assert.Contains("LiveIn/Coin: COIN   XMR", s);
