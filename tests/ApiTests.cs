@@ -13,8 +13,6 @@ namespace Tests
     {
         static GameObject Obj(string name) => GameObject.Find(name);
 
-        static void PlaceComputer(Play p) => p.Do("api StartPlacingComputer", "wait 1", "look Floor", "wait 0.5", "lmb");
-
         [Fact]
         public void ComputersAreGivenPlacedOpenedAndRemoved()
         {
@@ -32,7 +30,7 @@ namespace Tests
             p.Do("api HeldBoxOffset 0.5 0 0");
             Assert.True(Vector3.Distance(was + right * 0.5f, box.position) < 0.01f);
             p.Do("equip none", "api HeldBoxOffset 0 -0.26 0");
-            PlaceComputer(p);
+            p.Do(Pc.Place);
             Assert.Contains("ComputerCount = 1", p.Do("api ComputerCount"));
             Assert.Contains("{Id=1, Position=", p.Do("api GetComputers"));
             Assert.NotNull(Obj("CryptoTrader_PC_1"));
@@ -82,7 +80,7 @@ namespace Tests
             Assert.Contains("MinedWalletUsd = 0", o);
             Assert.Contains("GetRigSummary = \"\"", o);
             p.Do("api MiningSpeed 1", "load save");
-            PlaceComputer(p);
+            p.Do(Pc.Place);
             // An ASIC plugged in from the Hardware app's bin, the Miner's lever up.
             p.Do("api GivePart asic1 1", "api OpenComputer 1", "key 2", "click Bin/P0/Inst", "key Backspace", "key 1", "click Content/Lever");
             Assert.Contains("GetRigSummary = \"MINING", p.Do("api GetRigSummary 1"));
