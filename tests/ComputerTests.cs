@@ -39,7 +39,7 @@ namespace Tests
             Assert.All(CryptoTraderApi.PartIds, id => Assert.Equal(10, Item(id).StackLimit));
             var pc = Item("pc");
             Assert.Equal(("Mining Computer", EItemCategory.Tools, 1, 950f, 0.5f), (pc.Name, pc.Category, pc.StackLimit, pc.BasePurchasePrice, pc.ResellMultiplier));
-            p.Do("phone", "click CryptoTrader_AppIcon", "click Nav4", "click SLang1", "wait 1");
+            p.App("click Nav4", "click SLang1", "wait 1");
             Assert.Equal("Ordenador de minería", pc.Name);
             p.Do("click SLang0", "wait 1", "phone");
             Assert.Equal("Mining Computer", pc.Name);

@@ -66,8 +66,7 @@ namespace Tests
         [Fact]
         public void AnEventAddsNewsAndAToastWhileTheAppIsOpen()
         {
-            using var p = WithClock("1000;1005;-100000;0;0;0");
-            p.Do("phone", "wait 1", "click CryptoTrader_AppIcon");
+            using var p = WithClock("1000;1005;-100000;0;0;0").App();
             string log = p.Do("wait 5", "screen");
             string news = Regex.Match(log, "Market event: (.+)").Groups[1].Value.Trim();
             Assert.NotEqual("", news);

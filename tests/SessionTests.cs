@@ -92,7 +92,7 @@ namespace Tests
         {
             using var p = new Play();
             string f = Path.Combine(p.Save, Core.SaveFileName);
-            p.Do("phone", "wait 1", "click CryptoTrader_AppIcon", "click Nav3", "type MQty 0.01", "click MBuy", "api TriggerMarketEvent");
+            p.App("click Nav3", "type MQty 0.01", "click MBuy", "api TriggerMarketEvent");
             Assert.Contains("Crypto data saved with the game (save).", p.Do("save"));
             // The prefix on the game's clean-up approved the file, so the game keeps it.
             Assert.True(SaveManager.Instance.ApprovedBaseLevelPaths.Contains(Core.SaveFileName));
