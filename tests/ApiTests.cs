@@ -44,6 +44,7 @@ namespace Tests
         public void CoinsGivenShowInHoldingsAndTheSave()
         {
             using var p = new Play(load: false);
+            Assert.Equal(40, CryptoTraderApi.CoinSymbols.Count());   // known before a save
             var o = p.Do("api GiveCoins BTC 2", "api GetOwned BTC", "api TriggerMarketEvent");
             Assert.Contains("GiveCoins = False", o);
             Assert.Contains("GetOwned = 0", o);
