@@ -43,7 +43,6 @@ namespace Tests
             using var p = new Play();
             p.Do("set rank Hoodlum");
             ByteSteps.Buy(p, "0.2");
-            Assert.Contains("GetOwned = 0.2", p.Do("api GetOwned ETH"));
             p.Do("wait 14");
             Assert.DoesNotContain("them:", Chat(p));
             p.Do("wait 10");
@@ -73,6 +72,7 @@ namespace Tests
             using var p = new Play();
             p.Do("set rank " + rank);
             ByteSteps.Buy(p, units);
+            Assert.Contains("GetOwned = " + units, p.Do("api GetOwned ETH"));   // the purchase went through
             p.Do("wait 40");
             Assert.DoesNotContain("them:", Chat(p));
             Assert.Contains("stage: NotMet", p.Do("api ByteChatState"));
