@@ -13,8 +13,6 @@ namespace Tests
     {
         static GameObject Obj(string name) => GameObject.Find(name);
 
-        static void PlaceComputer(Play p) => p.Do("api StartPlacingComputer", "wait 1", "look Floor", "wait 0.5", "lmb");
-
         [Fact]
         public void ComputersAreGivenPlacedOpenedAndRemoved()
         {
@@ -32,7 +30,7 @@ namespace Tests
             p.Do("api HeldBoxOffset 0.5 0 0");
             Assert.True(Vector3.Distance(was + right * 0.5f, box.position) < 0.01f);
             p.Do("equip none", "api HeldBoxOffset 0 -0.26 0");
-            PlaceComputer(p);
+            p.Do(Pc.Place);
             Assert.Contains("ComputerCount = 1", p.Do("api ComputerCount"));
             Assert.Contains("{Id=1, Position=", p.Do("api GetComputers"));
             Assert.NotNull(Obj("CryptoTrader_PC_1"));
@@ -46,6 +44,7 @@ namespace Tests
         public void CoinsGivenShowInHoldingsAndTheSave()
         {
             using var p = new Play(load: false);
+            Assert.Equal(40, CryptoTraderApi.CoinSymbols.Count());   // known before a save
             var o = p.Do("api GiveCoins BTC 2", "api GetOwned BTC", "api TriggerMarketEvent");
             Assert.Contains("GiveCoins = False", o);
             Assert.Contains("GetOwned = 0", o);
@@ -57,7 +56,7 @@ namespace Tests
             float was = CryptoTraderApi.GetPrice("BTC");
             p.Do("api FastForwardMarket 60", "save");
             Assert.NotEqual(was, CryptoTraderApi.GetPrice("BTC"));
-            Assert.Contains("\nC;BTC;2;", File.ReadAllText(Path.Combine(p.Save, "CryptoTrader.txt")));
+            Assert.Contains(p.SaveLines, l => l.StartsWith("C;BTC;2;"));
         }
 
         [Fact]
@@ -69,7 +68,7 @@ namespace Tests
             Assert.Contains("PartsBoxCount = 100", p.Do("api GivePart gpu1 100", "api PartsBoxCount gpu1"));
             Assert.Contains("ASUS TUF RTX 3060 12GB x10", p.Do("status"));
             p.Do("save");
-            Assert.Contains("\nBOX;gpu1;20", File.ReadAllText(Path.Combine(p.Save, "CryptoTrader.txt")));
+            Assert.Contains("BOX;gpu1;20", p.SaveLines);
             Assert.Contains("PartsBoxCount = 80", p.Do("api ClearPartsBox", "api PartsBoxCount gpu1"));
         }
 
@@ -82,7 +81,7 @@ namespace Tests
             Assert.Contains("MinedWalletUsd = 0", o);
             Assert.Contains("GetRigSummary = \"\"", o);
             p.Do("api MiningSpeed 1", "load save");
-            PlaceComputer(p);
+            p.Do(Pc.Place);
             // An ASIC plugged in from the Hardware app's bin, the Miner's lever up.
             p.Do("api GivePart asic1 1", "api OpenComputer 1", "key 2", "click Bin/P0/Inst", "key Backspace", "key 1", "click Content/Lever");
             Assert.Contains("GetRigSummary = \"MINING", p.Do("api GetRigSummary 1"));

@@ -19,11 +19,9 @@ namespace Tests
             var ps = parts.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string P(string k) => ps.FirstOrDefault(x => x.StartsWith(k)) ?? "-";
             string fans = string.Join(",", ps.Where(x => x == "-" || x.StartsWith("fan")).DefaultIfEmpty("-"));
-            var p = new Play(load: false);
-            Directory.CreateDirectory(p.Save);
-            File.WriteAllText(Path.Combine(p.Save, "CryptoTrader.txt"), "V;5\nPC;1;0;0;-0.06;180\n" +
+            var p = Play.WithSave("V;5\nPC;1;0;0;-0.06;180\n" +
                 $"PCH;1;{(on ? 1 : 0)};{P("gpu")},-,-,-;{P("cpu")};{P("asic")},-;{P("psu")};{P("cool")};BTC;LTC;26;0;0;0;-1;0;{P("ram")},-;{P("mb")};{P("ssd")};{P("hdd")};{fans};v2\n" + more);
-            p.Do("load save", "wait 4");
+            p.Do("wait 4");
             return p;
         }
 
@@ -37,11 +35,13 @@ namespace Tests
         {
             using var p = new Play();
             p.Do(Pc.Place);
-            var s = p.Do(Pc.Bench.Append("screen").ToArray());
+            p.Do(Pc.Bench);
+            var s = p.Do("screen");
             Assert.Contains("Steps/Row0/N: H610 board", s);
             Assert.Contains("Steps/Row0/S: open the case first", s);
             Assert.Contains("Hint: Click to unscrew", p.Do("hover CASE_Thumb_1", "screen"));
-            Assert.Contains("Row0/S: fits: motherboard", p.Do(Pc.Open.Append("screen").ToArray()));
+            p.Do(Pc.Open);
+            Assert.Contains("Row0/S: fits: motherboard", p.Do("screen"));
             // The board by drag, the processor, cooler, memory and SSD by selecting and clicking.
             p.Do("press Row0", "hover Ghost11", "release", "wait 3");
             foreach (var slot in new[] { 4, 8, 9, 12 }) p.Do("click Row0", "wait 0.1", "click Ghost" + slot, "wait 3");

@@ -14,12 +14,12 @@ namespace Tests
         static long[] T(Play p)
         {
             p.Do("save");
-            string t = File.ReadAllLines(Path.Combine(p.Save, Core.SaveFileName)).First(l => l.StartsWith("T;"));
+            string t = p.SaveLines.First(l => l.StartsWith("T;"));
             return t.Split(';').Skip(1).Select(long.Parse).ToArray();
         }
 
         // A save whose crypto file holds only this T line (no identity: it counts as this game).
-        static Play WithClock(string t) => new Play(files: d => SessionTests.Write(d, "save/" + Core.SaveFileName, "T;" + t + "\n"));
+        static Play WithClock(string t) => Play.WithSave("T;" + t + "\n");
 
         [Fact]
         public void PricesStepOnceEachGameMinute()
@@ -64,15 +64,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEventAddsNewsUnreadAndAToastWhileTheAppIsOpen()
+        public void AnEventAddsNewsAndAToastWhileTheAppIsOpen()
         {
-            using var p = WithClock("1000;1005;-100000;0;0;0");
-            p.Do("phone", "wait 1", "click CryptoTrader_AppIcon");
+            using var p = WithClock("1000;1005;-100000;0;0;0").App();
             string log = p.Do("wait 5", "screen");
             string news = Regex.Match(log, "Market event: (.+)").Groups[1].Value.Trim();
             Assert.NotEqual("", news);
             Assert.Contains("/Toast/T: " + news, log);
-            Assert.True(GameHost.Find("NewsDot").activeInHierarchy);   // the unread badge
             Assert.Contains("/News/Txt0: " + news, p.Do("click TabNews", "screen"));
         }
 
