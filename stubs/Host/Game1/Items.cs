@@ -59,7 +59,6 @@ namespace Il2CppScheduleOne.ItemFramework
     public class ItemSlot : Il2CppSystem.Object
     {
         public ItemInstance ItemInstance;
-        public int Quantity => ItemInstance != null ? ItemInstance.Quantity : 0;
     }
 }
 

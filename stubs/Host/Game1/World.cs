@@ -174,7 +174,6 @@ namespace Il2CppScheduleOne.State
     {
         readonly List<Il2CppSystem.Action> list = new List<Il2CppSystem.Action>();
         public static StateCallback operator +(StateCallback e, Il2CppSystem.Action a) { e ??= new StateCallback(); if (a != null) e.list.Add(a); return e; }
-        public static StateCallback operator -(StateCallback e, Il2CppSystem.Action a) { e?.list.Remove(a); return e; }
         public void Invoke() { foreach (var a in list.ToArray()) a.Invoke(); }
     }
 

@@ -16,7 +16,6 @@ namespace Il2CppScheduleOne.UI.Phone
         // The app that owns the screen; apps claim it when they open.
         public static GameObject ActiveApp;
         public bool IsOpen, IsHorizontal;
-        public float LookOffsetMultiplier = 1f;
         // The phone's screen (home screen and apps), shown while the phone is out.
         public GameObject container;
         public Il2CppSystem.Action closeApps;
@@ -51,7 +50,7 @@ namespace Il2CppScheduleOne.UI.Phone
         }
 
         public void SetIsHorizontal(bool horizontal) { IsHorizontal = horizontal; }
-        public void SetLookOffsetMultiplier(float m) { LookOffsetMultiplier = m; }
+        public void SetLookOffsetMultiplier(float m) { }
     }
 
     public class HomeScreen : PlayerSingleton<HomeScreen>

@@ -139,15 +139,13 @@ namespace Il2CppScheduleOne.Quests
             UpdateHUDUI();
         }
 
-        public void Complete(bool network = true)
+        public void Complete()
         {
             if (CompletionXP > 0 && NetworkSingleton<Levelling.LevelManager>.InstanceExists) NetworkSingleton<Levelling.LevelManager>.Instance.AddXP(CompletionXP);
             SetQuestState(EQuestState.Completed);
         }
 
-        public void Fail(bool network = true) { SetQuestState(EQuestState.Failed); }
-        public void Cancel(bool network = true) { SetQuestState(EQuestState.Cancelled); }
-        public void Expire(bool network = true) { SetQuestState(EQuestState.Expired); }
+        public void Cancel() { SetQuestState(EQuestState.Cancelled); }
 
         public void SetQuestState(EQuestState state)
         {

@@ -83,7 +83,6 @@ namespace Il2CppSystem.Collections.Generic
         public void RemoveAt(int i) => items.RemoveAt(i);
         public void Clear() => items.Clear();
         public bool Contains(T x) => items.Contains(x);
-        public int IndexOf(T x) => items.IndexOf(x);
         public Enumerator GetEnumerator() => new Enumerator(this);
 
         public class Enumerator

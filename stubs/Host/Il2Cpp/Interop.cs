@@ -12,7 +12,6 @@ namespace Il2CppInterop.Runtime
 {
     public static class Il2CppType
     {
-        public static Il2CppSystem.Type Of<T>() => From(typeof(T));
         public static Il2CppSystem.Type From(Type t) => Il2CppSystem.Type.Wrap(t);
     }
 

@@ -31,7 +31,6 @@ namespace MelonLoader
         // The static calls log under the loaded mod's name, as the loader finds the calling mod.
         public static string DefaultName = "MelonLoader";
 
-        public static void Msg(string s) => Write(DefaultName, null, s);
         public static void Warning(string s) => Write(DefaultName, "WARNING", s);
         public static void Error(string s) => Write(DefaultName, "ERROR", s);
 
@@ -44,7 +43,6 @@ namespace MelonLoader
             public Instance(string name) { this.name = name; }
             public void Msg(string s) => Write(name, null, s);
             public void Warning(string s) => Write(name, "WARNING", s);
-            public void Error(string s) => Write(name, "ERROR", s);
         }
     }
 
@@ -60,7 +58,7 @@ namespace MelonLoader
         static readonly List<Routine> running = new List<Routine>();
         static bool stepping;
 
-        // Runs to the first yield at once, as Unity does; the returned object is the token for Stop.
+        // Runs to the first yield at once, as Unity does.
         public static object Start(IEnumerator e)
         {
             var r = new Routine();
@@ -69,11 +67,6 @@ namespace MelonLoader
             // Started outside Step (e.g. in OnUpdate): this frame's Step must not advance it again.
             if (!r.Done) { r.Skip = !stepping; running.Add(r); }
             return r;
-        }
-
-        public static void Stop(object token)
-        {
-            if (token is Routine r) { r.Done = true; running.Remove(r); }
         }
 
         // Stub hook: advances every running coroutine by one frame.

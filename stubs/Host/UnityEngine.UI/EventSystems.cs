@@ -46,10 +46,6 @@ namespace UnityEngine.EventSystems
         public static bool Up(GameObject g) => Send(g, EventTriggerType.PointerUp, null, true);
         public static bool Enter(GameObject g) { over = g; return Send(g, EventTriggerType.PointerEnter, null, false); }
         public static bool Exit(GameObject g) { if (over == g) over = null; return Send(g, EventTriggerType.PointerExit, null, false); }
-        public static bool Scroll(GameObject g, float y) => Send(g, EventTriggerType.Scroll, new Vector2(0f, y), true);
-        public static bool BeginDrag(GameObject g, Vector2 delta) => Send(g, EventTriggerType.BeginDrag, delta, true);
-        public static bool Drag(GameObject g, Vector2 delta) => Send(g, EventTriggerType.Drag, delta, true);
-        public static bool EndDrag(GameObject g, Vector2 delta) => Send(g, EventTriggerType.EndDrag, delta, true);
         // Replaces the text of the input field at g (or above it), as typing over a full selection would.
         public static bool Type(GameObject g, string s)
         {

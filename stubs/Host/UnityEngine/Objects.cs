@@ -41,7 +41,6 @@ namespace UnityEngine
         }
         internal virtual void DestroyNow() => destroyed = true;
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         // Components on active objects (and other live objects of the type).
         public static T[] FindObjectsOfType<T>() where T : Object =>
             live.OfType<T>().Where(o => !o.destroyed && (!(o is Component c) || c.gameObject.activeInHierarchy)).ToArray();
@@ -89,7 +88,6 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; comps.Add(new Transform { go = this }); roots.Add(this); }
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.par == null || transform.par.gameObject.activeInHierarchy);
         public void SetActive(bool v) => active = v;
@@ -120,7 +118,6 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Il2CppSystem.Type t) => AddComponent(t.Managed);
         public Component AddComponent(Type t)
         {
             if (typeof(Transform).IsAssignableFrom(t)) return ReplaceTransform(t);
@@ -212,11 +209,9 @@ namespace UnityEngine
         public override string name { get => go?.name; set { if (go != null) go.name = value; } }
         public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Il2CppSystem.Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public Component GetComponentInParent(Il2CppSystem.Type t) => go.GetComponentInParent(t);
         internal override void DestroyNow()
@@ -263,7 +258,6 @@ namespace UnityEngine
         public Transform GetChild(int i) => kids[i];
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.par) if (t == p) return true; return false; }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == par) return;

@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public struct LayerMask
@@ -27,7 +26,6 @@ namespace UnityEngine
         public static void Define(int layer, string name) => extra[layer] = name;
         public static string LayerToName(int layer) => extra.TryGetValue(layer, out var n) ? n : layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int NameToLayer(string name) { for (int i = 0; i < 32; i++) if (name != "" && LayerToName(i) == name) return i; return -1; }
-        public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 

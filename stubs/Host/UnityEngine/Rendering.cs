@@ -94,16 +94,12 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        bool own;
-        public Mesh mesh { get { if (!own && sharedMesh != null) { own = true; sharedMesh = Object.Instantiate(sharedMesh); } return sharedMesh; } set { sharedMesh = value; own = true; } }
-        internal override void OnCloned() => own = false;
     }
 
     public class Mesh : Object
     {
         Vector3[] v = new Vector3[0], n = new Vector3[0];
         Vector2[] uv0 = new Vector2[0];
-        Color[] col = new Color[0];
         List<int[]> subs = new List<int[]> { new int[0] };
         public IndexFormat indexFormat;
         public Bounds bounds;
@@ -112,11 +108,9 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])v.Clone(); set => v = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => uv0 = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public Color[] colors { get => (Color[])col.Clone(); set => col = (Color[])(value ?? new Color[0]).Clone(); }
         public int subMeshCount { get => subs.Count; set { while (subs.Count < value) subs.Add(new int[0]); if (value >= 1 && subs.Count > value) subs.RemoveRange(value, subs.Count - value); } }
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = new List<int[]> { (int[])(value ?? new int[0]).Clone() }; RecalculateBounds(); } }
         public void SetTriangles(int[] t, int sub, bool calculateBounds = true) { subs[sub] = (int[])t.Clone(); if (calculateBounds) RecalculateBounds(); }
-        public void Clear() { v = new Vector3[0]; n = new Vector3[0]; uv0 = new Vector2[0]; col = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
         public void RecalculateBounds()
         {
             if (v.Length == 0) { bounds = default; return; }
@@ -175,12 +169,9 @@ namespace UnityEngine
         public void SetFloat(string n, float f) => vals[n] = f;
         public float GetFloat(string n) => Get(n, 0f);
         public void SetColor(string n, Color c) => vals[n] = c;
-        public Color GetColor(string n) => Get(n, HasProperty(n) ? Color.white : Color.clear);
         public void SetTexture(string n, Texture t) => vals[n] = t;
         public void SetTextureScale(string n, Vector2 s) => vals[n + "_ST.scale"] = s;
         public Vector2 GetTextureScale(string n) => Get(n + "_ST.scale", new Vector2(1, 1));
-        string MainColor => HasProperty("_BaseColor") ? "_BaseColor" : "_Color";
-        public Color color { get => GetColor(MainColor); set => SetColor(MainColor, value); }
         string MainTex => HasProperty("_BaseMap") ? "_BaseMap" : "_MainTex";
         public Vector2 mainTextureScale { get => GetTextureScale(MainTex); set => SetTextureScale(MainTex, value); }
         public void EnableKeyword(string k) => keys.Add(k);
@@ -218,7 +209,6 @@ namespace UnityEngine
         // New textures start blank (transparent black here); the engine leaves them undefined.
         public bool Reinitialize(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); px = new Color32[w * h]; return true; }
         Color32[] Px { get { if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable."); return px; } }
-        public Color GetPixel(int x, int y) => Px[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) Px[y * w + x] = c; }
         public Color32[] GetPixels32() => (Color32[])Px.Clone();
         public void SetPixels(Color[] c) { var p = Px; for (int i = 0; i < Math.Min(p.Length, c.Length); i++) p[i] = c[i]; }

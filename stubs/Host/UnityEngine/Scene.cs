@@ -10,13 +10,11 @@ namespace UnityEngine.SceneManagement
         internal Scene(string n) { name = n; }
         public string name { get; }
         public bool IsValid() => name != null;
-        public GameObject[] GetRootGameObjects() { var n = name; return GameObject.roots.Where(g => g.scene.name == n).ToArray(); }
     }
 
     public static class SceneManager
     {
         internal static string active = "Menu";
-        public static Scene GetActiveScene() => new Scene(active);
         // Called by the start program to switch scenes.
         public static void LoadScene(string name)
         {

@@ -17,7 +17,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool done;
-        public bool isDone => done;
         public override bool KeepWaiting => !done;
     }
 }
