@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Il2CppScheduleOne.Core.Items.Framework
 {
-    public enum EItemCategory { Other, Tools, Furniture, Product }
+    public enum EItemCategory { Tools }
 }
 
 namespace Il2CppScheduleOne.Core.Avatar

@@ -82,7 +82,7 @@ namespace Il2CppScheduleOne.Property
 
 namespace Il2CppScheduleOne.Map
 {
-    public enum EMapRegion { Downtown, Docks, Northside, Eastside, Westside, Outskirts }
+    public enum EMapRegion { Downtown, Docks, Northside, Westside }
 
     public class Map : Singleton<Map>
     {
@@ -143,30 +143,32 @@ namespace Il2CppScheduleOne.State
 {
     public interface IState
     {
-        enum EFlag { None, DisableInteraction }
+        enum EFlag { DisableInteraction = 1 }
     }
 
-    public enum EStatePreset { None, Gameplay, Phone, Dialogue, Cutscene, Menu }
+    // The values the stand-in reads, and those the mod sets by number (preset 5, a crosshair of 1, ...).
+    public enum EStatePreset { None, Gameplay, Menu = 5 }
     public enum EMouseState { Inherit, Free, Locked }
-    public enum ECrosshair { Inherit, Visible, Hidden }
-    public enum EEquipping { Inherit, Allowed, Blocked }
-    public enum EInventory { Inherit, Enabled, Hidden, Locked }
-    public enum EHUD { Inherit, Visible, Hidden }
-    public enum ECompass { Inherit, Visible, Hidden }
+    public enum ECrosshair { Visible = 1 }
+    public enum EEquipping { Blocked = 2 }
+    public enum EInventory { Locked = 3 }
+    public enum EHUD { Visible = 1 }
+    public enum ECompass { Inherit }
     public enum EMovement { Inherit, Enabled, Disabled }
     public enum ECameraLook { Inherit, Enabled, Disabled }
-    public enum EBlur { Inherit, On, Off }
-    public enum ECameraMode { Default, Override }
+    public enum EBlur { Off = 2 }
+    public enum ECameraMode { Default }
 
-    // What a state asks of the player; Inherit leaves the value of the state below.
+    // What a state asks of the player; Inherit leaves the value of the state below. The stand-in
+    // reads the mouse, movement and look; the rest is the mod's to set.
     public struct StateProperties
     {
         public EMouseState MouseState; public ECrosshair Crosshair; public EEquipping Equipping; public EInventory Inventory; public EHUD HUD;
         public ECompass Compass; public EMovement Movement; public ECameraLook CameraLook; public EBlur Blur; public ECameraMode CameraMode;
 
         public static StateProperties Of(EStatePreset p) => p == EStatePreset.None ? default
-            : p == EStatePreset.Gameplay ? new StateProperties { MouseState = EMouseState.Locked, Crosshair = ECrosshair.Visible, Equipping = EEquipping.Allowed, Inventory = EInventory.Enabled, HUD = EHUD.Visible, Compass = ECompass.Visible, Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled, Blur = EBlur.Off }
-            : new StateProperties { MouseState = EMouseState.Free, Crosshair = ECrosshair.Hidden, Equipping = EEquipping.Blocked, Inventory = EInventory.Hidden, HUD = p == EStatePreset.Menu ? EHUD.Hidden : EHUD.Visible, Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled, Blur = p == EStatePreset.Menu ? EBlur.On : EBlur.Off };
+            : p == EStatePreset.Gameplay ? new StateProperties { MouseState = EMouseState.Locked, Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled }
+            : new StateProperties { MouseState = EMouseState.Free, Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled };
     }
 
     // Callbacks run when a state leaves its stack.

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Il2CppScheduleOne.Messaging
 {
-    public enum EConversationCategory { Other, Supplier }
+    public enum EConversationCategory { Supplier }
 
     public class MessageContactInfo : Il2CppSystem.Object
     {

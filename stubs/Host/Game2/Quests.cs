@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace Il2CppScheduleOne.Quests
 {
-    public enum EQuestState { Inactive, Active, Completed, Failed, Expired, Cancelled }
+    public enum EQuestState { Inactive, Active, Completed, Cancelled }
 
     public class QuestEntryData
     {

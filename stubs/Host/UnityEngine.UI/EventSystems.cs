@@ -10,10 +10,9 @@ using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Scroll, BeginDrag, EndDrag }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
 
     public class BaseEventData { }
-    public class PointerEventData : BaseEventData { public Vector2 position, delta, scrollDelta; }
 
     public class EventTrigger : MonoBehaviour
     {
@@ -41,11 +40,11 @@ namespace UnityEngine.EventSystems
     public static class UiInput
     {
         static GameObject over;
-        public static bool Click(GameObject g) => Send(g, EventTriggerType.PointerClick, null, true);
-        public static bool Down(GameObject g) => Send(g, EventTriggerType.PointerDown, null, true);
-        public static bool Up(GameObject g) => Send(g, EventTriggerType.PointerUp, null, true);
-        public static bool Enter(GameObject g) { over = g; return Send(g, EventTriggerType.PointerEnter, null, false); }
-        public static bool Exit(GameObject g) { if (over == g) over = null; return Send(g, EventTriggerType.PointerExit, null, false); }
+        public static bool Click(GameObject g) => Send(g, EventTriggerType.PointerClick, true);
+        public static bool Down(GameObject g) => Send(g, EventTriggerType.PointerDown, true);
+        public static bool Up(GameObject g) => Send(g, EventTriggerType.PointerUp, true);
+        public static bool Enter(GameObject g) { over = g; return Send(g, EventTriggerType.PointerEnter, false); }
+        public static bool Exit(GameObject g) { if (over == g) over = null; return Send(g, EventTriggerType.PointerExit, false); }
         // Replaces the text of the input field at g (or above it), as typing over a full selection would.
         public static bool Type(GameObject g, string s)
         {
@@ -55,11 +54,10 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        static bool Send(GameObject g, EventTriggerType type, Vector2? amount, bool bubble)
+        static bool Send(GameObject g, EventTriggerType type, bool bubble)
         {
             if (g == null || !Reachable(g)) return false;
-            var data = new PointerEventData { position = Input.mousePosition };
-            if (type == EventTriggerType.Scroll) data.scrollDelta = amount.Value; else if (amount != null) data.delta = amount.Value;
+            var data = new BaseEventData();
             bool any = false;
             for (var t = g.transform; t != null; t = t.parent)
             {

@@ -7,8 +7,8 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerRight }
+    public enum FontStyle { Normal, Bold, BoldAndItalic }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 }
@@ -39,9 +39,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Filled }
+        public enum Type { Sliced, Filled }
         public enum FillMethod { Radial360 }
-        public enum Origin360 { Bottom, Right, Top, Left }
+        public enum Origin360 { Right = 1, Left = 3 }
         public Sprite sprite;
         public Type type;
         public FillMethod fillMethod;
@@ -160,7 +160,7 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : MonoBehaviour
     {
-        public enum FitMode { Unconstrained, PreferredSize }
+        public enum FitMode { PreferredSize }
         public FitMode horizontalFit, verticalFit;
     }
 

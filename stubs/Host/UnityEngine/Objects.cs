@@ -74,8 +74,8 @@ namespace UnityEngine
         internal Object RawClone() => (Object)MemberwiseClone();
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum Space { World, Self }
+    public enum PrimitiveType { Cylinder, Cube }
+    public enum Space { Self }
 
     public class GameObject : Object
     {
@@ -246,11 +246,7 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) { v = localRotation * Vector3.Scale(v, localScale); return par == null ? v : par.TransformVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { if (par != null) v = par.InverseTransformVector(v); return Div(Quaternion.Inverse(localRotation) * v, localScale); }
         static Vector3 Div(Vector3 a, Vector3 s) => new Vector3(s.x == 0 ? 0 : a.x / s.x, s.y == 0 ? 0 : a.y / s.y, s.z == 0 ? 0 : a.z / s.z);
-        public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-        {
-            if (space == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle, Space space) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
 
         public Transform parent { get => par; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.par != null) t = t.par; return t; } }

@@ -69,9 +69,9 @@ namespace UnityEngine
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q) => Collider.all.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy
             && (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)).ToArray();
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            var all = RaycastAll(ray, maxDistance, layerMask, q);
+            var all = RaycastAll(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
             hit = all.Length == 0 ? default : all.OrderBy(h => h.distance).First();
             return all.Length > 0;
         }

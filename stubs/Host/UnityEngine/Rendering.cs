@@ -9,11 +9,11 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
+    public enum ShadowCastingMode { Off, On }
+    public enum IndexFormat { UInt32 }
+    public enum RenderQueue { Transparent = 3000 }
     public enum LightProbeUsage { Off, BlendProbes }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ReflectionProbeUsage { BlendProbes }
 }
 
 namespace UnityEngine
@@ -21,11 +21,11 @@ namespace UnityEngine
     public enum TextureFormat { RGBA32 = 4 }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum LightType { Spot, Directional, Point }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Point }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum LightShadows { None }
     public enum SpriteMeshType { FullRect, Tight }
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4 }
+    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, EmissiveIsBlack = 4 }
 
     public class Camera : Behaviour
     {
@@ -122,11 +122,11 @@ namespace UnityEngine
         internal override void OnCloned() { subs = subs.Select(s => (int[])s.Clone()).ToList(); isReadable = true; }
 
         static readonly Dictionary<PrimitiveType, Mesh> prims = new Dictionary<PrimitiveType, Mesh>();
-        // The built-in shapes as boxes of their size (a unit cube; a 2 m tall cylinder or capsule; ...).
+        // The built-in shapes as boxes of their size (a unit cube, a 2 m tall cylinder).
         internal static Mesh Primitive(PrimitiveType t)
         {
             if (prims.TryGetValue(t, out var m) && m) return m;
-            var h = t == PrimitiveType.Cylinder || t == PrimitiveType.Capsule ? new Vector3(0.5f, 1f, 0.5f) : t == PrimitiveType.Plane ? new Vector3(5, 0, 5) : t == PrimitiveType.Quad ? new Vector3(0.5f, 0.5f, 0) : new Vector3(0.5f, 0.5f, 0.5f);
+            var h = t == PrimitiveType.Cylinder ? new Vector3(0.5f, 1f, 0.5f) : new Vector3(0.5f, 0.5f, 0.5f);
             m = new Mesh { name = t.ToString() };
             var vs = new Vector3[8]; for (int i = 0; i < 8; i++) vs[i] = Vector3.Scale(h, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
             m.vertices = vs;
