@@ -177,7 +177,6 @@ namespace Game
         {
             var npc = Go("NPC_" + first, null, at).AddComponent<NPC>();
             npc.FirstName = first;
-            npc.LastName = "Townsperson";
             var av = Go("Avatar", npc.transform);
             npc.Avatar = av.AddComponent<Avatar>();
             npc.Avatar.Appearance.Gender = g;

@@ -17,7 +17,7 @@ namespace Il2CppScheduleOne.Persistence
 {
     public class SaveInfo : Il2CppSystem.Object
     {
-        public string SavePath, OrganisationName;
+        public string OrganisationName;
         public DateTime DateCreated;
     }
 
@@ -93,7 +93,7 @@ namespace Il2CppScheduleOne.Persistence
         {
             folder = Path.GetFullPath(folder);
             Directory.CreateDirectory(folder);
-            var info = new SaveInfo { SavePath = folder, OrganisationName = Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar)), DateCreated = DateTime.Now };
+            var info = new SaveInfo { OrganisationName = Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar)), DateCreated = DateTime.Now };
             string f = Path.Combine(folder, SaveManager.GameFile);
             if (File.Exists(f))
             {

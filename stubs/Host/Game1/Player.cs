@@ -10,17 +10,13 @@ using UnityEngine;
 
 namespace Il2CppScheduleOne.PlayerScripts
 {
-    public class Player : MonoBehaviour
-    {
-        public static Player Local;
-        void Awake() { Local = this; }
-    }
+    public class Player : MonoBehaviour { }
 
     // Sits on the camera object, so its transform is the eye.
     public class PlayerCamera : PlayerSingleton<PlayerCamera>
     {
         public Camera Camera;
-        public bool CanLook = true, MouseFree;
+        public bool CanLook = true;
         readonly List<string> activeUIElements = new List<string>();
         bool posOverridden, fovOverridden;
         Vector3 savedPos; Quaternion savedRot; float savedFov;
@@ -30,8 +26,9 @@ namespace Il2CppScheduleOne.PlayerScripts
         public void AddActiveUIElement(string name) { if (!activeUIElements.Contains(name)) activeUIElements.Add(name); }
         public void RemoveActiveUIElement(string name) => activeUIElements.Remove(name);
         public void SetCanLook(bool c) => CanLook = c;
-        public void FreeMouse(bool showCursor = true) => MouseFree = true;
-        public void LockMouse(bool hideCursor = true) => MouseFree = false;
+        // The cursor is the renderer's: nothing to do.
+        public void FreeMouse(bool showCursor = true) { }
+        public void LockMouse(bool hideCursor = true) { }
 
         // The game eases into the pose over lerpTime; here it is taken at once.
         public void OverrideTransform(Vector3 worldPos, Quaternion rot, float lerpTime, bool keepParented = false)

@@ -64,13 +64,12 @@ namespace Il2CppScheduleOne.Property
     {
         public static Il2CppSystem.Collections.Generic.List<Property> OwnedProperties = new Il2CppSystem.Collections.Generic.List<Property>();
         public string PropertyName = "Property";
-        public bool IsOwned;
         // Where placed objects are parented.
         public GameObject Container;
         // The property's box, in its local space.
         public Vector3 BoundsCenter, BoundsSize = new Vector3(10f, 4f, 10f);
 
-        public void SetOwned() { IsOwned = true; if (!OwnedProperties.Contains(this)) OwnedProperties.Add(this); }
+        public void SetOwned() { if (!OwnedProperties.Contains(this)) OwnedProperties.Add(this); }
         void OnDestroy() => OwnedProperties.Remove(this);
         public bool DoBoundsContainPoint(Vector3 p)
         {

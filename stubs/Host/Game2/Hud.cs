@@ -27,7 +27,6 @@ namespace Il2CppScheduleOne.UI
         public class Notification
         {
             public string Title, Subtitle;
-            public Sprite Icon;
             public float Duration, ShownAt;
             public GameObject Entry;
         }
@@ -38,7 +37,7 @@ namespace Il2CppScheduleOne.UI
 
         public void SendNotification(string title, string subtitle, Sprite icon, float duration = 5f, bool playSound = true)
         {
-            var n = new Notification { Title = title, Subtitle = subtitle, Icon = icon, Duration = duration, ShownAt = Time.time };
+            var n = new Notification { Title = title, Subtitle = subtitle, Duration = duration, ShownAt = Time.time };
             if (EntryContainer != null)
             {
                 n.Entry = new GameObject("Notification");

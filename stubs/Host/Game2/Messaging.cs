@@ -15,11 +15,11 @@ namespace Il2CppScheduleOne.Messaging
 
     public class MessageContactInfo : Il2CppSystem.Object
     {
-        public string Name, ID;
+        public string Name;
         public Sprite Picture;
-        public bool KnownByDefault, Pinned;
+        public bool KnownByDefault;
         public MessageContactInfo(string name, string id, Sprite picture, bool knownByDefault, bool pinned)
-        { Name = name; ID = id; Picture = picture; KnownByDefault = knownByDefault; Pinned = pinned; }
+        { Name = name; Picture = picture; KnownByDefault = knownByDefault; }
     }
 
     public class Message : Il2CppSystem.Object
@@ -27,19 +27,17 @@ namespace Il2CppScheduleOne.Messaging
         public enum ESenderType { Player, Other }
         public string text;
         public ESenderType sender;
-        public bool endOfGroup;
-        public int messageId;
         public Message(string text, ESenderType sender, bool endOfGroup = false, int messageId = -1)
-        { this.text = text; this.sender = sender; this.endOfGroup = endOfGroup; this.messageId = messageId; }
+        { this.text = text; this.sender = sender; }
     }
 
     public class Response : Il2CppSystem.Object
     {
-        public string text, label;
+        public string text;
         public Il2CppSystem.Action callback;
         public bool disableDefaultResponseBehaviour;
         public Response(string text, string label, Il2CppSystem.Action callback = null, bool disableDefaultResponseBehaviour = false)
-        { this.text = text; this.label = label; this.callback = callback; this.disableDefaultResponseBehaviour = disableDefaultResponseBehaviour; }
+        { this.text = text; this.callback = callback; this.disableDefaultResponseBehaviour = disableDefaultResponseBehaviour; }
     }
 
     public class SendableMessage : Il2CppSystem.Object

@@ -7,7 +7,7 @@ namespace Il2CppScheduleOne.NPCs
 {
     public class NPC : MonoBehaviour
     {
-        public string FirstName, LastName;
+        public string FirstName;
         public AvatarFramework.Avatar Avatar;
     }
 }
@@ -28,20 +28,17 @@ namespace Il2CppScheduleOne.AvatarFramework
     public class Avatar : MonoBehaviour
     {
         public AvatarAppearance Appearance = new AvatarAppearance();
-        public bool IsVisible = true, CollidersEnabled = true;
 
         // A copied body gets its own appearance, so dressing the copy leaves the original alone.
         internal override void OnCloned() { base.OnCloned(); Appearance = Appearance?.Copy(); }
 
         public void SetVisible(bool visible)
         {
-            IsVisible = visible;
             foreach (var r in GetComponentsInChildren<Renderer>(true)) r.enabled = visible;
         }
 
         public void SetAvatarCollidersEnabled(bool enabled)
         {
-            CollidersEnabled = enabled;
             foreach (var c in GetComponentsInChildren<Collider>(true)) c.enabled = enabled;
         }
     }

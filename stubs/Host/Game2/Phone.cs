@@ -60,11 +60,9 @@ namespace Il2CppScheduleOne.UI.Phone
         public GameObject appIconPrefab;
         public UIPanel uiPanel;
         public IL.List<Button> appIcons = new IL.List<Button>();
-        public bool isOpen = true;
 
         public void SetIsOpen(bool open)
         {
-            isOpen = open;
             if (canvas != null) canvas.enabled = open; else gameObject.SetActive(open);
         }
 
@@ -107,7 +105,6 @@ namespace Il2CppScheduleOne.UI.Phone
         public Sprite AppIcon;
         public RectTransform appContainer;
         public bool isOpen;
-        public Button appIconButton;
         GameInput.ExitDelegate exit;
 
         protected override void OnDestroy() { base.OnDestroy(); GameInput.DeregisterExitListener(exit); }
@@ -115,7 +112,7 @@ namespace Il2CppScheduleOne.UI.Phone
         protected virtual void Start()
         {
             if (appContainer != null) appContainer.gameObject.SetActive(false);
-            if (PlayerSingleton<HomeScreen>.InstanceExists) appIconButton = PlayerSingleton<HomeScreen>.Instance.GenerateAppIcon(AppName, AppIcon, () => SetOpen(true));
+            if (PlayerSingleton<HomeScreen>.InstanceExists) PlayerSingleton<HomeScreen>.Instance.GenerateAppIcon(AppName, AppIcon, () => SetOpen(true));
             if (PlayerSingleton<Phone>.InstanceExists)
             {
                 var ph = PlayerSingleton<Phone>.Instance;

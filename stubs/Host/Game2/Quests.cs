@@ -88,7 +88,7 @@ namespace Il2CppScheduleOne.Quests
         public static IL.List<Quest> Quests = new IL.List<Quest>();
         public static IL.List<Quest> ActiveQuests = new IL.List<Quest>();
 
-        public string title, Description, GUID;
+        public string title;
         public EQuestState State;
         public bool autoInitialize = true, IsTracked;
         public RectTransform IconPrefab;
@@ -112,8 +112,6 @@ namespace Il2CppScheduleOne.Quests
         public void InitializeQuest(string title, string description, QuestEntryData[] entries, string guid)
         {
             this.title = title;
-            Description = description;
-            GUID = guid;
             foreach (var d in entries)
             {
                 var go = new GameObject(d.Name);

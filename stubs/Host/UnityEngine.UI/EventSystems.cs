@@ -30,9 +30,8 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         public static EventSystem current { get; private set; }
-        GameObject selected;
         public EventSystem() { current = this; }
-        public void SetSelectedGameObject(GameObject g) => selected = g;
+        public void SetSelectedGameObject(GameObject g) { }
         public bool IsPointerOverGameObject() => UiInput.PointerOverUi();
     }
 

@@ -16,11 +16,11 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
+    // Layout padding; nothing here lays out, so the sides are not kept.
     public class RectOffset
     {
-        public int left, right, top, bottom;
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+        public RectOffset(int left, int right, int top, int bottom) { }
     }
 
     public class RectTransform : Transform

@@ -75,12 +75,11 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
         Material[] mats = new Material[0];
-        internal MaterialPropertyBlock block;
         // The array is copied in and out, as the engine does.
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = value == null ? new Material[0] : (Material[])value.Clone(); }
         public Material sharedMaterial { get => mats.Length > 0 ? mats[0] : null; set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; } }
         internal override void OnCloned() => mats = (Material[])mats.Clone();
-        public void SetPropertyBlock(MaterialPropertyBlock b) => block = b?.Copy();
+        public void SetPropertyBlock(MaterialPropertyBlock b) { }
         public virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
         // World box around the eight corners of the local bounds.
         public Bounds bounds => Physics.WorldBox(transform, localBounds.center, localBounds.size);
@@ -103,7 +102,6 @@ namespace UnityEngine
         List<int[]> subs = new List<int[]> { new int[0] };
         public IndexFormat indexFormat;
         public Bounds bounds;
-        public bool isReadable = true;
         // Arrays are copied in and out, as the engine does.
         public Vector3[] vertices { get => (Vector3[])v.Clone(); set => v = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])(value ?? new Vector3[0]).Clone(); }
@@ -117,9 +115,9 @@ namespace UnityEngine
             Vector3 lo = v[0], hi = v[0]; foreach (var p in v) { lo = Vector3.Min(lo, p); hi = Vector3.Max(hi, p); }
             bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
         }
-        // Once no longer readable the CPU copy is dropped; the bounds stay.
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
-        internal override void OnCloned() { subs = subs.Select(s => (int[])s.Clone()).ToList(); isReadable = true; }
+        // The upload is the renderer's; the data and bounds stay.
+        public void UploadMeshData(bool markNoLongerReadable) { }
+        internal override void OnCloned() { subs = subs.Select(s => (int[])s.Clone()).ToList(); }
 
         static readonly Dictionary<PrimitiveType, Mesh> prims = new Dictionary<PrimitiveType, Mesh>();
         // The built-in shapes as boxes of their size (a unit cube, a 2 m tall cylinder).
@@ -181,12 +179,11 @@ namespace UnityEngine
         public void SetShaderPassEnabled(string pass, bool on) { if (on) passesOff.Remove(pass); else passesOff.Add(pass); }
     }
 
+    // Per-renderer overrides only drawing would read.
     public class MaterialPropertyBlock
     {
-        Dictionary<string, object> vals = new Dictionary<string, object>();
-        public void Clear() => vals.Clear();
-        public void SetColor(string n, Color c) => vals[n] = c;
-        internal MaterialPropertyBlock Copy() => new MaterialPropertyBlock { vals = new Dictionary<string, object>(vals) };
+        public void Clear() { }
+        public void SetColor(string n, Color c) { }
     }
 
     public class Texture : Object
@@ -263,10 +260,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture ? texture.name : "" };
+            => new Sprite { texture = texture, name = texture ? texture.name : "" };
     }
 
     public class Font : Object

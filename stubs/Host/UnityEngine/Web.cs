@@ -37,7 +37,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         readonly HttpRequestMessage msg;
         UnityWebRequestAsyncOperation op;
-        public string url { get; }
         public int timeout;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
@@ -46,7 +45,6 @@ namespace UnityEngine.Networking
 
         UnityWebRequest(string url, HttpMethod method)
         {
-            this.url = url;
             var uri = new Uri(url);
             var web = Environment.GetEnvironmentVariable("CRYPTOTRADER_WEB");
             uri = new Uri((string.IsNullOrEmpty(web) ? "http://127.0.0.1:5077" : web.TrimEnd('/')) + uri.PathAndQuery);
