@@ -1,6 +1,6 @@
 // Stand-in for the game's world-side systems: interactable objects and the interaction key, owned
 // properties with their bounds, the map (regions and points of interest), and the stack of UI states
-// that decides mouse, look and movement.
+// that decides look and movement.
 using System;
 using System.Collections.Generic;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
@@ -147,7 +147,7 @@ namespace Il2CppScheduleOne.State
 
     // The values the stand-in reads, and those the mod sets by number (preset 5, a crosshair of 1, ...).
     public enum EStatePreset { None, Gameplay, Menu = 5 }
-    public enum EMouseState { Inherit, Free, Locked }
+    public enum EMouseState { Locked = 2 }
     public enum ECrosshair { Visible = 1 }
     public enum EEquipping { Blocked = 2 }
     public enum EInventory { Locked = 3 }
@@ -159,15 +159,15 @@ namespace Il2CppScheduleOne.State
     public enum ECameraMode { Default }
 
     // What a state asks of the player; Inherit leaves the value of the state below. The stand-in
-    // reads the mouse, movement and look; the rest is the mod's to set.
+    // reads movement and look; the rest (the cursor, HUD, ...) is the renderer's.
     public struct StateProperties
     {
         public EMouseState MouseState; public ECrosshair Crosshair; public EEquipping Equipping; public EInventory Inventory; public EHUD HUD;
         public ECompass Compass; public EMovement Movement; public ECameraLook CameraLook; public EBlur Blur; public ECameraMode CameraMode;
 
         public static StateProperties Of(EStatePreset p) => p == EStatePreset.None ? default
-            : p == EStatePreset.Gameplay ? new StateProperties { MouseState = EMouseState.Locked, Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled }
-            : new StateProperties { MouseState = EMouseState.Free, Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled };
+            : p == EStatePreset.Gameplay ? new StateProperties { Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled }
+            : new StateProperties { Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled };
     }
 
     // Callbacks run when a state leaves its stack.
@@ -229,15 +229,10 @@ namespace Il2CppScheduleOne.State
             foreach (var s in Stack)
             {
                 var q = s.Properties;
-                if (q.MouseState != EMouseState.Inherit) p.MouseState = q.MouseState;
                 if (q.Movement != EMovement.Inherit) p.Movement = q.Movement;
                 if (q.CameraLook != ECameraLook.Inherit) p.CameraLook = q.CameraLook;
             }
-            if (PlayerCamera.InstanceExists)
-            {
-                if (p.MouseState == EMouseState.Free) PlayerCamera.Instance.FreeMouse(); else if (p.MouseState == EMouseState.Locked) PlayerCamera.Instance.LockMouse();
-                if (p.CameraLook != ECameraLook.Inherit) PlayerCamera.Instance.SetCanLook(p.CameraLook == ECameraLook.Enabled);
-            }
+            if (PlayerCamera.InstanceExists && p.CameraLook != ECameraLook.Inherit) PlayerCamera.Instance.SetCanLook(p.CameraLook == ECameraLook.Enabled);
             if (PlayerMovement.InstanceExists && p.Movement != EMovement.Inherit) PlayerMovement.Instance.CanMove = p.Movement == EMovement.Enabled;
         }
     }

@@ -72,7 +72,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         readonly T[] items;
         protected Il2CppArrayBase(T[] items) { this.items = items; }
 
-        public int Length => items.Length;
         public T this[int i] { get => items[i]; set => items[i] = value; }
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();

@@ -145,7 +145,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => comps.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(transform, typeof(T), includeInactive, l); return l.ToArray(); }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         static void Collect<T>(Transform t, Type type, bool inactive, List<T> into)
         {
             if (!inactive && !t.gameObject.activeInHierarchy) return;
