@@ -16,10 +16,10 @@ namespace Il2CppScheduleOne.UI
 
     public class UISelectable : MonoBehaviour { }
 
+    // Controller navigation between selectables: nothing navigates here.
     public class UIPanel : MonoBehaviour
     {
-        public List<UISelectable> selectables = new List<UISelectable>();
-        public void AddSelectable(UISelectable s) { if (s != null && !selectables.Contains(s)) selectables.Add(s); }
+        public void AddSelectable(UISelectable s) { }
     }
 
     public class NotificationsManager : Singleton<NotificationsManager>

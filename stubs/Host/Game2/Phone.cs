@@ -81,8 +81,6 @@ namespace Il2CppScheduleOne.UI.Phone
             if (b == null) return null;
             b.onClick.AddListener(() => onClick());
             appIcons.Add(b);
-            var sel = go.GetComponent<UISelectable>();
-            if (uiPanel != null && sel != null) uiPanel.AddSelectable(sel);
             return b;
         }
     }

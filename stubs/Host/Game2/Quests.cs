@@ -44,7 +44,7 @@ namespace Il2CppScheduleOne.Quests
             State = state;
             if (state == EQuestState.Active) { if (AutoCreatePoI && PoI == null) CreatePoI(); onStart?.Invoke(); }
             else { if (state == EQuestState.Completed) onComplete?.Invoke(); DestroyPoI(); }
-            if (ParentQuest != null) ParentQuest.EntryStateChanged();
+            if (ParentQuest != null) ParentQuest.UpdateHUDUI();
         }
 
         // The map point comes from the quest's prefab and sits at the entry's location.
@@ -75,12 +75,6 @@ namespace Il2CppScheduleOne.Quests
         }
 
         void OnDestroy() => DestroyPoI();
-
-        void Update()
-        {
-            if (AutoUpdatePoILocation && PoI != null && PoILocation != null && State == EQuestState.Active)
-            { PoI.transform.position = PoILocation.position; PoI.UpdatePosition(); }
-        }
     }
 
     public class Quest : MonoBehaviour
@@ -166,17 +160,6 @@ namespace Il2CppScheduleOne.Quests
         {
             IsTracked = tracked;
             if (hudUI != null) hudUI.gameObject.SetActive(tracked);
-        }
-
-        internal void EntryStateChanged()
-        {
-            if (AutoCompleteOnAllEntriesComplete && State == EQuestState.Active && Entries.Count > 0)
-            {
-                bool all = true;
-                foreach (QuestEntry e in Entries) if (e.State != EQuestState.Completed) all = false;
-                if (all) { Complete(); return; }
-            }
-            UpdateHUDUI();
         }
 
         void CreateHUDUI()

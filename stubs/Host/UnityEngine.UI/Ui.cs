@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.UI (graphics, text, images, buttons, input fields, layout settings, mesh
-// helper) and the text enums: the state the mod sets and reads, button and input-field events, and
-// interactability through parent CanvasGroups. Drawing and layout passes are the renderer's and do nothing.
-using System;
-using System.Collections.Generic;
+// helper) and the text enums: the state the mod sets and reads, and button and input-field events.
+// Drawing and layout passes are the renderer's and do nothing.
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -178,12 +176,11 @@ namespace UnityEngine.UI
         public static UIVertex simpleVert => new UIVertex { color = new Color32(255, 255, 255, 255) };
     }
 
+    // Mesh building for drawing: only the vertex count is kept.
     public class VertexHelper
     {
-        readonly List<UIVertex> verts = new List<UIVertex>();
-        readonly List<int> tris = new List<int>();
-        public int currentVertCount => verts.Count;
-        public void AddVert(UIVertex v) => verts.Add(v);
-        public void AddTriangle(int a, int b, int c) { tris.Add(a); tris.Add(b); tris.Add(c); }
+        public int currentVertCount { get; private set; }
+        public void AddVert(UIVertex v) => currentVertCount++;
+        public void AddTriangle(int a, int b, int c) { }
     }
 }

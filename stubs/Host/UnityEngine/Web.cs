@@ -43,14 +43,14 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 
-        UnityWebRequest(string url, HttpMethod method)
+        UnityWebRequest(string url)
         {
             var uri = new Uri(url);
             var web = Environment.GetEnvironmentVariable("CRYPTOTRADER_WEB");
             uri = new Uri((string.IsNullOrEmpty(web) ? "http://127.0.0.1:5077" : web.TrimEnd('/')) + uri.PathAndQuery);
-            msg = new HttpRequestMessage(method, uri);
+            msg = new HttpRequestMessage(HttpMethod.Get, uri);
         }
-        public static UnityWebRequest Get(string url) => new UnityWebRequest(url, HttpMethod.Get);
+        public static UnityWebRequest Get(string url) => new UnityWebRequest(url);
         public void SetRequestHeader(string name, string value) => msg.Headers.TryAddWithoutValidation(name, value);
 
         public UnityWebRequestAsyncOperation SendWebRequest()
