@@ -22,31 +22,15 @@ namespace Il2CppInterop.Runtime
         public static T ConvertDelegate<T>(Delegate d) where T : class
         {
             if (d == null) return null;
-            if (d is T same) return same;
             var t = typeof(T);
             if (!typeof(Il2CppSystem.Delegate).IsAssignableFrom(t)) return (T)(object)Adapt(d, t);
             var inv = t.GetMethod("Invoke");
-            var m = inv == null ? d : Adapt(d, Expression.GetDelegateType(inv.GetParameters().Select(p => p.ParameterType).Append(inv.ReturnType).ToArray()));
+            var m = Adapt(d, Expression.GetDelegateType(inv.GetParameters().Select(p => p.ParameterType).Append(inv.ReturnType).ToArray()));
             return (T)(object)Il2CppSystem.Delegate.Make(t, m);
         }
 
-        static Delegate Adapt(Delegate d, Type to)
-        {
-            if (to.IsInstanceOfType(d)) return d;
-            var src = d.GetType().GetMethod("Invoke");
-            var r = Delegate.CreateDelegate(to, d, src, false);
-            if (r != null) return r;
-            // Signatures differ beyond variance: cast each argument and the result.
-            var inv = to.GetMethod("Invoke");
-            var sp = src.GetParameters();
-            var ps = inv.GetParameters().Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
-            if (ps.Length != sp.Length) throw new ArgumentException("Cannot convert " + d.GetType() + " to " + to);
-            Expression body = Expression.Invoke(Expression.Constant(d), ps.Select((p, i) => Conv(p, sp[i].ParameterType)));
-            if (inv.ReturnType != typeof(void)) body = Conv(body, inv.ReturnType);
-            return Expression.Lambda(to, body, ps).Compile();
-        }
-
-        static Expression Conv(Expression e, Type t) => e.Type == t ? e : Expression.Convert(e, t);
+        // The same signature (or one that variance allows) under another delegate type.
+        static Delegate Adapt(Delegate d, Type to) => to.IsInstanceOfType(d) ? d : Delegate.CreateDelegate(to, d, d.GetType().GetMethod("Invoke"));
     }
 }
 
