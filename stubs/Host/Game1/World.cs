@@ -14,7 +14,7 @@ namespace Il2CppScheduleOne.Interaction
 {
     public class InteractableObject : MonoBehaviour
     {
-        public enum EInteractableState { Default, Invalid, Disabled }
+        public enum EInteractableState { Default, Invalid }
         public string message = "Interact";
         public float MaxInteractionRange = 5f;
         public Transform displayLocationPoint;
@@ -51,7 +51,7 @@ namespace Il2CppScheduleOne.Interaction
                 if (h.collider == null || h.collider.GetComponentInParent<Player>() != null) continue;
                 var io = h.collider.GetComponentInParent<InteractableObject>();
                 // The nearest collider (triggers too) decides; it must be interactable and in reach.
-                return io != null && io.enabled && io.interactionState != InteractableObject.EInteractableState.Disabled && h.distance <= io.MaxInteractionRange ? io : null;
+                return io != null && io.enabled && h.distance <= io.MaxInteractionRange ? io : null;
             }
             return null;
         }

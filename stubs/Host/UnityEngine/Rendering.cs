@@ -12,7 +12,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off, On }
     public enum IndexFormat { UInt32 }
     public enum RenderQueue { Transparent = 3000 }
-    public enum LightProbeUsage { Off, BlendProbes }
+    public enum LightProbeUsage { Off }
     public enum ReflectionProbeUsage { BlendProbes }
 }
 
@@ -22,16 +22,16 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum LightType { Point }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { SolidColor = 2 }
     public enum LightShadows { None }
     public enum SpriteMeshType { FullRect, Tight }
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, EmissiveIsBlack = 4 }
+    public enum MaterialGlobalIlluminationFlags { None }
 
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f, nearClipPlane = 0.3f;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags;
         public Color backgroundColor;
         public RenderTexture targetTexture;
         // No renderer: a render leaves the target as it was.
@@ -72,7 +72,7 @@ namespace UnityEngine
     {
         public bool enabled = true, receiveShadows = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
+        public LightProbeUsage lightProbeUsage;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
         Material[] mats = new Material[0];
         // The array is copied in and out, as the engine does.
@@ -154,7 +154,7 @@ namespace UnityEngine
         Dictionary<string, string> tags = new Dictionary<string, string>();
         HashSet<string> passesOff = new HashSet<string>();
         public Shader shader;
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags;
         public bool doubleSidedGI;
         int? queue;
         public Material(Shader shader) { this.shader = shader; }
