@@ -36,8 +36,7 @@ namespace UnityEngine
         public RenderTexture targetTexture;
         // No renderer: a render leaves the target as it was.
         public void Render() { }
-        float? _aspect;
-        public float aspect { get => _aspect ?? (float)pixelWidth / pixelHeight; set => _aspect = value; }
+        float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public static Camera[] allCameras => Object.live.OfType<Camera>().Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
