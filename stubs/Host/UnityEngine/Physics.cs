@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's physics queries (Physics.Raycast/RaycastAll/OverlapBox) and colliders
 // (Collider, BoxCollider, MeshCollider, CharacterController), RaycastHit and LayerMask. Every
-// collider is a box in its object's space (a mesh collider is its mesh's bounds, a character
-// controller the box around its capsule), tested exactly through the transform.
+// collider is a box in its object's space (a mesh collider is its mesh's bounds), tested exactly
+// through the transform; the mod only asks whether a collider is a character controller.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,20 +54,14 @@ namespace UnityEngine
         internal override bool HitsFromInside => !convex;
     }
 
-    public class CharacterController : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        internal override bool LocalBox(out Vector3 c, out Vector3 s) { c = center; s = new Vector3(radius * 2, Math.Max(height, radius * 2), radius * 2); return true; }
-    }
+    public class CharacterController : Collider { }
 
     public static class Physics
     {
         public const int AllLayers = -1, DefaultRaycastLayers = ~(1 << 2);
-        public static bool queriesHitTriggers = true;
 
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q) => Collider.all.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy
-            && (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)).ToArray();
+            && (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q != QueryTriggerInteraction.Ignore)).ToArray();
 
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
