@@ -32,7 +32,6 @@ namespace Il2CppSystem
         }
 
         public string FullName => Managed.FullName;
-        public override string ToString() => Managed.ToString();
     }
 
     // A subclass declares Invoke with its signature and calls Managed, which DelegateSupport sets to
