@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Il2CppScheduleOne.Core.Items.Framework
 {
-    public enum EItemCategory { Other, Tools, Furniture, Product }
+    public enum EItemCategory { Tools }
 }
 
 namespace Il2CppScheduleOne.Core.Avatar
@@ -59,7 +59,6 @@ namespace Il2CppScheduleOne.ItemFramework
     public class ItemSlot : Il2CppSystem.Object
     {
         public ItemInstance ItemInstance;
-        public int Quantity => ItemInstance != null ? ItemInstance.Quantity : 0;
     }
 }
 

@@ -1,6 +1,6 @@
 // Stand-in for the game's world-side systems: interactable objects and the interaction key, owned
 // properties with their bounds, the map (regions and points of interest), and the stack of UI states
-// that decides mouse, look and movement.
+// that decides look and movement.
 using System;
 using System.Collections.Generic;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
@@ -14,7 +14,7 @@ namespace Il2CppScheduleOne.Interaction
 {
     public class InteractableObject : MonoBehaviour
     {
-        public enum EInteractableState { Default, Invalid, Disabled }
+        public enum EInteractableState { Default, Invalid }
         public string message = "Interact";
         public float MaxInteractionRange = 5f;
         public Transform displayLocationPoint;
@@ -51,7 +51,7 @@ namespace Il2CppScheduleOne.Interaction
                 if (h.collider == null || h.collider.GetComponentInParent<Player>() != null) continue;
                 var io = h.collider.GetComponentInParent<InteractableObject>();
                 // The nearest collider (triggers too) decides; it must be interactable and in reach.
-                return io != null && io.enabled && io.interactionState != InteractableObject.EInteractableState.Disabled && h.distance <= io.MaxInteractionRange ? io : null;
+                return io != null && io.enabled && h.distance <= io.MaxInteractionRange ? io : null;
             }
             return null;
         }
@@ -64,13 +64,12 @@ namespace Il2CppScheduleOne.Property
     {
         public static Il2CppSystem.Collections.Generic.List<Property> OwnedProperties = new Il2CppSystem.Collections.Generic.List<Property>();
         public string PropertyName = "Property";
-        public bool IsOwned;
         // Where placed objects are parented.
         public GameObject Container;
         // The property's box, in its local space.
         public Vector3 BoundsCenter, BoundsSize = new Vector3(10f, 4f, 10f);
 
-        public void SetOwned() { IsOwned = true; if (!OwnedProperties.Contains(this)) OwnedProperties.Add(this); }
+        public void SetOwned() { if (!OwnedProperties.Contains(this)) OwnedProperties.Add(this); }
         void OnDestroy() => OwnedProperties.Remove(this);
         public bool DoBoundsContainPoint(Vector3 p)
         {
@@ -82,7 +81,7 @@ namespace Il2CppScheduleOne.Property
 
 namespace Il2CppScheduleOne.Map
 {
-    public enum EMapRegion { Downtown, Docks, Northside, Eastside, Westside, Outskirts }
+    public enum EMapRegion { Downtown, Docks, Northside, Westside }
 
     public class Map : Singleton<Map>
     {
@@ -143,30 +142,32 @@ namespace Il2CppScheduleOne.State
 {
     public interface IState
     {
-        enum EFlag { None, DisableInteraction }
+        enum EFlag { DisableInteraction = 1 }
     }
 
-    public enum EStatePreset { None, Gameplay, Phone, Dialogue, Cutscene, Menu }
-    public enum EMouseState { Inherit, Free, Locked }
-    public enum ECrosshair { Inherit, Visible, Hidden }
-    public enum EEquipping { Inherit, Allowed, Blocked }
-    public enum EInventory { Inherit, Enabled, Hidden, Locked }
-    public enum EHUD { Inherit, Visible, Hidden }
-    public enum ECompass { Inherit, Visible, Hidden }
+    // The values the stand-in reads, and those the mod sets by number (preset 5, a crosshair of 1, ...).
+    public enum EStatePreset { None, Gameplay, Menu = 5 }
+    public enum EMouseState { Locked = 2 }
+    public enum ECrosshair { Visible = 1 }
+    public enum EEquipping { Blocked = 2 }
+    public enum EInventory { Locked = 3 }
+    public enum EHUD { Visible = 1 }
+    public enum ECompass { Inherit }
     public enum EMovement { Inherit, Enabled, Disabled }
     public enum ECameraLook { Inherit, Enabled, Disabled }
-    public enum EBlur { Inherit, On, Off }
-    public enum ECameraMode { Default, Override }
+    public enum EBlur { Off = 2 }
+    public enum ECameraMode { Default }
 
-    // What a state asks of the player; Inherit leaves the value of the state below.
+    // What a state asks of the player; Inherit leaves the value of the state below. The stand-in
+    // reads movement and look; the rest (the cursor, HUD, ...) is the renderer's.
     public struct StateProperties
     {
         public EMouseState MouseState; public ECrosshair Crosshair; public EEquipping Equipping; public EInventory Inventory; public EHUD HUD;
         public ECompass Compass; public EMovement Movement; public ECameraLook CameraLook; public EBlur Blur; public ECameraMode CameraMode;
 
         public static StateProperties Of(EStatePreset p) => p == EStatePreset.None ? default
-            : p == EStatePreset.Gameplay ? new StateProperties { MouseState = EMouseState.Locked, Crosshair = ECrosshair.Visible, Equipping = EEquipping.Allowed, Inventory = EInventory.Enabled, HUD = EHUD.Visible, Compass = ECompass.Visible, Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled, Blur = EBlur.Off }
-            : new StateProperties { MouseState = EMouseState.Free, Crosshair = ECrosshair.Hidden, Equipping = EEquipping.Blocked, Inventory = EInventory.Hidden, HUD = p == EStatePreset.Menu ? EHUD.Hidden : EHUD.Visible, Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled, Blur = p == EStatePreset.Menu ? EBlur.On : EBlur.Off };
+            : p == EStatePreset.Gameplay ? new StateProperties { Movement = EMovement.Enabled, CameraLook = ECameraLook.Enabled }
+            : new StateProperties { Movement = EMovement.Disabled, CameraLook = ECameraLook.Disabled };
     }
 
     // Callbacks run when a state leaves its stack.
@@ -174,7 +175,6 @@ namespace Il2CppScheduleOne.State
     {
         readonly List<Il2CppSystem.Action> list = new List<Il2CppSystem.Action>();
         public static StateCallback operator +(StateCallback e, Il2CppSystem.Action a) { e ??= new StateCallback(); if (a != null) e.list.Add(a); return e; }
-        public static StateCallback operator -(StateCallback e, Il2CppSystem.Action a) { e?.list.Remove(a); return e; }
         public void Invoke() { foreach (var a in list.ToArray()) a.Invoke(); }
     }
 
@@ -229,15 +229,10 @@ namespace Il2CppScheduleOne.State
             foreach (var s in Stack)
             {
                 var q = s.Properties;
-                if (q.MouseState != EMouseState.Inherit) p.MouseState = q.MouseState;
                 if (q.Movement != EMovement.Inherit) p.Movement = q.Movement;
                 if (q.CameraLook != ECameraLook.Inherit) p.CameraLook = q.CameraLook;
             }
-            if (PlayerCamera.InstanceExists)
-            {
-                if (p.MouseState == EMouseState.Free) PlayerCamera.Instance.FreeMouse(); else if (p.MouseState == EMouseState.Locked) PlayerCamera.Instance.LockMouse();
-                if (p.CameraLook != ECameraLook.Inherit) PlayerCamera.Instance.SetCanLook(p.CameraLook == ECameraLook.Enabled);
-            }
+            if (PlayerCamera.InstanceExists && p.CameraLook != ECameraLook.Inherit) PlayerCamera.Instance.SetCanLook(p.CameraLook == ECameraLook.Enabled);
             if (PlayerMovement.InstanceExists && p.Movement != EMovement.Inherit) PlayerMovement.Instance.CanMove = p.Movement == EMovement.Enabled;
         }
     }

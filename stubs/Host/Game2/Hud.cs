@@ -16,10 +16,10 @@ namespace Il2CppScheduleOne.UI
 
     public class UISelectable : MonoBehaviour { }
 
+    // Controller navigation between selectables: nothing navigates here.
     public class UIPanel : MonoBehaviour
     {
-        public List<UISelectable> selectables = new List<UISelectable>();
-        public void AddSelectable(UISelectable s) { if (s != null && !selectables.Contains(s)) selectables.Add(s); }
+        public void AddSelectable(UISelectable s) { }
     }
 
     public class NotificationsManager : Singleton<NotificationsManager>
@@ -27,7 +27,6 @@ namespace Il2CppScheduleOne.UI
         public class Notification
         {
             public string Title, Subtitle;
-            public Sprite Icon;
             public float Duration, ShownAt;
             public GameObject Entry;
         }
@@ -38,7 +37,7 @@ namespace Il2CppScheduleOne.UI
 
         public void SendNotification(string title, string subtitle, Sprite icon, float duration = 5f, bool playSound = true)
         {
-            var n = new Notification { Title = title, Subtitle = subtitle, Icon = icon, Duration = duration, ShownAt = Time.time };
+            var n = new Notification { Title = title, Subtitle = subtitle, Duration = duration, ShownAt = Time.time };
             if (EntryContainer != null)
             {
                 n.Entry = new GameObject("Notification");

@@ -16,7 +16,6 @@ namespace Il2CppScheduleOne.UI.Phone
         // The app that owns the screen; apps claim it when they open.
         public static GameObject ActiveApp;
         public bool IsOpen, IsHorizontal;
-        public float LookOffsetMultiplier = 1f;
         // The phone's screen (home screen and apps), shown while the phone is out.
         public GameObject container;
         public Il2CppSystem.Action closeApps;
@@ -51,7 +50,7 @@ namespace Il2CppScheduleOne.UI.Phone
         }
 
         public void SetIsHorizontal(bool horizontal) { IsHorizontal = horizontal; }
-        public void SetLookOffsetMultiplier(float m) { LookOffsetMultiplier = m; }
+        public void SetLookOffsetMultiplier(float m) { }
     }
 
     public class HomeScreen : PlayerSingleton<HomeScreen>
@@ -61,11 +60,9 @@ namespace Il2CppScheduleOne.UI.Phone
         public GameObject appIconPrefab;
         public UIPanel uiPanel;
         public IL.List<Button> appIcons = new IL.List<Button>();
-        public bool isOpen = true;
 
         public void SetIsOpen(bool open)
         {
-            isOpen = open;
             if (canvas != null) canvas.enabled = open; else gameObject.SetActive(open);
         }
 
@@ -84,8 +81,6 @@ namespace Il2CppScheduleOne.UI.Phone
             if (b == null) return null;
             b.onClick.AddListener(() => onClick());
             appIcons.Add(b);
-            var sel = go.GetComponent<UISelectable>();
-            if (uiPanel != null && sel != null) uiPanel.AddSelectable(sel);
             return b;
         }
     }
@@ -108,7 +103,6 @@ namespace Il2CppScheduleOne.UI.Phone
         public Sprite AppIcon;
         public RectTransform appContainer;
         public bool isOpen;
-        public Button appIconButton;
         GameInput.ExitDelegate exit;
 
         protected override void OnDestroy() { base.OnDestroy(); GameInput.DeregisterExitListener(exit); }
@@ -116,7 +110,7 @@ namespace Il2CppScheduleOne.UI.Phone
         protected virtual void Start()
         {
             if (appContainer != null) appContainer.gameObject.SetActive(false);
-            if (PlayerSingleton<HomeScreen>.InstanceExists) appIconButton = PlayerSingleton<HomeScreen>.Instance.GenerateAppIcon(AppName, AppIcon, () => SetOpen(true));
+            if (PlayerSingleton<HomeScreen>.InstanceExists) PlayerSingleton<HomeScreen>.Instance.GenerateAppIcon(AppName, AppIcon, () => SetOpen(true));
             if (PlayerSingleton<Phone>.InstanceExists)
             {
                 var ph = PlayerSingleton<Phone>.Instance;

@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace Il2CppScheduleOne.Quests
 {
-    public enum EQuestState { Inactive, Active, Completed, Failed, Expired, Cancelled }
+    public enum EQuestState { Inactive, Active, Completed, Cancelled }
 
     public class QuestEntryData
     {
@@ -44,7 +44,7 @@ namespace Il2CppScheduleOne.Quests
             State = state;
             if (state == EQuestState.Active) { if (AutoCreatePoI && PoI == null) CreatePoI(); onStart?.Invoke(); }
             else { if (state == EQuestState.Completed) onComplete?.Invoke(); DestroyPoI(); }
-            if (ParentQuest != null) ParentQuest.EntryStateChanged();
+            if (ParentQuest != null) ParentQuest.UpdateHUDUI();
         }
 
         // The map point comes from the quest's prefab and sits at the entry's location.
@@ -75,12 +75,6 @@ namespace Il2CppScheduleOne.Quests
         }
 
         void OnDestroy() => DestroyPoI();
-
-        void Update()
-        {
-            if (AutoUpdatePoILocation && PoI != null && PoILocation != null && State == EQuestState.Active)
-            { PoI.transform.position = PoILocation.position; PoI.UpdatePosition(); }
-        }
     }
 
     public class Quest : MonoBehaviour
@@ -88,7 +82,7 @@ namespace Il2CppScheduleOne.Quests
         public static IL.List<Quest> Quests = new IL.List<Quest>();
         public static IL.List<Quest> ActiveQuests = new IL.List<Quest>();
 
-        public string title, Description, GUID;
+        public string title;
         public EQuestState State;
         public bool autoInitialize = true, IsTracked;
         public RectTransform IconPrefab;
@@ -112,8 +106,6 @@ namespace Il2CppScheduleOne.Quests
         public void InitializeQuest(string title, string description, QuestEntryData[] entries, string guid)
         {
             this.title = title;
-            Description = description;
-            GUID = guid;
             foreach (var d in entries)
             {
                 var go = new GameObject(d.Name);
@@ -139,15 +131,13 @@ namespace Il2CppScheduleOne.Quests
             UpdateHUDUI();
         }
 
-        public void Complete(bool network = true)
+        public void Complete()
         {
             if (CompletionXP > 0 && NetworkSingleton<Levelling.LevelManager>.InstanceExists) NetworkSingleton<Levelling.LevelManager>.Instance.AddXP(CompletionXP);
             SetQuestState(EQuestState.Completed);
         }
 
-        public void Fail(bool network = true) { SetQuestState(EQuestState.Failed); }
-        public void Cancel(bool network = true) { SetQuestState(EQuestState.Cancelled); }
-        public void Expire(bool network = true) { SetQuestState(EQuestState.Expired); }
+        public void Cancel() { SetQuestState(EQuestState.Cancelled); }
 
         public void SetQuestState(EQuestState state)
         {
@@ -170,17 +160,6 @@ namespace Il2CppScheduleOne.Quests
         {
             IsTracked = tracked;
             if (hudUI != null) hudUI.gameObject.SetActive(tracked);
-        }
-
-        internal void EntryStateChanged()
-        {
-            if (AutoCompleteOnAllEntriesComplete && State == EQuestState.Active && Entries.Count > 0)
-            {
-                bool all = true;
-                foreach (QuestEntry e in Entries) if (e.State != EQuestState.Completed) all = false;
-                if (all) { Complete(); return; }
-            }
-            UpdateHUDUI();
         }
 
         void CreateHUDUI()

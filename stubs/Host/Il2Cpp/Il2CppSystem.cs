@@ -32,7 +32,6 @@ namespace Il2CppSystem
         }
 
         public string FullName => Managed.FullName;
-        public override string ToString() => Managed.ToString();
     }
 
     // A subclass declares Invoke with its signature and calls Managed, which DelegateSupport sets to
@@ -83,7 +82,6 @@ namespace Il2CppSystem.Collections.Generic
         public void RemoveAt(int i) => items.RemoveAt(i);
         public void Clear() => items.Clear();
         public bool Contains(T x) => items.Contains(x);
-        public int IndexOf(T x) => items.IndexOf(x);
         public Enumerator GetEnumerator() => new Enumerator(this);
 
         public class Enumerator

@@ -41,7 +41,6 @@ namespace UnityEngine
         }
         internal virtual void DestroyNow() => destroyed = true;
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         // Components on active objects (and other live objects of the type).
         public static T[] FindObjectsOfType<T>() where T : Object =>
             live.OfType<T>().Where(o => !o.destroyed && (!(o is Component c) || c.gameObject.activeInHierarchy)).ToArray();
@@ -75,8 +74,8 @@ namespace UnityEngine
         internal Object RawClone() => (Object)MemberwiseClone();
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum Space { World, Self }
+    public enum PrimitiveType { Cylinder, Cube }
+    public enum Space { Self }
 
     public class GameObject : Object
     {
@@ -89,7 +88,6 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; comps.Add(new Transform { go = this }); roots.Add(this); }
         public Transform transform => (Transform)comps[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.par == null || transform.par.gameObject.activeInHierarchy);
         public void SetActive(bool v) => active = v;
@@ -120,7 +118,6 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Il2CppSystem.Type t) => AddComponent(t.Managed);
         public Component AddComponent(Type t)
         {
             if (typeof(Transform).IsAssignableFrom(t)) return ReplaceTransform(t);
@@ -148,7 +145,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => comps.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(transform, typeof(T), includeInactive, l); return l.ToArray(); }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         static void Collect<T>(Transform t, Type type, bool inactive, List<T> into)
         {
             if (!inactive && !t.gameObject.activeInHierarchy) return;
@@ -212,11 +208,9 @@ namespace UnityEngine
         public override string name { get => go?.name; set { if (go != null) go.name = value; } }
         public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Il2CppSystem.Type t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public Component GetComponentInParent(Il2CppSystem.Type t) => go.GetComponentInParent(t);
         internal override void DestroyNow()
@@ -251,11 +245,7 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) { v = localRotation * Vector3.Scale(v, localScale); return par == null ? v : par.TransformVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { if (par != null) v = par.InverseTransformVector(v); return Div(Quaternion.Inverse(localRotation) * v, localScale); }
         static Vector3 Div(Vector3 a, Vector3 s) => new Vector3(s.x == 0 ? 0 : a.x / s.x, s.y == 0 ? 0 : a.y / s.y, s.z == 0 ? 0 : a.z / s.z);
-        public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-        {
-            if (space == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle, Space space) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
 
         public Transform parent { get => par; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.par != null) t = t.par; return t; } }
@@ -263,7 +253,6 @@ namespace UnityEngine
         public Transform GetChild(int i) => kids[i];
         public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.par) if (t == p) return true; return false; }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == par) return;

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's physics queries (Physics.Raycast/RaycastAll/OverlapBox) and colliders
 // (Collider, BoxCollider, MeshCollider, CharacterController), RaycastHit and LayerMask. Every
-// collider is a box in its object's space (a mesh collider is its mesh's bounds, a character
-// controller the box around its capsule), tested exactly through the transform.
+// collider is a box in its object's space (a mesh collider is its mesh's bounds), tested exactly
+// through the transform; the mod only asks whether a collider is a character controller.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider ? collider.transform : null;
     }
 
     public struct LayerMask
@@ -27,7 +26,6 @@ namespace UnityEngine
         public static void Define(int layer, string name) => extra[layer] = name;
         public static string LayerToName(int layer) => extra.TryGetValue(layer, out var n) ? n : layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int NameToLayer(string name) { for (int i = 0; i < 32; i++) if (name != "" && LayerToName(i) == name) return i; return -1; }
-        public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 
@@ -56,24 +54,18 @@ namespace UnityEngine
         internal override bool HitsFromInside => !convex;
     }
 
-    public class CharacterController : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        internal override bool LocalBox(out Vector3 c, out Vector3 s) { c = center; s = new Vector3(radius * 2, Math.Max(height, radius * 2), radius * 2); return true; }
-    }
+    public class CharacterController : Collider { }
 
     public static class Physics
     {
         public const int AllLayers = -1, DefaultRaycastLayers = ~(1 << 2);
-        public static bool queriesHitTriggers = true;
 
         static IEnumerable<Collider> Candidates(int mask, QueryTriggerInteraction q) => Collider.all.Where(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy
-            && (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)).ToArray();
+            && (mask & (1 << c.gameObject.layer)) != 0 && (!c.isTrigger || q != QueryTriggerInteraction.Ignore)).ToArray();
 
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
-            var all = RaycastAll(ray, maxDistance, layerMask, q);
+            var all = RaycastAll(ray, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
             hit = all.Length == 0 ? default : all.OrderBy(h => h.distance).First();
             return all.Length > 0;
         }

@@ -9,11 +9,11 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, Transparent = 3000, Overlay = 4000 }
-    public enum LightProbeUsage { Off, BlendProbes }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ShadowCastingMode { Off, On }
+    public enum IndexFormat { UInt32 }
+    public enum RenderQueue { Transparent = 3000 }
+    public enum LightProbeUsage { Off }
+    public enum ReflectionProbeUsage { BlendProbes }
 }
 
 namespace UnityEngine
@@ -21,23 +21,22 @@ namespace UnityEngine
     public enum TextureFormat { RGBA32 = 4 }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum LightType { Spot, Directional, Point }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Point }
+    public enum CameraClearFlags { SolidColor = 2 }
+    public enum LightShadows { None }
     public enum SpriteMeshType { FullRect, Tight }
-    [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4 }
+    public enum MaterialGlobalIlluminationFlags { None }
 
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f, nearClipPlane = 0.3f;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
+        public CameraClearFlags clearFlags;
         public Color backgroundColor;
         public RenderTexture targetTexture;
         // No renderer: a render leaves the target as it was.
         public void Render() { }
-        float? _aspect;
-        public float aspect { get => _aspect ?? (float)pixelWidth / pixelHeight; set => _aspect = value; }
+        float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
         public static Camera[] allCameras => Object.live.OfType<Camera>().Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
@@ -72,15 +71,14 @@ namespace UnityEngine
     {
         public bool enabled = true, receiveShadows = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
+        public LightProbeUsage lightProbeUsage;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
         Material[] mats = new Material[0];
-        internal MaterialPropertyBlock block;
         // The array is copied in and out, as the engine does.
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = value == null ? new Material[0] : (Material[])value.Clone(); }
         public Material sharedMaterial { get => mats.Length > 0 ? mats[0] : null; set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; } }
         internal override void OnCloned() => mats = (Material[])mats.Clone();
-        public void SetPropertyBlock(MaterialPropertyBlock b) => block = b?.Copy();
+        public void SetPropertyBlock(MaterialPropertyBlock b) { }
         public virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
         // World box around the eight corners of the local bounds.
         public Bounds bounds => Physics.WorldBox(transform, localBounds.center, localBounds.size);
@@ -94,45 +92,38 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        bool own;
-        public Mesh mesh { get { if (!own && sharedMesh != null) { own = true; sharedMesh = Object.Instantiate(sharedMesh); } return sharedMesh; } set { sharedMesh = value; own = true; } }
-        internal override void OnCloned() => own = false;
     }
 
     public class Mesh : Object
     {
         Vector3[] v = new Vector3[0], n = new Vector3[0];
         Vector2[] uv0 = new Vector2[0];
-        Color[] col = new Color[0];
         List<int[]> subs = new List<int[]> { new int[0] };
         public IndexFormat indexFormat;
         public Bounds bounds;
-        public bool isReadable = true;
         // Arrays are copied in and out, as the engine does.
         public Vector3[] vertices { get => (Vector3[])v.Clone(); set => v = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => uv0 = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public Color[] colors { get => (Color[])col.Clone(); set => col = (Color[])(value ?? new Color[0]).Clone(); }
         public int subMeshCount { get => subs.Count; set { while (subs.Count < value) subs.Add(new int[0]); if (value >= 1 && subs.Count > value) subs.RemoveRange(value, subs.Count - value); } }
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = new List<int[]> { (int[])(value ?? new int[0]).Clone() }; RecalculateBounds(); } }
         public void SetTriangles(int[] t, int sub, bool calculateBounds = true) { subs[sub] = (int[])t.Clone(); if (calculateBounds) RecalculateBounds(); }
-        public void Clear() { v = new Vector3[0]; n = new Vector3[0]; uv0 = new Vector2[0]; col = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
         public void RecalculateBounds()
         {
             if (v.Length == 0) { bounds = default; return; }
             Vector3 lo = v[0], hi = v[0]; foreach (var p in v) { lo = Vector3.Min(lo, p); hi = Vector3.Max(hi, p); }
             bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
         }
-        // Once no longer readable the CPU copy is dropped; the bounds stay.
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
-        internal override void OnCloned() { subs = subs.Select(s => (int[])s.Clone()).ToList(); isReadable = true; }
+        // The upload is the renderer's; the data and bounds stay.
+        public void UploadMeshData(bool markNoLongerReadable) { }
+        internal override void OnCloned() { subs = subs.Select(s => (int[])s.Clone()).ToList(); }
 
         static readonly Dictionary<PrimitiveType, Mesh> prims = new Dictionary<PrimitiveType, Mesh>();
-        // The built-in shapes as boxes of their size (a unit cube; a 2 m tall cylinder or capsule; ...).
+        // The built-in shapes as boxes of their size (a unit cube, a 2 m tall cylinder).
         internal static Mesh Primitive(PrimitiveType t)
         {
             if (prims.TryGetValue(t, out var m) && m) return m;
-            var h = t == PrimitiveType.Cylinder || t == PrimitiveType.Capsule ? new Vector3(0.5f, 1f, 0.5f) : t == PrimitiveType.Plane ? new Vector3(5, 0, 5) : t == PrimitiveType.Quad ? new Vector3(0.5f, 0.5f, 0) : new Vector3(0.5f, 0.5f, 0.5f);
+            var h = t == PrimitiveType.Cylinder ? new Vector3(0.5f, 1f, 0.5f) : new Vector3(0.5f, 0.5f, 0.5f);
             m = new Mesh { name = t.ToString() };
             var vs = new Vector3[8]; for (int i = 0; i < 8; i++) vs[i] = Vector3.Scale(h, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
             m.vertices = vs;
@@ -162,7 +153,7 @@ namespace UnityEngine
         Dictionary<string, string> tags = new Dictionary<string, string>();
         HashSet<string> passesOff = new HashSet<string>();
         public Shader shader;
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
+        public MaterialGlobalIlluminationFlags globalIlluminationFlags;
         public bool doubleSidedGI;
         int? queue;
         public Material(Shader shader) { this.shader = shader; }
@@ -175,12 +166,9 @@ namespace UnityEngine
         public void SetFloat(string n, float f) => vals[n] = f;
         public float GetFloat(string n) => Get(n, 0f);
         public void SetColor(string n, Color c) => vals[n] = c;
-        public Color GetColor(string n) => Get(n, HasProperty(n) ? Color.white : Color.clear);
         public void SetTexture(string n, Texture t) => vals[n] = t;
         public void SetTextureScale(string n, Vector2 s) => vals[n + "_ST.scale"] = s;
         public Vector2 GetTextureScale(string n) => Get(n + "_ST.scale", new Vector2(1, 1));
-        string MainColor => HasProperty("_BaseColor") ? "_BaseColor" : "_Color";
-        public Color color { get => GetColor(MainColor); set => SetColor(MainColor, value); }
         string MainTex => HasProperty("_BaseMap") ? "_BaseMap" : "_MainTex";
         public Vector2 mainTextureScale { get => GetTextureScale(MainTex); set => SetTextureScale(MainTex, value); }
         public void EnableKeyword(string k) => keys.Add(k);
@@ -190,12 +178,11 @@ namespace UnityEngine
         public void SetShaderPassEnabled(string pass, bool on) { if (on) passesOff.Remove(pass); else passesOff.Add(pass); }
     }
 
+    // Per-renderer overrides only drawing would read.
     public class MaterialPropertyBlock
     {
-        Dictionary<string, object> vals = new Dictionary<string, object>();
-        public void Clear() => vals.Clear();
-        public void SetColor(string n, Color c) => vals[n] = c;
-        internal MaterialPropertyBlock Copy() => new MaterialPropertyBlock { vals = new Dictionary<string, object>(vals) };
+        public void Clear() { }
+        public void SetColor(string n, Color c) { }
     }
 
     public class Texture : Object
@@ -218,7 +205,6 @@ namespace UnityEngine
         // New textures start blank (transparent black here); the engine leaves them undefined.
         public bool Reinitialize(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); px = new Color32[w * h]; return true; }
         Color32[] Px { get { if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable."); return px; } }
-        public Color GetPixel(int x, int y) => Px[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) Px[y * w + x] = c; }
         public Color32[] GetPixels32() => (Color32[])Px.Clone();
         public void SetPixels(Color[] c) { var p = Px; for (int i = 0; i < Math.Min(p.Length, c.Length); i++) p[i] = c[i]; }
@@ -273,10 +259,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture ? texture.name : "" };
+            => new Sprite { texture = texture, name = texture ? texture.name : "" };
     }
 
     public class Font : Object

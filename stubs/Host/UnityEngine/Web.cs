@@ -17,7 +17,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool done;
-        public bool isDone => done;
         public override bool KeepWaiting => !done;
     }
 }
@@ -34,26 +33,24 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
         static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         readonly HttpRequestMessage msg;
         UnityWebRequestAsyncOperation op;
-        public string url { get; }
         public int timeout;
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
 
-        UnityWebRequest(string url, HttpMethod method)
+        UnityWebRequest(string url)
         {
-            this.url = url;
             var uri = new Uri(url);
             var web = Environment.GetEnvironmentVariable("CRYPTOTRADER_WEB");
             uri = new Uri((string.IsNullOrEmpty(web) ? "http://127.0.0.1:5077" : web.TrimEnd('/')) + uri.PathAndQuery);
-            msg = new HttpRequestMessage(method, uri);
+            msg = new HttpRequestMessage(HttpMethod.Get, uri);
         }
-        public static UnityWebRequest Get(string url) => new UnityWebRequest(url, HttpMethod.Get);
+        public static UnityWebRequest Get(string url) => new UnityWebRequest(url);
         public void SetRequestHeader(string name, string value) => msg.Headers.TryAddWithoutValidation(name, value);
 
         public UnityWebRequestAsyncOperation SendWebRequest()
