@@ -205,26 +205,32 @@ namespace Game
 
         // ------------------------------------------------------------ the world
 
+        // "X Y Z" (or "X,Y,Z") is a point; anything else is an object's path.
+        static Vector3? Point(string arg)
+        {
+            var n = arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (n.Length == 3 && float.TryParse(n[0], NumberStyles.Float, Inv, out _)) return new Vector3(Num(n[0]), Num(n[1]), Num(n[2]));
+            return null;
+        }
+
         void Look(string arg)
         {
-            var cam = PlayerCamera.Instance;
-            var n = arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            if (n.Length == 3 && float.TryParse(n[0], NumberStyles.Float, Inv, out _))
-            { if (!cam.LookAt(new Vector3(Num(n[0]), Num(n[1]), Num(n[2])))) Say("can't look now"); Frame(); return; }
-            var g = Find(arg);
-            var r = g.GetComponentInChildren<Renderer>();
-            var c = g.GetComponentInChildren<Collider>();
-            Vector3 p = c != null ? c.bounds.center : r != null ? r.bounds.center : g.transform.position;
-            if (!cam.LookAt(p)) Say("can't look now");
+            Vector3 p;
+            if (Point(arg) is Vector3 at) p = at;
+            else
+            {
+                var g = Find(arg);
+                var r = g.GetComponentInChildren<Renderer>();
+                var c = g.GetComponentInChildren<Collider>();
+                p = c != null ? c.bounds.center : r != null ? r.bounds.center : g.transform.position;
+            }
+            if (!PlayerCamera.Instance.LookAt(p)) Say("can't look now");
             Frame();
         }
 
         void Go(string arg)
         {
-            Vector3 to;
-            var p = arg.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            if (p.Length == 3 && float.TryParse(p[0], NumberStyles.Float, Inv, out _)) to = new Vector3(Num(p[0]), Num(p[1]), Num(p[2]));
-            else to = Find(arg).transform.position;
+            Vector3 to = Point(arg) ?? Find(arg).transform.position;
             var mv = PlayerMovement.Instance;
             mv.WalkTo(to);
             for (int i = 0; i < 20000 && mv.IsWalking; i++) Frame();
