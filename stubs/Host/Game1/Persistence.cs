@@ -1,5 +1,5 @@
 // Stand-in for the game's save system (Il2CppScheduleOne.Persistence): loading a save folder into the
-// managers, and saving it back (save start, the game's own files, the clean-up of outdated files at
+// managers and the player's hotbar, and saving it back (save start, the game's own files, the clean-up of outdated files at
 // the folder's base level, save complete).
 using System;
 using System.Globalization;
@@ -75,6 +75,10 @@ namespace Il2CppScheduleOne.Persistence
             sb.Append("created=").Append((info?.DateCreated ?? DateTime.Now).Ticks.ToString(c)).Append('\n');
             if (MoneyManager.InstanceExists) sb.Append("cash=").Append(MoneyManager.Instance.cashBalance.ToString("R", c)).Append("\nbank=").Append(MoneyManager.Instance.onlineBalance.ToString("R", c)).Append('\n');
             if (TimeManager.InstanceExists) sb.Append("time=").Append(TimeManager.Instance.CurrentTime).Append("\ndays=").Append(TimeManager.Instance.ElapsedDays).Append('\n');
+            var inv = PlayerScripts.PlayerInventory.Instance;
+            if (inv != null)
+                for (int i = 0; i < inv.hotbarSlots.Count; i++)
+                    if (inv.hotbarSlots[i].ItemInstance is ItemFramework.ItemInstance it) sb.Append("slot").Append(i).Append('=').Append(it.ID).Append(';').Append(it.Quantity).Append('\n');
             if (LevelManager.InstanceExists) sb.Append("rank=").Append(LevelManager.Instance.Rank).Append("\ntier=").Append(LevelManager.Instance.Tier).Append("\nxp=").Append(LevelManager.Instance.XP).Append('\n');
             for (int i = 0; i < Saveables.Count; i++)
                 if (Saveables[i] is UnityEngine.Object o && o != null) sb.Append("saveable=").Append(o.name).Append('\n');
@@ -118,6 +122,15 @@ namespace Il2CppScheduleOne.Persistence
                     if (int.TryParse(v("tier"), out int tier)) LevelManager.Instance.Tier = tier;
                     if (int.TryParse(v("xp"), out int xp)) LevelManager.Instance.XP = xp;
                 }
+                // The hotbar: each slot's item by its registered id.
+                var inv = PlayerScripts.PlayerInventory.Instance;
+                if (inv != null)
+                    for (int i = 0; i < inv.hotbarSlots.Count; i++)
+                    {
+                        var it = (v("slot" + i) ?? "").Split(';');
+                        var def = Registry.GetItem(it[0]);
+                        inv.hotbarSlots[i].ItemInstance = def != null && it.Length == 2 && int.TryParse(it[1], out int q) ? def.GetDefaultInstance(q) : null;
+                    }
             }
             ActiveSaveInfo = info;
             LoadedGameFolderPath = folder;
