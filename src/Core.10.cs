@@ -273,6 +273,8 @@ namespace CryptoMod
                     pc.Id = pcNextId++;
                     ghost.name = "CryptoTrader_PC_" + pc.Id;
                     Pcs.Add(pc);
+                    // Its screen was built for the preview's id -1, so it is built again to show the new host name.
+                    RebuildPcScreens();
                     if (placeFromBox) InvTake(PcItemId);
                     foreach (string idn in StockSet) BoxAdd(idn, 1);
                     pc.Rig = NewRig();

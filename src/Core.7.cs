@@ -359,12 +359,12 @@ namespace CryptoMod
         void ByteAddMeetingTexts()
         {
             if (byteConv == null) return;
-            sendNeedParts = byteConv.CreateSendableMessage(Lang.T("I need parts.")); sendNeedParts.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendNeedParts.onSent = Compat.GA((Action)(() => { ByteSay(Pick("i can sort that. there's a crate over there."), 0.5f, false); ByteSay("there's a crate over there.", 2f, true); SupplierCrateSpot(); }));
-            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA((Action)(() => MeetMovedNotice()));
-            var hi = byteConv.CreateSendableMessage(Lang.T("What's new?")); hi.ShouldShowCheck = Check(m => meetStage == 2); hi.onSent = Compat.GA((Action)(() => { ByteSay(Pick("still got the good stuff.", "nothing changed since this morning. just talking."), 0.5f, false); ByteSay("drugs. cheaper than not now.", 2f, true); }));
-            var tip = byteConv.CreateSendableMessage(Lang.T("Any tips?")); tip.ShouldShowCheck = Check(m => meetStage == 2); tip.onSent = Compat.GA((Action)(() => { ByteSay(Pick("route 66 uptown still pays good.", "i only talk in meetings. usual tip: don't get caught."), 0.5f, false); ByteSay("cops think slumtown. safe money is uptown.", 2f, true); }));
-            // Cancelling blocks new requests for a full day (1440 game minutes).
-            sendCancel = byteConv.CreateSendableMessage(Lang.T("Can't make it.")); sendCancel.ShouldShowCheck = Check(m => meetStage >= 1); sendCancel.onSent = Compat.GA((Action)(() => { MeetClear(); meetCooldownUntil = totalGameMin + 1440; ByteSay("what? you just dropped out without any message?", 2f, false); ByteSay("not today. tomorrow, maybe.", 2f, true); }));
+            sendNeedParts = byteConv.CreateSendableMessage(Lang.T("I need parts.")); sendNeedParts.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendNeedParts.onSent = Compat.GA((Action)(() => { ByteLog(true, "I need parts.", true); ByteSay(Pick("i can sort that. there's a crate over there."), 0.5f, false); ByteSay("there's a crate over there.", 2f, true); SupplierCrateSpot(); }));
+            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA((Action)(() => { ByteLog(true, "Where are you?", true); MeetMovedNotice(); }));
+            var hi = byteConv.CreateSendableMessage(Lang.T("What's new?")); hi.ShouldShowCheck = Check(m => meetStage == 2); hi.onSent = Compat.GA((Action)ByteNews);
+            var tip = byteConv.CreateSendableMessage(Lang.T("Any tips?")); tip.ShouldShowCheck = Check(m => meetStage == 2); tip.onSent = Compat.GA((Action)ByteTips);
+            // Cancelling a pending meeting blocks new requests for six hours (ByteCancelMeet).
+            sendCancel = byteConv.CreateSendableMessage(Lang.T("Can't make it.")); sendCancel.ShouldShowCheck = Check(m => meetStage >= 1); sendCancel.onSent = Compat.GA((Action)ByteCancelMeet);
         }
         void MeetRequest()
         {

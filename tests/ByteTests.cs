@@ -125,16 +125,19 @@ namespace Tests
         }
 
         [Fact]
-        public void CantMakeItCancelsAndByteRefusesForADay()
+        public void CantMakeItCancelsForSixHoursAndThePlayersTextsSurviveReload()
         {
             using var p = new Play();
             ByteSteps.Introduce(p);
-            p.Do(ByteSteps.Ask, "wait 10", "reply Can't make it.", "wait 5");
-            Assert.Contains("them: not today. tomorrow, maybe.", Chat(p));
-            Assert.Matches(@"No meeting \(he is busy for 14[34]\d more", p.Do("api MeetingState"));
+            p.Do(ByteSteps.Ask, "wait 10", "reply Where are you?", "wait 8", "reply Can't make it.", "wait 5");
+            var o = Chat(p);
+            Assert.Matches(@"me: Ok, what have you got\?\n(  them: .*\n)+  me: Where are you\?\n(  them: .*\n)+  me: Can't make it\.\n  them: ", o);
+            Assert.Matches(@"No meeting \(he is busy for 3[45]\d more", p.Do("api MeetingState"));
             Assert.Null(ByteSteps.Body());
             Assert.Empty(CompassManager.Instance.Elements);
-            Assert.Contains("try again in a day.", p.Do(ByteSteps.Ask, "wait 5", "msgs"));
+            p.Do("save", "leave", "load save", "wait 2");
+            Assert.Equal(o, Chat(p));
+            Assert.Contains("try again in 6 hours.", p.Do(ByteSteps.Ask, "wait 5", "msgs"));
         }
 
         [Fact]

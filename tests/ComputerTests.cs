@@ -64,6 +64,7 @@ namespace Tests
             Assert.Equal((1, 3), (CryptoTraderApi.PartsBoxCount("mb0"), CryptoTraderApi.PartsBoxCount("fan0")));
             var c = Assert.Single(CryptoTraderApi.GetComputers());
             Assert.Equal((255f, "Home"), (c.Yaw, c.Property));   // faces the player (180), -15, +90
+            Assert.Contains("CryptoTrader_PC_1/Screen/Lock/Host: CRYPTO-OS v5.4  -  MINER-01", p.Do("wait 1", "screen"));
 
             p.Do("save", "leave", "load save", "wait 2");
             Assert.DoesNotContain("CryptoTrader_PC_1", p.Do("screen"));

@@ -49,8 +49,8 @@ namespace Tests
             using var p = new Play();
             p.Do("wait 1");
             int skipped = 780 - TimeManager.Instance.DailyMinSum;
-            TimeManager.Instance.SetTime(1300);   // the game's clock jumps ahead, as when the player sleeps
-            Assert.Contains("Market caught up " + skipped + " in-game minutes.", p.Do("wait 0.1"));
+            // the game's clock jumps ahead, as when the player sleeps
+            Assert.Contains("Market caught up " + skipped + " in-game minutes.", p.Do("set time 1300"));
         }
 
         [Fact]

@@ -46,6 +46,7 @@ namespace Tests
             Assert.Contains("ByteShop", p.Do("interact", "screen"));
             Assert.DoesNotContain("ByteShop", p.Do("key Escape", "screen"));
             Assert.Contains("send> What's new?\n  send> Any tips?", p.Do("msgs"));
+            Assert.Contains("me: Can't make it.\n  them: make what? we got nothing planned.", p.Do("reply Can't make it.", "wait 3", "msgs"));
             p.Do("go 0 0 -2");
             Assert.Null(ByteSteps.Body());
             Assert.Contains("try again in 3 hours.", p.Do(ByteSteps.Ask, "wait 5", "msgs"));

@@ -341,7 +341,7 @@ namespace Game
         void Set(string arg)
         {
             var p = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (p.Length < 2) throw new ArgumentException("set cash|bank|rank VALUE");
+            if (p.Length < 2) throw new ArgumentException("set cash|bank|rank|time VALUE");
             switch (p[0])
             {
                 case "cash": MoneyManager.Instance.cashBalance = Num(p[1]); break;
@@ -349,7 +349,8 @@ namespace Game
                 case "rank":
                     if (!Enum.TryParse(p[1], true, out ERank r)) throw new ArgumentException("unknown rank '" + p[1] + "'");
                     LevelManager.Instance.Rank = r; break;
-                default: throw new ArgumentException("set cash|bank|rank VALUE");
+                case "time": TimeManager.Instance.SetTime(int.Parse(p[1], CultureInfo.InvariantCulture)); break;
+                default: throw new ArgumentException("set cash|bank|rank|time VALUE");
             }
             Frame();
         }
