@@ -274,7 +274,7 @@ namespace CryptoMod
                     ghost.name = "CryptoTrader_PC_" + pc.Id;
                     Pcs.Add(pc);
                     // Its screen was built for the preview's id -1, so it is built again to show the new host name.
-                    RebuildPcScreens();
+                    if (pc.Screen != null) RebuildPcScreen(pc);
                     if (placeFromBox) InvTake(PcItemId);
                     foreach (string idn in StockSet) BoxAdd(idn, 1);
                     pc.Rig = NewRig();
@@ -403,15 +403,21 @@ namespace CryptoMod
         {
             foreach (PcData p in pcs)
             {
-                // The screen of the computer in use is left alone. Cached refresh and animation
-                // delegates are cleared because they point at the destroyed UI.
+                // The screen of the computer in use is left alone.
                 if (p == null || p == usingPc || p.Screen == null) continue;
-                Transform par = p.Screen.transform.parent;
-                UnityEngine.Object.Destroy(p.Screen.gameObject);
-                p.Screen = null; p.DeskRefresh = null; p.WinRefresh = null; p.AppAnim = null; p.DeskAnim = null; p.WinApp = -1;
-                BuildPcScreen(p, par);
-                SetPcScreenMode(p, false);
+                RebuildPcScreen(p);
             }
+        }
+
+        void RebuildPcScreen(PcData p)
+        {
+            // Cached refresh and animation delegates are cleared because they point at the
+            // destroyed UI.
+            Transform par = p.Screen.transform.parent;
+            UnityEngine.Object.Destroy(p.Screen.gameObject);
+            p.Screen = null; p.DeskRefresh = null; p.WinRefresh = null; p.AppAnim = null; p.DeskAnim = null; p.WinApp = -1;
+            BuildPcScreen(p, par);
+            SetPcScreenMode(p, false);
         }
 
         void ResetHintTexts()
