@@ -40,7 +40,7 @@ namespace Il2CppScheduleOne.GameTime
         public float MinutesPerSecond = 1f;
         float progress;
 
-        public int DailyMinSum => CurrentTime / 100 * 60 + CurrentTime % 100;
+        public int DailyMinSum => GetMinSumFrom24HourTime(CurrentTime);
         public EDay CurrentDay => (EDay)(ElapsedDays % 7);
         public void SetTime(int hhmm) { CurrentTime = Get24HourTimeFromMinSum(GetMinSumFrom24HourTime(hhmm)); progress = 0f; }
 

@@ -123,10 +123,7 @@ namespace Il2CppScheduleOne.Map
             var go = new GameObject("POI_" + MainText);
             ui = go.AddComponent<RectTransform>();
             ui.SetParent(Map.Instance.PoIContainer, false);
-            var lg = new GameObject("Label");
-            lg.AddComponent<RectTransform>().SetParent(ui, false);
-            label = lg.AddComponent<Text>();
-            label.text = MainText;
+            label = Il2CppScheduleOne.UI.Phone.Messages.MessagesApp.NewLine(ui, "Label", MainText).GetComponent<Text>();
             IconContainer = new GameObject("IconContainer").AddComponent<RectTransform>();
             IconContainer.SetParent(ui, false);
             UISetup = true;

@@ -40,9 +40,7 @@ namespace Il2CppScheduleOne.UI
             var n = new Notification { Title = title, Subtitle = subtitle, Duration = duration, ShownAt = Time.time };
             if (EntryContainer != null)
             {
-                n.Entry = new GameObject("Notification");
-                n.Entry.AddComponent<RectTransform>().SetParent(EntryContainer, false);
-                n.Entry.AddComponent<Text>().text = title + " - " + subtitle;
+                n.Entry = Il2CppScheduleOne.UI.Phone.Messages.MessagesApp.NewLine(EntryContainer, "Notification", title + " - " + subtitle).gameObject;
             }
             Sent.Add(n);
         }
@@ -77,7 +75,7 @@ namespace Il2CppScheduleOne.UI.Compass
             if (iconPrefab != null && ElementContainer != null)
                 e.Rect = Object.Instantiate(iconPrefab.gameObject, ElementContainer).GetComponent<RectTransform>();
             Elements.Add(e);
-            Place(e);
+            Place(e, Camera.main);
             return e;
         }
 
@@ -88,12 +86,11 @@ namespace Il2CppScheduleOne.UI.Compass
             if (destroyRect && e.Rect != null) Object.Destroy(e.Rect.gameObject);
         }
 
-        void Update() { foreach (var e in Elements) Place(e); }
+        void Update() { var cam = Camera.main; foreach (var e in Elements) Place(e, cam); }
 
         // The icon slides along the strip by the target's bearing from where the camera faces.
-        void Place(Element e)
+        void Place(Element e, Camera cam)
         {
-            var cam = Camera.main;
             if (cam == null || e.Transform == null) return;
             Vector3 to = e.Transform.position - cam.transform.position, fw = cam.transform.forward;
             to.y = 0f; fw.y = 0f;

@@ -104,9 +104,8 @@ namespace Il2CppScheduleOne.Messaging
         public void SendMessage(Message m, bool notify = true, bool network = true)
         {
             messageHistory.Add(m);
-            SetEntryVisibility(true);
             MessagesApp.ActiveConversations.Remove(this);
-            MessagesApp.ActiveConversations.Insert(0, this);
+            SetEntryVisibility(true);
             if (m.sender == Message.ESenderType.Other)
             {
                 bool viewing = MessagesApp.InstanceExists && MessagesApp.Instance.currentConversation == this && MessagesApp.Instance.isOpen;

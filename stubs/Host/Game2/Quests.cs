@@ -187,13 +187,7 @@ namespace Il2CppScheduleOne.UI
 
         public void Refresh()
         {
-            if (Label == null)
-            {
-                var go = new GameObject("Text");
-                go.AddComponent<RectTransform>();
-                go.transform.SetParent(transform, false);
-                Label = go.AddComponent<Text>();
-            }
+            if (Label == null) Label = Il2CppScheduleOne.UI.Phone.Messages.MessagesApp.NewLine(transform, "Text", "").GetComponent<Text>();
             string s = Quest == null ? "" : Quest.title;
             if (Quest != null) foreach (Quests.QuestEntry e in Quest.Entries) if (e.State == Quests.EQuestState.Active) s += "\n- " + e.Title;
             Label.text = s;
