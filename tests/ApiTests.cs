@@ -108,7 +108,7 @@ namespace Tests
             p.Do("api TeleportToMeetSpot 2", "api AddMeetSpotHere", "api SaveMeetSpots");
             Assert.True(Vector3.Distance(CryptoTraderApi.GetMeetSpot(2), PlayerMovement.Instance.transform.position) < 0.5f);
             Assert.Contains("MeetSpotCount = 8", p.Do("api MeetSpotCount"));
-            string file = Path.Combine(p.Dir, "UserData", "CryptoTrader_MeetSpots.txt");
+            string file = p.UserData("CryptoTrader_MeetSpots.txt");
             Assert.Equal(8, File.ReadAllLines(file).Length);
             Assert.Contains("MeetSpotCount = 7", p.Do("api RemoveMeetSpot 7", "api MeetSpotCount"));
             p.Do("api ResetMeetSpots");
@@ -125,10 +125,10 @@ namespace Tests
             Assert.Contains("them: yo. heard you're into crypto.", p.Do("api ByteTextNow", "wait 2", "msgs"));
             Assert.Contains(", 0 messages", p.Do("api ByteRestartChat", "api ByteChatState"));
             Assert.Contains("SpawnSupplier = True", p.Do("api SpawnSupplier 1 0 3 90"));
-            Assert.Equal(new Vector3(1, 0, 3), Obj("CryptoTrader_Supplier").transform.position);
+            Assert.Equal(new Vector3(1, 0, 3), ByteSteps.Body().transform.position);
             Assert.Contains("Spawned at (1.00,0.00,3.00)", p.Do("api SupplierLog"));
             Assert.Contains("IsSupplierSpawned = False", p.Do("api DespawnSupplier", "wait 0.1", "api IsSupplierSpawned"));
-            Assert.Null(Obj("CryptoTrader_Supplier"));
+            Assert.Null(ByteSteps.Body());
         }
 
         [Fact]
@@ -140,7 +140,7 @@ namespace Tests
             var o = p.Do("api SetSupplierOutfit 0 -1", "api SetSupplierColor 0 -2", "api SupplierSkin -1", "api SupplierBuild 2", "api SupplierLook");
             Assert.Contains("SupplierLook = \"Hair=None/Orange;", o);
             Assert.Contains(";Skin=Dark;Build=1\"", o);
-            string file = Path.Combine(p.Dir, "UserData", "CryptoTrader_PhotoCamera.txt");
+            string file = p.UserData("CryptoTrader_PhotoCamera.txt");
             p.Do("api PhotoFov 90", "api PhotoDistance 9", "api PhotoYaw -75", "api PhotoLift 1", "api PhotoLight -1", "api SavePhotoCameraAsDefault");
             Assert.Equal("40;3;-60;0.3;0", File.ReadAllText(file));
             p.Do("api ResetPhotoCamera", "api SavePhotoCameraAsDefault");

@@ -31,7 +31,11 @@ namespace Tests
         public string Save => Path.Combine(Dir, "save");
 
         // The save's crypto file as the game last wrote it.
-        public string[] SaveLines => File.ReadAllLines(Path.Combine(Save, Core.SaveFileName));
+        public string SaveFile => Path.Combine(Save, Core.SaveFileName);
+        public string[] SaveLines => File.ReadAllLines(SaveFile);
+
+        // A file in the mod's settings folder.
+        public string UserData(string name) => Path.Combine(Dir, "UserData", name);
 
         // A started game with a save whose crypto file holds these lines, loaded.
         public static Play WithSave(string crypto) => new Play(files: d => Write(d, "save/" + Core.SaveFileName, crypto));
@@ -64,9 +68,10 @@ namespace Tests
         // Runs the commands; returns what they printed.
         public string Do(params string[] commands)
         {
-            int from = Out.GetStringBuilder().Length;
+            var sb = Out.GetStringBuilder();
+            int from = sb.Length;
             foreach (var c in commands) Host.Run(c);
-            return Out.ToString().Substring(from);
+            return sb.ToString(from, sb.Length - from);
         }
 
         public void Dispose() { Console.SetOut(was); }

@@ -31,7 +31,7 @@ namespace Tests
             return p.Out.ToString().Contains(text);
         }
 
-        static string Cache(Play p) => Path.Combine(p.Dir, "UserData", "CryptoReferencePrices.txt");
+        static string Cache(Play p) => p.UserData("CryptoReferencePrices.txt");
 
         [Fact]
         public void LoadReadsUserDataAndFetchesMissingReferencePrices()
@@ -54,7 +54,7 @@ namespace Tests
                 Assert.Equal(20f, CryptoTraderApi.PhotoFov);
                 // A settings change writes back everything that was read, with the change.
                 p.Do("load save", "api EventsEnabled false");
-                Assert.Equal("S;1;0;2;0;1;0;0\nFAV;SOL\n", File.ReadAllText(Path.Combine(p.Dir, "UserData", "CryptoTraderSettings.txt")));
+                Assert.Equal("S;1;0;2;0;1;0;0\nFAV;SOL\n", File.ReadAllText(p.UserData("CryptoTraderSettings.txt")));
                 // The new market is scaled to the reference price.
                 Assert.Equal(50000, CryptoTraderApi.GetPrice("BTC"), 1.0);
             }
@@ -91,7 +91,7 @@ namespace Tests
         public void SaveLeaveAndLoadAgainRestoresTheCryptoData()
         {
             using var p = new Play();
-            string f = Path.Combine(p.Save, Core.SaveFileName);
+            string f = p.SaveFile;
             p.App("click Nav3", "type MQty 0.01", "click MBuy", "api TriggerMarketEvent");
             Assert.Contains("Crypto data saved with the game (save).", p.Do("save"));
             // The prefix on the game's clean-up approved the file, so the game keeps it.

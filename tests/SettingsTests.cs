@@ -10,7 +10,7 @@ namespace Tests
         public void SettingsApplyAtOnceAreSavedAndReadBackAtTheNextStart()
         {
             using var p = new Play().App();
-            string file = Path.Combine(p.Dir, "UserData", "CryptoTraderSettings.txt");
+            string file = p.UserData("CryptoTraderSettings.txt");
             p.Do("click Trade", "type PageCoin/Qty 0.01", "click PageCoin/Round#1");
             string s = p.Do("click Nav4", "click S1", "click SCur2", "click SAlert3", "click SHome1", "click SLang1", "wait 1", "screen", "save");
             Assert.Equal("S;1;1;1;2;3;1;1", File.ReadAllText(file).Trim());

@@ -152,7 +152,8 @@ namespace Game
             var hits = new List<GameObject>();
             foreach (var g in Resources.FindObjectsOfTypeAll<GameObject>())
             {
-                if (!g.activeInHierarchy) continue;
+                // A hit's path ends with both its name and `path`, so one of those ends the other.
+                if (!g.activeInHierarchy || !path.EndsWith(g.name) && !g.name.EndsWith(path)) continue;
                 string p = PathOf(g.transform);
                 if (p == path && nth == 0) return g;
                 if (p == path || p.EndsWith("/" + path)) hits.Add(g);
@@ -261,14 +262,14 @@ namespace Game
             {
                 if (!c.isActiveAndEnabled || c.transform.parent != null && c.transform.parent.GetComponentInParent<Canvas>() != null) continue;
                 var lines = new List<string>();
-                Walk(c.transform, lines);
+                Walk(c.transform, PathOf(c.transform), lines);
                 if (lines.Count == 0) continue;
                 Say("== " + c.name);
                 foreach (var l in lines) Say(l);
             }
         }
 
-        static void Walk(Transform t, List<string> into)
+        static void Walk(Transform t, string path, List<string> into)
         {
             if (!t.gameObject.activeInHierarchy) return;
             var cv = t.GetComponent<Canvas>();
@@ -276,16 +277,12 @@ namespace Game
             var cg = t.GetComponent<CanvasGroup>();
             if (cg != null && cg.alpha <= 0.01f) return;
             var inp = t.GetComponent<InputField>();
-            if (inp != null) into.Add("[input] " + PathOf(t) + " = " + inp.text);
-            else
-            {
-                var b = t.GetComponent<Button>();
-                if (b != null && b.enabled) into.Add("[button" + (b.interactable ? "" : ", off") + "] " + PathOf(t));
-                var tx = t.GetComponent<Text>();
-                if (tx != null && tx.enabled && !string.IsNullOrWhiteSpace(tx.text)) into.Add(PathOf(t) + ": " + tx.text.Replace("\n", " | "));
-            }
-            if (inp != null) return;
-            for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), into);
+            if (inp != null) { into.Add("[input] " + path + " = " + inp.text); return; }
+            var b = t.GetComponent<Button>();
+            if (b != null && b.enabled) into.Add("[button" + (b.interactable ? "" : ", off") + "] " + path);
+            var tx = t.GetComponent<Text>();
+            if (tx != null && tx.enabled && !string.IsNullOrWhiteSpace(tx.text)) into.Add(path + ": " + tx.text.Replace("\n", " | "));
+            for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), path + "/" + t.GetChild(i).name, into);
         }
 
         void Msgs()

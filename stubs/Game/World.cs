@@ -119,8 +119,7 @@ namespace Game
             state.InGame._preset = EStatePreset.Gameplay;
 
             // The ground: the street everywhere, the owned property's floor around the start.
-            var street = Box("Street", null, new Vector3(0, -0.06f, 0), new Vector3(80, 0.1f, 600));
-            street.transform.gameObject.layer = 0;
+            Box("Street", null, new Vector3(0, -0.06f, 0), new Vector3(80, 0.1f, 600));
             Box("Street_East", null, new Vector3(170, -0.06f, 0), new Vector3(260, 0.1f, 600));
             // The west side lies 1.5 m lower, as the city's ground does there.
             Box("Street_West", null, new Vector3(-170, -1.6f, 0), new Vector3(260, 0.1f, 600));
