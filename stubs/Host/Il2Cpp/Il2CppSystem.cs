@@ -9,8 +9,6 @@ namespace Il2CppSystem
 {
     public class Object : Il2CppObjectBase
     {
-        public Object() { }
-        public Object(IntPtr pointer) : base(pointer) { }
         public Type GetIl2CppType() => Il2CppType.From(GetType());
     }
 

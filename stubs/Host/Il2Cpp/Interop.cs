@@ -42,7 +42,6 @@ namespace Il2CppInterop.Runtime.InteropTypes
         public IntPtr Pointer { get; }
 
         protected Il2CppObjectBase() { Pointer = new IntPtr(Interlocked.Increment(ref next) * 16); }
-        protected Il2CppObjectBase(IntPtr pointer) { Pointer = pointer; }
 
         public T Cast<T>() where T : Il2CppObjectBase => this as T ?? throw new InvalidCastException(GetType() + " is not " + typeof(T));
         public T TryCast<T>() where T : Il2CppObjectBase => this as T;

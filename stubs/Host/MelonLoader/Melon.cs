@@ -77,7 +77,6 @@ namespace MelonLoader
             {
                 foreach (var r in running.ToArray())
                 {
-                    if (r.Done) continue;
                     if (r.Skip) { r.Skip = false; continue; }
                     if (r.Wait != null && r.Wait.KeepWaiting) continue;
                     Advance(r);

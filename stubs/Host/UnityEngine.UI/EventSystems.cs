@@ -101,8 +101,8 @@ namespace UnityEngine.EventSystems
             Vector2 p = Input.mousePosition;
             // The hovered object counts while the mouse is still on it.
             if (over != null && Reachable(over) && Hit(over.transform as RectTransform, p)) return true;
-            foreach (var g in Object.live.OfType<Graphic>().ToArray())
-                if (!g.destroyed && g.raycastTarget && g.isActiveAndEnabled && Reachable(g.gameObject) && Hit(g.rectTransform, p)) return true;
+            foreach (var g in Resources.FindObjectsOfTypeAll<Graphic>())
+                if (g.raycastTarget && g.isActiveAndEnabled && Reachable(g.gameObject) && Hit(g.rectTransform, p)) return true;
             return false;
         }
         static bool Hit(RectTransform rt, Vector2 p)

@@ -61,7 +61,7 @@ namespace UnityEngine
             {
                 var sc = ScreenCanvas;
                 Vector2 size = sc != null ? new Vector2(Screen.width, Screen.height) / sc.Scale : Mul(ParentRect.size, anchorMax - anchorMin) + sizeDelta;
-                var min = -Mul(size, pivot);
+                var min = -Mul(size, sc != null ? new Vector2(0.5f, 0.5f) : pv);
                 return new Rect(min.x, min.y, size.x, size.y);
             }
         }

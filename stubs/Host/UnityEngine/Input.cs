@@ -20,7 +20,7 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
 
         // Driver hooks. Press: down this frame, held until EndFrame.
-        public static void Press(KeyCode k) { if (!held.Contains(k)) down.Add(k); held.Add(k); pressed.Add(k); }
+        public static void Press(KeyCode k) { if (held.Add(k)) down.Add(k); pressed.Add(k); }
         public static void SetHeld(KeyCode k, bool on)
         {
             if (on && held.Add(k)) down.Add(k);

@@ -85,7 +85,6 @@ namespace UnityEngine
         internal bool active = true, keep;
         public int layer;
         public string tag = "Untagged";
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; comps.Add(new Transform { go = this }); roots.Add(this); }
         public Transform transform => (Transform)comps[0];
         public bool activeSelf => active;
@@ -110,10 +109,11 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var g = new GameObject(type.ToString());
-            g.AddComponent<MeshFilter>().sharedMesh = Mesh.Primitive(type);
+            var m = Mesh.Primitive(type);
+            g.AddComponent<MeshFilter>().sharedMesh = m;
             g.AddComponent<MeshRenderer>();
             // a box collider for every shape keeps the physics to boxes
-            g.AddComponent<BoxCollider>().size = Mesh.Primitive(type).bounds.size;
+            g.AddComponent<BoxCollider>().size = m.bounds.size;
             return g;
         }
 
@@ -313,7 +313,7 @@ namespace UnityEngine
         // Stub hook: one frame of Start/Update for enabled behaviours on active objects, then LateUpdate.
         public static void RunUpdates()
         {
-            var l = all.Where(b => !b.destroyed).ToArray();
+            var l = all.ToArray();
             foreach (var b in l) if (!b.destroyed && b.isActiveAndEnabled) { b.TryAwake(); if (!b.started) { b.started = true; b.Call("Start"); } if (!b.destroyed) b.Call("Update"); }
             foreach (var b in l) if (!b.destroyed && b.started && b.isActiveAndEnabled) b.Call("LateUpdate");
         }

@@ -39,7 +39,7 @@ namespace UnityEngine
         float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public static Camera[] allCameras => Object.live.OfType<Camera>().Where(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
+        public static Camera[] allCameras => Resources.FindObjectsOfTypeAll<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
         public static Camera main => allCameras.FirstOrDefault(c => c.tag == "MainCamera");
         float TanHalf => MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
         // Viewport x, y in 0..1 and z the distance along the view axis.
@@ -81,7 +81,7 @@ namespace UnityEngine
         public void SetPropertyBlock(MaterialPropertyBlock b) { }
         public virtual Bounds localBounds => new Bounds(Vector3.zero, Vector3.zero);
         // World box around the eight corners of the local bounds.
-        public Bounds bounds => Physics.WorldBox(transform, localBounds.center, localBounds.size);
+        public Bounds bounds { get { var b = localBounds; return Physics.WorldBox(transform, b.center, b.size); } }
     }
 
     public class MeshRenderer : Renderer
