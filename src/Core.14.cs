@@ -60,7 +60,8 @@ namespace CryptoMod
                 tr.gameObject.SetActive(false);
                 buildTargetRings.Add(tr);
             }
-            for (int li = 0; li < 0; li++)
+            // One label per slot is enough: a slot is either fitted or free for a ghost, never both.
+            for (int li = 0; li < SlotCount; li++)
             {
                 var l = new BuildLabel();
                 l.Ring = AbsRT("Ring" + li, buildOverlay, new Vector2(0.5f, 0.5f));

@@ -564,7 +564,7 @@ namespace CryptoMod
 					if (f[0] == "S" && f.Length >= 4)
 					{
 						candleMode = (f[1] == "1");
-						eventsOn = true;
+						eventsOn = (f[2] == "1");
 						int v;
 						if (int.TryParse(f[3], NumberStyles.Integer, Inv, out v))
 							rangeSel = Mathf.Clamp(v, 0, 3);

@@ -208,7 +208,7 @@ namespace CryptoMod
                     Toast("Not enough card balance (need " + Mon(total.ToString("N2", Inv)) + ")", cDown);
                     return false;
                 }
-                AddBalance(-total, "Bought " + c.Symbol);
+                if (!AddBalance(-total, "Bought " + c.Symbol)) { Toast("Transaction failed", cDown); return false; }
                 c.Owned += units;
                 c.Invested += total;
                 NoteCryptoBuy(total);
@@ -227,6 +227,7 @@ namespace CryptoMod
                 units = Mathf.Min(units, c.Owned);
                 float total = Round2(units * c.Price);
                 if (total < 0.01f) { Toast("Amount is too small", cDown); return false; }
+                if (!AddBalance(total, "Sold " + c.Symbol)) { Toast("Transaction failed", cDown); return false; }
                 // Average-cost accounting: the cost basis falls by the same fraction that is sold.
                 // Example: Owned 4, Invested 100, selling 1 for 30 gives costPart 25, adds 5 to
                 // realized and leaves Invested at 75.
@@ -241,7 +242,6 @@ namespace CryptoMod
                 {
                     c.Owned = 0f; c.Invested = 0f;
                 }
-                AddBalance(total, "Sold " + c.Symbol);
                 AddHistory("SELL", c.Symbol, units, c.Price, total);
                 Toast("Sold " + FmtQty(units) + " " + c.Symbol + " for " + Mon(total.ToString("N2", Inv)), cUp);
             }

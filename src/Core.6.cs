@@ -160,11 +160,11 @@ namespace CryptoMod
             catch { return 0f; }
         }
 
-        private void AddBalance(float amount, string note)
+        // False when the bank did not take the transaction; every failure is logged.
+        private bool AddBalance(float amount, string note)
         {
-            // Failures go through Warn, so only the first one of the session is logged.
-            try { NetworkSingleton<Il2CppScheduleOne.Money.MoneyManager>.Instance.CreateOnlineTransaction("Crypto Trader", amount, 1f, Lang.T(note)); }
-            catch (Exception e) { Warn("Transaction failed: " + e.Message); }
+            try { NetworkSingleton<Il2CppScheduleOne.Money.MoneyManager>.Instance.CreateOnlineTransaction("Crypto Trader", amount, 1f, Lang.T(note)); return true; }
+            catch (Exception e) { LoggerInstance.Warning("Transaction failed: " + e.Message); return false; }
         }
 
         /// <summary>

@@ -643,8 +643,8 @@ namespace CryptoMod
                 // Bill whole cents only; the remainder stays as debt.
                 float bill = Mathf.Floor(powerDebt * 100f) / 100f;
                 // For example, a debt of 1.237 bills 1.23 and leaves 0.007.
-                powerDebt -= bill;
-                AddBalance(-bill, "Electricity (mining)");
+                // A bill the bank did not take stays as debt.
+                if (AddBalance(-bill, "Electricity (mining)")) powerDebt -= bill;
             }
         }
 

@@ -131,7 +131,7 @@ namespace CryptoMod
                     string lit = src.Substring(pos, m.Index - pos);
                     if (lit.Length > key.Length) key = lit;
                     // Each placeholder becomes a lazy group of at least one character, so an empty
-                    // value never matches. With the ^ and $ anchors, the earliest fit of the next
+                    // value never matches. With the ^ and \z anchors, the earliest fit of the next
                     // literal wins: "{0} -> {1}" on "a -> b -> c" gives {0} = "a" and {1} = "b ->
                     // c". No RegexOptions are set, so '.' stops at '\n' and a value cannot span
                     // rows. Newlines written into the source literal itself, as in
@@ -139,11 +139,11 @@ namespace CryptoMod
                     re.Append(Regex.Escape(lit)).Append("(.+?)");
                     pos = m.Index + m.Length;
                 }
-                // This is the text after the last placeholder. The $ anchor keeps a template from
-                // matching a longer line that merely starts the same way.
+                // This is the text after the last placeholder. The \z anchor keeps a template from
+                // matching a longer line that merely starts the same way, or one ending in a newline.
                 string tail = src.Substring(pos);
                 if (tail.Length > key.Length) key = tail;
-                re.Append(Regex.Escape(tail)).Append("$");
+                re.Append(Regex.Escape(tail)).Append("\\z");
                 // Len is the literal text left after removing the placeholders: "Day {0}, {1}"
                 // leaves "Day , " (6 characters) and "Day {0}" leaves "Day " (4). The sort below
                 // tries larger Len first and breaks ties by the longer Key. So "Let go: {0} ->

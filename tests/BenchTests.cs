@@ -43,7 +43,8 @@ namespace Tests
             p.Do(Pc.Open);
             Assert.Contains("Row0/S: fits: motherboard", p.Do("screen"));
             // The board by drag, the processor, cooler, memory and SSD by selecting and clicking.
-            p.Do("press Row0", "hover Ghost11", "release", "wait 3");
+            Assert.Contains("Overlay/Label0/Name: H610 board -> Motherboard", p.Do("press Row0", "hover Ghost11", "screen"));
+            Assert.Contains("Overlay/Label0/State: + INSTALLED - BOARD", p.Do("release", "wait 3", "screen"));
             foreach (var slot in new[] { 4, 8, 9, 12 }) p.Do("click Row0", "wait 0.1", "click Ghost" + slot, "wait 3");
             s = p.Do("press Row0", "release", "wait 1", "screen");
             Assert.Contains("Row0/N: 250W PSU", s);

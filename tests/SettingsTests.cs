@@ -15,16 +15,18 @@ namespace Tests
             string s = p.Do("click Nav4", "click S1", "click SCur2", "click SAlert3", "click SHome1", "click SLang1", "wait 1", "screen", "save");
             Assert.Equal("S;1;1;1;2;3;1;1", File.ReadAllText(file).Trim());
             Assert.Equal("Ajustes", At(s, "Content/Title"));
+            p.Do("api EventsEnabled false");
 
             p.Host.Start();
             p.Do("load save");
+            Assert.Contains("EventsEnabled = False", p.Do("api EventsEnabled"));
             s = p.App().Do("screen");
             Assert.Equal("Mis monedas", At(s, "PageHome/FavT"));
             Assert.StartsWith("£", At(s, "Hold0/Val"));
             // Only the money sign and the language change here: the rest is written back as read.
             s = p.Do("click Nav4", "click SCur0", "click SLang0", "wait 1", "screen");
             Assert.Equal("Settings", At(s, "Content/Title"));
-            Assert.Equal("S;1;1;1;0;3;1;0", File.ReadAllText(file).Trim());
+            Assert.Equal("S;1;0;1;0;3;1;0", File.ReadAllText(file).Trim());
         }
 
         [Fact]

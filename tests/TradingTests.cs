@@ -76,6 +76,11 @@ namespace Tests
             Assert.Equal("Amount is too small", Trade(p, "0.00000001", 2));
             Assert.Single(mm.Transactions);
             Assert.Equal(0.001f, CryptoTraderApi.GetOwned("BTC"), 6);
+            // A sale the bank can not take (its money manager not there) keeps the coins.
+            MoneyManager.Instance = null;
+            Assert.Equal("Transaction failed", Trade(p, "0.001", 2));
+            Assert.Equal(0.001f, CryptoTraderApi.GetOwned("BTC"), 6);
+            MoneyManager.Instance = mm;
         }
 
         [Fact]
