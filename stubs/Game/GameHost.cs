@@ -168,7 +168,8 @@ namespace Game
         static void Aim(GameObject g)
         {
             var rt = g.transform as RectTransform;
-            Vector3 w = rt != null ? rt.TransformPoint(new Vector3((rt.rect.xMin + rt.rect.xMax) / 2f, (rt.rect.yMin + rt.rect.yMax) / 2f, 0f)) : Centre(g);
+            Rect r = rt != null ? rt.rect : default;
+            Vector3 w = rt != null ? rt.TransformPoint(new Vector3((r.xMin + r.xMax) / 2f, (r.yMin + r.yMax) / 2f, 0f)) : Centre(g);
             var canvas = g.GetComponentInParent<Canvas>();
             Vector3 s = w;
             if (rt == null || (canvas != null && canvas.renderMode == RenderMode.WorldSpace))
@@ -287,7 +288,7 @@ namespace Game
 
         void Msgs()
         {
-            foreach (var c in Chats())
+            foreach (var c in MessagesApp.Conversations)
             {
                 Say("== " + c.DisplayName + (c.Read ? "" : " (unread)") + (c.Categories.Count > 0 ? " [" + string.Join(",", c.Categories) + "]" : ""));
                 foreach (var m in c.messageHistory) Say((m.sender == Message.ESenderType.Player ? "  me: " : "  them: ") + m.text);
@@ -296,16 +297,9 @@ namespace Game
             }
         }
 
-        static List<MSGConversation> Chats()
-        {
-            var l = new List<MSGConversation>();
-            for (int i = 0; i < MessagesApp.Conversations.Count; i++) l.Add(MessagesApp.Conversations[i]);
-            return l;
-        }
-
         void Reply(string text)
         {
-            foreach (var c in Chats())
+            foreach (var c in MessagesApp.Conversations)
             {
                 for (int i = 0; i < c.currentResponses.Count; i++)
                     if (string.Equals(c.currentResponses[i].text, text, StringComparison.OrdinalIgnoreCase)) { c.ResponseChosen(c.currentResponses[i]); Frame(); return; }
@@ -380,13 +374,11 @@ namespace Game
                 int a = 0;
                 for (int i = 0; i < ps.Length; i++)
                 {
-                    if (ps[i].ParameterType.IsByRef) { call[i] = null; continue; }
                     int w = Width(ps[i].ParameterType);
                     call[i] = a < args.Length ? Convert(args.Skip(a).Take(w).ToArray(), ps[i].ParameterType) : ps[i].DefaultValue;
                     a += w;
                 }
                 result = m.Invoke(null, call);
-                for (int i = 0; i < ps.Length; i++) if (ps[i].ParameterType.IsByRef) Say("  " + ps[i].Name + " = " + Show(call[i]));
                 if (m.ReturnType == typeof(void)) { Frame(); Say(name + ": done"); return; }
             }
             Frame();
@@ -398,7 +390,7 @@ namespace Game
 
         static bool Arity(MethodInfo m, int n)
         {
-            var ps = m.GetParameters().Where(x => !x.ParameterType.IsByRef).ToArray();
+            var ps = m.GetParameters();
             int need = ps.Sum(x => Width(x.ParameterType)), min = ps.Where(x => !x.HasDefaultValue).Sum(x => Width(x.ParameterType));
             return n >= min && n <= need;
         }

@@ -115,8 +115,7 @@ namespace Il2CppScheduleOne.Map
         Text label;
 
         public void SetMainText(string t) { MainText = t ?? ""; if (label != null) label.text = MainText; if (ui != null) ui.name = "POI_" + MainText; }
-        void Start() => SetupUI();
-        void Update() { if (!UISetup) SetupUI(); }
+        void Update() => SetupUI();
         void SetupUI()
         {
             if (UISetup || !Map.InstanceExists || Map.Instance.PoIContainer == null) return;

@@ -86,7 +86,7 @@ namespace Il2CppScheduleOne.UI.Compass
             if (destroyRect && e.Rect != null) Object.Destroy(e.Rect.gameObject);
         }
 
-        void Update() { var cam = Camera.main; foreach (var e in Elements) Place(e, cam); }
+        void Update() { if (Elements.Count == 0) return; var cam = Camera.main; foreach (var e in Elements) Place(e, cam); }
 
         // The icon slides along the strip by the target's bearing from where the camera faces.
         void Place(Element e, Camera cam)

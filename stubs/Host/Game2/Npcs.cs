@@ -20,9 +20,8 @@ namespace Il2CppScheduleOne.AvatarFramework
     {
         public EGender Gender;
         public List<string> Layers = new List<string>();
-        public string Painted = "";
-        public void RepaintLayers() { Painted = string.Join(",", Layers); }
-        public AvatarAppearance Copy() => new AvatarAppearance { Gender = Gender, Layers = new List<string>(Layers), Painted = Painted };
+        public void RepaintLayers() { }
+        public AvatarAppearance Copy() => new AvatarAppearance { Gender = Gender, Layers = new List<string>(Layers) };
     }
 
     public class Avatar : MonoBehaviour

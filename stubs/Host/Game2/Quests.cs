@@ -6,7 +6,6 @@ using Il2CppScheduleOne.Map;
 using Il2CppScheduleOne.UI;
 using Il2CppScheduleOne.UI.Compass;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using IL = Il2CppSystem.Collections.Generic;
 using Object = UnityEngine.Object;
@@ -30,7 +29,6 @@ namespace Il2CppScheduleOne.Quests
         public Transform PoILocation;
         public bool AutoCreatePoI = true, AutoUpdatePoILocation;
         public POI PoI;
-        public UnityEvent onStart, onComplete;
         CompassManager.Element compass;
 
         public void SetEntryTitle(string title)
@@ -42,8 +40,8 @@ namespace Il2CppScheduleOne.Quests
         public void SetState(EQuestState state, bool network = true)
         {
             State = state;
-            if (state == EQuestState.Active) { if (AutoCreatePoI && PoI == null) CreatePoI(); onStart?.Invoke(); }
-            else { if (state == EQuestState.Completed) onComplete?.Invoke(); DestroyPoI(); }
+            if (state == EQuestState.Active) { if (AutoCreatePoI && PoI == null) CreatePoI(); }
+            else DestroyPoI();
             if (ParentQuest != null) ParentQuest.UpdateHUDUI();
         }
 
@@ -91,7 +89,6 @@ namespace Il2CppScheduleOne.Quests
         public int CompletionXP;
         public IL.List<QuestEntry> Entries = new IL.List<QuestEntry>();
         public QuestHUDUI hudUI;
-        public UnityEvent onQuestBegin, onQuestEnd;
 
         void Start()
         {
@@ -125,7 +122,6 @@ namespace Il2CppScheduleOne.Quests
             State = EQuestState.Active;
             if (!ActiveQuests.Contains(this)) ActiveQuests.Add(this);
             CreateHUDUI();
-            onQuestBegin?.Invoke();
             if (TrackOnBegin) SetIsTracked(true);
             if (AutoStartFirstEntry && Entries.Count > 0 && Entries[0].State == EQuestState.Inactive) Entries[0].SetState(EQuestState.Active, network);
             UpdateHUDUI();
@@ -153,7 +149,6 @@ namespace Il2CppScheduleOne.Quests
             foreach (QuestEntry e in Entries) if (e != null) e.DestroyPoI();
             if (hudUI != null) Object.Destroy(hudUI.gameObject);
             hudUI = null;
-            onQuestEnd?.Invoke();
         }
 
         public void SetIsTracked(bool tracked)

@@ -43,7 +43,7 @@ namespace UnityEngine
 
         // Components on active objects (and other live objects of the type).
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            live.OfType<T>().Where(o => !o.destroyed && (!(o is Component c) || c.gameObject.activeInHierarchy)).ToArray();
+            Resources.FindObjectsOfTypeAll<T>().Where(o => !(o is Component c) || c.gameObject.activeInHierarchy).ToArray();
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcGo == null) { var c = original.RawClone(); c.Register(); c.name = original.name + "(Clone)"; c.OnCloned(); return (T)c; }
+            if (srcGo == null) { var c = original.RawClone(); c.name = original.name + "(Clone)"; c.OnCloned(); return (T)c; }
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var go = GameObject.CloneTree(srcGo, map);
             go.name = srcGo.name + "(Clone)";
@@ -71,7 +71,7 @@ namespace UnityEngine
             return (T)map[original];
         }
         internal virtual void OnCloned() { }
-        internal Object RawClone() => (Object)MemberwiseClone();
+        internal Object RawClone() { var c = (Object)MemberwiseClone(); c.Register(); return c; }
     }
 
     public enum PrimitiveType { Cylinder, Cube }
@@ -172,12 +172,12 @@ namespace UnityEngine
         // Copies the object, its components and its children; map gets old -> new for each.
         internal static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
         {
-            var g = (GameObject)src.RawClone(); g.Register(); g.keep = false; map[src] = g;
+            var g = (GameObject)src.RawClone(); g.keep = false; map[src] = g;
             g.comps = new List<Component>();
             foreach (var c in src.comps)
             {
                 if (c.destroyed) continue;
-                var n = (Component)c.RawClone(); n.Register(); n.go = g; n.OnCloned(); map[c] = n; g.comps.Add(n);
+                var n = (Component)c.RawClone(); n.go = g; n.OnCloned(); map[c] = n; g.comps.Add(n);
             }
             var t = g.transform; t.kids = new List<Transform>();
             foreach (var k in src.transform.kids) { var kg = CloneTree(k.gameObject, map); kg.transform.par = t; t.kids.Add(kg.transform); }

@@ -151,14 +151,13 @@ namespace UnityEngine
         Dictionary<string, object> vals = new Dictionary<string, object>();
         HashSet<string> keys = new HashSet<string>();
         Dictionary<string, string> tags = new Dictionary<string, string>();
-        HashSet<string> passesOff = new HashSet<string>();
         public Shader shader;
         public MaterialGlobalIlluminationFlags globalIlluminationFlags;
         public bool doubleSidedGI;
         int? queue;
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
-        public void CopyPropertiesFromMaterial(Material m) { shader = m.shader; queue = m.queue; vals = new Dictionary<string, object>(m.vals); keys = new HashSet<string>(m.keys); tags = new Dictionary<string, string>(m.tags); passesOff = new HashSet<string>(m.passesOff); }
+        public void CopyPropertiesFromMaterial(Material m) { shader = m.shader; queue = m.queue; vals = new Dictionary<string, object>(m.vals); keys = new HashSet<string>(m.keys); tags = new Dictionary<string, string>(m.tags); }
         internal override void OnCloned() => CopyPropertiesFromMaterial(this);
         public int renderQueue { get => queue ?? (tags.TryGetValue("RenderType", out var t) && t == "Transparent" ? 3000 : 2000); set => queue = value; }
         public bool HasProperty(string n) => vals.ContainsKey(n) || shader && shader.props.Contains(n);
@@ -175,7 +174,7 @@ namespace UnityEngine
         public void DisableKeyword(string k) => keys.Remove(k);
         public bool IsKeywordEnabled(string k) => keys.Contains(k);
         public void SetOverrideTag(string tag, string value) => tags[tag] = value;
-        public void SetShaderPassEnabled(string pass, bool on) { if (on) passesOff.Remove(pass); else passesOff.Add(pass); }
+        public void SetShaderPassEnabled(string pass, bool on) { }
     }
 
     // Per-renderer overrides only drawing would read.

@@ -4,11 +4,10 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
+        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
-        public static int frameCount { get; private set; }
-        public static void Advance(float dt) { deltaTime = unscaledDeltaTime = dt; time += dt; unscaledTime += dt; realtimeSinceStartup += dt; frameCount++; }
+        public static float unscaledTime => time;
+        public static float realtimeSinceStartup => time;
+        public static void Advance(float dt) { deltaTime = dt; time += dt; }
     }
 }
