@@ -67,6 +67,7 @@ namespace Game
         public void Load(string dir)
         {
             World.BuildScene();
+            notesShown = 0;     // the new scene's HUD starts with no notifications sent
             LoadManager.Instance.LoadSave(dir);
             Frame();
             World.AfterFirstFrame();
