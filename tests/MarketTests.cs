@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Job 3: the market clock, market events and the catch-up after a pause.
+    // The market clock, market events and the catch-up after a pause.
     public class MarketTests
     {
         // The game saves; the fields of the crypto file's T line: minutes simulated, next event,

@@ -7,7 +7,7 @@ using static Tests.Play;
 
 namespace Tests
 {
-    // Jobs 1 and 2: what the mod reads at load (UserData/, reference prices) and the per-save file.
+    // What the mod reads at load (UserData/, reference prices) and the per-save file.
     public class SessionTests
     {
         // The price stand-in on a free port, answering from a file of "id price" lines.
