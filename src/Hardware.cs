@@ -91,7 +91,7 @@ namespace CryptoMod
             Add(S, "ssd2", 3, "Samsung 990 Pro 1TB", "990 Pro 1TB", "One of the fastest M.2 SSDs there is.", 160, 6);
             Add(S, "ssd3", 5, "Samsung 990 Pro 2TB", "990 Pro 2TB", "The top M.2 SSD, with twice the space.", 300, 7);
             Add(PartKind.HDD, "hdd1", 1, "Seagate BarraCuda 2TB", "BarraCuda 2TB", "Extra storage for mining logs. Optional.", 60, 8);
-            // Fans: ids follow their looks in Core.15 (fan2 the case's own ring fan), listed by tier.
+            // Fans: ids follow their looks in Core.Case3D.cs (fan2 the case's own ring fan), listed by tier.
             Add(F, "fan0", 0, "Case fan 120mm (stock)", "Stock fan", "Basic black 120 mm case fan.", 8, 2, cooling: 30);
             Add(F, "fan3", 1, "Arctic P12 Slim", "P12 Slim", "Thin 15 mm black fan. Cheap, a bit more air than the stock one.", 12, 1.5f, cooling: 35);
             Add(F, "fan1", 2, "Arctic P12 PWM PST", "Arctic P12", "Black high-pressure fan. The best airflow for the money.", 18, 2, cooling: 65);
