@@ -6,7 +6,6 @@ using Il2CppInterop.Runtime.InteropTypes;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using MCI = Il2CppSystem;
 
 namespace CryptoMod
 {
@@ -27,17 +26,17 @@ namespace CryptoMod
         /// </summary>
         public static UnityAction UA(Action a) => DelegateSupport.ConvertDelegate<UnityAction>(a);
         public static UnityAction<T> UA<T>(Action<T> a) => DelegateSupport.ConvertDelegate<UnityAction<T>>(a);
-        public static MCI.Action GA(Action a) => DelegateSupport.ConvertDelegate<MCI.Action>(a);
-        public static D GD<D>(Delegate d) where D : MCI.Delegate => DelegateSupport.ConvertDelegate<D>(d);
+        public static Il2CppSystem.Action GA(Action a) => DelegateSupport.ConvertDelegate<Il2CppSystem.Action>(a);
+        public static D GD<D>(Delegate d) where D : Il2CppSystem.Delegate => DelegateSupport.ConvertDelegate<D>(d);
 
         // Returns a fresh GameObject with a RectTransform, for UI construction.
         public static GameObject UiGO(string name) { var g = new GameObject(name); g.AddComponent<RectTransform>(); return g; }
 
         /// <summary>Il2CppSystem.Collections.Generic.List&lt;T&gt; from a managed List.</summary>
-        public static MCI.Collections.Generic.List<T> GL<T>(List<T> l) { var r = new MCI.Collections.Generic.List<T>(); if (l != null) foreach (var x in l) r.Add(x); return r; }
+        public static Il2CppSystem.Collections.Generic.List<T> GL<T>(List<T> l) { var r = new Il2CppSystem.Collections.Generic.List<T>(); if (l != null) foreach (var x in l) r.Add(x); return r; }
 
         /// <summary>Materialize an Il2CppSystem list into a managed List&lt;T&gt;, enumerating by index.</summary>
-        public static List<T> ML<T>(MCI.Collections.Generic.List<T> l)
+        public static List<T> ML<T>(Il2CppSystem.Collections.Generic.List<T> l)
         {
             var r = new List<T>();
             // A null list yields an empty managed list rather than null.

@@ -88,7 +88,7 @@ namespace CryptoMod
             roundSprite = MakeRoundSprite();
             if (iconSprite == null) iconSprite = MakeIcon();
 
-            BuildShell2();
+            BuildShell();
             BuildMarket();
             BuildPortfolio();
             BuildHistory();
@@ -96,7 +96,7 @@ namespace CryptoMod
             BuildNews();
             // newsPanel is the card's parent, so this hides the whole overlay.
             if (newsPanel != null) newsPanel.SetActive(false);
-            // Built last, so the toast comes after the pages in cp's child order and draws above
+            // Built last, so the toast comes after the pages in content's child order and draws above
             // them.
             BuildToast();
 
@@ -114,7 +114,7 @@ namespace CryptoMod
 
         void BuildMarket()
         {
-            pageMarket = NewRT("PageMarket", cp, 0f, 0f, 1f, 1f).gameObject;
+            pageMarket = NewRT("PageMarket", content, 0f, 0f, 1f, 1f).gameObject;
             var t = pageMarket.transform;
 
             string[] hn = { "COIN", "PRICE", "24H", "#", "7D" };
@@ -232,7 +232,7 @@ namespace CryptoMod
 
         void BuildPortfolio()
         {
-            pagePort = NewRT("PagePort", cp, 0f, 0f, 1f, 1f).gameObject;
+            pagePort = NewRT("PagePort", content, 0f, 0f, 1f, 1f).gameObject;
             var t = pagePort.transform;
 
             string[] ptitle = { "TOTAL VALUE", "CARD BALANCE", "UNREALIZED P/L", "REALIZED P/L" };
@@ -356,7 +356,7 @@ namespace CryptoMod
 
         void BuildHistory()
         {
-            pageHist = NewRT("PageHist", cp, 0f, 0f, 1f, 1f).gameObject;
+            pageHist = NewRT("PageHist", content, 0f, 0f, 1f, 1f).gameObject;
             var t = pageHist.transform;
 
             string[] htitle = { "TIME", "TYPE", "COIN", "AMOUNT", "PRICE", "TOTAL" };
@@ -394,7 +394,7 @@ namespace CryptoMod
 
         void BuildSettings()
         {
-            pageSet = NewRT("PageSet", cp, 0f, 0f, 1f, 1f).gameObject;
+            pageSet = NewRT("PageSet", content, 0f, 0f, 1f, 1f).gameObject;
             var t = pageSet.transform;
             var chartCard = NewPanel("SChart", t, 0.012f, 0.092f, 0.988f, 0.202f, cPanel2);
             NewText("T", chartCard.transform, 0.03f, 0.08f, ScrW, 0.52f, "Chart style", 2.6f, cText, TextAnchor.MiddleLeft, true);
@@ -421,7 +421,7 @@ namespace CryptoMod
 
         void BuildNews()
         {
-            var panel = NewPanel("News", cp, SewerChance, 0.085f, FrameRight, 0.700f, cPanel2);
+            var panel = NewPanel("News", content, SewerChance, 0.085f, FrameRight, 0.700f, cPanel2);
             // The card's parent is what gets shown and hidden as the news overlay.
             newsPanel = panel.transform.parent.gameObject;
             var np = panel.transform;
@@ -456,7 +456,7 @@ namespace CryptoMod
 
         void BuildToast()
         {
-            toastBg = NewImage("Toast", cp, 0.15f, 0.010f, 0.85f, 0.08f, new Color(0.03f, 0.03f, 0.05f, 0.97f), true);
+            toastBg = NewImage("Toast", content, 0.15f, 0.010f, 0.85f, 0.08f, new Color(0.03f, 0.03f, 0.05f, 0.97f), true);
             toastText = NewText("T", toastBg.transform, 0.03f, 0f, 0.97f, 1f, "", 2.1f, cText, TextAnchor.MiddleCenter, true);
             // Stays hidden until a message is shown.
             toastBg.gameObject.SetActive(false);

@@ -55,7 +55,7 @@ namespace CryptoMod
             Vector3 basePos = cs.BasePos + new Vector3(0f, 0f, buildSlide);
             Vector3 hinge = new Vector3(0f, 0f, 0.025f);
             float a0 = toBack ? 0f : 180f, a1 = toBack ? 180f : 0f;
-            Tw(0.8f, k => {
+            AddTween(0.8f, k => {
                 Quaternion q = Quaternion.Euler(0f, Mathf.Lerp(a0, a1, Ease(k)), 0f);
                 cs.Root.localRotation = q;
                 // The case turns about the point basePos + hinge, and the offset keeps that point
@@ -304,7 +304,7 @@ namespace CryptoMod
                 // reversed move carries on smoothly.
                 Quaternion rest = Rest(t).rotation, shut = rest * bit.Value;
                 Quaternion from = t.localRotation, to = open ? shut : rest;
-                Tw(dur, k =>
+                AddTween(dur, k =>
                 {
                     if (t != null) t.localRotation = Quaternion.Slerp(from, to, Ease(k));
                 }, null);
@@ -333,12 +333,12 @@ namespace CryptoMod
                     Transform s = Child(vis, "MB_Screw_" + i);
                     if (s != null) { screws.Add(s); s.gameObject.SetActive(false); }
                 }
-            Tw(0.34f, k =>
+            AddTween(0.34f, k =>
             {
                 float e = Ease(k);
                 vis.localPosition = Vector3.Lerp(p0, pre, e);
                 vis.localRotation = Quaternion.Slerp(q0, q1, e);
-            }, () => Tw(0.24f, k => vis.localPosition = Vector3.Lerp(pre, fin, k * k), () =>
+            }, () => AddTween(0.24f, k => vis.localPosition = Vector3.Lerp(pre, fin, k * k), () =>
             {
                 OpenBits(slot, false, 0.16f);
                 float after = 0.18f;
@@ -350,7 +350,7 @@ namespace CryptoMod
                     // With nine screws the last delay is 0.48, so after becomes 0.78. Without
                     // screws it stays at 0.18, which covers the 0.16 s latch close.
                     after = Mathf.Max(after, delay + 0.3f);
-                    Tw(delay + 0.3f, k =>
+                    AddTween(delay + 0.3f, k =>
                     {
                         // Each screw runs on its own clock inside a shared tween of length delay +
                         // 0.3. For the third screw, delay is 0.12 and the length 0.42. At k = 0.5
@@ -366,7 +366,7 @@ namespace CryptoMod
                 float commitIn = after;
                 // This empty tween only waits, so the part is committed after the last screw has
                 // landed.
-                Tw(commitIn, k => { }, () => CommitInstall(pc, slot, id, vis));
+                AddTween(commitIn, k => { }, () => CommitInstall(pc, slot, id, vis));
             }));
         }
 
@@ -408,7 +408,7 @@ namespace CryptoMod
             SetAllMats(f, m);
             // Each flash gets its own material, so fading it does not touch the shared
             // ghostHotMat. Both are destroyed at the end.
-            Tw(0.45f, k => SetMatColor(m, new Color(0.45f, 1f, 0.7f, 0.5f * (1 - k))), () =>
+            AddTween(0.45f, k => SetMatColor(m, new Color(0.45f, 1f, 0.7f, 0.5f * (1 - k))), () =>
             {
                 UnityEngine.Object.Destroy(f.gameObject);
                 UnityEngine.Object.Destroy(m);
@@ -440,8 +440,8 @@ namespace CryptoMod
             OpenBits(slot, true, 0.18f);
             // This is an ease-out: at k = 0.5 the part has already covered 1 - 0.25 = 75% of the
             // way.
-            Tw(0.24f, k => vis.localPosition = Vector3.Lerp(fin, pre, 1 - (1 - k) * (1 - k)), () =>
-                Tw(0.35f, k =>
+            AddTween(0.24f, k => vis.localPosition = Vector3.Lerp(fin, pre, 1 - (1 - k) * (1 - k)), () =>
+                AddTween(0.35f, k =>
                 {
                     float e = Ease(k);
                     vis.localPosition = pre + dir * (SewerChance * e) + new Vector3(0f, 0.06f * e, 0f);

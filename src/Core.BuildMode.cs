@@ -157,7 +157,7 @@ namespace CryptoMod
         // ---- build-mode animations (purely visual) --------------------------
 
         // Adds a short animation that Update() will step along.
-        void Tw(float dur, Action<float> step, Action done = null)
+        void AddTween(float dur, Action<float> step, Action done = null)
         {
             // The duration is floored at 0.01 so T / Dur never divides by zero. A zero-length
             // tween finishes on its next update.
@@ -167,7 +167,7 @@ namespace CryptoMod
         /// <summary>
         /// Steps every tween by dt, with k clamped to 0..1. A throwing Step is swallowed so one
         /// broken animation cannot stop the others. A finished tween is removed before its Done
-        /// runs. A follow-up that Done adds with Tw is appended to the list and gets its first step
+        /// runs. A follow-up that Done adds with AddTween is appended to the list and gets its first step
         /// in this same pass.
         /// </summary>
         void UpdateTweens(float dt)
@@ -288,7 +288,7 @@ namespace CryptoMod
 
             Vector3 from = cs.Root.localPosition;
             Vector3 to = cs.BasePos + new Vector3(0f, 0f, buildSlide);
-            Tw(0.7f, k =>
+            AddTween(0.7f, k =>
             {
                 if (cs.Root != null) cs.Root.localPosition = Vector3.Lerp(from, to, Ease(k));
             });
@@ -508,7 +508,7 @@ namespace CryptoMod
                 // Snaps the case to the slid-out spot from the last EnterBuild, then slides it
                 // back in. Use and the chairs come back only when the slide ends.
                 cs.Root.localPosition = from;
-                Tw(ScrW, k =>
+                AddTween(ScrW, k =>
                 {
                     if (cs.Root != null) cs.Root.localPosition = Vector3.Lerp(from, to, Ease(k));
                 }, () =>
@@ -585,14 +585,14 @@ namespace CryptoMod
         void Unscrew(Transform t, Action done)
         {
             Pose p = Rest(t);
-            Tw(0.85f, k =>
+            AddTween(0.85f, k =>
             {
                 float e = Ease(k);
                 // First phase: three full turns while moving 1.4 cm out. The second phase then
                 // drifts it a further 3 cm out, 1 cm up and 2 cm along z, linearly over BoxGlow.
                 t.localPosition = p.position + new Vector3(0.014f * e, 0f, 0f);
                 t.localRotation = p.rotation * Quaternion.AngleAxis(-1080f * e, Vector3.right);
-            }, () => Tw(BoxGlow, k =>
+            }, () => AddTween(BoxGlow, k =>
             {
                 t.localPosition = p.position + new Vector3(0.014f + 0.030f * k, 0.010f * k, 0.020f * k);
             }, () =>
@@ -609,7 +609,7 @@ namespace CryptoMod
         {
             Pose p = Rest(t);
             t.gameObject.SetActive(true);
-            Tw(ScrW, k =>
+            AddTween(ScrW, k =>
             {
                 float e = Ease(k);
                 // Only the turning phase is reversed: from the threaded-out spot back to rest.
@@ -637,8 +637,8 @@ namespace CryptoMod
                 return;
             }
             Pose p = Rest(t);
-            Tw(SewerChance, k => t.localPosition = p.position + new Vector3(0f, 0f, 0.025f * Ease(k)), () =>
-                Tw(0.55f, k =>
+            AddTween(SewerChance, k => t.localPosition = p.position + new Vector3(0f, 0f, 0.025f * Ease(k)), () =>
+                AddTween(0.55f, k =>
                 {
                     float e = Ease(k);
                     t.localPosition = p.position + new Vector3(0.80f * e, -0.040f * e, 0.025f + DefPhotoLift * e);
@@ -667,12 +667,12 @@ namespace CryptoMod
             }
             Pose p = Rest(t);
             t.gameObject.SetActive(true);
-            Tw(0.5f, k =>
+            AddTween(0.5f, k =>
             {
                 // The removal path run backwards: Ease(1 - k) goes from fully off to 1.
                 float e = Ease(1f - k);
                 t.localPosition = p.position + new Vector3(0.80f * e, -0.040f * e, 0.025f + DefPhotoLift * e);
-            }, () => Tw(0.2f, k => t.localPosition = p.position + new Vector3(0f, 0f, 0.025f * (1f - k)), done));
+            }, () => AddTween(0.2f, k => t.localPosition = p.position + new Vector3(0f, 0f, 0.025f * (1f - k)), done));
         }
 
         // takes the back panel off
@@ -686,8 +686,8 @@ namespace CryptoMod
                 return;
             }
             Pose p = Rest(t);
-            Tw(SewerChance, k => t.localPosition = p.position + new Vector3(0f, 0f, -0.025f * Ease(k)), () =>
-                Tw(0.55f, k =>
+            AddTween(SewerChance, k => t.localPosition = p.position + new Vector3(0f, 0f, -0.025f * Ease(k)), () =>
+                AddTween(0.55f, k =>
                 {
                     float e = Ease(k);
                     // Mirrors the glass path on the other side of the case: x and z are negated.
@@ -713,11 +713,11 @@ namespace CryptoMod
             }
             Pose p = Rest(t);
             t.gameObject.SetActive(true);
-            Tw(0.5f, k =>
+            AddTween(0.5f, k =>
             {
                 float e = Ease(1f - k);
                 t.localPosition = p.position + new Vector3(-0.80f * e, -0.040f * e, -0.025f - DefPhotoLift * e);
-            }, () => Tw(0.2f, k => t.localPosition = p.position + new Vector3(0f, 0f, -0.025f * (1f - k)), done));
+            }, () => AddTween(0.2f, k => t.localPosition = p.position + new Vector3(0f, 0f, -0.025f * (1f - k)), done));
         }
 
         // the two screws have to be out before the glass moves

@@ -519,7 +519,7 @@ namespace CryptoMod
         /// <summary>
         /// Text that does not parse yields 0.
         /// </summary>
-        static float PF(string s) { float v; float.TryParse(s, NumberStyles.Float, Inv, out v); return v; }
+        static float ParseF(string s) { float v; float.TryParse(s, NumberStyles.Float, Inv, out v); return v; }
 
         Material PcMat(string name)
         {
@@ -537,9 +537,9 @@ namespace CryptoMod
                 f = new[] { name, "0.1", "0.1", "0.1", "1", "0", "0.5", "0", "0", "0", "0", "", "0" };
             if (key == "PC_ARGB")
                 f = new[] { name, "1", "0.3", "0.8", "1", "0", "0.5", "1", "0.3", "0.8", "3", "", "0" };
-            Color alb = new Color(PF(f[1]), PF(f[2]), PF(f[3])).gamma;
-            float metal = PF(f[4]), glossUnity = PF(f[5]), roughUnity = PF(f[6]), emStr = PF(f[10]);
-            Color em = new Color(PF(f[7]) * emStr, PF(f[8]) * emStr, PF(f[9]) * emStr);
+            Color alb = new Color(ParseF(f[1]), ParseF(f[2]), ParseF(f[3])).gamma;
+            float metal = ParseF(f[4]), glossUnity = ParseF(f[5]), roughUnity = ParseF(f[6]), emStr = ParseF(f[10]);
+            Color em = new Color(ParseF(f[7]) * emStr, ParseF(f[8]) * emStr, ParseF(f[9]) * emStr);
             // Smoothness is (1 - roughness) * 0.9, so roughness 0.5 gives 0.45.
             Material m = MakeMat("PC_" + key, alb, Mathf.Clamp01(1f - roughUnity) * 0.9f, glossUnity);
             Texture2D tex = PcTexture(f[SlotBoard]);

@@ -170,6 +170,6 @@ namespace CryptoMod
         /// <summary>
         /// Invariant culture and two decimals, e.g. (1.50,0.00,-3.25), whatever the system locale.
         /// </summary>
-        static string V(Vector3 v) { return "(" + v.x.ToString("0.00", Inv) + "," + v.y.ToString("0.00", Inv) + "," + v.z.ToString("0.00", Inv) + ")"; }
+        static string VecText(Vector3 v) { return "(" + v.x.ToString("0.00", Inv) + "," + v.y.ToString("0.00", Inv) + "," + v.z.ToString("0.00", Inv) + ")"; }
     }
 }

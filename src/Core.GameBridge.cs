@@ -548,7 +548,7 @@ namespace CryptoMod
             def.StackLimit = 10;
             def.BasePurchasePrice = d.Price;
             def.ResellMultiplier = 0.5f;
-            FieldInfoSet(def, "ShopCategories");
+            FillIfNull(def, "ShopCategories");
             def.Equippable = BoxEquippablePrefab().GetComponent<Il2CppScheduleOne.Equipping.Equippable>();
             def.StoredItem = GenericStoredItem();
             def.UsableInFilters = true;
@@ -567,14 +567,14 @@ namespace CryptoMod
             def.StackLimit = 1;
             def.BasePurchasePrice = PcItemPrice;
             def.ResellMultiplier = 0.5f;
-            FieldInfoSet(def, "ShopCategories");
+            FillIfNull(def, "ShopCategories");
             def.Equippable = BoxEquippablePrefab().GetComponent<Il2CppScheduleOne.Equipping.Equippable>();
             def.StoredItem = GenericStoredItem();
             def.UsableInFilters = true;
             return def;
         }
 
-        private static void FieldInfoSet(object o, string field)
+        private static void FillIfNull(object o, string field)
         {
             FieldInfo f = o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             // An existing value is kept and only a null one is replaced with an empty instance.

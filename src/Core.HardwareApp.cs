@@ -31,11 +31,11 @@ public partial class Core : MelonMod
     {
         var r = RigOf(pc);
         var t = pc.WinContent;
-        pc.WinBg.color = Hx("#1a1b20");
+        pc.WinBg.color = HexColor("#1a1b20");
 
         /* left: the rack, top unit = top shelf */
-        var rack = NewImage("Rack", t, 0.02f, 0.025f, 0.505f, 0.975f, Hx("#2d2f36"), true);
-        var inner = NewImage("In", rack.transform, 0.018f, 0.012f, 0.982f, 0.988f, Hx("#111216"), true);
+        var rack = NewImage("Rack", t, 0.02f, 0.025f, 0.505f, 0.975f, HexColor("#2d2f36"), true);
+        var inner = NewImage("In", rack.transform, 0.018f, 0.012f, 0.982f, 0.988f, HexColor("#111216"), true);
         var rt = inner.transform;
         // Top shelf first, so units[0] is drawn at the top. -100 is not a slot; it stands for one
         // row covering all ten fan slots. With 14 entries, each row gets H = 1/14 of the rack.
@@ -60,7 +60,7 @@ public partial class Core : MelonMod
             float y0 = i * H + H * 0.09f, y1 = (i + 1) * H - H * 0.09f;
             // The selected row shifts right: 0.025 on the left edge and 0.01 on the right edge.
             float xo = dim ? 0.025f : 0f;
-            var u = NewImage("U" + i, rt, 0.02f + xo, y0, 0.98f + xo * 0.4f, y1, dim ? Hx("#3e4048") : Hx("#30333a"), true);
+            var u = NewImage("U" + i, rt, 0.02f + xo, y0, 0.98f + xo * 0.4f, y1, dim ? HexColor("#3e4048") : HexColor("#30333a"), true);
             var ut = u.transform;
             // With no fans fitted, firstFan is -1, so Max gives 0 and the click selects SlotFan0.
             int target = fans ? SlotFan0 + Mathf.Max(0, firstFan) : s;
@@ -69,13 +69,13 @@ public partial class Core : MelonMod
             HitBtn("Hit", ut, 0f, 0f, 1f, 1f, new Color(1, 1, 1, 0.07f), () => { pc.SelSlot = target; pc.SelBox = null; ReopenApp(pc); });
             if (dim) Frame("Sel", ut, 0f, 0f, 1f, 1f, rackSel, 2.5f);
             NewImage("Top", ut, 0.005f, 0f, 0.995f, 0.06f, new Color(1, 1, 1, 0.08f));
-            NewIcon("Led", ut, 0.018f, 0.32f, 0.04f, 0.68f, Gfx.Circle, has ? Hx("#3ee07a") : Hx("#2c2c2c"));
-            var tag = NewImage("Tag", ut, 0.055f, 0.2f, 0.185f, 0.8f, has ? TagColor(fans ? SlotFan0 : s) : Hx("#6a6a6a"));
-            MText("TagT", tag.transform, 0f, 0f, 1f, 1f, fans ? "FANS" : SlotShort(s), 1.8f, Hx("#111111"), TextAnchor.MiddleCenter).fontStyle = FontStyle.Bold;
+            NewIcon("Led", ut, 0.018f, 0.32f, 0.04f, 0.68f, Gfx.Circle, has ? HexColor("#3ee07a") : HexColor("#2c2c2c"));
+            var tag = NewImage("Tag", ut, 0.055f, 0.2f, 0.185f, 0.8f, has ? TagColor(fans ? SlotFan0 : s) : HexColor("#6a6a6a"));
+            MonoText("TagT", tag.transform, 0f, 0f, 1f, 1f, fans ? "FANS" : SlotShort(s), 1.8f, HexColor("#111111"), TextAnchor.MiddleCenter).fontStyle = FontStyle.Bold;
             string name = fans ? nf + " / " + 10 + " case fans"
                 : part != null ? part.Short : s == 5 || s == 6 ? "-- empty --  click to plug in" : "-- empty --";
-            MText("Name", ut, 0.2f, 0f, 0.66f, 1f, name, 1.9f, has ? Hx("#eeeeee") : Hx("#666666"));
-            string right = ""; Color rc = Hx("#aaaaaa");
+            MonoText("Name", ut, 0.2f, 0f, 0.66f, 1f, name, 1.9f, has ? HexColor("#eeeeee") : HexColor("#666666"));
+            string right = ""; Color rc = HexColor("#aaaaaa");
             if (part != null)
             {
                 var why = PartWarning(r, part);
@@ -85,15 +85,15 @@ public partial class Core : MelonMod
                 else if (part.Kind == PartKind.PSU) right = "max " + part.Watts.ToString("0", Inv) + "W";
             }
             else if (fans && fw > 0f) right = fw.ToString("0", Inv) + "W";
-            MText("R", ut, 0.66f, 0f, 0.86f, 1f, right, 1.8f, rc, TextAnchor.MiddleRight);
+            MonoText("R", ut, 0.66f, 0f, 0.86f, 1f, right, 1.8f, rc, TextAnchor.MiddleRight);
             for (int g = 0; g < 6; g++)
-                NewImage("V" + g, ut, 0.875f + g * 0.019f, 0.25f, 0.883f + g * 0.019f, 0.75f, Hx("#1a1b1f"));
+                NewImage("V" + g, ut, 0.875f + g * 0.019f, 0.25f, 0.883f + g * 0.019f, 0.75f, HexColor("#1a1b1f"));
         }
 
         /* right: header, the two needles, then what is selected (and the parts bin below) */
         var head = NewText("Head", t, 0.53f, 0.025f, 0.8f, 0.095f, "RACK " + pc.Id.ToString("00", Inv), 3.6f);
-        var online = NewText("Online", t, 0.7f, 0.025f, 0.88f, 0.095f, "", 2f, Hx("#3ee07a"));
-        CloseX(pc, t, 0.9f, 0.03f, 0.975f, 0.09f, Hx("#c0303c"));
+        var online = NewText("Online", t, 0.7f, 0.025f, 0.88f, 0.095f, "", 2f, HexColor("#3ee07a"));
+        CloseX(pc, t, 0.9f, 0.03f, 0.975f, 0.09f, HexColor("#c0303c"));
 
         Gauge(t, 0.575f, 0.11f, "POWER", out var powFill, out var powNeedle, out var powVal);
         Gauge(t, 0.775f, 0.11f, "COOLING", out var heatFill, out var heatNeedle, out var heatVal);
@@ -102,7 +102,7 @@ public partial class Core : MelonMod
         {
 
         /* the selected part, shown like a store page */
-        var card = NewImage("Card", t, 0.53f, 0.415f, 0.975f, 0.7f, Hx("#26282f"), true);
+        var card = NewImage("Card", t, 0.53f, 0.415f, 0.975f, 0.7f, HexColor("#26282f"), true);
         var ct = card.transform;
         // A part picked in the bin outranks the selected rack slot.
         var shown = pc.SelBox != null ? Hardware.Get(pc.SelBox)
@@ -127,11 +127,11 @@ public partial class Core : MelonMod
             {
                 var d = fits[i]; string id = d.Id;
                 float sy = 0.2f + i * 0.26f;
-                var c = NewImage("A" + i, ct, 0.03f, sy, 0.97f, sy + 0.23f, Hx("#30323a"), true);
+                var c = NewImage("A" + i, ct, 0.03f, sy, 0.97f, sy + 0.23f, HexColor("#30323a"), true);
                 NewIcon("Ic", c.transform, 0.01f, 0.06f, 0.12f, 0.94f, Hardware.Icon(d), Color.white);
                 NewText("N", c.transform, 0.14f, 0.04f, 0.7f, 0.52f, d.Name + "   x" + SpareCount(id), 1.9f);
-                MText("S", c.transform, 0.14f, 0.5f, 0.7f, 0.96f, PartSpec(d), 1.8f, Hx("#aaaaaa"));
-                NewBtn("Inst", c.transform, 0.72f, 0.14f, 0.98f, 0.86f, Hx("#2a8a3e"), "PLUG IN", 1.9f, Color.white,
+                MonoText("S", c.transform, 0.14f, 0.5f, 0.7f, 0.96f, PartSpec(d), 1.8f, HexColor("#aaaaaa"));
+                NewBtn("Inst", c.transform, 0.72f, 0.14f, 0.98f, 0.86f, HexColor("#2a8a3e"), "PLUG IN", 1.9f, Color.white,
                     () => { var msg = InstallPart(pc, id); ReopenApp(pc, msg); }, 0.9f);
             }
         }
@@ -143,20 +143,20 @@ public partial class Core : MelonMod
         }
         else
         {
-            var pic = NewImage("PicBg", ct, 0.03f, 0.1f, 0.29f, 0.9f, Hx("#1c1d23"), true);
+            var pic = NewImage("PicBg", ct, 0.03f, 0.1f, 0.29f, 0.9f, HexColor("#1c1d23"), true);
             NewIcon("Pic", pic.transform, 0.06f, 0.06f, 0.94f, 0.94f, Hardware.Icon(shown), Color.white);
             NewText("Name", ct, 0.33f, 0.16f, 0.97f, 0.38f, shown.Name, 2.4f);
             if (shown.Tier > 0) TierStars(ct, 0.33f, 0.42f, 0.56f, 0.54f, shown.Tier);
-            else NewText("Stock", ct, 0.33f, 0.4f, 0.7f, 0.56f, "stock part", 1.8f, Hx("#888888"), TextAnchor.MiddleLeft, false);
+            else NewText("Stock", ct, 0.33f, 0.4f, 0.7f, 0.56f, "stock part", 1.8f, HexColor("#888888"), TextAnchor.MiddleLeft, false);
             var fit = FitNote(r, shown, pc.SelBox != null);
             // FitNote marks a blocking problem with a leading "!".
             bool bad = fit.StartsWith("!");
-            NewText("Line", ct, 0.33f, 0.58f, 0.97f, 0.76f, OneLine(r, shown), 1.9f, Hx("#cfcfcf"), TextAnchor.MiddleLeft, false);
+            NewText("Line", ct, 0.33f, 0.58f, 0.97f, 0.76f, OneLine(r, shown), 1.9f, HexColor("#cfcfcf"), TextAnchor.MiddleLeft, false);
             if (bad) NewText("Bad", ct, 0.33f, 0.76f, 0.97f, 0.92f, ShortFit(fit), 1.8f, cDown);
             if (shown.Kind == PartKind.ASIC && pc.SelBox != null)
             {
                 string pid = shown.Id;
-                NewBtn("Install", ct, 0.74f, 0.74f, 0.97f, 0.92f, Hx("#2a8a3e"), "PLUG IN", 1.9f, Color.white,
+                NewBtn("Install", ct, 0.74f, 0.74f, 0.97f, 0.92f, HexColor("#2a8a3e"), "PLUG IN", 1.9f, Color.white,
                     () => { var msg = InstallPart(pc, pid); if (SpareCount(pid) <= 0) pc.SelBox = null; ReopenApp(pc, msg); }, 0.9f);
             }
             else if (shown.Kind == PartKind.ASIC && pc.SelSlot >= 0)
@@ -164,13 +164,13 @@ public partial class Core : MelonMod
                 // Copies the slot so the button unplugs the slot shown now, even if SelSlot
                 // changes before the click.
                 int slot = pc.SelSlot;
-                NewBtn("Remove", ct, 0.74f, 0.74f, 0.97f, 0.92f, Hx("#c0303c"), "UNPLUG", 1.9f, Color.white,
+                NewBtn("Remove", ct, 0.74f, 0.74f, 0.97f, 0.92f, HexColor("#c0303c"), "UNPLUG", 1.9f, Color.white,
                     () => { var msg = RemovePart(pc, slot); ReopenApp(pc, msg); }, 0.9f);
             }
         }
 
         /* the parts bin, ASIC miners first */
-        var bin = NewImage("Bin", t, 0.53f, 0.715f, 0.975f, 0.975f, Hx("#26282f"), true);
+        var bin = NewImage("Bin", t, 0.53f, 0.715f, 0.975f, 0.975f, HexColor("#26282f"), true);
         var bt = bin.transform;
         var owned = new List<PartDef>();
         // ASIC miners are listed first, then every other kind, each group in Hardware.All order.
@@ -182,12 +182,12 @@ public partial class Core : MelonMod
         // Prev and Next step the page without bounds, and the bin can shrink, so the page is
         // pulled back into range here.
         pc.BoxPage = Mathf.Clamp(pc.BoxPage, 0, pages - 1);
-        NewText("BinH", bt, 0.03f, 0.02f, ScrW, 0.17f, "PARTS BIN   " + owned.Count + " item" + (owned.Count == 1 ? "" : "s"), 2f, Hx("#aaaaaa"));
+        NewText("BinH", bt, 0.03f, 0.02f, ScrW, 0.17f, "PARTS BIN   " + owned.Count + " item" + (owned.Count == 1 ? "" : "s"), 2f, HexColor("#aaaaaa"));
         if (pages > 1)
         {
-            NewBtn("Prev", bt, 0.66f, 0.03f, 0.73f, 0.16f, Hx("#3a3c44"), "<", 1.9f, cText, () => { pc.BoxPage--; ReopenApp(pc); }, 0.9f);
+            NewBtn("Prev", bt, 0.66f, 0.03f, 0.73f, 0.16f, HexColor("#3a3c44"), "<", 1.9f, cText, () => { pc.BoxPage--; ReopenApp(pc); }, 0.9f);
             NewText("Page", bt, 0.73f, 0.03f, 0.9f, 0.16f, (pc.BoxPage + 1) + " / " + pages, 1.8f, cDim, TextAnchor.MiddleCenter, false);
-            NewBtn("Next", bt, 0.9f, 0.03f, 0.97f, 0.16f, Hx("#3a3c44"), ">", 1.9f, cText, () => { pc.BoxPage++; ReopenApp(pc, ""); }, 0.9f);
+            NewBtn("Next", bt, 0.9f, 0.03f, 0.97f, 0.16f, HexColor("#3a3c44"), ">", 1.9f, cText, () => { pc.BoxPage++; ReopenApp(pc, ""); }, 0.9f);
         }
         if (owned.Count == 0) NewText("None", bt, 0.03f, 0.25f, 0.97f, 0.9f, "empty - parts you buy from Byte show up here", 1.9f, cDim, TextAnchor.MiddleCenter, false);
         for (int i = 0; i < 4; i++)
@@ -197,15 +197,15 @@ public partial class Core : MelonMod
             var d = owned[idx]; string id = d.Id;
             // Rows start at 0.19, 0.39, 0.59 and 0.79, each 0.18 tall.
             float y0 = 0.19f + i * 0.2f;
-            var card2 = NewImage("P" + i, bt, 0.02f, y0, 0.98f, y0 + 0.18f, pc.SelBox == id ? Hx("#3e4048") : Hx("#30323a"), true);
+            var card2 = NewImage("P" + i, bt, 0.02f, y0, 0.98f, y0 + 0.18f, pc.SelBox == id ? HexColor("#3e4048") : HexColor("#30323a"), true);
             var cv = card2.transform;
             HitBtn("Hit", cv, 0f, 0f, 1f, 1f, new Color(1, 1, 1, 0.07f), () => { pc.SelBox = id; ReopenApp(pc); });
             if (pc.SelBox == id) Frame("Sel", cv, 0f, 0f, 1f, 1f, rackSel, 2f);
             NewIcon("Ic", cv, 0.01f, 0.06f, 0.1f, 0.94f, Hardware.Icon(d), Color.white);
             NewText("N", cv, 0.12f, 0.02f, 0.62f, 0.55f, d.Name, 1.9f);
-            MText("S", cv, 0.12f, 0.52f, 0.62f, 0.98f, PartSpec(d), 1.8f, Hx("#aaaaaa"));
+            MonoText("S", cv, 0.12f, 0.52f, 0.62f, 0.98f, PartSpec(d), 1.8f, HexColor("#aaaaaa"));
             NewText("X", cv, 0.62f, 0f, 0.71f, 1f, "x" + SpareCount(id), 1.9f, cGold, TextAnchor.MiddleCenter);
-            if (d.Kind == PartKind.ASIC) NewBtn("Inst", cv, 0.73f, 0.15f, 0.98f, 0.85f, Hx("#2a8a3e"), "INSTALL", 1.8f, Color.white, () =>
+            if (d.Kind == PartKind.ASIC) NewBtn("Inst", cv, 0.73f, 0.15f, 0.98f, 0.85f, HexColor("#2a8a3e"), "INSTALL", 1.8f, Color.white, () =>
             {
                 var msg = InstallPart(pc, id);
                 // The selection is cleared only when it was this part, so another selected bin
@@ -213,7 +213,7 @@ public partial class Core : MelonMod
                 if (SpareCount(id) <= 0 && pc.SelBox == id) pc.SelBox = null;
                 ReopenApp(pc, msg);
             }, 0.9f);
-            else NewText("BM", cv, 0.73f, 0f, 0.98f, 1f, "build mode", 1.8f, Hx("#888888"), TextAnchor.MiddleCenter, false);
+            else NewText("BM", cv, 0.73f, 0f, 0.98f, 1f, "build mode", 1.8f, HexColor("#888888"), TextAnchor.MiddleCenter, false);
         }
         }
         /* keep the needles, check line, and online lamp live */
@@ -222,7 +222,7 @@ public partial class Core : MelonMod
             EvaluateRig(r, false);
             bool kM = r.On && r.Status == RigStatus.Mining;
             online.text = Lang.T("● " + (kM ? "ONLINE" : r.On ? StatusText(r.Status) : "OFFLINE"));
-            online.color = kM ? Hx("#3ee07a") : r.On ? cDown : Hx("#888888");
+            online.color = kM ? HexColor("#3ee07a") : r.On ? cDown : HexColor("#888888");
             float pW = PsuWatts(r);
             var ck = Hardware.Get(r.Cooler);
             // With no cooler fitted, the rig is counted as having 70 W of cooling before fans.
@@ -232,7 +232,7 @@ public partial class Core : MelonMod
             // estimated load.
             float draw = r.CaseLoad > 0f ? r.CaseLoad : PotentialLoad(r);
             // The power gauge is red above capacity, warm above 90%, and yellow otherwise.
-            var pc2 = draw > pW ? cDown : draw > pW * 0.9f ? hwWarm : Hx("#ffd23d");
+            var pc2 = draw > pW ? cDown : draw > pW * 0.9f ? hwWarm : HexColor("#ffd23d");
             // A zero-watt supply pins the needle at full instead of dividing by zero.
             SetGauge(powFill, powNeedle, pW > 0f ? draw / pW : 1f, pc2);
             powVal.text = Lang.T(draw.ToString("0", Inv) + " / " + pW.ToString("0", Inv) + " W");
@@ -240,7 +240,7 @@ public partial class Core : MelonMod
             // The cooling dial's full scale is 130% of capacity. For example, with cool = 100 and
             // draw = 117, frac is 0.9 and the warm colour shows. The dial turns red only past 130
             // W.
-            var hc = draw > cool * 1.3f ? cDown : draw > cool ? hwWarm : Hx("#ffd23d");
+            var hc = draw > cool * 1.3f ? cDown : draw > cool ? hwWarm : HexColor("#ffd23d");
             SetGauge(heatFill, heatNeedle, cool > 0f ? draw / (cool * 1.3f) : 1f, hc);
             heatVal.text = Lang.T(draw.ToString("0", Inv) + " / " + cool.ToString("0", Inv) + " W");
             heatVal.color = draw > cool ? hc : Color.white;
@@ -326,12 +326,12 @@ public partial class Core : MelonMod
     {
         float x1 = x0 + 0.19f, cy = y0 + 0.169f, cx = x0 + 0.095f;
         /* the track, the red zone, then the fill, all on one ring */
-        RingPart(t, label + "Track", x0, y0, Hx("#3a3c44"), UnityEngine.UI.Image.Origin360.Left, true, 0.5f);
+        RingPart(t, label + "Track", x0, y0, HexColor("#3a3c44"), UnityEngine.UI.Image.Origin360.Left, true, 0.5f);
         // 0.08 of the full circle, counter-clockwise from the right, is the last 16% of the
         // half-arc sweep.
-        RingPart(t, label + "Red", x0, y0, Hx("#c0303c"), UnityEngine.UI.Image.Origin360.Right, false, 0.08f);
+        RingPart(t, label + "Red", x0, y0, HexColor("#c0303c"), UnityEngine.UI.Image.Origin360.Right, false, 0.08f);
         // The fill starts empty. SetGauge grows it from the same left origin as the track.
-        fill = RingPart(t, label + "Fill", x0, y0, Hx("#ffd23d"), UnityEngine.UI.Image.Origin360.Left, true, 0f);
+        fill = RingPart(t, label + "Fill", x0, y0, HexColor("#ffd23d"), UnityEngine.UI.Image.Origin360.Left, true, 0f);
         /* the hand rotates about its own pivot, so it never wanders off its straight lines */
         var nh = NewRT(label + "Needle", t, cx - 0.002f, y0 + 0.02f, cx + 0.002f, cy);
         // With the pivot on the bottom edge's midpoint, rotation swings the hand about the hub.
@@ -340,9 +340,9 @@ public partial class Core : MelonMod
         // Turning off raycastTarget keeps the hand from catching clicks meant for the window.
         nhImg.color = Color.white; nhImg.raycastTarget = false;
         needle = nh;
-        NewIcon(label + "Hub", t, cx - 0.011f, cy - 0.018f, cx + 0.011f, cy + 0.018f, Gfx.Circle, Hx("#dddddd"));
-        NewText(label + "L", t, x0, cy + 0.012f, x1, cy + 0.052f, label, 2f, Hx("#aaaaaa"), TextAnchor.MiddleCenter);
-        value = MText(label + "V", t, x0 + 0.005f, cy + 0.05f, x1 - 0.005f, cy + 0.09f, "", 1.9f, Color.white, TextAnchor.MiddleCenter);
+        NewIcon(label + "Hub", t, cx - 0.011f, cy - 0.018f, cx + 0.011f, cy + 0.018f, Gfx.Circle, HexColor("#dddddd"));
+        NewText(label + "L", t, x0, cy + 0.012f, x1, cy + 0.052f, label, 2f, HexColor("#aaaaaa"), TextAnchor.MiddleCenter);
+        value = MonoText(label + "V", t, x0 + 0.005f, cy + 0.05f, x1 - 0.005f, cy + 0.09f, "", 1.9f, Color.white, TextAnchor.MiddleCenter);
     }
 
     /* frac 0..1 of the 180 degree sweep. Pivot at bottom-middle, so 50% is straight up. */

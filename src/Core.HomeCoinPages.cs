@@ -14,23 +14,23 @@ namespace CryptoMod {
             var T = pageHome.transform;
 
             // top bar: title, wallet, news
-            var logo = NewText("TabCrypto", T, X(BaseSystemWatts), Y(20), X(150), Y(58), "Crypto", 3.0f, cText);
+            var logo = NewText("TabCrypto", T, AnchorX(BaseSystemWatts), AnchorY(20), AnchorX(150), AnchorY(58), "Crypto", 3.0f, cText);
             logo.fontStyle = FontStyle.Bold;
-            NewImage("TabLine", T, X(BaseSystemWatts), Y(60), X(126), Y(63), cAccent, false);
+            NewImage("TabLine", T, AnchorX(BaseSystemWatts), AnchorY(60), AnchorX(126), AnchorY(63), cAccent, false);
 
-            var walBtn = NewBtn("TabWallet", T, X(156), Y(20), X(270), Y(58), new Color(1, 1, 1, 0), "Wallet", 3.0f, cNavDim, () => ShowPage(2), 0.9f);
+            var walBtn = NewBtn("TabWallet", T, AnchorX(156), AnchorY(20), AnchorX(270), AnchorY(58), new Color(1, 1, 1, 0), "Wallet", 3.0f, cNavDim, () => ShowPage(2), 0.9f);
             walBtn.transform.GetChild(0).GetComponent<Text>().fontStyle = FontStyle.Bold;
             // Opening the news clears the unread count. Closing it leaves the count as it is.
-            var newsBtn = NewBtn("TabNews", T, X(276), Y(20), X(370), Y(58), new Color(1, 1, 1, 0), "News", 3.0f, cNavDim, () => { newsOpen = !newsOpen; if (newsOpen) unread = 0; forceRefresh = true; }, 0.9f);
+            var newsBtn = NewBtn("TabNews", T, AnchorX(276), AnchorY(20), AnchorX(370), AnchorY(58), new Color(1, 1, 1, 0), "News", 3.0f, cNavDim, () => { newsOpen = !newsOpen; if (newsOpen) unread = 0; forceRefresh = true; }, 0.9f);
             newsBtn.transform.GetChild(0).GetComponent<Text>().fontStyle = FontStyle.Bold;
-            bellBadge = NewIcon("NewsDot", T, X(364), Y(22), X(376), Y(34), Gfx.Circle, cDown);
+            bellBadge = NewIcon("NewsDot", T, AnchorX(364), AnchorY(22), AnchorX(376), AnchorY(34), Gfx.Circle, cDown);
             bellCount = NewText("NewsCount", bellBadge.transform, 0, 0, 1, 1, "", 1.8f, Color.clear, TextAnchor.MiddleCenter, false);
 
             // wealth glance
-            NewText("BalL", T, X(30), Y(88), X(590), Y(114), "Total balance", 2.0f, cDim, TextAnchor.MiddleCenter);
-            hBalance = NewText("Bal", T, X(30), Y(112), X(590), Y(190), "", 7.2f, cText, TextAnchor.MiddleCenter, false);
+            NewText("BalL", T, AnchorX(30), AnchorY(88), AnchorX(590), AnchorY(114), "Total balance", 2.0f, cDim, TextAnchor.MiddleCenter);
+            hBalance = NewText("Bal", T, AnchorX(30), AnchorY(112), AnchorX(590), AnchorY(190), "", 7.2f, cText, TextAnchor.MiddleCenter, false);
             hBalance.supportRichText = true;
-            hChange = NewText("Chg", T, X(30), Y(190), X(590), Y(216), "", 2.0f, cDim, TextAnchor.MiddleCenter, true);
+            hChange = NewText("Chg", T, AnchorX(30), AnchorY(190), AnchorX(590), AnchorY(216), "", 2.0f, cDim, TextAnchor.MiddleCenter, true);
             hChange.supportRichText = true;
             RoundAct(T, 96, 296, 72, "+", null, "Buy", () => OpenCoin(sel, true));
             RoundAct(T, 238, 296, 72, "-", null, "Sell", HomeSell);
@@ -38,15 +38,15 @@ namespace CryptoMod {
             RoundAct(T, 524, 296, 72, null, Gfx.History, "History", () => ShowPage(3));
 
             // left: your coins
-            NewText("YC", T, X(BaseSystemWatts), Y(428), X(400), Y(458), "Your coins", 2.5f, cText, TextAnchor.MiddleLeft);
-            hCoinsTotal = NewText("YCT", T, X(400), Y(428), X(580), Y(458), "", 2.0f, cDim, TextAnchor.MiddleRight, true);
+            NewText("YC", T, AnchorX(BaseSystemWatts), AnchorY(428), AnchorX(400), AnchorY(458), "Your coins", 2.5f, cText, TextAnchor.MiddleLeft);
+            hCoinsTotal = NewText("YCT", T, AnchorX(400), AnchorY(428), AnchorX(580), AnchorY(458), "", 2.0f, cDim, TextAnchor.MiddleRight, true);
             // Exactly three holding rows; RefreshHome hides the ones it doesn't fill.
             hHold = new HoldRow[3];
             for (int i = 0; i < 3; i++) {
                 int slot = i;
                 var r = new HoldRow();
                 float yA = 466 + i * 46;
-                var row = NewImage("Hold" + i, T, X(BaseSystemWatts), Y(yA), X(580), Y(yA + 38), cPanel2, true);
+                var row = NewImage("Hold" + i, T, AnchorX(BaseSystemWatts), AnchorY(yA), AnchorX(580), AnchorY(yA + 38), cPanel2, true);
                 row.raycastTarget = true;
                 var bh = row.gameObject.AddComponent<Button>();
                 Style(bh, row);
@@ -62,12 +62,12 @@ namespace CryptoMod {
                 r.val = NewText("Val", row.transform, 0.78f, 0, 0.97f, 1, "", 2.1f, cText, TextAnchor.MiddleRight);
                 hHold[i] = r;
             }
-            hNoCoins = NewText("NoCoins", T, X(BaseSystemWatts), Y(466), X(580), Y(560), "No coins yet.\nPick one on the right and press Buy.", 2.1f, cDim, TextAnchor.MiddleCenter, false);
+            hNoCoins = NewText("NoCoins", T, AnchorX(BaseSystemWatts), AnchorY(466), AnchorX(580), AnchorY(560), "No coins yet.\nPick one on the right and press Buy.", 2.1f, cDim, TextAnchor.MiddleCenter, false);
 
             // right: favourites (each with 24h sparkline)
-            hFavTitle = NewText("FavT", T, X(640), Y(20), X(1100), Y(52), "Favourites", 2.6f, cText);
-            NewBtn("SeeAll", T, X(1320), Y(20), X(1430), Y(52), new Color(1, 1, 1, 0), "See all", 2.0f, cAccent, () => ShowPage(1), 0.9f);
-            var favZoneImg = NewImage("FavZone", T, X(640), Y(60), X(1430), Y(596), new Color(0, 0, 0, 0), false);
+            hFavTitle = NewText("FavT", T, AnchorX(640), AnchorY(20), AnchorX(1100), AnchorY(52), "Favourites", 2.6f, cText);
+            NewBtn("SeeAll", T, AnchorX(1320), AnchorY(20), AnchorX(1430), AnchorY(52), new Color(1, 1, 1, 0), "See all", 2.0f, cAccent, () => ShowPage(1), 0.9f);
+            var favZoneImg = NewImage("FavZone", T, AnchorX(640), AnchorY(60), AnchorX(1430), AnchorY(596), new Color(0, 0, 0, 0), false);
             favZone = AddZone(favZoneImg.gameObject);
             // Seven visible favourite rows; longer lists scroll through them with favScroll.
             hFav = new FavRow[7];
@@ -75,7 +75,7 @@ namespace CryptoMod {
                 int slot = i;
                 var r = new FavRow();
                 float yA = 62 + i * 76;
-                var row = NewImage("Fav" + i, T, X(640), Y(yA), X(1430), Y(yA + 66), cPanel2, true);
+                var row = NewImage("Fav" + i, T, AnchorX(640), AnchorY(yA), AnchorX(1430), AnchorY(yA + 66), cPanel2, true);
                 row.raycastTarget = true;
                 var bh = row.gameObject.AddComponent<Button>();
                 Style(bh, row);
@@ -236,7 +236,7 @@ namespace CryptoMod {
             var T = pageDash.transform;
 
             // ---- header: back, icon, name, price -----
-            var back = NewIcon("Back", T, X(30), Y(28), X(MeetSeeRange), Y(RestartTemp), Gfx.Circle, cPanel2);
+            var back = NewIcon("Back", T, AnchorX(30), AnchorY(28), AnchorX(MeetSeeRange), AnchorY(RestartTemp), Gfx.Circle, cPanel2);
             back.raycastTarget = true;
             var bb = back.gameObject.AddComponent<Button>();
             Style(bb, back);
@@ -244,13 +244,13 @@ namespace CryptoMod {
             // case it goes home (page 5).
             Wire(bb, () => ShowPage(prevPage >= 0 && prevPage != 0 ? prevPage : 5));
             NewIcon("Arrow", back.transform, 0.3f, 0.28f, 0.66f, DeskD, Gfx.TriLeft, cDim);
-            ctIcon = CoinDot("CIcon", T, X(84), Y(RoomTemp), X(128), Y(MeetSeeRange), out ctLetter, 2.0f);
-            ctName = NewText("CName", T, X(142), Y(24), X(600), Y(52), "", 2.8f, cText); ctName.fontStyle = FontStyle.Bold;
-            ctTicker = NewText("CTicker", T, X(142), Y(52), X(600), Y(74), "", 1.9f, cDim, TextAnchor.MiddleLeft, false);
+            ctIcon = CoinDot("CIcon", T, AnchorX(84), AnchorY(RoomTemp), AnchorX(128), AnchorY(MeetSeeRange), out ctLetter, 2.0f);
+            ctName = NewText("CName", T, AnchorX(142), AnchorY(24), AnchorX(600), AnchorY(52), "", 2.8f, cText); ctName.fontStyle = FontStyle.Bold;
+            ctTicker = NewText("CTicker", T, AnchorX(142), AnchorY(52), AnchorX(600), AnchorY(74), "", 1.9f, cDim, TextAnchor.MiddleLeft, false);
             // The coin is read at click time, so the star follows the current selection.
-            var starBtn = NewIconBtn("CStar", T, X(860), Y(28), X(904), Y(MeetSeeRange), Gfx.Star, cDim, cPanel2, () => ToggleFav(coins[sel].Symbol));
+            var starBtn = NewIconBtn("CStar", T, AnchorX(860), AnchorY(28), AnchorX(904), AnchorY(MeetSeeRange), Gfx.Star, cDim, cPanel2, () => ToggleFav(coins[sel].Symbol));
             ctStarImg = starBtn.transform.GetChild(0).GetComponent<Image>();
-            ctPrice = NewText("CPrice", T, X(30), Y(84), X(904), Y(156), "", 6.0f, cText, TextAnchor.MiddleLeft, false);
+            ctPrice = NewText("CPrice", T, AnchorX(30), AnchorY(84), AnchorX(904), AnchorY(156), "", 6.0f, cText, TextAnchor.MiddleLeft, false);
             ctPrice.supportRichText = true;
 
             // ---- time on the left, chart style on the right -----
@@ -259,22 +259,22 @@ namespace CryptoMod {
                 // idx is a per-iteration copy for the closure, as with slot above.
                 int idx = ri;
                 float bx = ByteLogMax + ri * 62;
-                var bnr = NewBtn("Range" + ri, T, X(bx), Y(162), X(bx + 54), Y(194), cPanel2, rg[ri], 1.9f, cText, () => SetRange(idx), 0.85f);
+                var bnr = NewBtn("Range" + ri, T, AnchorX(bx), AnchorY(162), AnchorX(bx + 54), AnchorY(194), cPanel2, rg[ri], 1.9f, cText, () => SetRange(idx), 0.85f);
                 rangeImg[ri] = bnr.image;
             }
             // viewOffset 0 is the live position that the zoom buttons test.
-            var liveBtn = NewBtn("Live", T, X(282), Y(162), X(346), Y(194), cAccentSoft, "LIVE", 1.8f, cText, () => { viewOffset = 0; chartDirty = true; forceRefresh = true; }, 0.85f);
+            var liveBtn = NewBtn("Live", T, AnchorX(282), AnchorY(162), AnchorX(346), AnchorY(194), cAccentSoft, "LIVE", 1.8f, cText, () => { viewOffset = 0; chartDirty = true; forceRefresh = true; }, 0.85f);
             liveImg = liveBtn.image;
-            NewBtn("ZoomOut", T, X(460), Y(162), X(500), Y(194), cPanel2, "-", 2.4f, cDim, () => Zoom(1.6f, viewOffset == 0 ? 1f : 0.5f), 0.85f);
-            NewBtn("ZoomIn", T, X(506), Y(162), X(546), Y(194), cPanel2, "+", 2.4f, cDim, () => Zoom(ScrW, viewOffset == 0 ? 1f : 0.5f), 0.85f);
+            NewBtn("ZoomOut", T, AnchorX(460), AnchorY(162), AnchorX(500), AnchorY(194), cPanel2, "-", 2.4f, cDim, () => Zoom(1.6f, viewOffset == 0 ? 1f : 0.5f), 0.85f);
+            NewBtn("ZoomIn", T, AnchorX(506), AnchorY(162), AnchorX(546), AnchorY(194), cPanel2, "+", 2.4f, cDim, () => Zoom(ScrW, viewOffset == 0 ? 1f : 0.5f), 0.85f);
             // line/candles toggle, right above the axis labels
-            NewImage("StyleBg", T, X(560), Y(160), X(680), Y(196), cPanel2, true);
-            var lnBtn = NewBtn("StyleLine", T, X(563), Y(163), X(619), Y(193), new Color(0, 0, 0, 0), "Line", 1.9f, cText, () => SetCandleMode(false), 0.9f);
-            var csBtn = NewBtn("StyleCandles", T, X(621), Y(163), X(677), Y(193), new Color(0, 0, 0, 0), "Bars", 1.9f, cText, () => SetCandleMode(true), 0.9f);
+            NewImage("StyleBg", T, AnchorX(560), AnchorY(160), AnchorX(680), AnchorY(196), cPanel2, true);
+            var lnBtn = NewBtn("StyleLine", T, AnchorX(563), AnchorY(163), AnchorX(619), AnchorY(193), new Color(0, 0, 0, 0), "Line", 1.9f, cText, () => SetCandleMode(false), 0.9f);
+            var csBtn = NewBtn("StyleCandles", T, AnchorX(621), AnchorY(163), AnchorX(677), AnchorY(193), new Color(0, 0, 0, 0), "Bars", 1.9f, cText, () => SetCandleMode(true), 0.9f);
             styleImg[0] = lnBtn.image; styleImg[1] = csBtn.image;
 
             // ---- chart ----
-            chartBg = NewImage("ChartBg", T, X(30), Y(210), X(904), Y(600), cPanel2, true);
+            chartBg = NewImage("ChartBg", T, AnchorX(30), AnchorY(210), AnchorX(904), AnchorY(600), cPanel2, true);
             var plot = NewImage("Plot", chartBg.transform, 0.014f, TopT, 0.992f, 0.965f, new Color(0, 0, 0, 0), false);
             chartZone = AddZone(plot.gameObject); // the drag layer for the chart (above labels and line)
             var pt = plot.transform;
@@ -311,41 +311,41 @@ namespace CryptoMod {
             // Works out the plot's left and right edges in page anchors, using the same 0.014 and
             // 0.992 insets as Plot inside ChartBg. The x labels hang off the page rather than the
             // plot, so these must change together with those insets.
-            float plX0 = X(30) + 0.014f * (X(904) - X(30)), plX1 = X(30) + 0.992f * (X(904) - X(30));
+            float plX0 = AnchorX(30) + 0.014f * (AnchorX(904) - AnchorX(30)), plX1 = AnchorX(30) + 0.992f * (AnchorX(904) - AnchorX(30));
             for (int i = 0; i < 5; i++) {
                 // Five labels spaced evenly across the data area only, which ends where the axis
                 // column starts (ax), at i/4 steps.
                 float xx = plX0 + (plX1 - plX0) * ax * i / 4f;
-                xLabels[i] = NewText("X" + i, T, xx - 0.05f, Y(600), xx + 0.05f, Y(622), "", 1.8f, cNavDim, TextAnchor.MiddleCenter, false);
+                xLabels[i] = NewText("X" + i, T, xx - 0.05f, AnchorY(600), xx + 0.05f, AnchorY(622), "", 1.8f, cNavDim, TextAnchor.MiddleCenter, false);
             }
             // The first label is left-aligned and pinned to the plot's left edge so it can't spill
             // past it. The last is right-aligned for the same reason.
             xLabels[0].alignment = TextAnchor.MiddleLeft; xLabels[0].rectTransform.anchorMin = new Vector2(plX0, xLabels[0].rectTransform.anchorMin.y);
             xLabels[4].alignment = TextAnchor.MiddleRight;
-            cStats = NewText("Stats", T, X(30), Y(628), X(904), Y(656), "", 1.9f, cDim, TextAnchor.MiddleLeft, false);
+            cStats = NewText("Stats", T, AnchorX(30), AnchorY(628), AnchorX(904), AnchorY(656), "", 1.9f, cDim, TextAnchor.MiddleLeft, false);
             cStats.supportRichText = true;
 
             // ---- right: trade panel ----
-            var panel = NewImage("TradePanel", T, X(980), Y(24), X(1430), Y(696), cPanel2, true);
-            NewText("OwnL", T, X(1002), Y(44), X(1210), Y(66), "You own", 2.0f, cDim);
-            ownedTxt = NewText("Own", T, X(1002), Y(66), X(1240), Y(102), "", 2.9f, cText, TextAnchor.MiddleLeft, false);
-            NewText("CardL", T, X(1240), Y(44), X(1408), Y(66), "Card", 2.0f, cDim, TextAnchor.MiddleRight);
-            balTxt = NewText("Card", T, X(1240), Y(66), X(1408), Y(102), "", 2.9f, cText, TextAnchor.MiddleRight, false);
-            NewImage("Sep", T, X(1002), Y(120), X(1408), Y(121.5f), new Color(1, 1, 1, 0.07f), false);
+            var panel = NewImage("TradePanel", T, AnchorX(980), AnchorY(24), AnchorX(1430), AnchorY(696), cPanel2, true);
+            NewText("OwnL", T, AnchorX(1002), AnchorY(44), AnchorX(1210), AnchorY(66), "You own", 2.0f, cDim);
+            ownedTxt = NewText("Own", T, AnchorX(1002), AnchorY(66), AnchorX(1240), AnchorY(102), "", 2.9f, cText, TextAnchor.MiddleLeft, false);
+            NewText("CardL", T, AnchorX(1240), AnchorY(44), AnchorX(1408), AnchorY(66), "Card", 2.0f, cDim, TextAnchor.MiddleRight);
+            balTxt = NewText("Card", T, AnchorX(1240), AnchorY(66), AnchorX(1408), AnchorY(102), "", 2.9f, cText, TextAnchor.MiddleRight, false);
+            NewImage("Sep", T, AnchorX(1002), AnchorY(120), AnchorX(1408), AnchorY(121.5f), new Color(1, 1, 1, 0.07f), false);
 
-            NewText("AmtL", T, X(1008), Y(144), X(1200), Y(172), "Amount", 2.0f, cDim);
-            NewImage("ModeBg", T, X(1232), Y(142), X(1408), Y(174), cPanel, true);
-            var buyM = NewBtn("ModeCard", T, X(1235), Y(145), X(1318), Y(171), new Color(0, 0, 0, 0), "Card", 1.8f, cText, () => { buyMode = true; forceRefresh = true; }, 0.9f);
-            var sellM = NewBtn("ModeOwn", T, X(1322), Y(145), X(1405), Y(171), new Color(0, 0, 0, 0), "Mine", 1.8f, cText, () => { buyMode = false; forceRefresh = true; }, 0.9f);
+            NewText("AmtL", T, AnchorX(1008), AnchorY(144), AnchorX(1200), AnchorY(172), "Amount", 2.0f, cDim);
+            NewImage("ModeBg", T, AnchorX(1232), AnchorY(142), AnchorX(1408), AnchorY(174), cPanel, true);
+            var buyM = NewBtn("ModeCard", T, AnchorX(1235), AnchorY(145), AnchorX(1318), AnchorY(171), new Color(0, 0, 0, 0), "Card", 1.8f, cText, () => { buyMode = true; forceRefresh = true; }, 0.9f);
+            var sellM = NewBtn("ModeOwn", T, AnchorX(1322), AnchorY(145), AnchorX(1405), AnchorY(171), new Color(0, 0, 0, 0), "Mine", 1.8f, cText, () => { buyMode = false; forceRefresh = true; }, 0.9f);
             sideBuyImg = buyM.image; sideSellImg = sellM.image; modeOwnLabel = sellM.transform.GetChild(0).GetComponent<Text>();
 
-            var minus = NewIcon("Minus", T, X(1008), Y(188), X(1052), Y(232), Gfx.Circle, cPanel);
+            var minus = NewIcon("Minus", T, AnchorX(1008), AnchorY(188), AnchorX(1052), AnchorY(232), Gfx.Circle, cPanel);
             minus.raycastTarget = true;
             var bm = minus.gameObject.AddComponent<Button>();
             Style(bm, minus);
             Wire(bm, () => StepQty(-1));
             NewText("M", minus.transform, 0, 0, 1, 1, "-", 2.8f, cText, TextAnchor.MiddleCenter);
-            qtyField = NewInput("Qty", T, X(1060), Y(180), X(1370), Y(222), "0", true, OnQtyChanged);
+            qtyField = NewInput("Qty", T, AnchorX(1060), AnchorY(180), AnchorX(1370), AnchorY(222), "0", true, OnQtyChanged);
             qtyField.GetComponent<Image>().color = new Color(0, 0, 0, 0);
             qtyField.textComponent.alignment = TextAnchor.MiddleCenter;
             qtyField.textComponent.fontSize = RichSize(3.4f);
@@ -360,26 +360,26 @@ namespace CryptoMod {
             qph.fontSize = RichSize(3.4f);
             qph.resizeTextForBestFit = false;
             qph.verticalOverflow = VerticalWrapMode.Overflow;
-            var pls = NewIcon("Plus", T, X(1376), Y(188), X(1420), Y(232), Gfx.Circle, cPanel);
+            var pls = NewIcon("Plus", T, AnchorX(1376), AnchorY(188), AnchorX(1420), AnchorY(232), Gfx.Circle, cPanel);
             pls.raycastTarget = true;
             var bp = pls.gameObject.AddComponent<Button>();
             Style(bp, pls);
             Wire(bp, () => StepQty(1));
             NewText("P", pls.transform, 0, 0, 1, 1, "+", 2.8f, cText, TextAnchor.MiddleCenter);
-            totalTxt = NewText("Worth", T, X(1060), Y(222), X(1370), Y(246), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
+            totalTxt = NewText("Worth", T, AnchorX(1060), AnchorY(222), AnchorX(1370), AnchorY(246), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
             float[] ppc = { SewerChance, 0.50f, DeskH, 1.0f };
             string[] plt = { "25%", "50%", "75%", "MAX" };
             for (int i = 0; i < 4; i++) {
                 float pc = ppc[i];
                 float px = 1008 + i * 104;
-                NewBtn("Pct" + i, T, X(px), Y(258), X(px + 96), Y(288), cPanel, plt[i], 1.8f, new Color(0.67f, 0.7f, 0.78f, 1), () => SetQtyPercent(pc), 0.85f);
+                NewBtn("Pct" + i, T, AnchorX(px), AnchorY(258), AnchorX(px + 96), AnchorY(288), cPanel, plt[i], 1.8f, new Color(0.67f, 0.7f, 0.78f, 1), () => SetQtyPercent(pc), 0.85f);
             }
             // coins[sel] and qty are read at click time, not when the panel is built.
             RoundAct(T, 1100, 324, 84, "+", null, "Buy", () => ExecuteTrade(coins[sel], qty, true));
             RoundAct(T, 1305, 324, 84, "-", null, "Sell", () => ExecuteTrade(coins[sel], qty, false));
-            actionLabel = NewText("Status", T, X(1002), Y(474), X(1408), Y(504), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
+            actionLabel = NewText("Status", T, AnchorX(1002), AnchorY(474), AnchorX(1408), AnchorY(504), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
             actionLabel.supportRichText = true;
-            cWorth = NewText("Worth2", T, X(1002), Y(560), X(1408), Y(660), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
+            cWorth = NewText("Worth2", T, AnchorX(1002), AnchorY(560), AnchorX(1408), AnchorY(660), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
             cWorth.supportRichText = true;
         }
     }

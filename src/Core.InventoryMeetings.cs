@@ -171,14 +171,14 @@ namespace CryptoMod
             tri.Add(i); tri.Add(i + 3); tri.Add(i + 2);
         }
         // Inventory counts
-        static PlayerInventory Inv0()
+        static PlayerInventory PlayerInv()
         {
             try { return PlayerSingleton<PlayerInventory>.InstanceExists ? PlayerSingleton<PlayerInventory>.Instance : null; }
             catch { return null; }
         }
         internal int InvCount(string partId)
         {
-            var inv = Inv0(); if (inv == null || !ItemsReady()) return 0;
+            var inv = PlayerInv(); if (inv == null || !ItemsReady()) return 0;
             try { return (int)inv.GetAmountOfItem(ItemId(partId)); } catch { return 0; }
         }
         bool ItemsReady()
@@ -189,7 +189,7 @@ namespace CryptoMod
         }
         internal bool InvCanFit(string partId)
         {
-            var inv = Inv0(); if (inv == null || !ItemsReady()) return false;
+            var inv = PlayerInv(); if (inv == null || !ItemsReady()) return false;
             try
             {
                 var def = Registry.GetItem(ItemId(partId));
@@ -203,7 +203,7 @@ namespace CryptoMod
         {
             // 99 means the check couldn't be made. It is large enough that callers read it as
             // "won't fit".
-            var inv = Inv0(); if (inv == null || !ItemsReady()) return 99;
+            var inv = PlayerInv(); if (inv == null || !ItemsReady()) return 99;
             try
             {
                 var slots = inv.hotbarSlots;   // Il2Cpp property call, cache it
@@ -252,12 +252,12 @@ namespace CryptoMod
         internal bool InvTake(string partId)
         {
             // InvCount returns 0 until items are ready, so this also covers the registry check.
-            var inv = Inv0(); if (inv == null || InvCount(partId) <= 0) return false;
+            var inv = PlayerInv(); if (inv == null || InvCount(partId) <= 0) return false;
             try { inv.RemoveAmountOfItem(ItemId(partId), 1); return true; } catch { return false; }
         }
         internal bool InvGive(string partId)
         {
-            var inv = Inv0(); if (inv == null || !ItemsReady()) return false;
+            var inv = PlayerInv(); if (inv == null || !ItemsReady()) return false;
             try
             {
                 var def = Registry.GetItem(ItemId(partId)); if (def == null) return false;
@@ -360,7 +360,7 @@ namespace CryptoMod
         {
             if (byteConv == null) return;
             sendNeedParts = byteConv.CreateSendableMessage(Lang.T("I need parts.")); sendNeedParts.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendNeedParts.onSent = Compat.GA((Action)(() => { ByteLog(true, "I need parts.", true); ByteSay(Pick("i can sort that. there's a crate over there."), 0.5f, false); ByteSay("there's a crate over there.", 2f, true); SupplierCrateSpot(); }));
-            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA((Action)(() => { ByteLog(true, "Where are you?", true); MeetMovedNotice(); }));
+            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA((Action)(() => { ByteLog(true, "Where are you?", true); MeetWhereReply(); }));
             var hi = byteConv.CreateSendableMessage(Lang.T("What's new?")); hi.ShouldShowCheck = Check(m => meetStage == 2); hi.onSent = Compat.GA((Action)ByteNews);
             var tip = byteConv.CreateSendableMessage(Lang.T("Any tips?")); tip.ShouldShowCheck = Check(m => meetStage == 2); tip.onSent = Compat.GA((Action)ByteTips);
             // Cancelling a pending meeting blocks new requests for six hours (ByteCancelMeet).

@@ -16,7 +16,7 @@ namespace CryptoMod
             Transform b=pc.WinContent; pc.WinBg.color=Color.black;
 
             // dark gradient backdrop
-            NewRaw("Bg",b,0,0,1,1,GradTex(Hx("#1c1f24"),Hx("#0e1013"),false),Color.white);
+            NewRaw("Bg",b,0,0,1,1,GradTex(HexColor("#1c1f24"),HexColor("#0e1013"),false),Color.white);
 
             List<List<PartDef>> groups=new List<List<PartDef>>();
             // Groups keep this fixed order: graphics cards, processor, then the two ASIC slots.
@@ -44,14 +44,14 @@ namespace CryptoMod
             for(int k=0;k<n;k++)
             {
                 float mx0=TopT+k*(mw+gap);
-                Image casebg=NewImage("Mon"+k,b,mx0,TopT,mx0+mw,0.33f,Hx("#2a2c30"),true);
+                Image casebg=NewImage("Mon"+k,b,mx0,TopT,mx0+mw,0.33f,HexColor("#2a2c30"),true);
                 Transform cb2=casebg.transform;
                 // with nothing that can mine, the screen says so
-                RawImage screen=NewRaw("Scr",cb2,TopT,0.06f,0.965f,0.94f,GradTex(Hx("#0d2a12"),Hx("#04100a"),true),Color.white);
+                RawImage screen=NewRaw("Scr",cb2,TopT,0.06f,0.965f,0.94f,GradTex(HexColor("#0d2a12"),HexColor("#04100a"),true),Color.white);
                 Transform sc=screen.transform;
                 if(groups.Count==0)
                 {
-                    MText("None",sc,0.05f,DefPhotoLift,0.95f,0.9f,"NOTHING CAN MINE\n\ninstall a processor, graphics card or ASIC miner (Hardware app / build mode)",2.2f,tGreen,TextAnchor.MiddleCenter,true);
+                    MonoText("None",sc,0.05f,DefPhotoLift,0.95f,0.9f,"NOTHING CAN MINE\n\ninstall a processor, graphics card or ASIC miner (Hardware app / build mode)",2.2f,tGreen,TextAnchor.MiddleCenter,true);
                     Scanlines(sc,60f); break;
                 }
                 List<PartDef> grp=groups[k]; PartDef rep=grp[0]; float hash=0; foreach(PartDef d in grp) hash+=d.Hash*PartMult(r,d);
@@ -60,10 +60,10 @@ namespace CryptoMod
                 bool caseGroup=rep.Kind!=PartKind.ASIC;
                 Image spinner=NewIcon("Pic",sc,0.62f,0.05f,0.97f,0.42f,Hardware.Icon(rep),new Color(1,1,1,0.92f));
                 string title = rep.Kind==PartKind.GPU ? grp.Count+" x GRAPHICS CARD"+(grp.Count>1?"S":"") : rep.Name.ToUpperInvariant();
-                MText("T",sc,0.05f,0.04f,0.62f,0.20f,title,2.2f,tGreen,TextAnchor.MiddleLeft,true);
-                MText("H",sc,0.05f,0.20f,0.62f,0.33f,Hardware.FmtHash(hash,rep.Algo)+"  "+Hardware.AlgoName(rep.Algo),1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
+                MonoText("T",sc,0.05f,0.04f,0.62f,0.20f,title,2.2f,tGreen,TextAnchor.MiddleLeft,true);
+                MonoText("H",sc,0.05f,0.20f,0.62f,0.33f,Hardware.FmtHash(hash,rep.Algo)+"  "+Hardware.AlgoName(rep.Algo),1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
                 string sym=CoinFor(r,rep.Algo);
-                MText("C",sc,0.05f,0.33f,0.40f,0.47f,"coin: "+sym,1.9f,tGreen,TextAnchor.MiddleLeft,false);
+                MonoText("C",sc,0.05f,0.33f,0.40f,0.47f,"coin: "+sym,1.9f,tGreen,TextAnchor.MiddleLeft,false);
                 string[] alts=Hardware.AlgoCoins(rep.Algo);
                 if(alts.Length>1)
                 {
@@ -74,10 +74,10 @@ namespace CryptoMod
                     // Only SHA-256 sets the SHA coin; every other algorithm sets the Scrypt coin.
                     // Reopening the app rebuilds every monitor with the new coin.
                     HitBtn("Sw",sc,0.40f,0.34f,0.80f,0.46f,new Color(0.224f,1,0.416f,0.30f),()=>{ if(alg==Algo.Sha256)r.ShaCoin=nxt; else r.ScryptCoin=nxt; ReopenApp(pc,"Now mining "+nxt+" with "+Hardware.AlgoName(alg)+"."); });
-                    MText("SwL",sc,0.40f,0.34f,0.80f,0.46f,"SWITCH > "+nxt,1.8f,tGreen,TextAnchor.MiddleCenter,true);
+                    MonoText("SwL",sc,0.40f,0.34f,0.80f,0.46f,"SWITCH > "+nxt,1.8f,tGreen,TextAnchor.MiddleCenter,true);
                 }
-                UnityEngine.UI.Text earn=MText("E",sc,0.05f,0.55f,0.95f,0.85f,"",4.2f,tAmber,TextAnchor.MiddleLeft,true);
-                UnityEngine.UI.Text perCoin=MText("PC",sc,0.05f,0.84f,0.95f,0.97f,"",1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
+                UnityEngine.UI.Text earn=MonoText("E",sc,0.05f,0.55f,0.95f,0.85f,"",4.2f,tAmber,TextAnchor.MiddleLeft,true);
+                UnityEngine.UI.Text perCoin=MonoText("PC",sc,0.05f,0.84f,0.95f,0.97f,"",1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
                 Scanlines(sc,60f);
                 monRefresh.Add(()=>{
                     float usd=0,coinsDay=0;
@@ -101,8 +101,8 @@ namespace CryptoMod
             }
 
             // the LED sign: income / electricity / profit / temp / power
-            Image led=NewImage("Led",b,TopT,0.37f,0.965f,0.535f,Hx("#111111"),true);
-            Frame("LedF",led.transform,0,0,1,1,Hx("#333333"),5);
+            Image led=NewImage("Led",b,TopT,0.37f,0.965f,0.535f,HexColor("#111111"),true);
+            Frame("LedF",led.transform,0,0,1,1,HexColor("#333333"),5);
             string[] ledL={"INCOME / DAY","ELECTRICITY","PROFIT / DAY","TEMP","POWER"};
             UnityEngine.UI.Text[] ledV=new UnityEngine.UI.Text[5];
             for(int i=0;i<5;i++)
@@ -110,25 +110,25 @@ namespace CryptoMod
                 // Five columns 0.198 apart and 0.19 wide. The last one ends at 0.01+4*0.198+0.19 =
                 // 0.992.
                 float cx=0.01f+i*0.198f;
-                NewText("L"+i,led.transform,cx,DefPhotoLift,cx+0.19f,0.34f,ledL[i],1.8f,Hx("#aaaaaa"),TextAnchor.MiddleCenter,true);
-                ledV[i]=MText("V"+i,led.transform,cx,0.34f,cx+0.19f,0.92f,"",4.6f,tAmber,TextAnchor.MiddleCenter,true);
+                NewText("L"+i,led.transform,cx,DefPhotoLift,cx+0.19f,0.34f,ledL[i],1.8f,HexColor("#aaaaaa"),TextAnchor.MiddleCenter,true);
+                ledV[i]=MonoText("V"+i,led.transform,cx,0.34f,cx+0.19f,0.92f,"",4.6f,tAmber,TextAnchor.MiddleCenter,true);
             }
 
             // the bench and the power lever
-            NewRaw("Desk",b,0,0.57f,1,1,GradTex(Hx("#4a4e55"),Hx("#2a2d31"),false),Color.white);
-            NewImage("Lip",b,0,0.57f,1,0.582f,Hx("#6a6e75"),false);
-            UnityEngine.UI.Text on=MText("On",b,0.045f,ScrW,0.135f,0.645f,"ON",1.9f,Hx("#7dff9a"),TextAnchor.MiddleCenter,true);
-            Image track=NewImage("Track",b,0.065f,0.65f,0.115f,0.905f,Hx("#1a1c1f"),true);
-            Image stick=NewImage("Stick",track.transform,0.4f,0.30f,ScrW,0.70f,Hx("#9a9a9a"),false);
-            Image knob=NewIcon("Knob",track.transform,0.02f,0.02f,0.98f,0.34f,Gfx.Circle,Hx("#d4303c"));
+            NewRaw("Desk",b,0,0.57f,1,1,GradTex(HexColor("#4a4e55"),HexColor("#2a2d31"),false),Color.white);
+            NewImage("Lip",b,0,0.57f,1,0.582f,HexColor("#6a6e75"),false);
+            UnityEngine.UI.Text on=MonoText("On",b,0.045f,ScrW,0.135f,0.645f,"ON",1.9f,HexColor("#7dff9a"),TextAnchor.MiddleCenter,true);
+            Image track=NewImage("Track",b,0.065f,0.65f,0.115f,0.905f,HexColor("#1a1c1f"),true);
+            Image stick=NewImage("Stick",track.transform,0.4f,0.30f,ScrW,0.70f,HexColor("#9a9a9a"),false);
+            Image knob=NewIcon("Knob",track.transform,0.02f,0.02f,0.98f,0.34f,Gfx.Circle,HexColor("#d4303c"));
             NewIcon("Shine",knob.transform,0.18f,0.12f,0.55f,0.45f,Gfx.Circle,new Color(1,1,1,0.35f));
-            MText("Off",b,0.045f,0.91f,0.135f,0.955f,"OFF",1.9f,Hx("#ff7b7b"),TextAnchor.MiddleCenter,true);
+            MonoText("Off",b,0.045f,0.91f,0.135f,0.955f,"OFF",1.9f,HexColor("#ff7b7b"),TextAnchor.MiddleCenter,true);
             // Flipping the lever rebuilds the whole app through ReopenApp.
             HitBtn("Lever",b,0.04f,ScrW,0.14f,0.955f,new Color(1,1,1,0.06f),()=>{ r.On=!r.On; ReopenApp(pc,r.On?"Mining started.":"Mining stopped."); });
 
             Text status=NewText("Status",b,0.16f,0.62f,0.52f,0.70f,"",3.4f,tGreen,TextAnchor.MiddleLeft,true);
-            Text detail=MText("Detail",b,0.16f,0.70f,0.52f,0.80f,"",1.8f,Hx("#cccccc"),TextAnchor.UpperLeft,false);
-            Text howto=MText("How",b,0.16f,0.80f,0.52f,0.86f,"",1.8f,Hx("#aaaaaa"),TextAnchor.MiddleLeft,false);
+            Text detail=MonoText("Detail",b,0.16f,0.70f,0.52f,0.80f,"",1.8f,HexColor("#cccccc"),TextAnchor.UpperLeft,false);
+            Text howto=MonoText("How",b,0.16f,0.80f,0.52f,0.86f,"",1.8f,HexColor("#aaaaaa"),TextAnchor.MiddleLeft,false);
 
             // the front-panel lamps
             string[] lampText={"","THROTTLE (too hot)",""};
@@ -137,10 +137,10 @@ namespace CryptoMod
             {
                 // Lamp rows sit 0.075 apart, at 0.62, 0.695 and 0.77.
                 float ly=0.62f+i*0.075f;
-                lamp[i]=NewIcon("Lamp"+i,b,0.55f,ly+0.012f,0.575f,ly+0.058f,Gfx.Circle,Hx("#333333"));
-                lampT[i]=NewText("LampT"+i,b,0.585f,ly,0.85f,ly+0.07f,lampText[i],2.0f,Hx("#777777"),TextAnchor.MiddleLeft,true);
+                lamp[i]=NewIcon("Lamp"+i,b,0.55f,ly+0.012f,0.575f,ly+0.058f,Gfx.Circle,HexColor("#333333"));
+                lampT[i]=NewText("LampT"+i,b,0.585f,ly,0.85f,ly+0.07f,lampText[i],2.0f,HexColor("#777777"),TextAnchor.MiddleLeft,true);
             }
-            CloseX(pc,b,0.87f,0.61f,0.965f,0.68f,Hx("#c0303c"),Color.white,"X  CLOSE");
+            CloseX(pc,b,0.87f,0.61f,0.965f,0.68f,HexColor("#c0303c"),Color.white,"X  CLOSE");
 
             pc.WinRefresh=()=>
             {
@@ -159,9 +159,9 @@ namespace CryptoMod
                 // The knob and stick move to the top half when on and to the bottom half when off.
                 RectTransform kr=knob.rectTransform; kr.anchorMin=new Vector2(0.02f,r.On?0.64f:0.02f); kr.anchorMax=new Vector2(0.98f,r.On?0.98f:0.36f);
                 RectTransform sr=stick.rectTransform; sr.anchorMin=new Vector2(0.4f,r.On?0.45f:0.20f); sr.anchorMax=new Vector2(ScrW,r.On?0.80f:0.55f);
-                on.color=r.On?Hx("#7dff9a"):Hx("#557a5e");
+                on.color=r.On?HexColor("#7dff9a"):HexColor("#557a5e");
                 bool lo=r.On && (r.Status==RigStatus.Mining);
-                SetLamp(lamp[0],lampT[0],lo,Hx("#3ee07a"),groups.Count+" GROUP"+(groups.Count==1?"":"S")+(lo?" ONLINE":" READY"));
+                SetLamp(lamp[0],lampT[0],lo,HexColor("#3ee07a"),groups.Count+" GROUP"+(groups.Count==1?"":"S")+(lo?" ONLINE":" READY"));
                 // The amber lamp also lights during cooldown, even when throttle is back near 1.
                 bool cut=r.On && (r.Throttle<0.99f || r.Cooldown);
                 SetLamp(lamp[1],lampT[1],cut,tAmber,r.Cooldown?"TOO HOT - COOLING DOWN":"THROTTLE (too hot)");
@@ -177,17 +177,17 @@ namespace CryptoMod
                 // instead of live values.
                 bool run=r.On; float usd=run?r.UsdPerDay:pot, cost=run?r.CostPerDay:pcost;
                 ledV[0].text=Lang.T((run?"":"~")+Money(usd));
-                ledV[1].text=Lang.T("-"+Money(cost)); ledV[1].color=Hx("#ff8a7a");
-                ledV[2].text=Lang.T(Money(usd-cost)); ledV[2].color=usd-cost>=0?Hx("#7dff9a"):tRed;
-                ledV[3].text=Lang.T(r.Temp.ToString("0",Inv)+" C"); ledV[3].color=r.Temp>=ThrottleTemp?tRed:r.Temp>MeetSeeRange?tAmber:Hx("#7dff9a");
-                ledV[4].text=Lang.T((run?r.WallWatts:PotentialWatts(r)).ToString("0",Inv)+" W"); ledV[4].color=Hx("#7dff9a");
+                ledV[1].text=Lang.T("-"+Money(cost)); ledV[1].color=HexColor("#ff8a7a");
+                ledV[2].text=Lang.T(Money(usd-cost)); ledV[2].color=usd-cost>=0?HexColor("#7dff9a"):tRed;
+                ledV[3].text=Lang.T(r.Temp.ToString("0",Inv)+" C"); ledV[3].color=r.Temp>=ThrottleTemp?tRed:r.Temp>MeetSeeRange?tAmber:HexColor("#7dff9a");
+                ledV[4].text=Lang.T((run?r.WallWatts:PotentialWatts(r)).ToString("0",Inv)+" W"); ledV[4].color=HexColor("#7dff9a");
             };
         }
 
         static void SetLamp(Image lamp,Text label,bool on,Color c,string text)
         {
-            lamp.color=on?c:Hx("#333333");
-            label.color=on?Hx("#dddddd"):Hx("#777777");
+            lamp.color=on?c:HexColor("#333333");
+            label.color=on?HexColor("#dddddd"):HexColor("#777777");
             label.text=Lang.T(text);
             Outline o=lamp.GetComponent<Outline>();
             // The outline is added once and reused on every later refresh.
@@ -198,15 +198,15 @@ namespace CryptoMod
         {
             // These specific slot checks come before the slot<4 range test. Any slot not matched
             // falls through to pink.
-            if(slot==SlotBoard) return Hx("#b48cff");
-            if(slot==4) return Hx("#3fd0ff");
-            if(slot==8) return Hx("#7ad9ff");
-            if(slot==9 || slot==10) return Hx("#ffd23d");
-            if(slot==12 || slot==SlotHdd) return Hx("#ff9a3c");
-            if(slot<4) return Hx("#3ee07a");
-            if(slot==7) return Hx("#ff5a5a");
-            if(slot==5 || slot==6) return Hx("#c8c8c8");
-            return Hx("#ff6ad5");
+            if(slot==SlotBoard) return HexColor("#b48cff");
+            if(slot==4) return HexColor("#3fd0ff");
+            if(slot==8) return HexColor("#7ad9ff");
+            if(slot==9 || slot==10) return HexColor("#ffd23d");
+            if(slot==12 || slot==SlotHdd) return HexColor("#ff9a3c");
+            if(slot<4) return HexColor("#3ee07a");
+            if(slot==7) return HexColor("#ff5a5a");
+            if(slot==5 || slot==6) return HexColor("#c8c8c8");
+            return HexColor("#ff6ad5");
         }
     }
 }

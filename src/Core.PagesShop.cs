@@ -528,7 +528,7 @@ namespace CryptoMod
             if (brickTex != null) return brickTex;
             brickTex = new Texture2D(32, 32, TextureFormat.RGBA32, false);
             brickTex.wrapMode = TextureWrapMode.Repeat; brickTex.filterMode = FilterMode.Point;
-            Color a = Hx("#3a2a26"), b = Hx("#2e211e"), mortar = Hx("#1e1512");
+            Color a = HexColor("#3a2a26"), b = HexColor("#2e211e"), mortar = HexColor("#1e1512");
             for (int y = 0; y < 32; y++)
                 for (int x = 0; x < 32; x++)
                 {
@@ -575,8 +575,8 @@ namespace CryptoMod
                 for (int x = 0; x < 64; x++)
                 {
                     // Dark joint at the left edge, faint grain across the board.
-                    Color c = x < 2 ? Hx("#2a1a0e")
-                        : Color.Lerp(Hx("#4a3220"), Hx("#3e2a19"), Hash(x / 4, 3) * 0.60f + (x % 7) * 0.02f);
+                    Color c = x < 2 ? HexColor("#2a1a0e")
+                        : Color.Lerp(HexColor("#4a3220"), HexColor("#3e2a19"), Hash(x / 4, 3) * 0.60f + (x % 7) * 0.02f);
                     plankTex.SetPixel(x, y, c);
                 }
             plankTex.Apply();

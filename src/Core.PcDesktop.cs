@@ -51,7 +51,7 @@ namespace CryptoMod
         private string Now() { string td = ClockAgo(0); if (td != null) return td; return "--:--"; }
 
         // The rig's main earner: the part worth most per day, the coin it mines and the rig's total hash on that algorithm
-        private void MainGroup(RigState r, out string sym, out string hash, out float usd) {
+        private void MainEarner(RigState r, out string sym, out string hash, out float usd) {
             sym = "-"; hash = "-"; usd = 0f;
             // Starting below zero means a part that earns nothing can still be chosen. The strict
             // > keeps the first part found on a tie, so case parts win over ASICs.
@@ -116,7 +116,7 @@ namespace CryptoMod
             // While it is off the timer keeps following the clock.
             if (r.On && r.Status == RigStatus.Mining && totalGameMin - pc.LastShareMin >= 20) {
                 string sym, hash; float usd;
-                MainGroup(r, out sym, out hash, out usd);
+                MainEarner(r, out sym, out hash, out usd);
                 // The amount is the rig's whole daily USD over the elapsed minutes, priced in the
                 // main coin. For example, $144/day at full throttle for 20 min is $2, which is 0.5
                 // coins at $4. An unknown coin or a zero price skips the line to avoid dividing by
@@ -201,7 +201,7 @@ namespace CryptoMod
 
         // The desktop: the app menu on the left, live status on the right, the log below; then the power menu, the app window layer and the lock screen on top.
         private void BuildTerminal(PcData pc, RectTransform rt) {
-            NewRaw("Bg", rt, 0f, 0f, 1f, 1f, GradTex(Hx("#0a1a0c"), tBg, true), Color.white);
+            NewRaw("Bg", rt, 0f, 0f, 1f, 1f, GradTex(HexColor("#0a1a0c"), tBg, true), Color.white);
             RectTransform desktop = NewRT("Desktop", rt, 0f, 0f, 1f, 1f);
             pc.DesktopLayer = desktop.gameObject;
             Transform d = desktop;
@@ -210,8 +210,8 @@ namespace CryptoMod
 
             // header: a frame across the top - host and uptime on the left, the clock on the right
             Frame("Head", d, 0.025f, TopT, 0.975f, DefPhotoLift, tGreen, 2f);
-            Text headL = MText("HeadL", d, TopT, TopT, 0.7f, DefPhotoLift, "", 2f, tGreen, TextAnchor.MiddleLeft, true);
-            pc.TopClock = MText("HeadR", d, 0.7f, TopT, 0.965f, DefPhotoLift, "", 2f, tGreen, TextAnchor.MiddleRight, true);
+            Text headL = MonoText("HeadL", d, TopT, TopT, 0.7f, DefPhotoLift, "", 2f, tGreen, TextAnchor.MiddleLeft, true);
+            pc.TopClock = MonoText("HeadR", d, 0.7f, TopT, 0.965f, DefPhotoLift, "", 2f, tGreen, TextAnchor.MiddleRight, true);
             // the menu: one button per app
             string[] menu = { "MINER", "HARDWARE", "STATS", "WALLET" };
             string[] hints = { "start / stop, pick coin", "parts, temps, fans", "earnings + graphs", "balance, send to phone" };
@@ -223,23 +223,23 @@ namespace CryptoMod
                 // the power button at 0.495.
                 float top = 0.14f + i * 0.085f;
                 HitBtn("Menu" + i.ToString(), d, 0.025f, top, ScrW, top + 0.072f, new Color(0.224f, 1f, 0.416f, 0.28f), () => OpenPcWindow(pc, idx));   // press 1-4
-                MText("N", d, TopT, top, 0.3f, top + 0.072f, "[" + (i + 1) + "] " + menu[i], 3f, tGreen, TextAnchor.MiddleLeft, true);
-                MText("H", d, 0.3f, top, 0.59f, top + 0.072f, "- " + hints[i], 1.8f, tGreenDim, TextAnchor.MiddleLeft, false);
+                MonoText("N", d, TopT, top, 0.3f, top + 0.072f, "[" + (i + 1) + "] " + menu[i], 3f, tGreen, TextAnchor.MiddleLeft, true);
+                MonoText("H", d, 0.3f, top, 0.59f, top + 0.072f, "- " + hints[i], 1.8f, tGreenDim, TextAnchor.MiddleLeft, false);
             }
-            Text asicHint = MText("AsicHint", d, 0.025f, 0.555f, ScrW, ScrW, "", 1.8f, tAmber, TextAnchor.MiddleLeft, true);
+            Text asicHint = MonoText("AsicHint", d, 0.025f, 0.555f, ScrW, ScrW, "", 1.8f, tAmber, TextAnchor.MiddleLeft, true);
             // the power button opens the power menu (also P)
             HitBtn("Power", d, 0.025f, 0.495f, 0.215f, 0.545f, new Color(0.224f, 1f, 0.416f, 0.28f), () => TogglePowerMenu(pc));
-            MText("PowerL", d, TopT, 0.495f, 0.215f, 0.545f, "[P] POWER", 2f, tGreen, TextAnchor.MiddleLeft, true);
-            MText("Leave", d, BoxGlow, 0.495f, ScrW, 0.545f, "[ESC] LEAVE     click or press 1-4", 2f, tGreenDim, TextAnchor.MiddleLeft, false);
+            MonoText("PowerL", d, TopT, 0.495f, 0.215f, 0.545f, "[P] POWER", 2f, tGreen, TextAnchor.MiddleLeft, true);
+            MonoText("Leave", d, BoxGlow, 0.495f, ScrW, 0.545f, "[ESC] LEAVE     click or press 1-4", 2f, tGreenDim, TextAnchor.MiddleLeft, false);
 
             // the live dashboard
             Frame("Live", d, 0.63f, 0.14f, 0.975f, ScrW, tGreenDim, 2f);
             Transform liveIn = NewRT("LiveIn", d, 0.645f, 0.15f, 0.965f, 0.59f);
-            MText("St", liveIn, 0f, 0f, 0.3f, 0.12f, "STATUS", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            MonoText("St", liveIn, 0f, 0f, 0.3f, 0.12f, "STATUS", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
             Image chip = NewImage("Chip", liveIn, 0.3f, 0.015f, 0.72f, 0.105f, tGreen, false);
-            Text chipT = MText("ChipT", chip.transform, 0f, 0f, 1f, 1f, "", 1.9f, tBg, TextAnchor.MiddleCenter, false);
-            Text coinT = MText("Coin", liveIn, 0f, 0.12f, 1f, 0.24f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
-            Text hashT = MText("Hash", liveIn, 0f, 0.24f, 1f, 0.36f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            Text chipT = MonoText("ChipT", chip.transform, 0f, 0f, 1f, 1f, "", 1.9f, tBg, TextAnchor.MiddleCenter, false);
+            Text coinT = MonoText("Coin", liveIn, 0f, 0.12f, 1f, 0.24f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            Text hashT = MonoText("Hash", liveIn, 0f, 0.24f, 1f, 0.36f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
             RectTransform[] spark = new RectTransform[SlotCount];
             for (int h = 0; h < SlotCount; h++) {
                 // Bar positions divide by 24, and the trend wraps modulo 24, so this layout relies
@@ -247,14 +247,14 @@ namespace CryptoMod
                 Image bar = NewImage("Sp" + h.ToString(), liveIn, h / 24f + 0.004f, 0.37f, (h + 1) / 24f - 0.004f, 0.46f, tGreen, false);
                 spark[h] = bar.rectTransform;
             }
-            Text tempT = MText("Temp", liveIn, 0f, 0.48f, 1f, 0.59f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
-            Text powT = MText("Pow", liveIn, 0f, 0.59f, 1f, 0.70f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
-            Text dayT = MText("Day", liveIn, 0f, 0.71f, 1f, 0.86f, "", 3.4f, tGreen, TextAnchor.MiddleLeft, true);
-            Text walT = MText("Wal", liveIn, 0f, 0.87f, 1f, 0.99f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            Text tempT = MonoText("Temp", liveIn, 0f, 0.48f, 1f, 0.59f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            Text powT = MonoText("Pow", liveIn, 0f, 0.59f, 1f, 0.70f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
+            Text dayT = MonoText("Day", liveIn, 0f, 0.71f, 1f, 0.86f, "", 3.4f, tGreen, TextAnchor.MiddleLeft, true);
+            Text walT = MonoText("Wal", liveIn, 0f, 0.87f, 1f, 0.99f, "", 1.9f, tGreen, TextAnchor.MiddleLeft, false);
             // the log
-            Text log = MText("Log", d, 0.025f, 0.64f, 0.975f, 0.9f, "", 1.8f, tGreenDim, TextAnchor.LowerLeft, false);
+            Text log = MonoText("Log", d, 0.025f, 0.64f, 0.975f, 0.9f, "", 1.8f, tGreenDim, TextAnchor.LowerLeft, false);
             log.resizeTextForBestFit = false;
-            Text cursor = MText("Cursor", d, 0.025f, 0.9f, 0.3f, 0.95f, "> _", 1.9f, tGreen, TextAnchor.MiddleLeft, true);
+            Text cursor = MonoText("Cursor", d, 0.025f, 0.9f, 0.3f, 0.95f, "> _", 1.9f, tGreen, TextAnchor.MiddleLeft, true);
 
             // live dashboard refresh
             pc.DeskRefresh = () => {
@@ -263,7 +263,7 @@ namespace CryptoMod
                 bool mining = r.On && r.Status == RigStatus.Mining;
                 chipT.text = Lang.T(mining ? (r.Throttle<0.99f?"HOT":"MINING") : (r.On? StatusText(r.Status) : "IDLE"));
                 chip.color = mining ? (r.Throttle<0.99f?tAmber:tGreen) : (r.On? tRed : tGreenFaint);
-                string sym, hash; float usd; MainGroup(r, out sym, out hash, out usd);
+                string sym, hash; float usd; MainEarner(r, out sym, out hash, out usd);
                 int cIdx = IndexOf(sym); coinT.text = Lang.T(cIdx >= 0 ? "COIN   " + sym + "  " + Money(coins[cIdx].Price) + "  " + (coins[cIdx].ChangePct(24*60) >= 0 ? "▲" : "▼") + Mathf.Abs(coins[cIdx].ChangePct(24*60)).ToString("0.0", Inv) + "%" : "COIN   -  (nothing can mine)");
                 hashT.text = Lang.T("HASH   " + (mining ? hash : "-"));
                 float[] trend = new float[SlotCount];
@@ -309,13 +309,13 @@ namespace CryptoMod
             Image pm = NewImage("PowerMenu", d, 0.025f, 0.24f, 0.4f, 0.49f, new Color(0.01f, 0.04f, 0.015f, 0.97f), false);
             pc.PowerMenu = pm.gameObject;
             Frame("F", pm.transform, 0f, 0f, 1f, 1f, tGreen, 2f);
-            MText("T", pm.transform, 0.06f, 0.02f, 0.94f, 0.24f, "POWER", 2f, tGreenDim, TextAnchor.MiddleLeft, false);
+            MonoText("T", pm.transform, 0.06f, 0.02f, 0.94f, 0.24f, "POWER", 2f, tGreenDim, TextAnchor.MiddleLeft, false);
             HitBtn("Move", pm.transform, 0.03f, 0.25f, 0.97f, 0.48f, new Color(0.224f, 1f, 0.416f, 0.28f), () => MovePcFromMenu(pc));
-            MText("MoveL", pm.transform, 0.06f, 0.25f, 0.94f, 0.48f, "> MOVE COMPUTER", 2f, tGreen, TextAnchor.MiddleLeft, true);
+            MonoText("MoveL", pm.transform, 0.06f, 0.25f, 0.94f, 0.48f, "> MOVE COMPUTER", 2f, tGreen, TextAnchor.MiddleLeft, true);
             HitBtn("Pick", pm.transform, 0.03f, 0.49f, 0.97f, 0.72f, new Color(0.224f, 1f, 0.416f, 0.28f), () => PickUpPc(pc));
-            pc.PickLabel = MText("PickL", pm.transform, 0.06f, 0.49f, 0.94f, 0.72f, "Pick up", 2f, tGreen, TextAnchor.MiddleLeft, true);
+            pc.PickLabel = MonoText("PickL", pm.transform, 0.06f, 0.49f, 0.94f, 0.72f, "Pick up", 2f, tGreen, TextAnchor.MiddleLeft, true);
             HitBtn("Off", pm.transform, 0.03f, 0.73f, 0.97f, 0.96f, new Color(1f, 0.29f, 0.29f, 0.35f), () => LeavePc());
-            MText("OffL", pm.transform, 0.06f, 0.73f, 0.94f, 0.96f, "> LOG OFF", 2f, tRed, TextAnchor.MiddleLeft, true);
+            MonoText("OffL", pm.transform, 0.06f, 0.73f, 0.94f, 0.96f, "> LOG OFF", 2f, tRed, TextAnchor.MiddleLeft, true);
             pc.PowerMenu.SetActive(false);
 
             // window layer: dim the screen behind it, content below, a message strip at the bottom
@@ -337,13 +337,13 @@ namespace CryptoMod
             // Built last, so it covers both the desktop and any open app.
             pc.LockLayer = lk;
             Transform z = lk.transform;
-            NewRaw("Bg", z, 0f, 0f, 1f, 1f, GradTex(Hx("#0a1a0c"), tBg, true), Color.white);
-            MText("Host", z, 0.05f, 0.06f, 0.95f, 0.13f, "CRYPTO-OS v5.4  -  " + host, 2.2f, tGreenDim, TextAnchor.MiddleCenter, false);
-            pc.LockClock = MText("Clock", z, 0.1f, 0.18f, 0.9f, 0.45f, "--:--", 9f, tGreen, TextAnchor.MiddleCenter, true);
-            pc.LockDate = MText("Date", z, 0.1f, 0.45f, 0.9f, 0.53f, "", 2.8f, tGreen, TextAnchor.MiddleCenter, false);
-            pc.LockStatus = MText("Status", z, 0.1f, 0.56f, 0.9f, 0.63f, "", 2.4f, tAmber, TextAnchor.MiddleCenter, true);
+            NewRaw("Bg", z, 0f, 0f, 1f, 1f, GradTex(HexColor("#0a1a0c"), tBg, true), Color.white);
+            MonoText("Host", z, 0.05f, 0.06f, 0.95f, 0.13f, "CRYPTO-OS v5.4  -  " + host, 2.2f, tGreenDim, TextAnchor.MiddleCenter, false);
+            pc.LockClock = MonoText("Clock", z, 0.1f, 0.18f, 0.9f, 0.45f, "--:--", 9f, tGreen, TextAnchor.MiddleCenter, true);
+            pc.LockDate = MonoText("Date", z, 0.1f, 0.45f, 0.9f, 0.53f, "", 2.8f, tGreen, TextAnchor.MiddleCenter, false);
+            pc.LockStatus = MonoText("Status", z, 0.1f, 0.56f, 0.9f, 0.63f, "", 2.4f, tAmber, TextAnchor.MiddleCenter, true);
             Frame("Chip", z, 0.33f, 0.78f, 0.67f, 0.88f, tGreen, 2f);
-            MText("E", z, 0.33f, 0.78f, 0.67f, 0.88f, "PRESS E TO LOG IN", 2.4f, tGreen, TextAnchor.MiddleCenter, true);
+            MonoText("E", z, 0.33f, 0.78f, 0.67f, 0.88f, "PRESS E TO LOG IN", 2.4f, tGreen, TextAnchor.MiddleCenter, true);
             Scanlines(z, 225f);
             NewRaw("Vig", z, 0f, 0f, 1f, 1f, VignetteTex(), Color.black);
 

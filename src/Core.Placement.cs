@@ -296,7 +296,7 @@ namespace CryptoMod
                     PcNotice("Empty case placed", "Press E on the case to build it - the stock parts are in its storage");
                 else
                     PcNotice("Computer placed", "Save the game to keep it");
-                LoggerInstance.Msg("Mining computer " + pc.Id + " placed at " + V(pc.Pos) + " yaw " + pc.Yaw.ToString("0", Inv) + ".");
+                LoggerInstance.Msg("Mining computer " + pc.Id + " placed at " + VecText(pc.Pos) + " yaw " + pc.Yaw.ToString("0", Inv) + ".");
             }
             else if (pc.Id < 0)
             {

@@ -18,33 +18,33 @@ namespace CryptoMod
             float money = CashBalance();
 
             // the van lot you pull up to, and the van itself
-            NewRaw("Sky", P, 0, 0, 1, 1, GradTex(Hx("#0a0d18"), Hx("#141a2a"), false), Color.white);
+            NewRaw("Sky", P, 0, 0, 1, 1, GradTex(HexColor("#0a0d18"), HexColor("#141a2a"), false), Color.white);
             var wl = NewRaw("WallL", P, 0, 0, 0.11f, 0.926f, BrickTex(), Color.white); wl.uvRect = new Rect(0, 0, 3, 13);
             var wr = NewRaw("WallR", P, 0.89f, 0, 1, 0.926f, BrickTex(), Color.white); wr.uvRect = new Rect(0, 0, 3, 13);
-            NewImage("Ground", P, 0, 0.926f, 1, 1, Hx("#0e1016"), false);
+            NewImage("Ground", P, 0, 0.926f, 1, 1, HexColor("#0e1016"), false);
             NewRaw("VanShadow", P, 0.12f, 0.915f, 0.88f, FrameRight, ShadowTex(), new Color(0, 0, 0, 0.8f));
             foreach (float wx in new float[] { 0.208f, 0.708f })
             {
-                var wh = NewIcon("Wheel", P, wx, 0.806f, wx + 0.0833f, 0.954f, Gfx.Circle, Hx("#0b0b0b"));
-                NewIcon("Rim", wh.transform, 0.2625f, 0.2625f, 0.7375f, 0.7375f, Gfx.Circle, Hx("#3a3d42"));
-                NewIcon("Hub", wh.transform, 0.38f, 0.38f, 0.62f, 0.62f, Gfx.Circle, Hx("#6a6e75"));
+                var wh = NewIcon("Wheel", P, wx, 0.806f, wx + 0.0833f, 0.954f, Gfx.Circle, HexColor("#0b0b0b"));
+                NewIcon("Rim", wh.transform, 0.2625f, 0.2625f, 0.7375f, 0.7375f, Gfx.Circle, HexColor("#3a3d42"));
+                NewIcon("Hub", wh.transform, 0.38f, 0.38f, 0.62f, 0.62f, Gfx.Circle, HexColor("#6a6e75"));
             }
-            var van = NewImage("Van", P, 0.13f, 0.065f, 0.87f, 0.86f, Hx("#cfd2d6"), true);
-            NewImage("Roof", van.transform, 0.02f, 0, 0.98f, 0.03f, Hx("#e4e6ea"), false);
-            var tailL = NewImage("TailL", P, 0.137f, 0.30f, 0.152f, 0.39f, Hx("#c0303c"), true);
-            Glow(tailL, Hx("#ff3040"));
-            var tailR = NewImage("TailR", P, 0.848f, 0.30f, 0.863f, 0.39f, Hx("#c0303c"), true);
-            Glow(tailR, Hx("#ff3040"));
+            var van = NewImage("Van", P, 0.13f, 0.065f, 0.87f, 0.86f, HexColor("#cfd2d6"), true);
+            NewImage("Roof", van.transform, 0.02f, 0, 0.98f, 0.03f, HexColor("#e4e6ea"), false);
+            var tailL = NewImage("TailL", P, 0.137f, 0.30f, 0.152f, 0.39f, HexColor("#c0303c"), true);
+            Glow(tailL, HexColor("#ff3040"));
+            var tailR = NewImage("TailR", P, 0.848f, 0.30f, 0.863f, 0.39f, HexColor("#c0303c"), true);
+            Glow(tailR, HexColor("#ff3040"));
             var bed = NewRaw("Cargo", P, 0.155f, DefPhotoLift, 0.845f, 0.785f, PlankTex(), Color.white);
             bed.uvRect = new Rect(0, 0, 11, 1);
             var beam = NewRaw("CargoLight", P, 0.155f, DefPhotoLift, 0.845f, 0.785f, GradTex(new Color(1f, 0.78f, 0.47f, SlideOut), new Color(1f, 0.78f, 0.47f, 0f), true), Color.white);
             beam.uvRect = new Rect(-0.15f, -0.45f, 1.2f, DeskW);
             NewRaw("CargoShade", P, 0.155f, DefPhotoLift, 0.845f, 0.785f, VignetteTex(), new Color(0, 0, 0, 0.55f));
-            var bumper = NewImage("Bumper", P, 0.155f, 0.795f, 0.845f, 0.845f, Hx("#9a9ea4"), true);
+            var bumper = NewImage("Bumper", P, 0.155f, 0.795f, 0.845f, 0.845f, HexColor("#9a9ea4"), true);
 
-            NewText("Cash", P, 0.14f, 0.012f, ScrW, 0.058f, "your cash  " + Cash(money), 2.2f, Hx("#7dff8a"), TextAnchor.MiddleLeft, true);
-            NewText("Esc", P, 0.4f, 0.012f, 0.8f, 0.058f, "Esc - walk away", 1.9f, Hx("#8a93a6"), TextAnchor.MiddleRight, false);
-            NewBtn("Close", P, 0.82f, 0.012f, 0.865f, 0.058f, Hx("#c0303c"), "X", 2.2f, Color.white, () => LeaveByteShop(), 0.9f);
+            NewText("Cash", P, 0.14f, 0.012f, ScrW, 0.058f, "your cash  " + Cash(money), 2.2f, HexColor("#7dff8a"), TextAnchor.MiddleLeft, true);
+            NewText("Esc", P, 0.4f, 0.012f, 0.8f, 0.058f, "Esc - walk away", 1.9f, HexColor("#8a93a6"), TextAnchor.MiddleRight, false);
+            NewBtn("Close", P, 0.82f, 0.012f, 0.865f, 0.058f, HexColor("#c0303c"), "X", 2.2f, Color.white, () => LeaveByteShop(), 0.9f);
 
             float bw = 0.445f / ShopTabs.Length;
             for (int ti = 0; ti < ShopTabs.Length; ti++)
@@ -54,14 +54,14 @@ namespace CryptoMod
                 // value.
                 int tab = ti;
                 float bx = 0.165f + ti * bw;
-                var b = NewImage("Tab" + ti, P, bx + 0.002f, 0.118f, bx + bw - 0.002f, 0.158f, ti == shopTab ? Hx("#ffd23d") : Hx("#e9e1cf"), false);
+                var b = NewImage("Tab" + ti, P, bx + 0.002f, 0.118f, bx + bw - 0.002f, 0.158f, ti == shopTab ? HexColor("#ffd23d") : HexColor("#e9e1cf"), false);
                 // Tilts cycle -2, 0 and +2 degrees across tabs 0, 1 and 2, then repeat.
                 b.rectTransform.localRotation = Quaternion.Euler(0, 0, (ti % 3 - 1) * 2f);
                 b.raycastTarget = true;
                 var btn = b.gameObject.AddComponent<Button>();
                 Style(btn, b, 0.92f);
                 Wire(btn, () => { shopTab = tab; shopPage = 0; ShopRebuild(); });
-                NewText("L", b.transform, 0.04f, 0, 0.96f, 1, ShopTabs[ti].ToUpperInvariant(), 1.8f, Hx("#2b2118"), TextAnchor.MiddleCenter, true);
+                NewText("L", b.transform, 0.04f, 0, 0.96f, 1, ShopTabs[ti].ToUpperInvariant(), 1.8f, HexColor("#2b2118"), TextAnchor.MiddleCenter, true);
             }
 
             var shown = new List<ShopItem>();
@@ -77,8 +77,8 @@ namespace CryptoMod
             for (int shelf = 0; shelf < 3; shelf++)
             {
                 float sy = 0.18f + shelf * 0.205f;
-                var wood = NewImage("Shelf" + shelf, P, 0.165f, sy + 0.168f, 0.61f, sy + 0.188f, Hx("#8a6038"), false);
-                NewImage("ShelfShade", wood.transform, 0, 0.5f, 1, 1, Hx("#4a3019"), false);
+                var wood = NewImage("Shelf" + shelf, P, 0.165f, sy + 0.168f, 0.61f, sy + 0.188f, HexColor("#8a6038"), false);
+                NewImage("ShelfShade", wood.transform, 0, 0.5f, 1, 1, HexColor("#4a3019"), false);
                 NewRaw("ShelfShadow", P, 0.165f, sy + 0.188f, 0.61f, sy + 0.200f, GradTex(new Color(0, 0, 0, 0.5f), new Color(0, 0, 0, 0f), false), Color.white);
             }
             for (int slot = 0; slot < 15; slot++)
@@ -116,9 +116,9 @@ namespace CryptoMod
                     sh.effectDistance = new Vector2(3, -5);
                 }
                 // the price sticker
-                var tag = NewImage("Price", box.transform, 0.46f, 0.02f, 1.06f, 0.20f, Hx("#ffd23d"), true);
+                var tag = NewImage("Price", box.transform, 0.46f, 0.02f, 1.06f, 0.20f, HexColor("#ffd23d"), true);
                 tag.rectTransform.localRotation = Quaternion.Euler(0, 0, -6);
-                NewText("P", tag.transform, 0.03f, 0, 0.97f, 1, Cash(it.Price), 2f, Hx("#3a2a00"), TextAnchor.MiddleCenter, true);
+                NewText("P", tag.transform, 0.03f, 0, 0.97f, 1, Cash(it.Price), 2f, HexColor("#3a2a00"), TextAnchor.MiddleCenter, true);
                 // stars - how good it is
                 if (it.Tier > 0)
                 {
@@ -129,21 +129,21 @@ namespace CryptoMod
                 shopCart.TryGetValue(id, out inBag);
                 if (inBag > 0)
                 {
-                    var inB = NewImage("InBag", box.transform, 0.66f, 0.80f, 1f, 0.98f, Hx("#2a8a3e"), true);
+                    var inB = NewImage("InBag", box.transform, 0.66f, 0.80f, 1f, 0.98f, HexColor("#2a8a3e"), true);
                     NewText("N", inB.transform, 0, 0, 1, 1, "x" + inBag, 1.8f, Color.white, TextAnchor.MiddleCenter, true);
                 }
             }
-            if (shown.Count == 0) NewText("None", P, 0.17f, 0.35f, ScrW, 0.5f, "Nothing in this box.", 2.4f, Hx("#f3e2c0"), TextAnchor.MiddleCenter, true);
+            if (shown.Count == 0) NewText("None", P, 0.17f, 0.35f, ScrW, 0.5f, "Nothing in this box.", 2.4f, HexColor("#f3e2c0"), TextAnchor.MiddleCenter, true);
 
             // the side note and the shelf pager
-            NewText("Quote", bumper.transform, 0.02f, 0, 0.55f, 1, "Byte: \"cash only. no receipts. no refunds.\"", 1.8f, Hx("#2b2b2b"), TextAnchor.MiddleLeft, true);
+            NewText("Quote", bumper.transform, 0.02f, 0, 0.55f, 1, "Byte: \"cash only. no receipts. no refunds.\"", 1.8f, HexColor("#2b2b2b"), TextAnchor.MiddleLeft, true);
             if (pages > 1)
             {
                 // Paging wraps around. Prev on the first shelf goes to the last, and Next on the
                 // last goes to the first.
-                NewBtn("Prev", bumper.transform, ScrW, 0.12f, 0.66f, 0.88f, Hx("#5a5e64"), "<", 2f, Color.white, () => { shopPage = (shopPage - 1 + pages) % pages; ShopRebuild(); }, 0.9f);
-                NewText("Page", bumper.transform, 0.66f, 0, 0.84f, 1, "shelf " + (shopPage + 1) + " / " + pages, 1.9f, Hx("#2b2b2b"), TextAnchor.MiddleCenter, true);
-                NewBtn("Next", bumper.transform, 0.84f, 0.12f, 0.9f, 0.88f, Hx("#5a5e64"), ">", 2f, Color.white, () => { shopPage = (shopPage + 1) % pages; ShopRebuild(); }, 0.9f);
+                NewBtn("Prev", bumper.transform, ScrW, 0.12f, 0.66f, 0.88f, HexColor("#5a5e64"), "<", 2f, Color.white, () => { shopPage = (shopPage - 1 + pages) % pages; ShopRebuild(); }, 0.9f);
+                NewText("Page", bumper.transform, 0.66f, 0, 0.84f, 1, "shelf " + (shopPage + 1) + " / " + pages, 1.9f, HexColor("#2b2b2b"), TextAnchor.MiddleCenter, true);
+                NewBtn("Next", bumper.transform, 0.84f, 0.12f, 0.9f, 0.88f, HexColor("#5a5e64"), ">", 2f, Color.white, () => { shopPage = (shopPage + 1) % pages; ShopRebuild(); }, 0.9f);
             }
 
             // The bag: every item you pick sits in it as its own tag. Take one back
@@ -151,11 +151,11 @@ namespace CryptoMod
             var bag = NewImage("Bag", P, 0.625f, 0.115f, 0.835f, 0.775f, new Color(0.08f, 0.06f, 0.04f, 0.82f), true);
             var B = bag.transform;
             var who = NewIcon(SupplierName, B, 0.04f, 0.02f, 0.25f, 0.13f, SupplierPicture(), Color.white);
-            NewText("Title", B, 0.27f, 0.02f, 0.97f, 0.075f, "Byte's van", 2.4f, Hx("#ffd23d"), TextAnchor.MiddleLeft, true);
+            NewText("Title", B, 0.27f, 0.02f, 0.97f, 0.075f, "Byte's van", 2.4f, HexColor("#ffd23d"), TextAnchor.MiddleLeft, true);
             // A meetEnd above zero is read as a closing time. Otherwise the van shows as open now.
-            NewText("Open", B, 0.27f, 0.075f, 0.97f, 0.12f, meetEnd > 0 ? "open until " + MeetClock(meetEnd) : "open now", 1.8f, Hx("#e8d8b8"), TextAnchor.MiddleLeft, false);
+            NewText("Open", B, 0.27f, 0.075f, 0.97f, 0.12f, meetEnd > 0 ? "open until " + MeetClock(meetEnd) : "open now", 1.8f, HexColor("#e8d8b8"), TextAnchor.MiddleLeft, false);
 
-            NewText("BagL", B, 0.05f, 0.14f, 0.95f, 0.18f, "YOUR BAG", 1.9f, Hx("#c8b898"), TextAnchor.MiddleLeft, true);
+            NewText("BagL", B, 0.05f, 0.14f, 0.95f, 0.18f, "YOUR BAG", 1.9f, HexColor("#c8b898"), TextAnchor.MiddleLeft, true);
             float total = 0f;
             int chips = 0;
             foreach (string rid in shopCartOrder)
@@ -173,20 +173,20 @@ namespace CryptoMod
                 // Tags step down by 0.072. The sixth (chips 5) starts at 0.55 and ends at 0.614,
                 // just above the "more" line at 0.62.
                 float cy = 0.19f + chips * 0.072f;
-                var chip = NewImage("Tag" + chips, B, 0.04f, cy, 0.96f, cy + 0.064f, Hx("#f3ead2"), true);
+                var chip = NewImage("Tag" + chips, B, 0.04f, cy, 0.96f, cy + 0.064f, HexColor("#f3ead2"), true);
                 chip.rectTransform.localRotation = Quaternion.Euler(0, 0, (chips % 3 - 1) * 1.2f);
                 string cid = rid;
-                NewText("N", chip.transform, 0.04f, 0, 0.56f, 1, ShortName(inf), 1.8f, Hx("#2b2118"), TextAnchor.MiddleLeft, true);
-                NewText("Q", chip.transform, 0.56f, 0, 0.66f, 1, "x" + q, 1.8f, Hx("#8a6a3a"), TextAnchor.MiddleLeft, true);
-                NewText("P", chip.transform, 0.64f, 0, 0.86f, 1, Cash(inf.Price * q), 1.8f, Hx("#2b2118"), TextAnchor.MiddleRight, true);
-                NewBtn("Minus", chip.transform, 0.875f, 0.15f, 0.98f, 0.85f, Hx("#c0303c"), "-", 2f, Color.white, () => ShopAdd(cid, -1), 0.9f);
+                NewText("N", chip.transform, 0.04f, 0, 0.56f, 1, ShortName(inf), 1.8f, HexColor("#2b2118"), TextAnchor.MiddleLeft, true);
+                NewText("Q", chip.transform, 0.56f, 0, 0.66f, 1, "x" + q, 1.8f, HexColor("#8a6a3a"), TextAnchor.MiddleLeft, true);
+                NewText("P", chip.transform, 0.64f, 0, 0.86f, 1, Cash(inf.Price * q), 1.8f, HexColor("#2b2118"), TextAnchor.MiddleRight, true);
+                NewBtn("Minus", chip.transform, 0.875f, 0.15f, 0.98f, 0.85f, HexColor("#c0303c"), "-", 2f, Color.white, () => ShopAdd(cid, -1), 0.9f);
                 chips++;
             }
-            if (chips == 0) NewText("Empty", B, 0.06f, 0.20f, 0.94f, 0.42f, "Empty.\nClick a box on the shelf\nto put it in the bag.", 1.9f, Hx("#c8b898"), TextAnchor.MiddleCenter, false);
-            else if (chips > 6) NewText("More", B, 0.06f, 0.62f, 0.94f, 0.66f, "+ " + (chips - 6) + " more", 1.8f, Hx("#c8b898"), TextAnchor.MiddleCenter, false);
+            if (chips == 0) NewText("Empty", B, 0.06f, 0.20f, 0.94f, 0.42f, "Empty.\nClick a box on the shelf\nto put it in the bag.", 1.9f, HexColor("#c8b898"), TextAnchor.MiddleCenter, false);
+            else if (chips > 6) NewText("More", B, 0.06f, 0.62f, 0.94f, 0.66f, "+ " + (chips - 6) + " more", 1.8f, HexColor("#c8b898"), TextAnchor.MiddleCenter, false);
 
             NewText("TotalL", B, 0.05f, 0.68f, 0.45f, 0.75f, "Total", 2.4f, Color.white, TextAnchor.MiddleLeft, true);
-            NewText("TotalV", B, 0.40f, 0.68f, 0.95f, 0.75f, Cash(total), 2.8f, total > money ? cDown : Hx("#ffd23d"), TextAnchor.MiddleRight, true);
+            NewText("TotalV", B, 0.40f, 0.68f, 0.95f, 0.75f, Cash(total), 2.8f, total > money ? cDown : HexColor("#ffd23d"), TextAnchor.MiddleRight, true);
             string warn = shopWarn;
             // A warning left by ShopAdd or a payment attempt takes priority. The generic
             // short-of-cash line only shows when none is set.
@@ -196,22 +196,22 @@ namespace CryptoMod
             // This only picks the button colour. The button stays clickable either way, and
             // ShopPayInner repeats the total and cash checks itself.
             bool can = total > 0 && total <= money;
-            NewBtn("Pay", B, 0.05f, 0.84f, 0.95f, 0.97f, can ? Hx("#2a8a3e") : new Color(0.25f, 0.25f, 0.3f, 1f),
+            NewBtn("Pay", B, 0.05f, 0.84f, 0.95f, 0.97f, can ? HexColor("#2a8a3e") : new Color(0.25f, 0.25f, 0.3f, 1f),
                 total > 0 ? "PAY " + Cash(total) + " CASH" : "PAY CASH", 2.4f, Color.white, () => ShopPay(), 0.9f);
 
             // the hover sheet, off to the side
-            var hp = NewImage("Hover", P, 0.2f, 0.2f, 0.4f, 0.4f, Hx("#f7f0dc"), true);
+            var hp = NewImage("Hover", P, 0.2f, 0.2f, 0.4f, 0.4f, HexColor("#f7f0dc"), true);
             var hol = hp.gameObject.AddComponent<Outline>();
             hol.effectColor = new Color(0, 0, 0, 0.55f);
             hol.effectDistance = new Vector2(4, -6);
             // These references are reset on every build, so ShopHover always moves the sheet
             // belonging to the current panel.
             shopHover = hp.rectTransform;
-            shopHoverName = NewText("N", hp.transform, 0.06f, 0.05f, 0.94f, 0.36f, "", 2f, Hx("#2b2118"), TextAnchor.MiddleLeft, true);
+            shopHoverName = NewText("N", hp.transform, 0.06f, 0.05f, 0.94f, 0.36f, "", 2f, HexColor("#2b2118"), TextAnchor.MiddleLeft, true);
             shopHoverStars = NewRT("Stars", hp.transform, 0.06f, 0.37f, 0.4f, 0.5f);
-            shopHoverSpec = NewText("S", hp.transform, 0.06f, 0.51f, 0.94f, 0.71f, "", 1.8f, Hx("#2b2118"), TextAnchor.MiddleLeft, false);
-            var hb = NewImage("Click", hp.transform, 0.06f, 0.75f, 0.94f, 0.94f, Hx("#2b2118"), true);
-            NewText("T", hb.transform, 0, 0, 1, 1, "click: into the bag", 1.8f, Hx("#ffd23d"), TextAnchor.MiddleCenter, true);
+            shopHoverSpec = NewText("S", hp.transform, 0.06f, 0.51f, 0.94f, 0.71f, "", 1.8f, HexColor("#2b2118"), TextAnchor.MiddleLeft, false);
+            var hb = NewImage("Click", hp.transform, 0.06f, 0.75f, 0.94f, 0.94f, HexColor("#2b2118"), true);
+            NewText("T", hb.transform, 0, 0, 1, 1, "click: into the bag", 1.8f, HexColor("#ffd23d"), TextAnchor.MiddleCenter, true);
 
             // The sheet starts hidden. It is shown and filled only while a box is hovered.
             hp.gameObject.SetActive(false);
@@ -394,7 +394,7 @@ namespace CryptoMod
                 anchor.transform.localPosition = new Vector3(0, 1.15f / Mathf.Max(0.01f, body.transform.localScale.y), 0);
                 io.displayLocationPoint = anchor.transform;
 
-                sb.Append("Spawned at ").Append(V(feet)).Append('.');
+                sb.Append("Spawned at ").Append(VecText(feet)).Append('.');
                 supplierLog = sb.ToString();
                 LoggerInstance.Msg("Supplier: " + supplierLog.Replace("\n", " | "));
                 return true;

@@ -439,7 +439,7 @@ namespace CryptoMod
 						float near = 0.37f + 0.05f * Mathf.Sin(u * 5f + 4.1f) + 0.02f * Mathf.Sin(u * 23f);
 						if (v < far) o = Color.Lerp(hillFar, o, 0.15f);
 						if (v < near) o = hillNear;
-						if (Tree(u, v, 0.3f)) o = treeCol;
+						if (InTree(u, v, 0.3f)) o = treeCol;
 					}
 					else
 					{
@@ -449,7 +449,7 @@ namespace CryptoMod
 						o = Color.Lerp(o, new Color(1f, 0.8f, 0.6f), glint);
 						// The reflection samples the trees mirrored about the horizon and squashed
 						// to 0.8, only in the top quarter of the water.
-						if (Tree(u, 0.3f + (0.3f - v) * 0.8f, 0.3f) && depth < 0.25f) o = Color.Lerp(o, treeCol, 0.6f);
+						if (InTree(u, 0.3f + (0.3f - v) * 0.8f, 0.3f) && depth < 0.25f) o = Color.Lerp(o, treeCol, 0.6f);
 					}
 					o.a = 1f;
 					px[y * w + x] = o;
@@ -471,7 +471,7 @@ namespace CryptoMod
 			return ((n ^ (n >> 16)) & 65535) / 65535f;
 		}
 
-		private static bool Tree(float u, float v, float horizon)
+		private static bool InTree(float u, float v, float horizon)
 		{
 			bool left = u < 0.3f;
 			bool right = u > 0.74f;
@@ -491,7 +491,7 @@ namespace CryptoMod
 			return Mathf.Abs(u - centre) < cell * 0.55f * (1f - t);
 		}
 
-		private static Color Hx(string h)
+		private static Color HexColor(string h)
 		{
 			try
 			{
@@ -507,7 +507,7 @@ namespace CryptoMod
 			}
 		}
 
-		private Font Mono()
+		private Font MonoFont()
 		{
 			if (monoFont != null) return monoFont;
 			try
@@ -638,10 +638,10 @@ namespace CryptoMod
 			img.uvRect = new Rect(0f, 0f, 1f, lines);
 		}
 
-		private Text MText(string name, Transform p, float x0, float y0, float x1, float y1, string s, float size, Color c, TextAnchor a = TextAnchor.MiddleLeft, bool glow = false)
+		private Text MonoText(string name, Transform p, float x0, float y0, float x1, float y1, string s, float size, Color c, TextAnchor a = TextAnchor.MiddleLeft, bool glow = false)
 		{
 			Text t = NewText(name, p, x0, y0, x1, y1, s, size, c, a, false);
-			t.font = Mono();
+			t.font = MonoFont();
 			if (glow) Glow(t, c);
 			return t;
 		}

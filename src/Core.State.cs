@@ -629,18 +629,18 @@ namespace CryptoMod
 
         #region Terminal colours
 
-        static readonly Color tGreen = Hx("#39ff6a");
+        static readonly Color tGreen = HexColor("#39ff6a");
         /// <summary>
         /// The same colour as tGreen, #39ff6a, at 62% alpha: 0x39 / 255 = 0.224 and 0x6a / 255 =
         /// 0.416.
         /// </summary>
         static readonly Color tGreenDim = new Color(0.224f, 1f, 0.416f, 0.62f);
         static readonly Color tGreenFaint = new Color(0.224f, 1f, 0.416f, 0.22f);
-        static readonly Color tBg = Hx("#020502");
-        static readonly Color tAmber = Hx("#ffb030");
-        static readonly Color tRed = Hx("#ff4a4a");
-        static readonly Color tCyan = Hx("#3ad6ff");
-        static readonly Color tYellow = Hx("#ffe14d");
+        static readonly Color tBg = HexColor("#020502");
+        static readonly Color tAmber = HexColor("#ffb030");
+        static readonly Color tRed = HexColor("#ff4a4a");
+        static readonly Color tCyan = HexColor("#3ad6ff");
+        static readonly Color tYellow = HexColor("#ffe14d");
         static readonly Color tClear = new Color(0f, 0f, 0f, 0f);
 
         static readonly Dictionary<string, Texture2D> gradCache = new Dictionary<string, Texture2D>();
@@ -653,7 +653,7 @@ namespace CryptoMod
         static readonly Color hwOff = new Color(1f, 1f, 1f, 0.14f);
         static readonly Color hwWarm = new Color(1f, 0.6f, 0.25f, 1f);
         static readonly Color hwSel = new Color(0.6f, 0.46f, 1f, 0.32f);
-        static readonly Color rackSel = Hx("#ffd23d");
+        static readonly Color rackSel = HexColor("#ffd23d");
 
         static readonly string[] AppTitles = { "Miner", "Hardware", "Statistics", "Wallet" };
 

@@ -19,17 +19,17 @@ namespace CryptoMod
             // up.
             var glow = NewRaw("Alarm", cont, 0, 0, 1, 1, VignetteTex(), new UnityEngine.Color(1, 0.12f, 0.12f, 0));
 
-            MText("Host", cont, 0.02f, 0.02f, 0.45f, 0.07f, name + "   BED " + pc.Id + "   Mining Computer #" + pc.Id, 1.9f, Hx("#aaaaaa"), TextAnchor.MiddleLeft);
-            var chip = NewImage("Chip", cont, 0.40f, 0.022f, 0.70f, 0.068f, Hx("#1a3a1a"));
-            var chipT = MText("ChipT", chip.transform, 0, 0, 1, 1, "ALARMS OK", 1.9f, Hx("#3ee07a"), TextAnchor.MiddleCenter);
-            var clock = MText("Clock", cont, 0.72f, 0.02f, 0.92f, 0.07f, "", 1.9f, Hx("#aaaaaa"), TextAnchor.MiddleRight);
-            CloseX(pc, cont, 0.93f, 0.02f, 0.98f, 0.07f, Hx("#3a1010"), Hx("#ff6a6a"), "X");
+            MonoText("Host", cont, 0.02f, 0.02f, 0.45f, 0.07f, name + "   BED " + pc.Id + "   Mining Computer #" + pc.Id, 1.9f, HexColor("#aaaaaa"), TextAnchor.MiddleLeft);
+            var chip = NewImage("Chip", cont, 0.40f, 0.022f, 0.70f, 0.068f, HexColor("#1a3a1a"));
+            var chipT = MonoText("ChipT", chip.transform, 0, 0, 1, 1, "ALARMS OK", 1.9f, HexColor("#3ee07a"), TextAnchor.MiddleCenter);
+            var clock = MonoText("Clock", cont, 0.72f, 0.02f, 0.92f, 0.07f, "", 1.9f, HexColor("#aaaaaa"), TextAnchor.MiddleRight);
+            CloseX(pc, cont, 0.93f, 0.02f, 0.98f, 0.07f, HexColor("#3a1010"), HexColor("#ff6a6a"), "X");
             var texT = new Texture2D(TraceW, TraceH, TextureFormat.RGBA32, false); texT.wrapMode = TextureWrapMode.Clamp;
             var texP = new Texture2D(TraceW, TraceH, TextureFormat.RGBA32, false); texP.wrapMode = TextureWrapMode.Clamp;
             pc.AppOwned.Add(texT); pc.AppOwned.Add(texP);
 
             string[] rows = { "TEMP C", "HASH", "POWER W" };
-            UnityEngine.Color[] rowCol = { Hx("#3ee07a"), tCyan, tYellow };
+            UnityEngine.Color[] rowCol = { HexColor("#3ee07a"), tCyan, tYellow };
             var big = new Text[3]; var sub = new Text[3];
             var tr = new UnityEngine.UI.RawImage[3];
             var rowBgs = new UnityEngine.UI.Image[3];
@@ -39,12 +39,12 @@ namespace CryptoMod
                 // 0.085 to 0.535, just above the income label at 0.545.
                 float top = 0.085f + i * 0.15f, bot = top + 0.145f;
                 rowBgs[i] = NewImage("RowBg" + i, cont, 0.010f, top, 0.990f, bot, tClear);
-                NewImage("Sep" + i, cont, 0.020f, bot, 0.980f, bot + 0.002f, Hx("#1c1c1c"));
+                NewImage("Sep" + i, cont, 0.020f, bot, 0.980f, bot + 0.002f, HexColor("#1c1c1c"));
                 tr[i] = NewRaw("Tr" + i, cont, 0.02f, top + 0.008f, 0.64f, bot - 0.008f,
                     i == 0 ? texT : (i == 2 ? texP : null), UnityEngine.Color.white);
-                MText("L" + i, cont, 0.66f, top, 0.98f, top + 0.035f, rows[i], 1.9f, rowCol[i], TextAnchor.MiddleRight);
-                big[i] = MText("B" + i, cont, 0.66f, top + 0.03f, 0.98f, top + 0.115f, "", 6.0f, rowCol[i], TextAnchor.MiddleRight, true);
-                sub[i] = MText("S" + i, cont, 0.62f, top + 0.112f, 0.98f, bot, "", 1.8f, Hx("#888888"), TextAnchor.MiddleRight);
+                MonoText("L" + i, cont, 0.66f, top, 0.98f, top + 0.035f, rows[i], 1.9f, rowCol[i], TextAnchor.MiddleRight);
+                big[i] = MonoText("B" + i, cont, 0.66f, top + 0.03f, 0.98f, top + 0.115f, "", 6.0f, rowCol[i], TextAnchor.MiddleRight, true);
+                sub[i] = MonoText("S" + i, cont, 0.62f, top + 0.112f, 0.98f, bot, "", 1.8f, HexColor("#888888"), TextAnchor.MiddleRight);
             }
             // trace 2 is the rig's EKG; it has a flat-line variant while the rig isn't mining,
             // so it's rebuilt when that flips
@@ -52,35 +52,35 @@ namespace CryptoMod
             tr[1].texture = EcgTex(tCyan, flatNow); pc.AppOwned.Add(tr[1].texture);
 
             var sweep = NewImage("Sweep", cont, 0.02f, 0.243f, 0.045f, 0.372f, UnityEngine.Color.black);
-            var incL = MText("IncL", cont, 0.02f, 0.545f, 0.98f, 0.585f, "", 1.8f, Hx("#999999"), TextAnchor.MiddleLeft);
+            var incL = MonoText("IncL", cont, 0.02f, 0.545f, 0.98f, 0.585f, "", 1.8f, HexColor("#999999"), TextAnchor.MiddleLeft);
             var bars = new RectTransform[SlotCount];
             for (int i = 0; i < SlotCount; i++)
             {
                 // Each slot is 0.04 wide with a 0.003 inset on both sides, so 24 bars fill 0.02 to
                 // 0.98.
                 float x = 0.02f + i * 0.04f;
-                var b = NewImage("Bar" + i, cont, x + 0.003f, 0.59f, x + 0.04f - 0.003f, 0.80f, Hx("#3ee07a"));
+                var b = NewImage("Bar" + i, cont, x + 0.003f, 0.59f, x + 0.04f - 0.003f, 0.80f, HexColor("#3ee07a"));
                 b.rectTransform.pivot = new UnityEngine.Vector2(0.5f, 0f);
                 bars[i] = b.rectTransform;
             }
             var hourL = new Text[8];
-            for (int k = 0; k < 8; k++) hourL[k] = MText("H" + k, cont, 0.02f + k * 0.12f, 0.80f, 0.14f + k * 0.12f, 0.835f, "", 1.8f, Hx("#777777"), TextAnchor.MiddleLeft);
+            for (int k = 0; k < 8; k++) hourL[k] = MonoText("H" + k, cont, 0.02f + k * 0.12f, 0.80f, 0.14f + k * 0.12f, 0.835f, "", 1.8f, HexColor("#777777"), TextAnchor.MiddleLeft);
 
             string[] moneyNames = { "MINED TOTAL", "ELECTRICITY PAID", "PROFIT", "UPTIME" };
-            UnityEngine.Color[] moneyCol = { Hx("#dddddd"), Hx("#ff8a7a"), Hx("#3ee07a"), Hx("#dddddd") };
+            UnityEngine.Color[] moneyCol = { HexColor("#dddddd"), HexColor("#ff8a7a"), HexColor("#3ee07a"), HexColor("#dddddd") };
             var mv = new Text[4];
             var moneyRow = NewRT("Money", cont, 0.02f, 0.855f, 0.98f, 0.975f).gameObject;
             for (int i = 0; i < 4; i++)
             {
                 float x = i * 0.250f + 0.004f, r2 = x + 0.242f;
                 Frame("MF" + i, moneyRow.transform, x, 0f, r2, 1f, moneyCol[i], 2f);
-                MText("ML" + i, moneyRow.transform, x + 0.010f, 0.05f, r2 - 0.010f, 0.40f, moneyNames[i], 1.8f, Hx("#999999"), TextAnchor.MiddleLeft);
-                mv[i] = MText("MV" + i, moneyRow.transform, x + 0.010f, 0.38f, r2 - 0.010f, 0.95f, "", 3.0f, moneyCol[i], TextAnchor.MiddleLeft, true);
+                MonoText("ML" + i, moneyRow.transform, x + 0.010f, 0.05f, r2 - 0.010f, 0.40f, moneyNames[i], 1.8f, HexColor("#999999"), TextAnchor.MiddleLeft);
+                mv[i] = MonoText("MV" + i, moneyRow.transform, x + 0.010f, 0.38f, r2 - 0.010f, 0.95f, "", 3.0f, moneyCol[i], TextAnchor.MiddleLeft, true);
             }
             // while an alarm is up, a diagnosis box replaces the money row
-            var diag = NewImage("Diag", cont, 0.02f, 0.855f, 0.98f, 0.975f, Hx("#2a0a0a"));
+            var diag = NewImage("Diag", cont, 0.02f, 0.855f, 0.98f, 0.975f, HexColor("#2a0a0a"));
             Frame("DF", diag.transform, 0, 0f, 1f, 1f, tRed, 2f);
-            var diagT = MText("DT", diag.transform, 0.015f, 0.05f, 0.985f, 0.95f, "", 1.9f, Hx("#ffb0b0"), TextAnchor.MiddleLeft);
+            var diagT = MonoText("DT", diag.transform, 0.015f, 0.05f, 0.985f, 0.95f, "", 1.9f, HexColor("#ffb0b0"), TextAnchor.MiddleLeft);
             diag.gameObject.SetActive(false);
 
             bool alarm = false; float sweepX = 0f, pulse = 0f;
@@ -122,10 +122,10 @@ namespace CryptoMod
                 // mining, then the rig's own status, then standby.
                 chipT.text = Lang.T(r.Cooldown ? "! TOO HOT - STOPPED, COOLING DOWN" : hum ? "! TEMP HIGH - THROTTLING " + pctCut + "%"
                     : (noPow ? "! NO POWER" : (!flatN ? "ALARMS OK" : (r.On ? (StatusText(r.Status)) : "STANDBY - NOT MINING"))));
-                chip.color = alarm ? Hx("#c0202c") : (!flatN ? Hx("#1a3a1a") : Hx("#222222"));
-                chipT.color = alarm ? UnityEngine.Color.white : (!flatN ? Hx("#3ee07a") : Hx("#aaaaaa"));
+                chip.color = alarm ? HexColor("#c0202c") : (!flatN ? HexColor("#1a3a1a") : HexColor("#222222"));
+                chipT.color = alarm ? UnityEngine.Color.white : (!flatN ? HexColor("#3ee07a") : HexColor("#aaaaaa"));
                 // graph 1: temperature, redline at the throttle point
-                UnityEngine.Color t1hist = hum ? tRed : Hx("#3ee07a");
+                UnityEngine.Color t1hist = hum ? tRed : HexColor("#3ee07a");
                 // With no history yet, the trace draws a flat line at the current temperature.
                 var hist1 = pc.TempHist ?? new float[] { r.Temp, r.Temp };
                 // The vertical scale runs from 20 to MaxTemp, with ThrottleTemp drawn as the
@@ -145,7 +145,7 @@ namespace CryptoMod
                     // ASIC hash depends only on the rig being on and ignores throttle; unknown
                     // hardware ids are skipped.
                     algoHash[p.Algo] = (algoHash.TryGetValue(p.Algo, out var sv) ? sv : 0f) + (r.On ? p.Hash : 0f); }
-                MainGroup(r, out var algoN, out var coinN, out var usdD);
+                MainEarner(r, out var algoN, out var coinN, out var usdD);
                 var algoStrings = new List<string>(); foreach (var kv in algoHash) algoStrings.Add(Hardware.AlgoName(kv.Key) + " " + Hardware.FmtHash(kv.Value, kv.Key));
                 big[1].text = Lang.T(!flatN ? (string)coinN : "--");
                 sub[1].text = Lang.T(((algoStrings.Count) > 0) ? string.Join("   ", algoStrings.ToArray()) : "nothing installed");
@@ -171,7 +171,7 @@ namespace CryptoMod
                     // bar never disappears completely.
                     bars[i].anchorMax = new UnityEngine.Vector2(bars[i].anchorMax.x, 0.20f + 0.21f * Mathf.Max(0.02f, v));
                     bars[i].GetComponent<UnityEngine.UI.Image>().color =
-                        i == SlotCount - 1 ? (alarm ? Hx("#ff8a5a") : Hx("#7dffa0")) :
+                        i == SlotCount - 1 ? (alarm ? HexColor("#ff8a5a") : HexColor("#7dffa0")) :
                         (alarm ? new UnityEngine.Color(1, 0.45f, 0.30f, 0.55f) : new UnityEngine.Color(0.24f, 0.88f, 0.48f, 0.55f));
                 }
                 // One label every third hour; label k sits at x 0.02 + 0.12k, which is exactly
@@ -196,7 +196,7 @@ namespace CryptoMod
                 mv[1].text = Lang.T(Money(r.PowerUsd));
                 mv[2].text = Lang.T(Money(r.TotalUsd - r.PowerUsd));
                 // Zero profit still counts as green.
-                mv[2].color = r.TotalUsd - r.PowerUsd >= 0f ? Hx("#3ee07a") : tRed;
+                mv[2].color = r.TotalUsd - r.PowerUsd >= 0f ? HexColor("#3ee07a") : tRed;
                 long up = r.UptimeMin;
                 // 1500 min reads "1d 1h" and 95 min reads "1h 35m"; minutes are dropped once
                 // uptime passes a day.
@@ -207,8 +207,8 @@ namespace CryptoMod
 
 
         //  BUILD
-        private static float X(float px) { return px / 1460f; }
-        private static float Y(float py) { return py / 800f; }
+        private static float AnchorX(float px) { return px / 1460f; }
+        private static float AnchorY(float py) { return py / 800f; }
         private int RichSize(float sizeU)
         {
             // Text is never sized below 8.
@@ -221,17 +221,17 @@ namespace CryptoMod
             return "#" + ((int)(c.r * 255)).ToString("X2") + ((int)(c.g * 255)).ToString("X2") + ((int)(c.b * 255)).ToString("X2");
         }
 
-        private void BuildShell2()
+        private void BuildShell()
         {
             NewImage("Bg", rootRT, 0, 0, 1, 1, cBg);
             // If the glow can't be built, the shell carries on without it.
             try { var glow = NewRaw("Glow", rootRT, -0.25f, -0.55f, 0.85f, 0.65f, ShadowTex(), new UnityEngine.Color(0.13f, 0.17f, 0.26f, 0.55f)); glow.raycastTarget = false; } catch { }
             scr = NewRT("Screen", rootRT, 0, 0, 1, 1);
-            // Y(716) is 0.895; the nav bar takes the strip below it.
-            cp = NewRT("Content", rootRT, 0, 0, 1, Y(716f));   // content area above the nav bar
-            hdrTitle = NewText("Title", cp, 0.022f, 0.012f, 0.4f, 0.08f, "", 3.4f, cText, TextAnchor.MiddleLeft, true);
+            // AnchorY(716) is 0.895; the nav bar takes the strip below it.
+            content = NewRT("Content", rootRT, 0, 0, 1, AnchorY(716f));   // content area above the nav bar
+            hdrTitle = NewText("Title", content, 0.022f, 0.012f, 0.4f, 0.08f, "", 3.4f, cText, TextAnchor.MiddleLeft, true);
             hdrTitle.fontStyle = FontStyle.BoldAndItalic;
-            var search = NewImage("SearchBox", cp, 0.45f, 0.016f, 0.83f, 0.075f, cPanel2, true);
+            var search = NewImage("SearchBox", content, 0.45f, 0.016f, 0.83f, 0.075f, cPanel2, true);
             searchBox = search.gameObject;
             NewIcon("SearchIcon", search.transform, 0.03f, 0.20f, 0.10f, 0.8f, Gfx.Search, cDim);
             // A new search resets both scroll positions and forces the lists and sparklines to
@@ -239,7 +239,7 @@ namespace CryptoMod
             searchField = NewInput("SearchInput", search.transform, 0.11f, 0.05f, 0.99f, 0.95f, "Search coin or ticker", false, v => { this.search = v; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });
             searchField.GetComponent<UnityEngine.UI.Image>().color = new UnityEngine.Color(0, 0, 0, 0);
             // Toggling the favourites filter resets scrolling the same way a search does.
-            var fav = NewIconBtn("FavFilter", cp, 0.842f, 0.016f, 0.902f, 0.075f, Gfx.Star, cDim, cPanel2, () => { favOnly = !favOnly; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });
+            var fav = NewIconBtn("FavFilter", content, 0.842f, 0.016f, 0.902f, 0.075f, Gfx.Star, cDim, cPanel2, () => { favOnly = !favOnly; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });
             favBtnGo = fav.gameObject;
             favFilterImg = fav.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();
             BuildHome();
@@ -249,8 +249,8 @@ namespace CryptoMod
 
         private void BuildNav()
         {
-            NewImage("NavBg", rootRT, 0, Y(716f), 1, 1, new UnityEngine.Color(0.031f, 0.035f, 0.047f, 0.97f));
-            NewImage("NavLine", rootRT, 0, Y(716f), 1, Y(717.5f), new UnityEngine.Color(1, 1, 1, 0.07f));
+            NewImage("NavBg", rootRT, 0, AnchorY(716f), 1, 1, new UnityEngine.Color(0.031f, 0.035f, 0.047f, 0.97f));
+            NewImage("NavLine", rootRT, 0, AnchorY(716f), 1, AnchorY(717.5f), new UnityEngine.Color(1, 1, 1, 0.07f));
             float[] cx = { 0.145f, 0.330f, 0.5f, 0.670f, 0.855f };   // home, wallet, trade, market, settings
             Sprite[] icons = { Gfx.Dashboard, Gfx.Portfolio, null, Gfx.Market, Gfx.Settings };
             string[] labels = { "Home", "Wallet", "Trade", "Market", "Settings" };
@@ -263,9 +263,9 @@ namespace CryptoMod
                 // label and no navBg entry.
                 if (icons[n] == null)
                 {
-                    NewIcon("TradeRing", rootRT, cx[n] - X(46f), Y(670f), cx[n] + X(46f), Y(762f), Gfx.Circle, cBg);
-                    NewIcon("TradeGlow", rootRT, cx[n] - X(44f), Y(672f), cx[n] + X(44f), Y(760f), Gfx.Circle, new UnityEngine.Color(cAccent.r, cAccent.g, cAccent.b, 0.3f)); // 30% halo behind the round
-                    var round = NewIcon("Trade", rootRT, cx[n] - X(37f), Y(679f), cx[n] + X(37f), Y(753f), Gfx.Circle, cAccent);
+                    NewIcon("TradeRing", rootRT, cx[n] - AnchorX(46f), AnchorY(670f), cx[n] + AnchorX(46f), AnchorY(762f), Gfx.Circle, cBg);
+                    NewIcon("TradeGlow", rootRT, cx[n] - AnchorX(44f), AnchorY(672f), cx[n] + AnchorX(44f), AnchorY(760f), Gfx.Circle, new UnityEngine.Color(cAccent.r, cAccent.g, cAccent.b, 0.3f)); // 30% halo behind the round
+                    var round = NewIcon("Trade", rootRT, cx[n] - AnchorX(37f), AnchorY(679f), cx[n] + AnchorX(37f), AnchorY(753f), Gfx.Circle, cAccent);
                     round.raycastTarget = true;
                     var rb = round.gameObject.AddComponent<UnityEngine.UI.Button>();
                     Style(rb, round, 1f);
@@ -276,7 +276,7 @@ namespace CryptoMod
                 }
                 else
                 {
-                    var holder = NewImage("Nav" + n, rootRT, cx[n] - 0.06f, Y(722f), cx[n] + 0.06f, Y(796f), new UnityEngine.Color(1, 1, 1, 0), true);
+                    var holder = NewImage("Nav" + n, rootRT, cx[n] - 0.06f, AnchorY(722f), cx[n] + 0.06f, AnchorY(796f), new UnityEngine.Color(1, 1, 1, 0), true);
                     holder.raycastTarget = true;
                     var b = holder.gameObject.AddComponent<UnityEngine.UI.Button>();
                     Style(b, holder, 1f);
@@ -291,15 +291,15 @@ namespace CryptoMod
                     navBtn[n] = b; navBg[n] = holder;
                 }
             }
-            NewIconBtn("Power", rootRT, X(1400f), Y(738f), X(1440f), Y(778f), Gfx.Power, cNavDim, new UnityEngine.Color(1, 1, 1, 0.04f), () => SetAppOpen(false));
+            NewIconBtn("Power", rootRT, AnchorX(1400f), AnchorY(738f), AnchorX(1440f), AnchorY(778f), Gfx.Power, cNavDim, new UnityEngine.Color(1, 1, 1, 0.04f), () => SetAppOpen(false));
         }
 
         private UnityEngine.UI.Button RoundAct(Transform t, float cxPx, float topPx, float sizePx, string glyph, Sprite icon, string label, Action onClick)
         {
             float half = sizePx / 2f;
             // same glow recipe as the trade round: an accent-tinted circle behind, 20% alpha
-            NewIcon("Glow", t, X(cxPx - half - 6f), Y(topPx - 6f), X(cxPx + half + 6f), Y(topPx + sizePx + 6f), Gfx.Circle, new UnityEngine.Color(cAccent.r, cAccent.g, cAccent.b, 0.2f));
-            var round = NewIcon("Round", t, X(cxPx - half), Y(topPx), X(cxPx + half), Y(topPx + sizePx), Gfx.Circle, cAccent);
+            NewIcon("Glow", t, AnchorX(cxPx - half - 6f), AnchorY(topPx - 6f), AnchorX(cxPx + half + 6f), AnchorY(topPx + sizePx + 6f), Gfx.Circle, new UnityEngine.Color(cAccent.r, cAccent.g, cAccent.b, 0.2f));
+            var round = NewIcon("Round", t, AnchorX(cxPx - half), AnchorY(topPx), AnchorX(cxPx + half), AnchorY(topPx + sizePx), Gfx.Circle, cAccent);
             round.raycastTarget = true;
             var b = round.gameObject.AddComponent<UnityEngine.UI.Button>();
             Style(b, round, 1f);
@@ -307,7 +307,7 @@ namespace CryptoMod
             if (icon != null) NewIcon("Ic", round.transform, 0.27f, 0.27f, 0.73f, 0.73f, icon, UnityEngine.Color.white);
             else NewText("G", round.transform, 0, 0, 1, 1, glyph, sizePx / 18f, UnityEngine.Color.white, TextAnchor.MiddleCenter, true);
             if (label != null)
-                NewText("L", t, X(cxPx - 70f), Y(topPx + sizePx + 6f), X(cxPx + 70f), Y(topPx + sizePx + 30f),
+                NewText("L", t, AnchorX(cxPx - 70f), AnchorY(topPx + sizePx + 6f), AnchorX(cxPx + 70f), AnchorY(topPx + sizePx + 30f),
                     label, 2f, new UnityEngine.Color(0.81f, 0.85f, 0.92f, 1f), TextAnchor.MiddleCenter, true);
             return b;
         }

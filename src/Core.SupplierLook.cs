@@ -212,7 +212,7 @@ namespace CryptoMod
         void SupplierCrateSpot() { MeetTellSpot(null); }
 
         // "Where are you?": there already or on the way, then where and until when.
-        void MeetMovedNotice()
+        void MeetWhereReply()
         {
             MeetTellSpot(meetByteHere
                 ? Pick("i'm here. hurry up.", "already here. waiting on you.", "here. look for the guy with the chain.", "standing right where i said. move.")

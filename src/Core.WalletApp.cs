@@ -21,11 +21,11 @@ namespace CryptoMod
             Transform win = pc.WinContent;
             pc.WinBg.color = Color.black;
             // A dark gradient with a faint violet glow behind the panels.
-            NewRaw("Bg", win, 0f, 0f, 1f, 1f, GradTex(Hx("#0b0b14"), Hx("#1a1030"), false), Color.white);
+            NewRaw("Bg", win, 0f, 0f, 1f, 1f, GradTex(HexColor("#0b0b14"), HexColor("#1a1030"), false), Color.white);
             NewRaw("Glow", win, 0.02f, 0.15f, 0.58f, 0.95f, GradTex(new Color(0.59f, 0.35f, 1f, 0.3f), new Color(0.59f, 0.35f, 1f, 0f), true), Color.white);
-            NewText("L", win, 0.04f, 0.04f, 0.5f, 0.09f, "Mining wallet", 2.4f, Hx("#c8cce0"), TextAnchor.MiddleLeft, bold: true);
+            NewText("L", win, 0.04f, 0.04f, 0.5f, 0.09f, "Mining wallet", 2.4f, HexColor("#c8cce0"), TextAnchor.MiddleLeft, bold: true);
             Text total = NewText("Total", win, 0.04f, 0.09f, ScrW, 0.24f, "", 8f, Color.white, TextAnchor.MiddleLeft, bold: true);
-            Text today = NewText("Today", win, 0.042f, 0.24f, ScrW, 0.29f, "", 2.2f, Hx("#9dffb4"), TextAnchor.MiddleLeft, bold: true);
+            Text today = NewText("Today", win, 0.042f, 0.24f, ScrW, 0.29f, "", 2.2f, HexColor("#9dffb4"), TextAnchor.MiddleLeft, bold: true);
             // The coin deck: coins with something waiting first, then coins currently being
             // mined. Each coin appears once.
             var rows = new List<int>();
@@ -50,7 +50,7 @@ namespace CryptoMod
             NewText("Into", win, 0.042f, 0.29f, 0.62f, 0.335f,
                 earning.Count == 0 ? "" :
                 "mining into this wallet:  " + string.Join(" + ", earning.ToArray()) + (dayUsd > 0f ? "   ~" + Money(dayUsd) + " a day" : "   (mining is off)"),
-                1.9f, Hx("#c8cce0"), TextAnchor.MiddleLeft);
+                1.9f, HexColor("#c8cce0"), TextAnchor.MiddleLeft);
             // The stored selection is a coin index. If that coin is no longer in the deck, fall
             // back to the first card, or to -1 when the deck is empty.
             int sel = rows.IndexOf(pc.WalletSel);
@@ -61,7 +61,7 @@ namespace CryptoMod
                 Image empty = NewImage("Empty", win, 0.2f, 0.36f, 0.55f, 0.79f, new Color(1f, 1f, 1f, DefPhotoLift), border: true);
                 empty.rectTransform.localRotation = Quaternion.Euler(0f, 0f, 4f);
                 Frame("F", empty.transform, 0f, 0f, 1f, 1f, new Color(1f, 1f, 1f, SewerChance), 2f);
-                NewText("T", empty.transform, 0.05f, 0.2f, 0.95f, 0.8f, "Nothing mined yet.\nStart mining in the Miner app.", 2.6f, Hx("#c8cce0"), TextAnchor.MiddleCenter, bold: true);
+                NewText("T", empty.transform, 0.05f, 0.2f, 0.95f, 0.8f, "Nothing mined yet.\nStart mining in the Miner app.", 2.6f, HexColor("#c8cce0"), TextAnchor.MiddleCenter, bold: true);
             }
             else
             {
@@ -93,7 +93,7 @@ namespace CryptoMod
                         ReopenApp(pc, "");
                     }, 0.9f);
                     // sel is zero-based, so the first coin reads "1 of N".
-                    NewText("Cnt", win, FrameLeft, 0.84f, 0.44f, 0.9f, (sel + 1) + " of " + count + " coins", 1.9f, Hx("#c8cce0"), TextAnchor.MiddleCenter, bold: true);
+                    NewText("Cnt", win, FrameLeft, 0.84f, 0.44f, 0.9f, (sel + 1) + " of " + count + " coins", 1.9f, HexColor("#c8cce0"), TextAnchor.MiddleCenter, bold: true);
                     NewBtn("Next", win, 0.44f, 0.84f, 0.5f, 0.9f, new Color(1f, 1f, 1f, 0.15f), ">", 2.2f, Color.white, () =>
                     {
                         sel = (sel + 1) % count;
@@ -104,11 +104,11 @@ namespace CryptoMod
             }
             Image comm = NewImage("Panel", win, 0.645f, 0.05f, 0.965f, 0.86f, new Color(0.07f, 0.07f, 0.12f, 0.94f), true);
             Transform box = comm.transform;
-            NewBtn("All", box, 0.06f, 0.035f, 0.94f, 0.13f, Hx("#2a8a3e"), "SEND ALL TO CRYPTO APP", 2.2f, Color.white, () => SendWalletAll(pc), 0.9f);
-            NewText("Info", box, 0.06f, 0.14f, 0.94f, 0.22f, "Sent coins appear in the Crypto app on your phone, ready to sell.", 1.8f, Hx("#9aa0b8"), TextAnchor.MiddleCenter);
+            NewBtn("All", box, 0.06f, 0.035f, 0.94f, 0.13f, HexColor("#2a8a3e"), "SEND ALL TO CRYPTO APP", 2.2f, Color.white, () => SendWalletAll(pc), 0.9f);
+            NewText("Info", box, 0.06f, 0.14f, 0.94f, 0.22f, "Sent coins appear in the Crypto app on your phone, ready to sell.", 1.8f, HexColor("#9aa0b8"), TextAnchor.MiddleCenter);
             // Recent wallet transfers, up to eight.
-            NewText("RecH", box, 0.06f, 0.24f, 0.94f, 0.29f, "RECENT", 1.9f, Hx("#9aa0b8"), bold: true);
-            if (walletLog.Count == 0) NewText("RecN", box, 0.06f, 0.3f, 0.94f, 0.4f, "nothing yet - mined coins are listed every in-game hour", 1.8f, Hx("#777b90"));
+            NewText("RecH", box, 0.06f, 0.24f, 0.94f, 0.29f, "RECENT", 1.9f, HexColor("#9aa0b8"), bold: true);
+            if (walletLog.Count == 0) NewText("RecN", box, 0.06f, 0.3f, 0.94f, 0.4f, "nothing yet - mined coins are listed every in-game hour", 1.8f, HexColor("#777b90"));
             for (int r = 0; r < walletLog.Count && r < 8; r++)
             {
                 string[] e = walletLog[r];
@@ -116,12 +116,12 @@ namespace CryptoMod
                 float y = 0.30f + r * 0.085f;
                 NewImage("Sep" + r, box, 0.06f, y + 0.082f, 0.94f, y + 0.084f, new Color(1f, 1f, 1f, 0.06f));
                 // An entry whose fourth field is "+" draws green; anything else draws orange.
-                MText("A" + r, box, 0.06f, y, 0.94f, y + 0.042f, e[0], 1.8f, e[3] == "+" ? Hx("#3ee07a") : Hx("#ff8a6a")).fontStyle = FontStyle.Bold;
-                NewText("W" + r, box, 0.06f, y + 0.04f, 0.7f, y + 0.08f, e[1], 1.8f, Hx("#c8cce0"));
-                NewText("T" + r, box, 0.7f, y + 0.04f, 0.94f, y + 0.08f, e[2], 1.8f, Hx("#9aa0b8"), TextAnchor.MiddleRight);
+                MonoText("A" + r, box, 0.06f, y, 0.94f, y + 0.042f, e[0], 1.8f, e[3] == "+" ? HexColor("#3ee07a") : HexColor("#ff8a6a")).fontStyle = FontStyle.Bold;
+                NewText("W" + r, box, 0.06f, y + 0.04f, 0.7f, y + 0.08f, e[1], 1.8f, HexColor("#c8cce0"));
+                NewText("T" + r, box, 0.7f, y + 0.04f, 0.94f, y + 0.08f, e[2], 1.8f, HexColor("#9aa0b8"), TextAnchor.MiddleRight);
             }
-            NewText("Hint", win, 0.645f, 0.87f, 0.965f, 0.92f, rows.Count > 1 ? "click a card to bring it to the front" : "", 1.8f, Hx("#c8cce0"), TextAnchor.MiddleCenter);
-            CloseX(pc, win, 0.92f, 0.005f, 0.975f, 0.045f, Hx("#c0303c"), Color.white, "X");   // the window's close button
+            NewText("Hint", win, 0.645f, 0.87f, 0.965f, 0.92f, rows.Count > 1 ? "click a card to bring it to the front" : "", 1.8f, HexColor("#c8cce0"), TextAnchor.MiddleCenter);
+            CloseX(pc, win, 0.92f, 0.005f, 0.975f, 0.045f, HexColor("#c0303c"), Color.white, "X");   // the window's close button
             // The value and amount texts on the cards start empty and are filled only when this
             // runs.
             pc.WinRefresh = () =>                                                               // keeps the cards' values and the headline current
@@ -149,7 +149,7 @@ namespace CryptoMod
             NewText("S", chip.transform, 0f, 0f, 1f, 1f, c.Symbol, 1.8f, Color.white, TextAnchor.MiddleCenter, bold: true);
             NewText("N", card.transform, 0.2f, 0.07f, 0.95f, 0.25f, c.Name, 2.8f, Color.white, bold: true);
             Text val = NewText("V", card.transform, 0.06f, 0.3f, 0.95f, ScrW, "", 6.2f, Color.white, bold: true);
-            Text units = MText("U", card.transform, 0.06f, 0.6f, 0.95f, 0.74f, "", 2.4f, new Color(1f, 1f, 1f, 0.88f));
+            Text units = MonoText("U", card.transform, 0.06f, 0.6f, 0.95f, 0.74f, "", 2.4f, new Color(1f, 1f, 1f, 0.88f));
             float change = c.ChangePct(24 * 60);     // change over the last day
             NewText("Ch", card.transform, 0.06f, 0.8f, 0.55f, 0.93f, (change >= 0 ? "+" : "") + change.ToString("0.0", Inv) + "% today", 1.9f, new Color(1f, 1f, 1f, 0.85f), bold: true);
             // Only the front card can send, and only when something is waiting. Back cards instead

@@ -153,7 +153,7 @@ public partial class Core : MelonMod
     private Font uiFont;
     private Camera overlayCam;
     private Sprite iconSprite, roundSprite;
-    private Transform cp;
+    private Transform content;
     private GameObject pageDash, pageMarket, pagePort, pageHist, pageSet, newsPanel, searchBox, favBtnGo;
     private Image[] navBg, navIcon, navBar;
     private Text[] navLabel;

@@ -29,77 +29,77 @@ namespace CryptoMod
         /// This reads Core.Instance on every access rather than caching it, so each call sees the
         /// current instance. It is null until the mod loads, and most members below test it.
         /// </summary>
-        private static Core C { get { return Core.Instance; } }
+        private static Core Mod { get { return Core.Instance; } }
 
         /// <summary>True once the Crypto Trader mod has finished loading.</summary>
-        public static bool IsReady { get { return C != null && C.ApiReady; } }
+        public static bool IsReady { get { return Mod != null && Mod.ApiReady; } }
 
         /// <summary>Folder the mod's save lives in. Null if the mod isn't loaded.</summary>
-        public static string SaveFolder { get { return C != null ? C.ApiSaveFolder : null; } }
+        public static string SaveFolder { get { return Mod != null ? Mod.ApiSaveFolder : null; } }
 
         // ------------------------------------------------------------------
         // Computers
         // ------------------------------------------------------------------
-        public static int ComputerCount { get { return IsReady ? C.ApiComputers().Count : 0; } }
+        public static int ComputerCount { get { return IsReady ? Mod.ApiComputers().Count : 0; } }
         /// <summary>
         /// When not ready, each call returns a new empty list, so callers may add to it freely.
         /// </summary>
-        public static List<ComputerInfo> GetComputers() { return IsReady ? C.ApiComputers() : new List<ComputerInfo>(); }
+        public static List<ComputerInfo> GetComputers() { return IsReady ? Mod.ApiComputers() : new List<ComputerInfo>(); }
 
         /// <summary>True while the player is choosing where to put a computer. False if the mod isn't ready.</summary>
-        public static bool IsPlacingComputer { get { return IsReady && C.ApiPlacing; } }
+        public static bool IsPlacingComputer { get { return IsReady && Mod.ApiPlacing; } }
         /// <summary>True while the computer screen app is open. False if the mod isn't ready.</summary>
-        public static bool IsUsingComputer { get { return IsReady && C.ApiUsing; } }
+        public static bool IsUsingComputer { get { return IsReady && Mod.ApiUsing; } }
 
         /// <summary>Put a computer into PLACE mode.
         /// Returns false if none is available or the mod isn't ready.</summary>
-        public static bool StartPlacingComputer() { return IsReady && C.ApiStartPlacing(); }
+        public static bool StartPlacingComputer() { return IsReady && Mod.ApiStartPlacing(); }
 
         /// <summary>Put computers[id] into MOVE mode.
         /// Returns false if id is unknown or the mod isn't ready.</summary>
-        public static bool MoveComputer(int id) { return IsReady && C.ApiMove(id); }
+        public static bool MoveComputer(int id) { return IsReady && Mod.ApiMove(id); }
 
         /// <summary>Open computers[id]. Returns false if the mod isn't ready.</summary>
-        public static bool OpenComputer(int id) { return IsReady && C.ApiOpen(id); }
+        public static bool OpenComputer(int id) { return IsReady && Mod.ApiOpen(id); }
 
         /// <summary>Remove a computer. Returns false if the mod isn't ready or id is unknown.</summary>
-        public static bool RemoveComputer(int id) { return IsReady && C.ApiRemove(id); }
+        public static bool RemoveComputer(int id) { return IsReady && Mod.ApiRemove(id); }
 
         /// <summary>Remove every computer. Returns how many were removed (0 if the mod isn't ready).</summary>
-        public static int RemoveAllComputers() { return IsReady ? C.ApiRemoveAll() : 0; }
+        public static int RemoveAllComputers() { return IsReady ? Mod.ApiRemoveAll() : 0; }
 
         /// <summary>Rebuild every placed computer's in-world model.</summary>
-        public static void RebuildComputerModels() { if (IsReady) C.ApiRebuildModels(); }
+        public static void RebuildComputerModels() { if (IsReady) Mod.ApiRebuildModels(); }
 
         // ------------------------------------------------------------------
         // Market — the same coins you see in the Crypto Trader app.
         // ------------------------------------------------------------------
-        public static string[] CoinSymbols { get { return C != null ? C.ApiSymbols() : new string[0]; } }
+        public static string[] CoinSymbols { get { return Mod != null ? Mod.ApiSymbols() : new string[0]; } }
 
         /// <summary>Current price of a coin. 0 if the mod isn't loaded.</summary>
-        public static float GetPrice(string symbol) { return C != null ? C.ApiPrice(symbol) : 0f; }
+        public static float GetPrice(string symbol) { return Mod != null ? Mod.ApiPrice(symbol) : 0f; }
 
         /// <summary>How much of a coin you hold. 0 if not ready.</summary>
-        public static float GetOwned(string symbol) { return IsReady ? C.ApiOwned(symbol) : 0f; }
+        public static float GetOwned(string symbol) { return IsReady ? Mod.ApiOwned(symbol) : 0f; }
 
         /// <summary>Gift coins, in coin units.
         /// Returns false if the mod isn't ready or the symbol is unknown.</summary>
-        public static bool GiveCoins(string symbol, float units) { return IsReady && C.ApiGive(symbol, units); }
+        public static bool GiveCoins(string symbol, float units) { return IsReady && Mod.ApiGive(symbol, units); }
 
         /// <summary>Fire a random market event.
         /// Returns false if the mod isn't ready yet.</summary>
-        public static bool TriggerMarketEvent() { return IsReady && C.ApiEvent(); }
+        public static bool TriggerMarketEvent() { return IsReady && Mod.ApiEvent(); }
 
         /// <summary>Jump the market forward.</summary>
-        public static void FastForwardMarket(int minutes) { if (IsReady) C.ApiFastForward(minutes); }
+        public static void FastForwardMarket(int minutes) { if (IsReady) Mod.ApiFastForward(minutes); }
 
         /// <summary>Whether the market events are running.</summary>
         public static bool EventsEnabled
         {
             // Events are gated only on a loaded Core, not on IsReady, so they can be read and
             // toggled before the mod finishes loading.
-            get { return C != null && C.ApiEventsOn; }
-            set { if (C != null) C.ApiEventsOn = value; }
+            get { return Mod != null && Mod.ApiEventsOn; }
+            set { if (Mod != null) Mod.ApiEventsOn = value; }
         }
 
         // ------------------------------------------------------------------
@@ -111,7 +111,7 @@ namespace CryptoMod
         {
             get
             {
-                // This getter never checks C, so the catalogue is readable without a loaded mod.
+                // This getter never checks Mod, so the catalogue is readable without a loaded mod.
                 // Hardware.Init runs on every read, before All is used.
                 Hardware.Init();
                 // ToArray returns a new array on each read, so callers may change it without
@@ -140,12 +140,12 @@ namespace CryptoMod
         /// <summary>Give <paramref name="count"/> of a part. No-op if not ready.</summary>
         public static void GivePart(string id, int count)
         {
-            if (IsReady) C.ApiGivePart(id, count);
+            if (IsReady) Mod.ApiGivePart(id, count);
         }
         /// <summary>How many of a part are in the parts box. 0 if the mod isn't ready.</summary>
-        public static int PartsBoxCount(string id) { return IsReady ? C.ApiBoxCount(id) : 0; }
+        public static int PartsBoxCount(string id) { return IsReady ? Mod.ApiBoxCount(id) : 0; }
         /// <summary>Empty the parts box.</summary>
-        public static void ClearPartsBox() { if (IsReady) C.ApiClearBox(); }
+        public static void ClearPartsBox() { if (IsReady) Mod.ApiClearBox(); }
 
         // ------------------------------------------------------------------
         // Mining speed
@@ -157,20 +157,20 @@ namespace CryptoMod
         {
             // Like the events toggle, this needs only a loaded Core, not IsReady, so the speed can
             // be set early.
-            get { return C != null ? C.MiningSpeed : 1f; }
+            get { return Mod != null ? Mod.MiningSpeed : 1f; }
             // Out-of-range values are pinned rather than rejected: 0.5 becomes 1 and 5000 becomes
             // 1000.
-            set { if (C != null) C.MiningSpeed = Mathf.Clamp(value, 1f, 1000f); }
+            set { if (Mod != null) Mod.MiningSpeed = Mathf.Clamp(value, 1f, 1000f); }
         }
 
         /// <summary>Credit mining for `minutes`. No-op if not ready.</summary>
-        public static void SimulateMining(int minutes) { if (IsReady) C.ApiSimulateMining(minutes); }
+        public static void SimulateMining(int minutes) { if (IsReady) Mod.ApiSimulateMining(minutes); }
 
         /// <summary>Summary of a computer's rigs as a string. Empty if not ready.</summary>
-        public static string GetRigSummary(int computerId) { return IsReady ? C.ApiRigSummary(computerId) : ""; }
+        public static string GetRigSummary(int computerId) { return IsReady ? Mod.ApiRigSummary(computerId) : ""; }
 
         /// <summary>USD in the mod's mining wallet. 0 if not ready.</summary>
-        public static float MinedWalletUsd { get { return IsReady ? C.ApiWalletUsd() : 0f; } }
+        public static float MinedWalletUsd { get { return IsReady ? Mod.ApiWalletUsd() : 0f; } }
 
         // ------------------------------------------------------------------
         // Held-box tuning (developers only) — nudge the computer box in your hand live.
@@ -188,22 +188,22 @@ namespace CryptoMod
         // ------------------------------------------------------------------
 
         /// <summary>What the mod knows about the meeting. "mod not loaded" until the mod is loaded.</summary>
-        public static string MeetingState { get { return C != null ? C.ApiMeetState() : "mod not loaded"; } }
+        public static string MeetingState { get { return Mod != null ? Mod.ApiMeetState() : "mod not loaded"; } }
 
         /// <summary>Trigger the meeting now at the given spot. No-op if the mod isn't loaded.</summary>
-        public static void MeetNow(int spot) { if (C != null) C.ApiMeetNow(spot); }
+        public static void MeetNow(int spot) { if (Mod != null) Mod.ApiMeetNow(spot); }
 
         /// <summary>Add a meeting spot at the player's position and facing.</summary>
         public static void AddMeetSpotHere() { Core.ApiAddSpotHere(); }
 
         /// <summary>Remove a spot from the roster. <paramref name="i"/> is 0-based.</summary>
-        public static void RemoveMeetSpot(int i) { if (C != null) C.ApiRemoveSpot(i); }
+        public static void RemoveMeetSpot(int i) { if (Mod != null) Mod.ApiRemoveSpot(i); }
 
         /// <summary>Move the player to a spot. Returns false if it can't.</summary>
         public static bool TeleportToMeetSpot(int i) { return Core.ApiTeleportToSpot(i); }
 
         /// <summary>Stop an in-progress meeting.</summary>
-        public static void CancelMeeting() { if (C != null) C.ApiMeetCancel(); }
+        public static void CancelMeeting() { if (Mod != null) Mod.ApiMeetCancel(); }
 
         /// <summary>How many meeting spots are on the roster.</summary>
         public static int MeetSpotCount { get { return Core.MeetSpots.Count; } }
@@ -232,20 +232,20 @@ namespace CryptoMod
 
         /// <summary>Put the computer box into the player's inventory.
         /// False if the mod isn't loaded or the item can't be given.</summary>
-        public static bool GiveComputerBox() { return C != null && C.InvGive("pc"); }
+        public static bool GiveComputerBox() { return Mod != null && Mod.InvGive("pc"); }
 
         // ------------------------------------------------------------------
         // Byte Chat (crypto chat with Byte on the phone)
         // ------------------------------------------------------------------
 
         /// <summary>What the chat on the phone is doing. "mod not loaded" until the mod is loaded.</summary>
-        public static string ByteChatState { get { return C != null ? C.ApiByteState() : "mod not loaded"; } }
+        public static string ByteChatState { get { return Mod != null ? Mod.ApiByteState() : "mod not loaded"; } }
 
         /// <summary>Send the next text right now. No-op if the mod isn't loaded.</summary>
-        public static void ByteTextNow() { if (C != null) C.ApiByteTextNow(); }
+        public static void ByteTextNow() { if (Mod != null) Mod.ApiByteTextNow(); }
 
         /// <summary>Restart the chat. No-op if the mod isn't loaded.</summary>
-        public static void ByteRestartChat() { if (C != null) C.ApiByteRestart(); }
+        public static void ByteRestartChat() { if (Mod != null) Mod.ApiByteRestart(); }
 
         // ---- The dealer in person ------------------------------------------------
 
@@ -253,17 +253,17 @@ namespace CryptoMod
         public static string SupplierName { get { return "Byte"; } }
 
         /// <summary>Whether Byte is currently spawned.</summary>
-        public static bool IsSupplierSpawned { get { return C != null && C.SupplierSpawned; } }
+        public static bool IsSupplierSpawned { get { return Mod != null && Mod.SupplierSpawned; } }
 
         /// <summary>Spawn Byte with his feet at <paramref name="feet"/>, facing <paramref name="yaw"/>.
         /// Returns false if the mod isn't ready or the spawn failed.</summary>
-        public static bool SpawnSupplier(Vector3 feet, float yaw) { return IsReady && C.SpawnSupplier(feet, yaw); }
+        public static bool SpawnSupplier(Vector3 feet, float yaw) { return IsReady && Mod.SpawnSupplier(feet, yaw); }
 
         /// <summary>Despawn Byte. No-op if the mod isn't loaded.</summary>
-        public static void DespawnSupplier() { if (C != null) C.DespawnSupplier(); }
+        public static void DespawnSupplier() { if (Mod != null) Mod.DespawnSupplier(); }
 
         /// <summary>The supplier's log. Empty if the mod isn't loaded.</summary>
-        public static string SupplierLog { get { return C != null ? C.SupplierLog : ""; } }
+        public static string SupplierLog { get { return Mod != null ? Mod.SupplierLog : ""; } }
 
         /// <summary>Byte's portrait texture, or null if there is none yet.</summary>
         public static Texture2D SupplierPortrait
@@ -272,19 +272,19 @@ namespace CryptoMod
             {
                 // SupplierPicture may return null, for example before any photo exists. That case
                 // and a missing mod both end in a null texture.
-                var s = C != null ? C.SupplierPicture() : null;
+                var s = Mod != null ? Mod.SupplierPicture() : null;
                 return s != null ? s.texture : null;
             }
         }
 
         /// <summary>Whether a real photo of Byte has been taken.</summary>
-        public static bool HasSupplierPhoto { get { return C != null && C.HasSupplierPhoto; } }
+        public static bool HasSupplierPhoto { get { return Mod != null && Mod.HasSupplierPhoto; } }
 
         /// <summary>Take a fresh photo now. No-op if not ready.</summary>
-        public static void RetakeSupplierPhoto() { if (IsReady) C.EnsureSupplierPhoto(true); }
+        public static void RetakeSupplierPhoto() { if (IsReady) Mod.EnsureSupplierPhoto(true); }
 
         /// <summary>Whether a photo is currently being taken.</summary>
-        public static bool SupplierPhotoBusy { get { return C != null && C.SupplierPhotoBusy; } }
+        public static bool SupplierPhotoBusy { get { return Mod != null && Mod.SupplierPhotoBusy; } }
 
         /// <summary>Save the current photo camera settings as the defaults.
         /// Returns false if they couldn't be saved.</summary>
@@ -320,14 +320,14 @@ namespace CryptoMod
         /// <summary>Options for a given slot; empty for an out-of-range slot.</summary>
         public static string[] GetSupplierOutfitOptions(int slot) { return slot >= 0 && slot < Core.SupOptions.Length ? Core.SupOptions[slot] : new string[0]; }
         /// <summary>Current option index in that slot; 0 if the mod isn't loaded or there's no such slot.</summary>
-        public static int GetSupplierOutfit(int slot) { return C != null && slot >= 0 && slot < C.SupPick.Length ? C.SupPick[slot] : 0; }
+        public static int GetSupplierOutfit(int slot) { return Mod != null && slot >= 0 && slot < Mod.SupPick.Length ? Mod.SupPick[slot] : 0; }
         /// <summary>Set that slot's option; wraps around the option count.</summary>
         public static void SetSupplierOutfit(int slot, int option)
         {
             // A missing mod or a slot outside SupPick returns silently, leaving every pick
             // unchanged.
-            if (C == null || slot < 0 || slot >= C.SupPick.Length) return;
-            // The bounds check above uses C.SupPick.Length, but the divisor comes from
+            if (Mod == null || slot < 0 || slot >= Mod.SupPick.Length) return;
+            // The bounds check above uses Mod.SupPick.Length, but the divisor comes from
             // Core.SupOptions[slot]. This relies on SupOptions having an entry for every slot that
             // SupPick has.
             int n = Core.SupOptions[slot].Length;
@@ -335,40 +335,40 @@ namespace CryptoMod
             // index for negative input. Adding n and taking % again maps any int into 0..n-1. With
             // 5 options, -1 becomes 4 and 7 becomes 2. The slot must have at least one option,
             // because n is the divisor.
-            C.SupPick[slot] = ((option % n) + n) % n;
+            Mod.SupPick[slot] = ((option % n) + n) % n;
         }
         /// <summary>The colour names.</summary>
         public static string[] SupplierColorNames { get { return Core.SupColorNames; } }
         /// <summary>Current index into that colour list; 0 if the mod isn't loaded or there's no such slot.</summary>
-        public static int GetSupplierColor(int slot) { return C != null && slot >= 0 && slot < C.SupColor.Length ? C.SupColor[slot] : 0; }
+        public static int GetSupplierColor(int slot) { return Mod != null && slot >= 0 && slot < Mod.SupColor.Length ? Mod.SupColor[slot] : 0; }
         /// <summary>Set that colour; wraps around the colour count.</summary>
         public static void SetSupplierColor(int slot, int color)
         {
             // A missing mod or a slot outside SupColor returns silently, leaving every colour
             // unchanged.
-            if (C == null || slot < 0 || slot >= C.SupColor.Length) return;
+            if (Mod == null || slot < 0 || slot >= Mod.SupColor.Length) return;
             int n = Core.SupColorNames.Length;
             // This uses the same wrap as the outfit setter, but over the shared colour list, so
             // every slot has the same count. With 6 colours, -2 becomes 4. The colour list must
             // not be empty.
-            C.SupColor[slot] = ((color % n) + n) % n;
+            Mod.SupColor[slot] = ((color % n) + n) % n;
         }
         /// <summary>The skin-tone names.</summary>
         public static string[] SupplierSkinNames { get { return Core.SupSkinNames; } }
         /// <summary>Current index into that tone list; 0 if the mod isn't loaded.</summary>
-        public static int SupplierSkin { get { return C != null ? C.SupSkin : 0; } set { if (C != null) { int n = Core.SupSkinNames.Length; C.SupSkin = ((value % n) + n) % n; } } }
+        public static int SupplierSkin { get { return Mod != null ? Mod.SupSkin : 0; } set { if (Mod != null) { int n = Core.SupSkinNames.Length; Mod.SupSkin = ((value % n) + n) % n; } } }
         /// <summary>Body build, 0..1; 0 if the mod isn't loaded.</summary>
-        public static float SupplierBuild { get { return C != null ? C.SupWeight : 0f; } set { if (C != null) C.SupWeight = Mathf.Clamp01(value); } }
+        public static float SupplierBuild { get { return Mod != null ? Mod.SupWeight : 0f; } set { if (Mod != null) Mod.SupWeight = Mathf.Clamp01(value); } }
         /// <summary>The whole look as one persistable string. Empty if the mod isn't loaded.</summary>
-        public static string SupplierLook { get { return C != null ? C.SupLookString() : ""; } set { if (C != null) C.SupLoadLookString(value); } }
+        public static string SupplierLook { get { return Mod != null ? Mod.SupLookString() : ""; } set { if (Mod != null) Mod.SupLoadLookString(value); } }
 
         // ------------------------------------------------------------------
         // Bank (advanced)
         // ------------------------------------------------------------------
-        public static float GetBankBalance() { return IsReady ? C.ApiBalance() : 0f; }
+        public static float GetBankBalance() { return IsReady ? Mod.ApiBalance() : 0f; }
 
         /// <summary>Add money to the bank with a note. The amount can be negative (withdraw).
         /// No-op if the mod isn't ready.</summary>
-        public static void AddBankMoney(float amount, string note) { if (IsReady) C.ApiAddMoney(amount, note); }
+        public static void AddBankMoney(float amount, string note) { if (IsReady) Mod.ApiAddMoney(amount, note); }
     }
 }
