@@ -24,7 +24,7 @@ namespace CryptoMod
         /// This is sqrt(1440). Per-step noise is DailyVol / 37.947, so 1440 independent steps add
         /// up to DailyVol.
         /// </summary>
-        const float SqrtDay = 37.94733f;
+        internal const float SqrtDay = 37.94733f;
 
         public Coin(string name, string symbol, string geckoId, float price, float dailyVol, float beta, float eventSens, Color accent, bool stable = false)
         {

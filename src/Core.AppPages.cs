@@ -75,7 +75,7 @@ namespace CryptoMod
             float screenH = rootRT.rect.height, screenW = rootRT.rect.width;
             if (screenH < 20f || screenW < 20f) { screenH = 500f; screenW = 900f; }
             // Sizes given in multiples of U follow the canvas height. One U is screenH / MaxTemp.
-            U = screenH / MaxTemp * 1f;
+            U = screenH / MaxTemp * FontScale;
             // With U at 5, 10 / (5 * 1.3) is about 1.54. A smaller U gives a larger value, capped
             // at 6.
             cornerMult = Mathf.Clamp(10f / (U * 1.3f), SewerChance, 6f);
@@ -107,7 +107,7 @@ namespace CryptoMod
             lastShownPrice = coins[sel].Price;
             // -1 matches no page index.
             page = -1;
-            ShowPage(5);
+            ShowPage(PHome);
         }
 
         // ---------------- Market ----------------
@@ -136,7 +136,7 @@ namespace CryptoMod
                 bool active = i == 0;
                 sortLabels[i] = NewText("L", hd.transform, active ? 0.06f : 0.04f, 0f, active ? 0.80f : 0.74f, 1f,
                     hn[i], 1.8f, cDim, active ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight, true);
-                sortArrows[i] = NewIcon("A", hd.transform, active ? 0.82f : 0.76f, SewerChance, active ? 0.96f : 0.96f, DeskH,
+                sortArrows[i] = NewIcon("A", hd.transform, active ? 0.82f : 0.76f, SewerChance, 0.96f, DeskH,
                     Gfx.TriDown, cAccent);
             }
             var resetBtn = NewBtn("SortReset", t, 0.02f, 0.092f, 0.02f, 0.142f, cPanel2, "", 1f, cText,
@@ -145,8 +145,8 @@ namespace CryptoMod
 
             var mlist = NewImage("MList", t, 0.012f, 0.15f, 0.632f, 0.988f, new Color(0f, 0f, 0f, 0f), false);
             marketZone = AddZone(mlist.gameObject);
-            mRows = new MarketRow[9];
-            for (int i = 0; i < 9; i++)
+            mRows = new MarketRow[MarketRows];
+            for (int i = 0; i < MarketRows; i++)
             {
                 int slot = i; var row = new MarketRow();
                 float f = i / 9f;
@@ -225,7 +225,7 @@ namespace CryptoMod
             NewBtn("MBuy", dt, 0.05f, 0.768f, 0.49f, 0.858f, cBuy, "BUY", 2.4f, Color.white, () => MarketTrade(true), 0.85f);
             NewBtn("MSell", dt, 0.51f, 0.768f, 0.95f, 0.858f, cSell, "SELL", 2.4f, Color.white, () => MarketTrade(false), 0.85f);
             NewBtn("MChart", dt, 0.05f, 0.875f, 0.95f, 0.965f, cAccentSoft, "OPEN CHART", 2.1f, cText,
-                () => { ShowPage(0); viewOffset = 0; chartDirty = true; }, 0.9f);
+                () => { ShowPage(PDash); viewOffset = 0; chartDirty = true; }, 0.9f);
         }
 
         // ---------------- Portfolio ----------------
@@ -245,15 +245,15 @@ namespace CryptoMod
                 NewText("L", card.transform, 0.07f, 0.06f, 0.95f, 0.38f, ptitle[i], 1.7f, cDim, TextAnchor.MiddleLeft, true);
                 pCardVal[i] = NewText("V", card.transform, 0.07f, 0.38f, 0.95f, 0.92f, "$0.00", 2.8f, cText, TextAnchor.MiddleLeft, true);
             }
-            string[] ph = { "COIN", "AMOUNT", "PRICE", "AVG BUY", "VALUE", "P/L", "P/L %" };
+            string[] colHeads = { "COIN", "AMOUNT", "PRICE", "AVG BUY", "VALUE", "P/L", "P/L %" };
             float[] p0 = { 0.065f, 0.17f, 0.295f, 0.415f, 0.535f, 0.655f, 0.770f };
             float[] p1 = { 0.170f, 0.295f, 0.415f, 0.535f, 0.655f, 0.770f, 0.865f };
             for (int i = 0; i < 7; i++)
                 NewText("H" + i, t, 0.012f + 0.935f * p0[i], 0.222f, 0.012f + 0.935f * p1[i], 0.262f,
-                    ph[i], 1.7f, cDim, i == 0 ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight, true);
+                    colHeads[i], 1.7f, cDim, i == 0 ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight, true);
             var plist = NewImage("PList", t, 0.012f, 0.265f, 0.947f, 0.835f, new Color(0f, 0f, 0f, 0f), false);
             portZone = AddZone(plist.gameObject);
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < PortRows; i++)
             {
                 // slot is copied so each row's handlers keep their own index.
                 int slot = i; float f = i / 6f;
@@ -288,15 +288,15 @@ namespace CryptoMod
             pSellName = NewText("Coin", bt, 0.06f, 0.04f, 0.19f, 0.52f, "", 2.2f, cText, TextAnchor.MiddleLeft, true);
             pSellOwned = NewText("Owned", bt, 0.06f, 0.50f, 0.19f, 0.96f, "", 1.7f, cDim, TextAnchor.MiddleLeft, false);
             pSellField = NewInput("Qty", bt, 0.195f, 0.16f, 0.36f, 0.84f, "Amount", true, s => { pSellQty = ParseQty(s); forceRefresh = true; });
-            float[] pp = { SewerChance, 0.50f, DeskH, 1.0f };
-            string[] pl = { "25%", "50%", "75%", "100%" };
+            float[] pcts = { SewerChance, 0.50f, DeskH, 1.0f };
+            string[] pctLabels = { "25%", "50%", "75%", "100%" };
             for (int i = 0; i < 4; i++)
             {
-                float pc = pp[i];
+                float pct = pcts[i];
                 // Buttons are 0.057 wide on a 0.062 step. The fourth ends at 0.611, clear of the
                 // total text at 0.62.
                 float fx = 0.368f + i * 0.062f;
-                NewBtn("P" + i, bt, fx, 0.16f, fx + 0.057f, 0.84f, cPanel, pl[i], 1.8f, cText, () => SetSellPercent(pc), 0.85f);
+                NewBtn("P" + i, bt, fx, 0.16f, fx + 0.057f, 0.84f, cPanel, pctLabels[i], 1.8f, cText, () => SetSellPercent(pct), 0.85f);
             }
             pSellTotal = NewText("Total", bt, 0.62f, 0.04f, 0.80f, 0.96f, "", 2.0f, cText, TextAnchor.MiddleLeft, true);
             var sellnow = NewBtn("SellNow", bt, 0.80f, 0.14f, 0.99f, 0.86f, cSell, "SELL", 2.3f, Color.white, PortfolioSell, 0.85f);
@@ -340,9 +340,9 @@ namespace CryptoMod
             // Snaps to the full holding when the amount is within 0.001% of Owned, so a slightly
             // rounded entry still empties the position. With Owned 2.0 the tolerance is 0.00002,
             // so 1.99999 sells all 2.0. With Owned 0, only an exact 0 snaps.
-            float qty = Mathf.Abs(pSellQty - coin.Owned) <= coin.Owned * 0.00001f ? coin.Owned : pSellQty;
+            float sellQty = Mathf.Abs(pSellQty - coin.Owned) <= coin.Owned * 0.00001f ? coin.Owned : pSellQty;
             // If the trade fails, the amount stays in place for another try.
-            if (ExecuteTrade(coin, qty, false))
+            if (ExecuteTrade(coin, sellQty, false))
             {
                 pSellQty = 0f;
                 pSellField.SetTextWithoutNotify("");
@@ -367,7 +367,7 @@ namespace CryptoMod
                     htitle[i], 1.7f, cDim, i < 3 ? TextAnchor.MiddleLeft : TextAnchor.MiddleRight, true);
             var hl = NewImage("HList", t, 0.012f, 0.140f, 0.947f, 0.988f, new Color(0f, 0f, 0f, 0f), false);
             histZone = AddZone(hl.gameObject);
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < HistRows; i++)
             {
                 float f = i / 9f;
                 var row = NewImage("HRow" + i, hl.transform, 0f, f + 0.005f, 1f, f + 1f / 9f - 0.005f, cPanel2, true);

@@ -40,7 +40,7 @@ namespace CryptoMod
             }
             // At most two events per game day. The next roll moves into the following day, offset
             // by a random number of minutes (the int Range max is exclusive).
-            if (eventsToday >= 2)
+            if (eventsToday >= EventsPerDayMax)
             {
                 // daily cap reached: defer to the next day instead of skipping
                 nextEventMin = (day + 1) * 1440 + UnityEngine.Random.Range(Pts1H, 12 * 60);
@@ -48,11 +48,11 @@ namespace CryptoMod
             }
 
             // hard floor between any two events, even on catch-up batches
-            if (totalGameMin - lastEventMin < 6 * 60)
+            if (totalGameMin - lastEventMin < EventCooldown)
             {
                 // For example, with the last event at minute 600 and now at 800, the next one is
                 // no earlier than 960 plus the random offset.
-                nextEventMin = lastEventMin + 6 * 60 + UnityEngine.Random.Range(ByteLogMax, 240);
+                nextEventMin = lastEventMin + EventCooldown + UnityEngine.Random.Range(ByteLogMax, 240);
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace CryptoMod
             List<Coin> tradable = Tradable();
             Coin pick = tradable[UnityEngine.Random.Range(0, tradable.Count)];
             int roll = UnityEngine.Random.Range(0, 100);
-            bool crashTonight = false;
+            bool wasCrash = false;
 
             // This branch is tested before the others. Right after a crash, rolls 0–34 all become
             // a recovery, so no bull run or broad crash can follow. Hype only happens on 35–48.
@@ -109,7 +109,7 @@ namespace CryptoMod
                     Push(c, -down * c.EventSens * UnityEngine.Random.Range(0.6f, 1.3f),
                             UnityEngine.Random.Range(120, 6 * 60));
                 AddNews("Market crash: heavy selling across crypto", false);
-                crashTonight = true;
+                wasCrash = true;
             }
             else if (roll < 49)                       // 20% hype pump
             {
@@ -164,7 +164,7 @@ namespace CryptoMod
 
             // Only a broad crash sets this, and any other event clears it. A recovery can
             // therefore only follow directly on a crash.
-            lastEventWasCrash = crashTonight;
+            lastEventWasCrash = wasCrash;
         }
 
         void Push(Coin c, float totalMove, int minutes)
@@ -201,7 +201,7 @@ namespace CryptoMod
         {
             float avg = 0f;
             List<Coin> tradable = Tradable();
-            foreach (Coin c in tradable) avg += c.ChangePct(1440);
+            foreach (Coin c in tradable) avg += c.ChangePct(Pts24H);
             // Max(1, …) keeps an empty list from dividing by zero. That case reads as "Stable".
             avg /= Mathf.Max(1, tradable.Count);
             // Average ChangePct over 1440 minutes. Above 2 is bullish, below -2 is bearish.
@@ -236,7 +236,7 @@ namespace CryptoMod
                     return;
                 }
                 object ph = GetPlayerSingleton(phoneType);
-                object ac = GetPlayerSingleton(appsCanvasType);
+                object appsCanvas = GetPlayerSingleton(appsCanvasType);
                 HomeScreen home = PlayerSingleton<HomeScreen>.Instance;
 
                 if (open)
@@ -247,7 +247,7 @@ namespace CryptoMod
                     // active does not block it.
                     if (activeApp != null && activeApp != appRoot) return;
 
-                    CallMethod(ac, "SetIsOpen", true);
+                    CallMethod(appsCanvas, "SetIsOpen", true);
                     // The root must be active before BuildUi runs on first open.
                     appRoot.SetActive(true);
                     if (!uiBuilt) BuildUi();
@@ -265,7 +265,7 @@ namespace CryptoMod
                     // Cleared before any phone call, so a re-entrant close through
                     // OnPhoneCloseApps or SetAppOpen returns early instead of recursing.
                     isOpen = false;
-                    CallMethod(ac, "SetIsOpen", false);
+                    CallMethod(appsCanvas, "SetIsOpen", false);
                     if (home != null) home.SetIsOpen(true);
                     GameObject cur = GetStatic(phoneType, "ActiveApp") as GameObject;
                     // ActiveApp is cleared only if it still points at our screen, so another app's
@@ -445,15 +445,15 @@ namespace CryptoMod
                 btn.onClick.AddListener(Compat.UA(delegate { ToggleApp(); }));
 
                 // register with the phone's UI system for controller selection
-                Il2CppSystem.Collections.Generic.List<Button> il = home.appIcons;
+                Il2CppSystem.Collections.Generic.List<Button> icons = home.appIcons;
                 // Added only once, so controller selection includes the icon.
-                if (il != null && !il.Contains(btn)) il.Add(btn);
+                if (icons != null && !icons.Contains(btn)) icons.Add(btn);
                 try
                 {
                     object panel = Compat.Get(home, "uiPanel");
                     System.Type selType = FindTypeByName("UISelectable");
-                    Component sel = selType != null ? Compat.GetComp(appIcon, selType) : null;
-                    if (panel != null && sel != null) CallMethod(panel, "AddSelectable", sel);
+                    Component selectable = selType != null ? Compat.GetComp(appIcon, selType) : null;
+                    if (panel != null && selectable != null) CallMethod(panel, "AddSelectable", selectable);
                 }
                 catch { }
 
@@ -507,7 +507,7 @@ namespace CryptoMod
                 for (int i = 0; i < texts.Length; i++)
                     if (texts[i].font != null) { uiFont = texts[i].font; break; }
             }
-            if (uiFont == null) uiFont = Font.CreateDynamicFontFromOSFont("Arial", (int)SlotFan0);
+            if (uiFont == null) uiFont = Font.CreateDynamicFontFromOSFont("Arial", SlotFan0);
 
             // Runs each time a new container is made, so the exit listener follows the current
             // screen.
@@ -744,7 +744,7 @@ namespace CryptoMod
             f.lineType = InputField.LineType.SingleLine;
             // Numeric fields accept decimal input only, up to 16 characters.
             f.characterValidation = numeric ? InputField.CharacterValidation.Decimal : InputField.CharacterValidation.None;
-            f.characterLimit = numeric ? 16 : (int)SlotFan0;
+            f.characterLimit = numeric ? 16 : SlotFan0;
             f.onValueChanged.AddListener(Compat.UA<string>(delegate(string v) { onChange(v); }));
             return f;
         }

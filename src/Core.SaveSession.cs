@@ -35,10 +35,10 @@ namespace CryptoMod
 				cleanupPatched = true;
 				try
 				{
-					System.Reflection.MethodInfo t = HarmonyLib.AccessTools.Method(typeof(Il2CppScheduleOne.Persistence.SaveManager), "ClearBaseLevelOutdatedSaves");
-					System.Reflection.MethodInfo m = typeof(Core).GetMethod("CleanupPrefix", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-					if (t != null && m != null)
-						base.HarmonyInstance.Patch((System.Reflection.MethodBase)t, new HarmonyMethod(m));
+					System.Reflection.MethodInfo original = HarmonyLib.AccessTools.Method(typeof(Il2CppScheduleOne.Persistence.SaveManager), "ClearBaseLevelOutdatedSaves");
+					System.Reflection.MethodInfo prefix = typeof(Core).GetMethod("CleanupPrefix", AnyStatic);
+					if (original != null && prefix != null)
+						HarmonyInstance.Patch(original, new HarmonyMethod(prefix));
 					else
 						LoggerInstance.Warning("Could not find the game's save clean-up method.");
 				}
@@ -51,9 +51,9 @@ namespace CryptoMod
 			// a later call tries again.
 			if (saveHooks || !Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.InstanceExists)
 				return;
-			Il2CppScheduleOne.Persistence.SaveManager s = Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.Instance;
-			s.onSaveStart.AddListener(Compat.UA(new Action(this.OnGameSaveStart)));
-			s.onSaveComplete.AddListener(Compat.UA(new Action(this.OnGameSaveComplete)));
+			Il2CppScheduleOne.Persistence.SaveManager saveManager = Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.SaveManager>.Instance;
+			saveManager.onSaveStart.AddListener(Compat.UA(OnGameSaveStart));
+			saveManager.onSaveComplete.AddListener(Compat.UA(OnGameSaveComplete));
 			saveHooks = true;
 		}
 
@@ -283,10 +283,9 @@ namespace CryptoMod
 				var si = Il2CppScheduleOne.DevUtilities.Singleton<Il2CppScheduleOne.Persistence.LoadManager>.Instance.ActiveSaveInfo;
 				if (si != null)
 				{
-					var d = si.DateCreated;
 					// The organisation name goes through Esc, so splitting on ';' yields exactly
 					// two parts.
-					return (d.Ticks).ToString(Inv) + ";" + Esc(si.OrganisationName);
+					return si.DateCreated.Ticks.ToString(Inv) + ";" + Esc(si.OrganisationName);
 				}
 			}
 			catch { }
@@ -343,7 +342,7 @@ namespace CryptoMod
 			{
 				int n = c.Pts.Count;
 				// Only the newest 1440 points are written at full resolution.
-				int start = Mathf.Max(0, n - 1440);
+				int start = Mathf.Max(0, n - Pts24H);
 				sb.Append("M;").Append(c.Symbol).Append(';')
 				  .Append(c.Anchor.ToString("R", Inv)).Append(';')
 				  .Append(c.Trend.ToString("R", Inv)).Append(';')
@@ -428,9 +427,9 @@ namespace CryptoMod
 						PcParseLine(f);
 					else if (f[0] == "PCH" && f.Length >= 8)
 						RigParseLine(f);
-					else if ((f[0] == "BOX" || f[0] == "PWR"))
+					else if (f[0] == "BOX" || f[0] == "PWR")
 						MiningParseLine(f);
-					else if ((f[0] == "BYT" || f[0] == "BYM"))
+					else if (f[0] == "BYT" || f[0] == "BYM")
 						ByteParseLine(f);
 					else if (f[0] == "BMT")
 						MeetParseLine(f);
@@ -471,10 +470,10 @@ namespace CryptoMod
 			if (anchor <= 0f) return false;
 			// Both lists are read and the anchor and point count are checked before the coin is
 			// changed, so a line that fails these checks leaves the coin as it was.
-			var headL = ParseList(f[8]);
+			var hourly = ParseList(f[8]);
 			int headStart = int.Parse(f[9], Inv);
-			var pts60 = ParseList(f[10]);
-			if (pts60.Count < 2) return false;
+			var recent = ParseList(f[10]);
+			if (recent.Count < 2) return false;
 			c.Anchor = anchor;
 			c.Trend = float.Parse(f[3], Inv);
 			c.EventDrift = float.Parse(f[4], Inv);
@@ -485,12 +484,12 @@ namespace CryptoMod
 			// Each gap between nodes, including the one from the last hourly sample to the first
 			// full-resolution point, is refilled with Pts1H synthetic points. This matches the
 			// spacing BuildSaveString used when it thinned the history.
-			var nodes = new List<float>(headL);
-			nodes.Add(pts60[0]);
-			float sigma = c.DailyVol / 37.94733f;
+			var nodes = new List<float>(hourly);
+			nodes.Add(recent[0]);
+			float sigma = c.DailyVol / Coin.SqrtDay;
 			for (int i = 0; i < nodes.Count - 1; i++)
 				AppendBridge(c.Pts, nodes[i], nodes[i + 1], Pts1H, sigma);
-			c.Pts.AddRange(pts60);
+			c.Pts.AddRange(recent);
 			// Drop the oldest points so the rebuilt history never exceeds MaxPoints.
 			if (c.Pts.Count > MaxPoints)
 				c.Pts.RemoveRange(0, c.Pts.Count - MaxPoints);
@@ -833,7 +832,7 @@ namespace CryptoMod
 			{
 				// The double modulo keeps the result in 0 to 1439 even when minutesAgo exceeds
 				// lastDaily. For example, 30 and 90 give -60, which becomes 1380.
-				int m = (int)((((long)lastDaily - (long)minutesAgo) % 1440L + 1440L) % 1440L);
+				int m = (int)((((long)lastDaily - minutesAgo) % 1440L + 1440L) % 1440L);
 				if (miTo24 == null) miTo24 = FindStatic(timeType, "Get24HourTimeFromMinSum", typeof(int));
 				if (miTo12 == null) miTo12 = FindStatic(timeType, "Get12HourTime", typeof(float));
 				if (miTo24 == null || miTo12 == null)
@@ -899,10 +898,10 @@ namespace CryptoMod
 			float u = Mathf.Clamp(UnityEngine.Random.value, 0.0001f, 0.9999f);
 			// There is a fixed 360-minute minimum plus an exponential wait whose mean is
 			// EventMeanExtra. For example, u = e^-1 adds exactly EventMeanExtra.
-			float interval = 360f - Mathf.Log(u) * EventMeanExtra;
+			float interval = EventCooldown - Mathf.Log(u) * EventMeanExtra;
 			// The cap is a little under 5760 minutes, with up to 600 minutes randomly taken off.
-			interval = Mathf.Min(interval, 5760f - UnityEngine.Random.Range(0f, 600f));
-			nextEventMin = from + Mathf.Max(360, Mathf.RoundToInt(interval));
+			interval = Mathf.Min(interval, EventMaxGap - UnityEngine.Random.Range(0f, 600f));
+			nextEventMin = from + Mathf.Max(EventCooldown, Mathf.RoundToInt(interval));
 		}
 	}
 }

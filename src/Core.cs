@@ -113,13 +113,13 @@ public partial class Core : MelonMod
     private bool refLive, refFetching;      // reference prices below are real when refLive is true
 
     // ======================================================= world clock
-    private System.Type timeType;     // typeof(TimeControlMod.TimeControlMod)
+    private System.Type timeType;     // typeof(Il2CppScheduleOne.GameTime.TimeManager)
     /// <summary>
     /// A long keeps the minute count from overflowing over a very long career.
     /// </summary>
     private long totalGameMin;              // global in-game minutes since the FIRST session ever
     private int eventsToday;
-    private int timeMode;             // 0 = undecided, 1 = TimeControlMod, 2 = free
+    private int timeMode;             // 0 = undecided, 1 = in-game clock (TimeManager), 2 = free
     private float timeFailTimer;      // retry backoff while the source is unreadable
     private float realTickTimer;      // seconds since we last ticked, measured with REAL time
 
