@@ -42,7 +42,7 @@ namespace CryptoMod
             rangeSel = idx;
             // 0 is Pts1H, 1 is 1440 points, 2 is Pts7D, and anything else is int.MaxValue, which
             // clamping turns into the whole history.
-            viewSpan = idx == 0 ? Pts1H : idx == 1 ? 1440 : idx == 2 ? Pts7D : int.MaxValue;
+            viewSpan = idx == 0 ? Pts1H : idx == 1 ? Pts24H : idx == 2 ? Pts7D : int.MaxValue;
             viewOffset = 0;
             forceRefresh = true; chartDirty = true; chartFade = 1f;
             if (uiBuilt) SaveSettings();
@@ -57,8 +57,7 @@ namespace CryptoMod
 
         private void Zoom(float factor, float anchor)
         {
-            Coin c = coins[sel];
-            int total = c.Pts.Count;
+            int total = coins[sel].Pts.Count;
             if (total < ByteLogMax) return;
             int span = Mathf.Clamp(viewSpan, MeetLeadMin, total - 1);
             int start = Mathf.Clamp(viewOffset, 0, total - 1 - span);
@@ -79,8 +78,7 @@ namespace CryptoMod
 
         private void Pan(float points)
         {
-            Coin c = coins[sel];
-            int total = c.Pts.Count;
+            int total = coins[sel].Pts.Count;
             int span = Mathf.Clamp(viewSpan, MeetLeadMin, total - 1);
             // Accumulate fractional movement so nothing is lost at deep zoom.
             panRemainder += points;
@@ -200,10 +198,9 @@ namespace CryptoMod
             {
                 float total = Round2(units * c.Price);
                 if (total < 0.01f) { Toast("Amount is too small", cDown); return false; }
-                float bal = GetBalance();
                 // The small slack accepts a total that differs from the balance by less than half
                 // a cent.
-                if (total > bal + 0.004f)
+                if (total > GetBalance() + 0.004f)
                 {
                     Toast("Not enough card balance (need " + Mon(total.ToString("N2", Inv)) + ")", cDown);
                     return false;
@@ -314,49 +311,48 @@ namespace CryptoMod
 
             if (!newsOpen)
             {
-                if (page == 0)
+                if (page == PDash)
                 {
-                    float bw = Wheel(stripZone);
-                    if (bw != 0f) { stripScroll += bw > 0f ? -1 : 1; sparkDirty = true; forceRefresh = true; }
-                    float szw = Wheel(chartZone);
-                    if (szw != 0f)
+                    float stripWheel = Wheel(stripZone);
+                    if (stripWheel != 0f) { stripScroll += stripWheel > 0f ? -1 : 1; sparkDirty = true; forceRefresh = true; }
+                    float chartWheel = Wheel(chartZone);
+                    if (chartWheel != 0f)
                     {
-                        float axf = 1f - line.AxisFrac;
+                        float plotFrac = 1f - line.AxisFrac;
                         // FracX covers the whole zone, axis included, so it is divided by the
                         // plot's share. A negative FracX anchors the zoom at the right edge.
-                        float anc = chartZone.FracX >= 0f ? Mathf.Clamp01(chartZone.FracX / axf) : 1f;
+                        float anc = chartZone.FracX >= 0f ? Mathf.Clamp01(chartZone.FracX / plotFrac) : 1f;
                         // 0.8 and 1.25 are reciprocals, so one step in and one step out restore
                         // the span, up to rounding.
-                        Zoom(szw > 0f ? 0.8f : 1.25f, anc);
+                        Zoom(chartWheel > 0f ? 0.8f : 1.25f, anc);
                     }
                     float drag = chartZone.TakeDragX();
                     if (Mathf.Abs(drag) > 0.0001f)
                     {
-                        Coin dc = coins[sel];
-                        int span = Mathf.Clamp(viewSpan, MeetLeadMin, Mathf.Max(21, dc.Pts.Count - 1));
+                        int span = Mathf.Clamp(viewSpan, MeetLeadMin, Mathf.Max(21, coins[sel].Pts.Count - 1));
                         float w = chartZone.Width * (1f - line.AxisFrac);
                         // Converts pixels to points. A drag across the full plot width moves by
                         // one whole span.
                         if (w > 1f) Pan(drag / w * span); // grab-the-chart feel
                     }
                 }
-                else if (page == 5)
+                else if (page == PHome)
                 {
                     float fw = Wheel(favZone);
                     if (fw != 0f) { favScroll += fw > 0f ? -1 : 1; forceRefresh = true; sparkDirty = true; }
                 }
-                else if (page == 1)
+                else if (page == PMarket)
                 {
                     float ww = Wheel(marketZone);
                     // Market rows scroll two at a time. The other lists scroll one.
                     if (ww != 0f) { marketScroll += ww > 0f ? -2 : 2; forceRefresh = true; sparkDirty = true; }
                 }
-                else if (page == 3)
+                else if (page == PHist)
                 {
                     float ww = Wheel(histZone);
                     if (ww != 0f) { histScroll += ww > 0f ? -1 : 1; forceRefresh = true; }
                 }
-                else if (page == 2)
+                else if (page == PPort)
                 {
                     float ww = Wheel(portZone);
                     if (ww != 0f) { portScroll += ww > 0f ? -1 : 1; forceRefresh = true; }
@@ -372,7 +368,7 @@ namespace CryptoMod
                 RefreshAll();
             }
 
-            if (chartDirty && page == 0)
+            if (chartDirty && page == PDash)
             {
                 chartDirty = false;
                 RefreshChart();
@@ -424,15 +420,15 @@ namespace CryptoMod
 
         private void UpdateHover()
         {
-            if (page != 0 || newsOpen || vN < 2 || chartZone == null || !chartZone.Inside || chartZone.FracX < 0f)
+            if (page != PDash || newsOpen || vN < 2 || chartZone == null || !chartZone.Inside || chartZone.FracX < 0f)
             {
                 // int.MinValue + 1 marks the hidden state and differs from the rebuild marker, so
                 // the hover is hidden only once.
                 if (lastHoverKey != int.MinValue + 1) { SetHoverVisible(false); lastHoverKey = int.MinValue + 1; }
                 return;
             }
-            float axisFrac = 1f - line.AxisFrac;
-            float fx = chartZone.FracX / axisFrac;
+            float plotFrac = 1f - line.AxisFrac;
+            float fx = chartZone.FracX / plotFrac;
             // A pointer over the price axis hides the hover.
             if (fx > 1f)
             {
@@ -491,16 +487,16 @@ namespace CryptoMod
             // Uses the same mapping as the y labels, with 5% margins: vLo maps to 0.05 and vHi to
             // 0.95.
             float fyHover = 0.05f + (tPrice - vLo) / spany * 0.9f;
-            float axisRel = fx * axisFrac;
+            float zoneX = fx * plotFrac;
             float px = Mathf.Max(1f, U * 0.2f);
-            Place(crossV, axisRel, 0f, axisRel, 1f);
+            Place(crossV, zoneX, 0f, zoneX, 1f);
             crossV.offsetMin = new Vector2(-px * 0.5f, 0f);
             crossV.offsetMax = new Vector2(px * 0.5f, 0f);
-            Place(crossH, 0f, fyHover, axisFrac, fyHover);
+            Place(crossH, 0f, fyHover, plotFrac, fyHover);
             crossH.offsetMin = new Vector2(0f, -px * 0.5f);
             crossH.offsetMax = new Vector2(0f, px * 0.5f);
             float d = U * DeskH;
-            Place(crossDot, axisRel, fyHover, axisRel, fyHover);
+            Place(crossDot, zoneX, fyHover, zoneX, fyHover);
             crossDot.offsetMin = new Vector2(-d, -d);
             crossDot.offsetMax = new Vector2(d, d);
 
@@ -510,8 +506,8 @@ namespace CryptoMod
             float tw = 0.34f, th = 0.33f;
             // The tooltip goes right of the cursor in the left 55% of the plot and left of it
             // otherwise. It drops low when the cursor is high.
-            float tx = axisRel < axisFrac * 0.55f ? axisRel + 0.02f : axisRel - 0.02f - tw;
-            tx = Mathf.Clamp(tx, 0.005f, axisFrac - tw - 0.005f);
+            float tx = zoneX < plotFrac * 0.55f ? zoneX + 0.02f : zoneX - 0.02f - tw;
+            tx = Mathf.Clamp(tx, 0.005f, plotFrac - tw - 0.005f);
             float ty = fyHover > 0.55f ? 0.04f : 0.63f;
             Place(tipRT, tx, ty, tx + tw, ty + th);
             tipL1.text = Lang.T(l1);
@@ -548,7 +544,7 @@ namespace CryptoMod
                     int r;
                     if (key == 0) r = string.Compare(coins[a].Name, coins[b].Name, StringComparison.OrdinalIgnoreCase);
                     else if (key == 1) r = coins[a].Price.CompareTo(coins[b].Price);
-                    else if (key == 2) r = coins[a].ChangePct(1440).CompareTo(coins[b].ChangePct(1440));
+                    else if (key == 2) r = coins[a].ChangePct(Pts24H).CompareTo(coins[b].ChangePct(Pts24H));
                     else r = coins[a].ChangePct(Pts7D).CompareTo(coins[b].ChangePct(Pts7D));
                     if (desc) r = -r;
                     // Ties fall back to catalog index, which keeps the order fixed between
@@ -556,7 +552,7 @@ namespace CryptoMod
                     return r != 0 ? r : a.CompareTo(b);
                 });
             }
-            marketScroll = Mathf.Clamp(marketScroll, 0, Mathf.Max(0, marketOrder.Count - 9));
+            marketScroll = Mathf.Clamp(marketScroll, 0, Mathf.Max(0, marketOrder.Count - MarketRows));
         }
 
         private void RefreshAll()
@@ -571,12 +567,12 @@ namespace CryptoMod
 
             switch (page)
             {
-                case 5: RefreshHome(); break;
-                case 0: RefreshDash(); break;
-                case 1: RefreshMarket(); break;
-                case 2: RefreshPortfolio(); break;
-                case 3: RefreshHistory(); break;
-                case 4: RefreshSettings(); break;
+                case PHome: RefreshHome(); break;
+                case PDash: RefreshDash(); break;
+                case PMarket: RefreshMarket(); break;
+                case PPort: RefreshPortfolio(); break;
+                case PHist: RefreshHistory(); break;
+                case PSet: RefreshSettings(); break;
             }
             // Cleared only after the page refresh has used it, so sparklines are rebuilt only when
             // flagged.
@@ -623,8 +619,8 @@ namespace CryptoMod
         {
             mEmpty.gameObject.SetActive(marketOrder.Count == 0);
             // Narrow page-indicator column: the visible row range stacked on separate lines.
-            mCount.text = Lang.T(marketOrder.Count > 9
-                ? (marketScroll + 1) + "\n-\n" + Mathf.Min(marketOrder.Count, marketScroll + 9) + "\n\nof\n" + marketOrder.Count
+            mCount.text = Lang.T(marketOrder.Count > MarketRows
+                ? (marketScroll + 1) + "\n-\n" + Mathf.Min(marketOrder.Count, marketScroll + MarketRows) + "\n\nof\n" + marketOrder.Count
                 : "");
             for (int i = 0; i < 5; i++)
             {
@@ -636,7 +632,7 @@ namespace CryptoMod
                 sortArrows[i].sprite = sortDesc ? Gfx.TriDown : Gfx.TriUp;
             }
 
-            for (int r = 0; r < 9; r++)
+            for (int r = 0; r < MarketRows; r++)
             {
                 MarketRow row = mRows[r];
                 int m = marketScroll + r;
@@ -655,7 +651,7 @@ namespace CryptoMod
                 row.name.text = Lang.T(c.Name);
                 row.star.gameObject.SetActive(IsFav(c.Symbol));
                 row.price.text = Lang.T(Mon(FmtPrice(c.Price)));
-                float ch24 = c.ChangePct(1440), ch7 = c.ChangePct(Pts7D);
+                float ch24 = c.ChangePct(Pts24H), ch7 = c.ChangePct(Pts7D);
                 row.c24.text = Lang.T(Pct(ch24, "0.0"));
                 row.c24.color = ch24 >= 0f ? cUp : cDown;
                 row.c7.text = Lang.T(Pct(ch7, "0.0"));
@@ -671,17 +667,17 @@ namespace CryptoMod
                 }
             }
 
-            Coin t = coins[sel];
-            mdIcon.color = t.Accent;
-            mdLetter.text = Lang.T(t.Symbol.Substring(0, 1));
-            mdName.text = Lang.T(t.Name);
-            mdSym.text = Lang.T(t.Symbol + " / USD");
-            mdStar.color = IsFav(t.Symbol) ? cGold : cDim;
-            mdPrice.text = Lang.T(Mon(FmtPrice(t.Price)));
-            int[] ranges = { Pts1H, 1440, Pts7D };
+            Coin selCoin = coins[sel];
+            mdIcon.color = selCoin.Accent;
+            mdLetter.text = Lang.T(selCoin.Symbol.Substring(0, 1));
+            mdName.text = Lang.T(selCoin.Name);
+            mdSym.text = Lang.T(selCoin.Symbol + " / USD");
+            mdStar.color = IsFav(selCoin.Symbol) ? cGold : cDim;
+            mdPrice.text = Lang.T(Mon(FmtPrice(selCoin.Price)));
+            int[] ranges = { Pts1H, Pts24H, Pts7D };
             for (int i = 0; i < 3; i++)
             {
-                float ch = t.ChangePct(ranges[i]);
+                float ch = selCoin.ChangePct(ranges[i]);
                 mdChg[i].text = Lang.T(Pct(ch, "0.0"));
                 mdChg[i].color = ch >= 0f ? cUp : cDown;
                 Color pc = ch >= 0f ? cUp : cDown;
@@ -689,24 +685,24 @@ namespace CryptoMod
             }
             if (sparkDirty)
             {
-                FillSeries(t, 1440, mdBuf, mdBuf.Length);
+                FillSeries(selCoin, Pts24H, mdBuf, mdBuf.Length);
                 mdSpark.Pts = mdBuf;
                 mdSpark.Count = mdBuf.Length;
                 mdSpark.LineColor = (mdBuf[mdBuf.Length - 1] >= mdBuf[0]) ? cUp : cDown;
                 mdSpark.SetVerticesDirty();
             }
-            float val = t.Owned * t.Price;
-            mdOwned.text = Lang.T(FmtQty(t.Owned) + " " + t.Symbol);
-            mdValue.text = Lang.T(Mon(val.ToString("N2", Inv)));
-            if (t.Owned > 0f)
+            float holdValue = selCoin.Owned * selCoin.Price;
+            mdOwned.text = Lang.T(FmtQty(selCoin.Owned) + " " + selCoin.Symbol);
+            mdValue.text = Lang.T(Mon(holdValue.ToString("N2", Inv)));
+            if (selCoin.Owned > 0f)
             {
                 // Profit or loss is the current value minus the remaining cost basis.
-                float pl = val - t.Invested;
+                float pl = holdValue - selCoin.Invested;
                 mdPl.text = Lang.T(SignedMoney(pl));
                 mdPl.color = pl >= 0f ? cUp : cDown;
             }
             else mdPl.text = "";
-            float total = Round2(mQty * t.Price);
+            float total = Round2(mQty * selCoin.Price);
             mdTotal.text = Lang.T(mQty > 0f
                 ? "Total: " + Mon(total.ToString("N2", Inv)) + "   Card: " + Mon(GetBalance().ToString("N0", Inv))
                 : "Card balance: " + Mon(GetBalance().ToString("N2", Inv)));
@@ -808,7 +804,7 @@ namespace CryptoMod
                 // edge.
                 int agoPts = viewOffset + Mathf.RoundToInt(per * (4 - i) / 4f);
                 // Clock times are used only for views of up to 1440 points.
-                string clock = (per <= 1440) ? ClockAgo(agoPts) : null;
+                string clock = (per <= Pts24H) ? ClockAgo(agoPts) : null;
                 xLabels[i].text = Lang.T(clock ?? (agoPts == 0 ? "Now" : FmtAgo(agoPts)));
             }
         }
@@ -850,10 +846,10 @@ namespace CryptoMod
 
         private static void SetLabelY(RectTransform rt, float yf)
         {
-            Vector2 a = rt.anchorMin, bm = rt.anchorMax;
+            Vector2 min = rt.anchorMin, max = rt.anchorMax;
             // The label takes a band 0.1 high centred on yf.
-            a.y = yf - 0.05f; bm.y = yf + 0.05f;
-            rt.anchorMin = a; rt.anchorMax = bm;
+            min.y = yf - 0.05f; max.y = yf + 0.05f;
+            rt.anchorMin = min; rt.anchorMax = max;
             rt.offsetMin = Vector2.zero; rt.offsetMax = Vector2.zero;
         }
     }

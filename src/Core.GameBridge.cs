@@ -51,22 +51,22 @@ namespace CryptoMod
 
             // The 6-row window is kept inside the list. With 6 or fewer rows scroll is forced to
             // 0.
-            portScroll = Mathf.Clamp(portScroll, 0, Mathf.Max(0, rows.Count - 6));
+            portScroll = Mathf.Clamp(portScroll, 0, Mathf.Max(0, rows.Count - PortRows));
             // portSel indexes coins, not rows. It is cleared once that holding reaches zero, so
             // the sell panel hides.
             if (portSel >= 0 && coins[portSel].Owned <= 0f) portSel = -1; // asset gone
 
-            bool sel = portSel >= 0;
-            foreach (var go in pSellParts) go.SetActive(sel);
+            bool hasSel = portSel >= 0;
+            foreach (var go in pSellParts) go.SetActive(hasSel);
             for (int i = 0; i < pSellPctRoot.childCount; i++)
             {
                 Transform ch = pSellPctRoot.GetChild(i);
                 // Only children whose name is two characters starting with 'P' follow the
                 // selection. Other children of this root keep their state.
-                if (ch.name.Length == 2 && ch.name[0] == 'P') ch.gameObject.SetActive(sel);
+                if (ch.name.Length == 2 && ch.name[0] == 'P') ch.gameObject.SetActive(hasSel);
             }
-            pSellHint.gameObject.SetActive(!sel && rows.Count > 0);
-            if (sel)
+            pSellHint.gameObject.SetActive(!hasSel && rows.Count > 0);
+            if (hasSel)
             {
                 Coin c = coins[portSel];
                 pSellIcon.color = c.Accent;
@@ -81,19 +81,19 @@ namespace CryptoMod
                 pSellBtnLabel.text = Lang.T("SELL " + c.Symbol);
             }
             // The counter only shows past 6 rows. For 14 rows at scroll 3 it reads 4 - 9 of 14.
-            pCount.text = Lang.T(rows.Count > 6 ? (portScroll + 1) + "\n-\n" + Mathf.Min(rows.Count, portScroll + 6) + "\n\nof\n" + rows.Count : "");
+            pCount.text = Lang.T(rows.Count > PortRows ? (portScroll + 1) + "\n-\n" + Mathf.Min(rows.Count, portScroll + PortRows) + "\n\nof\n" + rows.Count : "");
 
-            for (int r = 0; r < 6; r++)
+            for (int r = 0; r < PortRows; r++)
             {
                 int idx = portScroll + r;
                 bool on = idx < rows.Count;
                 pRow[r].SetActive(on);
                 if (!on) continue;
                 Coin c = coins[rows[idx]];
-                float val = c.Owned * c.Price;
-                float pl2 = val - c.Invested;
+                float rowValue = c.Owned * c.Price;
+                float rowPl = rowValue - c.Invested;
                 // Near-zero invested amounts give 0 instead of a division blow-up.
-                float plp = c.Invested > 0.0001f ? pl2 / c.Invested * MaxTemp : 0f;
+                float rowPlPct = c.Invested > 0.0001f ? rowPl / c.Invested * MaxTemp : 0f;
                 // This is average cost per unit owned, with 0 when nothing is held.
                 float avg = c.Owned > 0f ? c.Invested / c.Owned : 0f;
                 pRowBg[r].color = rows[idx] == portSel ? cRowSel : cPanel2;
@@ -102,14 +102,14 @@ namespace CryptoMod
                 pTxt[r][1].text = Lang.T(FmtQty(c.Owned));
                 pTxt[r][2].text = Lang.T(Mon(FmtPrice(c.Price)));
                 pTxt[r][3].text = Lang.T(Mon(FmtPrice(avg)));
-                pTxt[r][4].text = Lang.T(Mon(FmtMoneyShort(val)));
-                pTxt[r][5].text = Lang.T(SignedMoneyShort(pl2));
-                pTxt[r][5].color = pl2 >= 0f ? cUp : cDown;
+                pTxt[r][4].text = Lang.T(Mon(FmtMoneyShort(rowValue)));
+                pTxt[r][5].text = Lang.T(SignedMoneyShort(rowPl));
+                pTxt[r][5].color = rowPl >= 0f ? cUp : cDown;
                 // The confirm label shows only while the arm timer runs and only on the coin that
                 // was armed.
                 pSellAllLabel[r].text = Lang.T(sellAllArm > 0f && sellAllCoin == rows[idx] ? "SURE?" : "SELL ALL");
-                pTxt[r][6].text = Lang.T(Pct(plp, "0.0"));
-                pTxt[r][6].color = pl2 >= 0f ? cUp : cDown;
+                pTxt[r][6].text = Lang.T(Pct(rowPlPct, "0.0"));
+                pTxt[r][6].color = rowPl >= 0f ? cUp : cDown;
             }
             pEmpty.gameObject.SetActive(rows.Count == 0);
         }
@@ -119,9 +119,9 @@ namespace CryptoMod
         {
             // The 9-row window is clamped so scrolling never runs past the oldest entry. With 9 or
             // fewer records scroll is 0.
-            histScroll = Mathf.Clamp(histScroll, 0, Mathf.Max(0, history.Count - 9));
+            histScroll = Mathf.Clamp(histScroll, 0, Mathf.Max(0, history.Count - HistRows));
             hEmpty.gameObject.SetActive(history.Count == 0);
-            for (int r = 0; r < 9; r++)
+            for (int r = 0; r < HistRows; r++)
             {
                 // History is appended at the end, so row 0 at scroll 0 shows the last entry. With
                 // 12 records, scroll 2 and row 0 read index 9.
@@ -244,7 +244,7 @@ namespace CryptoMod
         {
             // Zero or negative reads "now". A day here is 1440 minutes.
             if (minutes <= 0) return "now";
-            int d = minutes / 1440, h = minutes % 1440 / Pts1H, m = minutes % Pts1H;
+            int d = minutes / Pts24H, h = minutes % Pts24H / Pts1H, m = minutes % Pts1H;
             if (d > 0) return d + "d " + h + "h ago";
             if (h > 0) return h + "h " + m + "m ago";
             return m + "m ago";
@@ -272,9 +272,9 @@ namespace CryptoMod
             try { return a.GetTypes(); }
             catch (ReflectionTypeLoadException ex)
             {
-                var ok = new List<System.Type>();
-                foreach (System.Type t in ex.Types) if (t != null) ok.Add(t);
-                return ok.ToArray();
+                var loaded = new List<System.Type>();
+                foreach (System.Type t in ex.Types) if (t != null) loaded.Add(t);
+                return loaded.ToArray();
             }
         }
 
@@ -598,8 +598,7 @@ namespace CryptoMod
                 Il2CppSystem.Collections.Generic.List<Il2CppScheduleOne.ItemFramework.ItemDefinition>.Enumerator e = Singleton<Il2CppScheduleOne.Registry>.Instance.GetAllItems().GetEnumerator();
                 while (e.MoveNext())
                 {
-                    Il2CppScheduleOne.ItemFramework.ItemDefinition it = e.Current;
-                    Il2CppScheduleOne.ItemFramework.StorableItemDefinition sid = Compat.As<Il2CppScheduleOne.ItemFramework.StorableItemDefinition>(it);
+                    Il2CppScheduleOne.ItemFramework.StorableItemDefinition sid = Compat.As<Il2CppScheduleOne.ItemFramework.StorableItemDefinition>(e.Current);
                     // Our own items are skipped so a box never borrows its own stored model.
                     if (sid == null || sid.StoredItem == null || sid.ID.StartsWith(ItemPrefix)) continue;
                     string n = sid.StoredItem.name.ToLowerInvariant();

@@ -59,13 +59,12 @@ namespace CryptoMod
             // Failures are cached as null, so a missing or broken model is tried and logged only
             // once.
             if (modelMeshes.TryGetValue(partId, out mesh)) return mesh;
-            mesh = null;
             try
             {
                 var bytes = ReadResource("CryptoMod.Models." + partId + "_box.obj");
                 if (bytes != null) mesh = ObjMesh(Encoding.UTF8.GetString(bytes), partId + "_box");
             }
-            catch (Exception ex) { MelonLogger.Warning("Box model " + partId + ": " + ex.Message); mesh = null; }
+            catch (Exception ex) { MelonLogger.Warning("Box model " + partId + ": " + ex.Message); }
             modelMeshes[partId] = mesh;
             return mesh;
         }
@@ -140,12 +139,12 @@ namespace CryptoMod
             if (boxMesh != null) return boxMesh;
             // Atlas layout: the top band covers the front and back faces, the lower-left quarter
             // the X faces, and the lower-right quarter the top and bottom.
-            var col = new Rect(0, 0.375f, 1, 0.625f);
+            var band = new Rect(0, 0.375f, 1, 0.625f);
             var side = new Rect(0, 0f, 0.5f, 0.375f);
             var lid = new Rect(0.5f, 0f, 0.5f, 0.375f);
             var v = new List<Vector3>(); var uv = new List<Vector2>(); var nrm = new List<Vector3>(); var tri = new List<int>();
-            Quad(v, uv, nrm, tri, new Vector3(-0.5f, -0.5f, -0.5f), Vector3.right, Vector3.up, Vector3.back, col, false);
-            Quad(v, uv, nrm, tri, new Vector3(0.5f, -0.5f, 0.5f), Vector3.left, Vector3.up, Vector3.forward, col, false);
+            Quad(v, uv, nrm, tri, new Vector3(-0.5f, -0.5f, -0.5f), Vector3.right, Vector3.up, Vector3.back, band, false);
+            Quad(v, uv, nrm, tri, new Vector3(0.5f, -0.5f, 0.5f), Vector3.left, Vector3.up, Vector3.forward, band, false);
             Quad(v, uv, nrm, tri, new Vector3(0.5f, -0.5f, -0.5f), Vector3.forward, Vector3.up, Vector3.right, side, false);
             Quad(v, uv, nrm, tri, new Vector3(-0.5f, -0.5f, 0.5f), Vector3.back, Vector3.up, Vector3.left, side, false);
             Quad(v, uv, nrm, tri, new Vector3(-0.5f, 0.5f, -0.5f), Vector3.right, Vector3.forward, Vector3.up, lid, false);
@@ -216,12 +215,12 @@ namespace CryptoMod
                     cnt.Add(inst != null ? inst.Quantity : 0);
                     lim.Add(inst != null ? inst.StackLimit : 0);
                 }
-                int short_ = 0;
+                int slotsShort = 0;
                 foreach (var req in want)
                 {
                     var def = Registry.GetItem(ItemId(req.Key));
                     if (def == null) return 99;
-                    string id2 = def.ID; int stack = Mathf.Max(1, def.StackLimit);
+                    string itemId = def.ID; int stack = Mathf.Max(1, def.StackLimit);
                     int left = req.Value;
                     // Matching stacks are topped up first, then empty slots are used. The copies
                     // are updated, so later entries in the list see earlier ones. For example, 25
@@ -229,7 +228,7 @@ namespace CryptoMod
                     // leaving 2, which counts as one slot short.
                     for (int i = 0; i < ids.Count && left > 0; i++)
                     {
-                        if (ids[i] != id2) continue;
+                        if (ids[i] != itemId) continue;
                         // A slot's room is capped by both the item's stack limit and the slot's
                         // own limit. For example, 7 held with a limit of 10 leaves room for 3.
                         int room = Mathf.Max(0, Mathf.Min(stack, lim[i] > 0 ? lim[i] : stack) - cnt[i]);
@@ -240,12 +239,12 @@ namespace CryptoMod
                     {
                         if (ids[i] != null) continue;
                         int put = Mathf.Min(stack, left);
-                        ids[i] = id2; cnt[i] = put; lim[i] = stack; left -= put;
+                        ids[i] = itemId; cnt[i] = put; lim[i] = stack; left -= put;
                     }
                     // Ceiling division: 2 left at stack 10 means one more slot.
-                    if (left > 0) short_ += (left + stack - 1) / stack;
+                    if (left > 0) slotsShort += (left + stack - 1) / stack;
                 }
-                return short_;
+                return slotsShort;
             }
             catch (Exception ex) { LoggerInstance.Warning("Inventory check: " + ex.Message); return 99; }
         }
@@ -359,12 +358,12 @@ namespace CryptoMod
         void ByteAddMeetingTexts()
         {
             if (byteConv == null) return;
-            sendNeedParts = byteConv.CreateSendableMessage(Lang.T("I need parts.")); sendNeedParts.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendNeedParts.onSent = Compat.GA((Action)(() => { ByteLog(true, "I need parts.", true); ByteSay(Pick("i can sort that. there's a crate over there."), 0.5f, false); ByteSay("there's a crate over there.", 2f, true); SupplierCrateSpot(); }));
-            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA((Action)(() => { ByteLog(true, "Where are you?", true); MeetWhereReply(); }));
-            var hi = byteConv.CreateSendableMessage(Lang.T("What's new?")); hi.ShouldShowCheck = Check(m => meetStage == 2); hi.onSent = Compat.GA((Action)ByteNews);
-            var tip = byteConv.CreateSendableMessage(Lang.T("Any tips?")); tip.ShouldShowCheck = Check(m => meetStage == 2); tip.onSent = Compat.GA((Action)ByteTips);
+            sendNeedParts = byteConv.CreateSendableMessage(Lang.T("I need parts.")); sendNeedParts.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendNeedParts.onSent = Compat.GA(() => { ByteLog(true, "I need parts.", true); ByteSay(Pick("i can sort that. there's a crate over there."), 0.5f, false); ByteSay("there's a crate over there.", 2f, true); SupplierCrateSpot(); });
+            sendWhere = byteConv.CreateSendableMessage(Lang.T("Where are you?")); sendWhere.ShouldShowCheck = Check(m => meetStage == 1 && meetSpot >= 0 && !MeetInSewers); sendWhere.onSent = Compat.GA(() => { ByteLog(true, "Where are you?", true); MeetWhereReply(); });
+            var sendNews = byteConv.CreateSendableMessage(Lang.T("What's new?")); sendNews.ShouldShowCheck = Check(m => meetStage == 2); sendNews.onSent = Compat.GA(ByteNews);
+            var sendTips = byteConv.CreateSendableMessage(Lang.T("Any tips?")); sendTips.ShouldShowCheck = Check(m => meetStage == 2); sendTips.onSent = Compat.GA(ByteTips);
             // Cancelling a pending meeting blocks new requests for six hours (ByteCancelMeet).
-            sendCancel = byteConv.CreateSendableMessage(Lang.T("Can't make it.")); sendCancel.ShouldShowCheck = Check(m => meetStage >= 1); sendCancel.onSent = Compat.GA((Action)ByteCancelMeet);
+            sendCancel = byteConv.CreateSendableMessage(Lang.T("Can't make it.")); sendCancel.ShouldShowCheck = Check(m => meetStage >= 1); sendCancel.onSent = Compat.GA(ByteCancelMeet);
         }
         void MeetRequest()
         {
@@ -379,10 +378,10 @@ namespace CryptoMod
                 return;
             }
             if (MeetSpots.Count == 0) { ByteSay("no good spots around here. later.", 2f, true); return; }
-            var pp = PlayerPosition();
+            var playerPos = PlayerPosition();
             var pool = new List<int>();
             for (int i = 0; i < MeetSpots.Count; i++)
-                if (i != meetLastSpot && FlatDist(MeetSpots[i].Pos, pp) > MeetFarSpot) pool.Add(i);
+                if (i != meetLastSpot && FlatDist(MeetSpots[i].Pos, playerPos) > MeetFarSpot) pool.Add(i);
             int spot;
             if (pool.Count > 0)
             {
@@ -397,25 +396,25 @@ namespace CryptoMod
             else
             {
                 // nothing far enough: take the farthest spot
-                spot = 0; for (int i = 1; i < MeetSpots.Count; i++) if (FlatDist(MeetSpots[i].Pos, pp) > FlatDist(MeetSpots[spot].Pos, pp)) spot = i;
+                spot = 0; for (int i = 1; i < MeetSpots.Count; i++) if (FlatDist(MeetSpots[i].Pos, playerPos) > FlatDist(MeetSpots[spot].Pos, playerPos)) spot = i;
             }
             // Random.Range with ints excludes the upper bound, so the lead is MeetLeadMin to 40
             // minutes.
-            long lead = UnityEngine.Random.Range(MeetLeadMin, 41);
+            long lead = UnityEngine.Random.Range(MeetLeadMin, MeetLeadMax + 1);
             long start = totalGameMin + lead;
             // The outer %15 adds nothing when already on a quarter. Otherwise it rounds up, so a
             // start of 7:38 becomes 7:45.
             start += (15 - ByteMinuteOfDay(start) % 15) % 15; // on the quarter hour
-            long end = start + 120;
+            long end = start + MeetWait;
             string where = AreaName(MeetSpots[spot].Pos);
             ByteSay(Pick("ok.", "aight.", "bet.", "fine. got stuff for you.", "sure. bring cash."), 1.5f, false);
-            bool sw = IsSewerSpot(MeetSpots[spot].Pos);
-            if (sw) ByteSay(Pick("i'm in the sewers today. under " + where + ".", "meet me down in the sewers, under " + where + ". bring a flashlight.", "sewers, under " + where + ". cops don't go down there.", "underground today. the sewers under " + where + ". don't ask."), 2.5f, false);
+            bool inSewer = IsSewerSpot(MeetSpots[spot].Pos);
+            if (inSewer) ByteSay(Pick("i'm in the sewers today. under " + where + ".", "meet me down in the sewers, under " + where + ". bring a flashlight.", "sewers, under " + where + ". cops don't go down there.", "underground today. the sewers under " + where + ". don't ask."), 2.5f, false);
             else ByteSay(Pick(where + ". you'll find me.", "meet me in " + where + ".", where + ". quiet spot, away from the cops.", "come to " + where + ". look for the guy in the vest.", where + ". don't bring friends."), 2.5f, false);
             ByteSay(Pick("be there by " + MeetClock(start) + ". i leave at " + MeetClock(end) + ".", "i wait till " + MeetClock(end) + ". cash only.", "you got till " + MeetClock(end) + ". don't be late.", "i'm there till " + MeetClock(end) + ". after that i'm gone."), 2.5f, true);
             // The meeting is only set after the messages are queued.
             ByteThen(() => MeetArrange(spot, start, end), 0f);
-            if (sw) ByteThen(() => SewerNotice(), 0.5f);
+            if (inSewer) ByteThen(SewerNotice, 0.5f);
         }
         void MeetArrange(int spot, long start, long end)
         {
@@ -475,7 +474,7 @@ namespace CryptoMod
                 MeetClear();
                 if (waited)
                 {
-                    meetCooldownUntil = totalGameMin + 1440;
+                    meetCooldownUntil = totalGameMin + CooldownNoShow;
                     ByteSay(Pick("you didn't show.", "i waited. you didn't come.", "really? i stood there for two hours."), 0.5f, false);
                     ByteSay(Pick("i don't wait around for nobody. try tomorrow.", "lost a whole evening on you. tomorrow, maybe.", "don't text me till tomorrow."), 2.5f, true);
                 }
@@ -492,7 +491,7 @@ namespace CryptoMod
             meetDeals++;
             meetStage = 2;
             // Stage 2 keeps him at the spot until the player leaves.
-            meetCooldownUntil = totalGameMin + 180;   // three quiet hours between meetings
+            meetCooldownUntil = totalGameMin + CooldownAfterDeal;   // three quiet hours between meetings
             MeetHideMarker(true);
         }
         void MeetClear()

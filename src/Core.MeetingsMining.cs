@@ -64,7 +64,7 @@ namespace CryptoMod
                         // The POI's UI may not exist yet; in that case the icon is added when
                         // onUICreated fires.
                         if (poi.UISetup) addIcon();
-                        else poi.onUICreated.AddListener(Compat.UA(new Action(() => addIcon())));
+                        else poi.onUICreated.AddListener(Compat.UA(addIcon));
                     }
                     meetPoiGo.SetActive(true);
                 }
@@ -195,7 +195,7 @@ namespace CryptoMod
                 Camera cam = Camera.main;
                 // With no camera, or on any error, the spot is assumed visible.
                 if (cam == null) return true;
-                Vector3 view = cam.WorldToViewportPoint(spot + Vector3.up * 1f);
+                Vector3 view = cam.WorldToViewportPoint(spot + Vector3.up);
                 // The test point is 1 unit above the spot. z > 0 means it is in front of the
                 // camera, and a margin of 0.15 past each screen edge still counts.
                 return view.z > 0f && view.x > -0.15f && view.x < 1.15f && view.y > -0.15f && view.y < 1.15f;
@@ -238,11 +238,11 @@ namespace CryptoMod
         {
             // Outside time mode 1, or before any daily reading exists, the minute of day comes
             // straight from the running game-minute count.
-            if (timeMode != 1 || lastDaily < 0) return (int)(gameMin % 1440L);
+            if (timeMode != 1 || lastDaily < 0) return (int)(gameMin % Pts24H);
             // C# % keeps the sign of the dividend, so the extra +1440 and second % bring a
             // negative offset back into 0..1439. For example, lastDaily 10 and a time 30 minutes
             // earlier give (-20 % 1440 + 1440) % 1440 = 1420.
-            return (int)(((lastDaily + (gameMin - totalGameMin)) % 1440L + 1440L) % 1440L);
+            return (int)(((lastDaily + (gameMin - totalGameMin)) % Pts24H + Pts24H) % Pts24H);
         }
 
         private string MeetClock(long gameMin)
@@ -314,7 +314,7 @@ namespace CryptoMod
             // An out-of-range index picks a random spot.
             if (spot < 0 || spot >= MeetSpots.Count) spot = UnityEngine.Random.Range(0, MeetSpots.Count);
             // This opens a 120 game-minute window starting now.
-            MeetArrange(spot, totalGameMin, totalGameMin + 120L);
+            MeetArrange(spot, totalGameMin, totalGameMin + MeetWait);
         }
 
         internal void ApiMeetCancel()
@@ -625,7 +625,7 @@ namespace CryptoMod
             if (d.EarnPerDay <= 0f) return 0f;
             // This is the per-minute share of the daily coin amount. It is added to pending, not
             // the wallet, and the return is its USD value at today's price.
-            float amount = d.EarnPerDay * PartMult(r, d) / 1440f / Mathf.Max(1e-09f, RefPrice(coins[coin])) * mult;
+            float amount = d.EarnPerDay * PartMult(r, d) / Pts24H / Mathf.Max(1e-09f, RefPrice(coins[coin])) * mult;
             pending[coin] += amount;
             return amount * coins[coin].Price;
         }
@@ -757,9 +757,9 @@ namespace CryptoMod
             if (slot == 8) return r.Cooler;
             if (slot < SlotBoard) return r.Ram[slot - 9];
             if (slot == SlotBoard) return r.Board;
-            if (slot == 12) return r.Ssd;
+            if (slot == SlotSsd) return r.Ssd;
             if (slot == SlotHdd) return r.Hdd;
-            return slot - SlotFan0 < 10 ? r.Fans[slot - SlotFan0] : null;
+            return slot - SlotFan0 < FanSlots ? r.Fans[slot - SlotFan0] : null;
         }
 
         private static void SetSlot(RigState r, int slot, string id)
@@ -771,9 +771,9 @@ namespace CryptoMod
             else if (slot == 8) r.Cooler = id;
             else if (slot < SlotBoard) r.Ram[slot - 9] = id;
             else if (slot == SlotBoard) r.Board = id;
-            else if (slot == 12) r.Ssd = id;
+            else if (slot == SlotSsd) r.Ssd = id;
             else if (slot == SlotHdd) r.Hdd = id;
-            else if (slot - SlotFan0 < 10) r.Fans[slot - SlotFan0] = id;
+            else if (slot - SlotFan0 < FanSlots) r.Fans[slot - SlotFan0] = id;
         }
 
         private static string SlotName(int slot)
@@ -786,7 +786,7 @@ namespace CryptoMod
             if (slot == 8) return "Cooling";
             if (slot < SlotBoard) return "Memory slot " + (slot - 8).ToString();
             if (slot == SlotBoard) return "Motherboard";
-            if (slot == 12) return "M.2 SSD";
+            if (slot == SlotSsd) return "M.2 SSD";
             if (slot == SlotHdd) return "Drive bay";
             return FanSlotName(slot - SlotFan0);
         }
@@ -823,24 +823,24 @@ namespace CryptoMod
             // An out-of-range index, or nothing pending, returns without any change.
             if (coin < 0 || coin >= coins.Count || pending[coin] <= 0f) return "Nothing to send.";
             Coin c = coins[coin];
-            float qty = pending[coin];
-            float usd = qty * c.Price;
+            float units = pending[coin];
+            float usd = units * c.Price;
             // Pending is zeroed first. Wallet errors are ignored, and the coins are still counted
             // as owned.
             pending[coin] = 0f;
             try
             {
-                WalletSent(coin, qty);
+                WalletSent(coin, units);
             }
             catch
             {
             }
-            c.Owned += qty;
+            c.Owned += units;
             minedUsd += usd;
-            AddHistory("MINED", c.Symbol, qty, c.Price, usd);
+            AddHistory("MINED", c.Symbol, units, c.Price, usd);
             forceRefresh = true;
             sparkDirty = true;
-            return "Sent " + FmtQty(qty) + " " + c.Symbol + " ($" + usd.ToString("N2", Inv) + ") to your Crypto app.";
+            return "Sent " + FmtQty(units) + " " + c.Symbol + " ($" + usd.ToString("N2", Inv) + ") to your Crypto app.";
         }
 
         private string SendAllMined()
