@@ -29,14 +29,14 @@ namespace CryptoMod
                 return;
             }
             if (!panelOff) return;
-            Transform t1 = CasePart("CASE_Thumb_1"), t2 = CasePart("CASE_Thumb_2");
+            Transform screw1 = CasePart("CASE_Thumb_1"), screw2 = CasePart("CASE_Thumb_2");
             GlassOn(() =>
             {
                 // The second screw only goes in after the first has finished. Without
                 // CASE_Thumb_1, neither it nor the closing message happens.
-                if (t1 != null) ScrewIn(t1, () =>
+                if (screw1 != null) ScrewIn(screw1, () =>
                 {
-                    if (t2 != null) ScrewIn(t2, () => { BuildSay("Glass panel is back on.", cDim); BuildRebuild(); });
+                    if (screw2 != null) ScrewIn(screw2, () => { BuildSay("Glass panel is back on.", cDim); BuildRebuild(); });
                 });
             });
             BuildRebuild();
@@ -235,13 +235,13 @@ namespace CryptoMod
             int want = FirstFreeSlot(st, d, out why);
             // With no free slot at all, the reason is shown and any ghosts are removed.
             if (want < 0) { BuildSay(why, cDown); ClearGhosts(); BuildRebuild(); return; }
-            string just;
-            if (!SideReady(want, out just))
+            string sideWhy;
+            if (!SideReady(want, out sideWhy))
             {
                 // On the wrong side the case only turns, and no drag starts. The part has to be
                 // dragged again after the turn.
                 if (BackSlot(want) != backView) { TurnCase(BackSlot(want)); BuildSay(BackSlot(want) ? "Turning the case: this part goes in the back room." : "Turning the case to the front.", cGold); }
-                else BuildSay(just, cGold);
+                else BuildSay(sideWhy, cGold);
                 return;
             }
             ShowGhosts(id);
@@ -302,8 +302,8 @@ namespace CryptoMod
                 // Open and closed angles are both taken from the rest pose, not the current one,
                 // so they never build up. The tween starts from the current rotation, so a
                 // reversed move carries on smoothly.
-                Quaternion rest = Rest(t).rotation, shut = rest * bit.Value;
-                Quaternion from = t.localRotation, to = open ? shut : rest;
+                Quaternion rest = Rest(t).rotation, opened = rest * bit.Value;
+                Quaternion from = t.localRotation, to = open ? opened : rest;
                 AddTween(dur, k =>
                 {
                     if (t != null) t.localRotation = Quaternion.Slerp(from, to, Ease(k));
@@ -363,25 +363,24 @@ namespace CryptoMod
                         s.localRotation = home.rotation * Quaternion.AngleAxis(720f * (1 - e), Vector3.forward);
                     }, null);
                 }
-                float commitIn = after;
                 // This empty tween only waits, so the part is committed after the last screw has
                 // landed.
-                AddTween(commitIn, k => { }, () => CommitInstall(pc, slot, id, vis));
+                AddTween(after, k => { }, () => CommitInstall(pc, slot, id, vis));
             }));
         }
 
         void CommitInstall(PcData pc, int slot, string id, Transform vis)
         {
-            string err = BuildInstall(pc, id, slot);
+            string msg = BuildInstall(pc, id, slot);
             if (vis != null) UnityEngine.Object.Destroy(vis.gameObject);
             // A leading "!" marks a failure. The visual is destroyed either way, and only the text
             // after the marker is shown.
-            if (err.StartsWith("!")) { BuildSay(err.Substring(1), cDown); RefreshCase(pc); BuildRebuild(); return; }
+            if (msg.StartsWith("!")) { BuildSay(msg.Substring(1), cDown); RefreshCase(pc); BuildRebuild(); return; }
             PcCase3D cs = pc.Case;
             if (slot < SlotCount && slot != SlotBoard && slot < SlotFan0) cs.VisId[slot] = "?";
             RefreshCase(pc);
             Flash(SlotObject(slot));
-            BuildSay(err, cUp);
+            BuildSay(msg, cUp);
             buildStepSel = -1;
             if (SpareCount(id) <= 0) buildSel = null;   // out of parts: nothing offered until you return one
             if (buildPc == pc)
@@ -451,12 +450,12 @@ namespace CryptoMod
                     OpenBits(slot, false, 0.14f);
                     UnityEngine.Object.Destroy(vis.gameObject);
                     buildHide[slot] = false;
-                    string err = BuildRemove(pc, slot);
+                    string msg = BuildRemove(pc, slot);
                     if (slot < SlotFan0 && slot != SlotBoard) pc.Case.VisId[slot] = "?";
                     RefreshCase(pc);
                     // The "!" marker is stripped for display, and its presence picks the error
                     // colour.
-                    BuildSay(err.TrimStart('!'), err.StartsWith("!") ? cDown : cDim);
+                    BuildSay(msg.TrimStart('!'), msg.StartsWith("!") ? cDown : cDim);
                     if (buildPc == pc) { if (buildSel != null) ShowGhosts(buildSel); BuildRebuild(); }
                 }));
         }
@@ -537,8 +536,8 @@ namespace CryptoMod
             {
                 if (!backView && !panelOff)
                 {
-                    Transform t1 = CasePart("CASE_Thumb_1"), t2 = CasePart("CASE_Thumb_2"), sg = CasePart("CASE_SideGlass");
-                    Transform target = MouseOver(cam, t1, 14f * mscale) ? t1 : MouseOver(cam, t2, 14f * mscale) ? t2 : null;
+                    Transform screw1 = CasePart("CASE_Thumb_1"), screw2 = CasePart("CASE_Thumb_2"), sg = CasePart("CASE_SideGlass");
+                    Transform target = MouseOver(cam, screw1, 14f * mscale) ? screw1 : MouseOver(cam, screw2, 14f * mscale) ? screw2 : null;
                     if (target != null)
                     {
                         hintTxt = "Click to unscrew";

@@ -80,14 +80,14 @@ namespace CryptoMod
                     // Daily earnings are scaled by the coin's current price over its reference
                     // price. For example, 10 at reference 100 and price 150 gives 15. The Max
                     // guards against a zero reference. An unknown coin earns 0.
-                    float val = ci >= 0 ? d.EarnPerDay / Mathf.Max(0.000000001f, RefPrice(coins[ci])) * coins[ci].Price : 0f;
+                    float earn = ci >= 0 ? d.EarnPerDay / Mathf.Max(0.000000001f, RefPrice(coins[ci])) * coins[ci].Price : 0f;
                     // A day of power at 0.55 per kWh. For example, 200 W gives 0.2 × 24 × 0.55 =
                     // 2.64 a day.
                     float cost = d.Watts / 1000f * 24f * 0.55f;
                     rows.Add(new string[] { "Mines", string.Join(" / ", Hardware.AlgoCoins(d.Algo)) + "  (" + Hardware.AlgoName(d.Algo) + ")" });
                     rows.Add(new string[] { "Speed", Hardware.FmtHash(d.Hash, d.Algo) });
                     rows.Add(new string[] { "Power", d.Watts.ToString("0", Inv) + " W  (" + Money(cost) + " a day)" });
-                    rows.Add(new string[] { "Earns", "about " + Money(val) + " a day" });
+                    rows.Add(new string[] { "Earns", "about " + Money(earn) + " a day" });
                     break;
             }
             return rows;
@@ -333,8 +333,7 @@ namespace CryptoMod
             }
 
             BuildOpenUi();
-            RigState r = RigOf(pc);
-            BuildSay(Hardware.Get(r.Board) == null ? "Empty case. Take the glass off (click the two screws at the back), then drag the motherboard in." : "Click the two screws at the back of the case to take the glass off.", cDim);
+            BuildSay(Hardware.Get(RigOf(pc).Board) == null ? "Empty case. Take the glass off (click the two screws at the back), then drag the motherboard in." : "Click the two screws at the back of the case to take the glass off.", cDim);
         }
 
         // When the case would not fit between the frame edges, widens the view (up to a
@@ -346,26 +345,26 @@ namespace CryptoMod
             float aspect = Screen.height > 0 ? (float)Screen.width / Screen.height : 16f / 9f;
             float vert = Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
             float horz = vert * aspect;
-            // newHorz is the case's half width as a fraction of the frame width at this distance;
-            // the frame is 2 * dist * horz wide. The case fits when its left edge, 0.5 - newHorz,
+            // halfFrac is the case's half width as a fraction of the frame width at this distance;
+            // the frame is 2 * dist * horz wide. The case fits when its left edge, 0.5 - halfFrac,
             // is not left of FrameLeft.
-            float newHorz = CaseHalfW / (2f * dist * horz);
-            if (0.5f - newHorz >= FrameLeft) return 0f;
+            float halfFrac = CaseHalfW / (2f * dist * horz);
+            if (0.5f - halfFrac >= FrameLeft) return 0f;
             // The case would span more than 72.5% of the frame. Choose the horizontal half-angle
             // that makes it exactly 0.725, then turn that back into a vertical field of view. The
             // clamp keeps it between the current value (never narrower) and MeetFarSpot, so
-            // newHorz is computed again afterwards.
-            if (2f * newHorz > 0.725f)
+            // halfFrac is computed again afterwards.
+            if (2f * halfFrac > 0.725f)
             {
                 horz = CaseHalfW / (0.725f * dist);
                 fov = Mathf.Clamp(2f * Mathf.Atan(horz / aspect) * Mathf.Rad2Deg, fov, MeetFarSpot);
                 vert = Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
                 horz = vert * aspect;
-                newHorz = CaseHalfW / (2f * dist * horz);
+                halfFrac = CaseHalfW / (2f * dist * horz);
             }
             // Put the case's left edge on FrameLeft, unless that would push its right edge past
             // FrameRight. The return value turns that viewport offset back into local units.
-            float centerX = Mathf.Min(FrameLeft + newHorz, FrameRight - newHorz);
+            float centerX = Mathf.Min(FrameLeft + halfFrac, FrameRight - halfFrac);
             return (centerX - 0.5f) * 2f * dist * horz;
         }
 
@@ -731,16 +730,16 @@ namespace CryptoMod
                 return;
             }
             if (panelOff) return;
-            Transform a = CasePart("CASE_Thumb_1");
-            Transform b = CasePart("CASE_Thumb_2");
+            Transform screw1 = CasePart("CASE_Thumb_1");
+            Transform screw2 = CasePart("CASE_Thumb_2");
             Action glass = () => GlassOff(null);
             Action second = () =>
             {
-                if (b != null && b.gameObject.activeSelf) Unscrew(b, glass); else glass();
+                if (screw2 != null && screw2.gameObject.activeSelf) Unscrew(screw2, glass); else glass();
             };
             // Runs screw one, then screw two, then the glass. A missing or already hidden screw is
             // skipped.
-            if (a != null && a.gameObject.activeSelf) Unscrew(a, second); else second();
+            if (screw1 != null && screw1.gameObject.activeSelf) Unscrew(screw1, second); else second();
         }
     }
 }

@@ -232,7 +232,7 @@ namespace CryptoMod
                 // failing frame drops AppAnim and logs, and the view stays open.
                 if (usingPc != null) { try { PcFrame(usingPc, dt); } catch (Exception e) { LoggerInstance.Warning("Computer screen: " + e.Message); usingPc.AppAnim = null; } }
 
-                // v0.84 - the first click on "Pick up" only asks for confirmation.
+                // The first click on "Pick up" only asks for confirmation.
                 if (usingPc != null && usingPc.PickArm > 0f)
                 {
                     // PickArm is the window for the second click in PickUpPc. When it runs out,
@@ -292,7 +292,7 @@ namespace CryptoMod
         void TrySpawnAll()
         {
             if (!EnsureKit()) return;
-            // v0.9 - no PC in the world until the player buys one.
+            // No PC in the world until the player buys one.
             pcsSpawned = true;
             foreach (var pc in Pcs)
                 if (pc.Root == null) BuildPcObject(pc, false);
@@ -321,18 +321,17 @@ namespace CryptoMod
                 go.transform.localRotation = part.M.rotation;
                 go.transform.localScale = part.M.lossyScale;
                 go.AddComponent<MeshFilter>().sharedMesh = part.Mesh;
-                var r = go.AddComponent<MeshRenderer>();
-                r.sharedMaterials = part.Mats;
+                go.AddComponent<MeshRenderer>().sharedMaterials = part.Mats;
             }
-            BuildGlows(model);                    // v0.9: screen / indicator LEDs as emissive glow
-            BuildAsicBoxes(pc, model);            // v0.9: pulled-out ASICs as shelf boxes
+            BuildGlows(model);                    // Screen / indicator LEDs as emissive glow
+            BuildAsicBoxes(pc, model);            // Pulled-out ASICs as shelf boxes
             if (kit.Case3D && !asGhost)
             {
                 try { BuildCase3D(pc, model); } catch (Exception e) { LoggerInstance.Warning("3D case: " + e.Message); }
             }
             else if (kit.Case3D && asGhost)
             {
-                // v0.84 - while placing, preview the case the player has already bought.
+                // While placing, preview the case the player has already bought.
                 try { BuildCaseGhost(model); } catch (Exception e) { LoggerInstance.Warning("3D case preview: " + e.Message); }
             }
 
@@ -366,15 +365,14 @@ namespace CryptoMod
             io.SetMessage(Lang.T("Use computer"));
             io.MaxInteractionRange = 2.6f;
             io.displayLocationPoint = promptPt;
-            var captured = pc;
-            io.onInteractStart.AddListener(Compat.UA((Action)(() => OpenPcView(captured))));
+            io.onInteractStart.AddListener(Compat.UA(() => OpenPcView(pc)));
 
             pc.Io = io;
             pc.Root = root;
             root.transform.position = pc.Pos;
             root.transform.rotation = Quaternion.Euler(0f, pc.Yaw, 0f);
 
-            // v0.8 - the computer is parented to the owned property it stands in.
+            // The computer is parented to the owned property it stands in.
             if (asGhost) SetPcPhysical(pc, false);
             else AttachToProperty(pc);
             return root;
@@ -398,7 +396,7 @@ namespace CryptoMod
             if (pc.Io != null) pc.Io.enabled = on;
         }
 
-        // Which owned property (if any) contains this point. v0.8.
+        // Which owned property (if any) contains this point.
         static Property PropertyAt(Vector3 p)
         {
             try
@@ -467,12 +465,12 @@ namespace CryptoMod
                     foreach (var f in new[] { "_preset", "_customStateProperties", "_properties", "_autoSetupExitListeners", "_exitListenerPriority" })
                         SetMember(useState, f, GetMember(sample, f));
                 }
-                else { SetEnum(useState, "_preset", 5); SetMember(useState, "_autoSetupExitListeners", true); }
+                else SetEnum(useState, "_preset", 5);
                 // Forced on whether or not a sample was found.
                 SetMember(useState, "_autoSetupExitListeners", true);
                 SetFlags(useState, new int[] { });
                 useState.InitializeDefaultParent(ss.InGame);
-                useState.OnRemovedFromStack += Compat.GA((Action)OnUseStateRemoved);
+                useState.OnRemovedFromStack += Compat.GA(OnUseStateRemoved);
 
                 // One Shop state, created once and shared by the computer UIs.
                 shopState = stateGo.AddComponent<MonoState>();
@@ -485,7 +483,7 @@ namespace CryptoMod
                 SetMember(shopState, "_autoSetupExitListeners", true);
                 SetFlags(shopState, new int[] { });
                 shopState.InitializeDefaultParent(ss.InGame);
-                shopState.OnRemovedFromStack += Compat.GA((Action)OnShopStateRemoved);
+                shopState.OnRemovedFromStack += Compat.GA(OnShopStateRemoved);
 
                 // State used while working with the opened computer.
                 buildState = stateGo.AddComponent<MonoState>();
@@ -498,7 +496,7 @@ namespace CryptoMod
                 SetMember(buildState, "_autoSetupExitListeners", true);
                 SetFlags(buildState, new int[] { });
                 buildState.InitializeDefaultParent(ss.InGame);
-                buildState.OnRemovedFromStack += Compat.GA((Action)OnBuildStateRemoved);
+                buildState.OnRemovedFromStack += Compat.GA(OnBuildStateRemoved);
 
                 // State used while placing the computer in the world.
                 placeState = stateGo.AddComponent<MonoState>();
@@ -519,7 +517,7 @@ namespace CryptoMod
                 if (sample != null) SetMember(placeState, "_exitListenerPriority", GetMember(sample, "_exitListenerPriority"));
                 SetFlags(placeState, new int[] { 1 });
                 placeState.InitializeDefaultParent(ss.InGame);
-                placeState.OnRemovedFromStack += Compat.GA((Action)OnPlaceStateRemoved);
+                placeState.OnRemovedFromStack += Compat.GA(OnPlaceStateRemoved);
             }
             catch (Exception e)
             {
@@ -640,7 +638,7 @@ namespace CryptoMod
             pendingMoveTimer = 0.3f;
         }
 
-        // v0.9 - the computer goes back into its box and back into the inventory.
+        // The computer goes back into its box and back into the inventory.
         // Two-step confirmation (clicking once only asks "are you sure?").
         void PickUpPc(PcData pc)
         {
@@ -674,7 +672,7 @@ namespace CryptoMod
         internal void StartPlacementFromBox()
         {
             if (!sessionLoaded || placing || usingPc != null || pendingNew || pendingMove != null) return;
-            // v0.9 - ignore the same E press that just closed placement mode.
+            // Ignore the same E press that just closed placement mode.
             if (Time.realtimeSinceStartup - placeEndedAt < ScrW) return;
             // Placing from a box needs at least one boxed computer in the inventory.
             if (InvCount(PcItemId) <= 0) return;
@@ -689,7 +687,7 @@ namespace CryptoMod
             if (!sessionLoaded) return;
             placeFromBox = false;
             try { SetAppOpen(false); } catch { }
-            try { var ph = GetPlayerSingleton(phoneType); CallMethod(ph, "SetIsOpen", new object[] { false }); } catch { }
+            try { CallMethod(GetPlayerSingleton(phoneType), "SetIsOpen", new object[] { false }); } catch { }
             // pendingNew with no pendingMove makes PcUpdate call BeginPlacement(null) after 0.35
             // s, once the phone has closed.
             pendingMove = null; pendingMoveTimer = 0.35f; pendingNew = true;

@@ -14,8 +14,6 @@ using Il2CppScheduleOne;
 using Il2CppScheduleOne.PlayerScripts;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.ItemFramework;
-using ItemInstanceD = Il2CppScheduleOne.ItemFramework.ItemInstance;
-using StorableItemDefinitionD = Il2CppScheduleOne.ItemFramework.StorableItemDefinition;
 
 namespace CryptoMod
 {
@@ -199,9 +197,8 @@ namespace CryptoMod
                 var all = new Collider[flat.Length + hits2.Length];
                 flat.CopyTo(all, 0); hits2.CopyTo(all, flat.Length);
                 flat = all;
-                Vector3 cext = new Vector3(ext.x, ext.y, ext.z);
                 for (int i = 0; i < 8; i++)
-                    wb.Encapsulate(c + t.rotation * Vector3.Scale(cext, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+                    wb.Encapsulate(c + t.rotation * Vector3.Scale(ext, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
             }
 
             foreach (Collider col in flat)
@@ -278,16 +275,16 @@ namespace CryptoMod
                     if (placeFromBox) InvTake(PcItemId);
                     foreach (string idn in StockSet) BoxAdd(idn, 1);
                     pc.Rig = NewRig();
-                    Transform preview = ghost.transform.Find("Model");
-                    if (preview != null)
+                    Transform model = ghost.transform.Find("Model");
+                    if (model != null)
                     {
-                        Transform old = preview.Find(CasePreviewName);
+                        Transform old = model.Find(CasePreviewName);
                         // Destroy is deferred to the end of the frame, so the preview is hidden at
                         // once.
                         if (old != null) { old.gameObject.SetActive(false); UnityEngine.Object.Destroy(old.gameObject); }
                     }
-                    if (kit.Case3D && pc.Case == null && preview != null)
-                        try { BuildCase3D(pc, preview); } catch (Exception e) { LoggerInstance.Warning("3D case: " + e.Message); }
+                    if (kit.Case3D && pc.Case == null && model != null)
+                        try { BuildCase3D(pc, model); } catch (Exception e) { LoggerInstance.Warning("3D case: " + e.Message); }
                 }
                 SetPcPhysical(pc, true);
                 AttachToProperty(pc);
@@ -387,7 +384,7 @@ namespace CryptoMod
             im.sprite = roundSprite;
             im.type = Image.Type.Sliced;
             im.pixelsPerUnitMultiplier = 2.5f;
-            HorizontalLayoutGroup lg = Fit<HorizontalLayoutGroup>(cap, 0f, TextAnchor.MiddleCenter, new RectOffset(8, 8, 0, 0));
+            Fit<HorizontalLayoutGroup>(cap, 0f, TextAnchor.MiddleCenter, new RectOffset(8, 8, 0, 0));
             // The cap sits inside the row's layout group, so its own fitter is removed. The 30x30
             // minimum keeps one-letter keys square.
             UnityEngine.Object.Destroy(cap.GetComponent<ContentSizeFitter>());
@@ -524,8 +521,7 @@ namespace CryptoMod
         Image PartIcon(Transform parent, float x0, float y0, float x1, float y1, PartDef d)
         {
             var badge = NewImage("IconBg", parent, x0, y0, x1, y1, new Color(d.Accent.r * SewerChance, d.Accent.g * SewerChance, d.Accent.b * SewerChance, 0.9f), true);
-            Image icon = NewIcon("Icon", badge.transform, 0.08f, 0.08f, 0.92f, 0.92f, Hardware.Icon(d), Color.white);
-            return icon;
+            return NewIcon("Icon", badge.transform, 0.08f, 0.08f, 0.92f, 0.92f, Hardware.Icon(d), Color.white);
         }
 
         Image CoinChip(Transform parent, float x0, float y0, float x1, float y1, Coin c)
@@ -539,8 +535,8 @@ namespace CryptoMod
         {
             // Values of 1000 or more, by magnitude, show whole dollars: 1234.5 becomes "$1,235"
             // and 12.3 becomes "$12.30".
-            string a = Mathf.Abs(v) >= 1000f ? "N0" : "N2";
-            return "$" + v.ToString(a, Inv);
+            string format = Mathf.Abs(v) >= 1000f ? "N0" : "N2";
+            return "$" + v.ToString(format, Inv);
         }
 
         static float PsuWatts(RigState r)
@@ -637,7 +633,7 @@ namespace CryptoMod
             if (slot == 8) return "COOLER";
             if (slot < SlotBoard) return "RAM " + (slot - 8);
             if (slot == SlotBoard) return "BOARD";
-            if (slot == 12) return "SSD";
+            if (slot == SlotSsd) return "SSD";
             if (slot == SlotHdd) return "HDD";
             return "FAN";
         }
