@@ -55,8 +55,8 @@ namespace CryptoMod
             for (int t = 0; t < 3; t++)
             {
                 var tr = AbsRT("Target" + t, buildOverlay, new Vector2(0.5f, 0.5f));
-                var ti = tr.gameObject.AddComponent<Image>();
-                ti.sprite = FullRing(); ti.raycastTarget = false;
+                var ringImg = tr.gameObject.AddComponent<Image>();
+                ringImg.sprite = FullRing(); ringImg.raycastTarget = false;
                 tr.gameObject.SetActive(false);
                 buildTargetRings.Add(tr);
             }
@@ -79,10 +79,10 @@ namespace CryptoMod
                 l.BoxImg = l.Box.gameObject.AddComponent<Image>();
                 l.BoxImg.color = bPaper;
                 l.BoxImg.raycastTarget = false;     // never steal the cursor from the game
-                var ix = Frame("F", l.Box, 0, 0, 1, 1, bInk, 3f);
+                var frame = Frame("F", l.Box, 0, 0, 1, 1, bInk, 3f);
                 l.Edge = new RectTransform[4];
                 // Expects Frame's first four children to be its edge pieces.
-                for (int ei = 0; ei < 4; ei++) l.Edge[ei] = Compat.RT(ix.GetChild(ei));
+                for (int ei = 0; ei < 4; ei++) l.Edge[ei] = Compat.RT(frame.GetChild(ei));
                 l.Icon = NewIcon("Icon", l.Box, 0.02f, DefPhotoLift, 0.19f, 0.9f, Gfx.Circle, Color.white);
                 l.State = NewText("State", l.Box, BoxGlow, 0.06f, 0.98f, 0.44f, "", 1.8f, bDim,
                     TextAnchor.MiddleLeft, true);
@@ -121,14 +121,14 @@ namespace CryptoMod
             var info = new List<LabelInfo>();
             Bounds wb;
             // What is genuinely fitted, one label per part.
-            bool casePlaced = CaseOpen;
+            bool caseOpen = CaseOpen;
             int fanCount = 0;
-            Vector3 lastFan = Vector3.zero;
-            string lastFanId = null;
+            Vector3 firstFan = Vector3.zero;
+            string firstFanId = null;
             for (int i = 0; i < SlotCount; i++)
             {
                 string pid = SlotPart(rig, i);
-                if (!(casePlaced && pid != null && BackSlot(i) == backView)) continue;           // only fitted parts on the side in view, with the case open
+                if (!(caseOpen && pid != null && BackSlot(i) == backView)) continue;           // only fitted parts on the side in view, with the case open
                 if (i < buildHide.Length && buildHide[i]) continue;                               // split part, one label for the lot
                 var o = SlotObject(i);
                 if (o == null || !GroupBounds(o, out wb)) { continue; }
@@ -137,7 +137,7 @@ namespace CryptoMod
                 // for the icon.
                 if (i >= SlotFan0)
                 {
-                    if (fanCount == 0) { lastFan = wb.center; lastFanId = pid; }
+                    if (fanCount == 0) { firstFan = wb.center; firstFanId = pid; }
                     fanCount++;
                     continue;
                 }
@@ -147,9 +147,9 @@ namespace CryptoMod
             }
             if (fanCount > 0)
             {
-                var fd = Hardware.Get(lastFanId);
-                info.Add(new LabelInfo { World = lastFan, Fit = false, State = "INSTALLED - FANS",
-                    Name = fanCount + " / " + 10 + " case fans", Icon = fd != null ? Hardware.Icon(fd) : null });
+                var fd = Hardware.Get(firstFanId);
+                info.Add(new LabelInfo { World = firstFan, Fit = false, State = "INSTALLED - FANS",
+                    Name = fanCount + " / " + FanSlots + " case fans", Icon = fd != null ? Hardware.Icon(fd) : null });
             }
             // What fits what is being carried.
             PartDef held = Hardware.Get(dragId ?? buildSel);
@@ -163,17 +163,17 @@ namespace CryptoMod
                     Icon = held != null ? Hardware.Icon(held) : null });
             }
             var canvasRT = Compat.RT(buildOverlay.parent);
-            var screenPos = new List<KeyValuePair<Vector2, LabelInfo>>();
+            var canvasPts = new List<KeyValuePair<Vector2, LabelInfo>>();
             foreach (var li in info)
             {
                 Vector3 sp = cam.WorldToScreenPoint(li.World);
                 if (sp.z <= 0) continue;                                           // behind the camera
                 // A null camera is what Unity expects for a screen-space overlay canvas.
                 if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRT, sp, null, out var lp)) continue;
-                screenPos.Add(new KeyValuePair<Vector2, LabelInfo>(lp, li));
+                canvasPts.Add(new KeyValuePair<Vector2, LabelInfo>(lp, li));
             }
             // Stack high to low
-            screenPos.Sort((a, b) => b.Key.y.CompareTo(a.Key.y));
+            canvasPts.Sort((a, b) => b.Key.y.CompareTo(a.Key.y));
             // The box sits to the left of its point, kept on screen.
             float hw = canvasRT.rect.width * 0.5f, hh = canvasRT.rect.height * 0.5f;
             float floor = float.MaxValue;                                         // the label above must not reach the one below
@@ -185,9 +185,9 @@ namespace CryptoMod
                 var l = buildLabels[i];
                 // Surplus labels are hidden; surplus points are dropped, the lowest on screen
                 // first.
-                if (i >= screenPos.Count) { SetLabelVisible(l, false); continue; }
-                var pos = screenPos[i].Key;
-                var li = screenPos[i].Value;
+                if (i >= canvasPts.Count) { SetLabelVisible(l, false); continue; }
+                var pos = canvasPts[i].Key;
+                var li = canvasPts[i].Value;
                 var hi = li.Fit ? lblFit : lblOk;
 
                 // The box's right edge sits 150 left of its point. The lower bound keeps a
@@ -230,23 +230,23 @@ namespace CryptoMod
                 }
             }
             // Ring what to click next while the case is shut: the thumb screws, the side glass, or the back panel.
-            var stale = new List<Transform>();
+            var targets = new List<Transform>();
             if (!CaseOpen && !BuildBusy)
             {
                 if (!backView)
                 {
                     foreach (string n in new[] { "CASE_Thumb_1", "CASE_Thumb_2" })
-                    { var g = CasePart(n); if (g != null && g.gameObject.activeInHierarchy) stale.Add(g); }
+                    { var g = CasePart(n); if (g != null && g.gameObject.activeInHierarchy) targets.Add(g); }
                     // The glass is ringed only once both screws are out.
-                    if (screwsOut >= 2) { var g = CasePart("CASE_SideGlass"); if (g != null) stale.Add(g); }
+                    if (screwsOut >= 2) { var g = CasePart("CASE_SideGlass"); if (g != null) targets.Add(g); }
                 }
-                else { var g = CasePart("CASE_BackPanel"); if (g != null && g.gameObject.activeInHierarchy) stale.Add(g); }
+                else { var g = CasePart("CASE_BackPanel"); if (g != null && g.gameObject.activeInHierarchy) targets.Add(g); }
             }
             for (int ti = 0; ti < buildTargetRings.Count; ti++)
             {
                 var tr = buildTargetRings[ti];
                 bool on = false;
-                if (ti < stale.Count && GroupBounds(stale[ti], out wb))
+                if (ti < targets.Count && GroupBounds(targets[ti], out wb))
                 {
                     var sp = cam.WorldToScreenPoint(wb.center);
                     if (sp.z > 0 && RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRT, sp, null, out var lp))
@@ -254,7 +254,7 @@ namespace CryptoMod
                         on = true;
                         // Panels get a 120 ring and screws 46, each growing by up to 22 with the
                         // pulse.
-                        float big = (stale[ti].name == "CASE_SideGlass" || stale[ti].name == "CASE_BackPanel") ? 120f : 46f;
+                        float big = (targets[ti].name == "CASE_SideGlass" || targets[ti].name == "CASE_BackPanel") ? 120f : 46f;
                         float sz = big + 22f * blink;
                         tr.anchoredPosition = lp;
                         tr.sizeDelta = new Vector2(sz, sz);
@@ -318,10 +318,10 @@ namespace CryptoMod
             SetSpan(impCoolBar, 0f, Mathf.Clamp01(Mathf.Min(heat, heatCur) / DeskW));
             SetSpan(impCoolNew, Mathf.Clamp01(Mathf.Min(heat, heatCur) / DeskW), Mathf.Clamp01(heat / DeskW));
             impCoolNew.color = hot ? bRed : bGreen;
-            float ear = 0f;
+            float earn = 0f;
             // Only parts with an algorithm earn; a failure leaves 0 and an empty line.
-            try { if (def.Algo != Algo.None) ear = PartUsdPerDay(cur, def); } catch { }
-            impEarn.text = Lang.T(ear > 0f ? "earnings   +" + Money(ear) + " / day" : "");
+            try { if (def.Algo != Algo.None) earn = PartUsdPerDay(cur, def); } catch { }
+            impEarn.text = Lang.T(earn > 0f ? "earnings   +" + Money(earn) + " / day" : "");
             float temp = RoomTemp + 48f * heat;
             string line = "";
             if (tooBig) line = "! The power supply can't carry this - get a bigger PSU first.";
@@ -538,10 +538,10 @@ namespace CryptoMod
             if (key == "PC_ARGB")
                 f = new[] { name, "1", "0.3", "0.8", "1", "0", "0.5", "1", "0.3", "0.8", "3", "", "0" };
             Color alb = new Color(ParseF(f[1]), ParseF(f[2]), ParseF(f[3])).gamma;
-            float metal = ParseF(f[4]), glossUnity = ParseF(f[5]), roughUnity = ParseF(f[6]), emStr = ParseF(f[10]);
+            float metal = ParseF(f[4]), gloss = ParseF(f[5]), roughness = ParseF(f[6]), emStr = ParseF(f[10]);
             Color em = new Color(ParseF(f[7]) * emStr, ParseF(f[8]) * emStr, ParseF(f[9]) * emStr);
             // Smoothness is (1 - roughness) * 0.9, so roughness 0.5 gives 0.45.
-            Material m = MakeMat("PC_" + key, alb, Mathf.Clamp01(1f - roughUnity) * 0.9f, glossUnity);
+            Material m = MakeMat("PC_" + key, alb, Mathf.Clamp01(1f - roughness) * 0.9f, gloss);
             Texture2D tex = PcTexture(f[SlotBoard]);
             if (tex != null)
             {

@@ -90,7 +90,7 @@ namespace CryptoMod
             cs.Interior = new GameObject("Interior").transform; cs.Interior.SetParent(cs.Root, false);
             cs.Board = new GameObject("Board").transform; cs.Board.SetParent(cs.Interior, false);
             // All ten fan groups start hidden; RefreshCase shows the ones the rig holds a fan for.
-            for (int i = 0; i < 10; i++) { cs.Fan[i] = new GameObject("Fan" + i).transform; cs.Fan[i].SetParent(cs.Interior, false); cs.Fan[i].gameObject.SetActive(false); }
+            for (int i = 0; i < FanSlots; i++) { cs.Fan[i] = new GameObject("Fan" + i).transform; cs.Fan[i].SetParent(cs.Interior, false); cs.Fan[i].gameObject.SetActive(false); }
             foreach (var c in objs)
             {
                 // This chassis filter matches the one in BuildCaseGhost; a change to one belongs
@@ -114,16 +114,15 @@ namespace CryptoMod
             if (cs.Parts.TryGetValue("CASE_Riser", out var riserT)) riserT.gameObject.SetActive(false);
             cs.Board.gameObject.SetActive(false);
             // Single use point on the case opens the whole case.
-            var ago = new GameObject("CaseUse"); ago.transform.SetParent(cs.Root, false);
-            ago.layer = kit.UseLayer;
-            var bcAll = ago.AddComponent<BoxCollider>();
+            var useGo = new GameObject("CaseUse"); useGo.transform.SetParent(cs.Root, false);
+            useGo.layer = kit.UseLayer;
+            var useBox = useGo.AddComponent<BoxCollider>();
             // One box covers the case body, so a single use point opens it.
-            bcAll.center = new Vector3(0, FrameLeft, 0.025f); bcAll.size = new Vector3(0.54f, 0.52f, 0.34f);
-            cs.Use = bcAll;
-            var ioAll = ago.AddComponent<InteractableObject>();
-            ioAll.SetMessage(Lang.T("Open case")); ioAll.MaxInteractionRange = 2.6f;
-            var capturedCs = pc;
-            ioAll.onInteractStart.AddListener(Compat.UA(new Action(() => EnterBuild(capturedCs))));
+            useBox.center = new Vector3(0, FrameLeft, 0.025f); useBox.size = new Vector3(0.54f, 0.52f, 0.34f);
+            cs.Use = useBox;
+            var useIo = useGo.AddComponent<InteractableObject>();
+            useIo.SetMessage(Lang.T("Open case")); useIo.MaxInteractionRange = 2.6f;
+            useIo.onInteractStart.AddListener(Compat.UA(() => EnterBuild(pc)));
             // Must be set before RefreshCase, which returns at once while pc.Case is null.
             pc.Case = cs;
             RefreshCase(pc);
@@ -141,7 +140,7 @@ namespace CryptoMod
         {
             return slot < 4 ? SlotRot(slot) : Quaternion.identity;
         }
-        private static bool BackSlot(int slot) { return slot == 7 || slot == Core.SlotHdd; }
+        private static bool BackSlot(int slot) { return slot == 7 || slot == SlotHdd; }
         // A computer-specific look: a Lit colour built once and cached under its own name.
         private Material FanLook(string key, Color linear, float emit)
         {
@@ -149,7 +148,7 @@ namespace CryptoMod
             // the base material exists.
             if (pcMats.TryGetValue(key, out var m) && m != null) return m;
             var col = linear.gamma;                                 // colours picked in linear space, sent through gamma
-            m = MakeMat(key, col, 0.45f, Core.DefPhotoLift);
+            m = MakeMat(key, col, 0.45f, DefPhotoLift);
             if (emit > 0f && m != null) {
                 m.EnableKeyword("_EMISSION");
                 // Example for fan6: (0.55, 0.90, 1) × 2.6 × 0.8 gives (1.144, 1.872, 2.08) before
@@ -177,7 +176,7 @@ namespace CryptoMod
         {
             switch (fanId) {
                 case "fan5": return FanLook("PC_FanBladeNoctua", new Color(0.24f, 0.12f, 0.08f), 0f);
-                case "fan2": return FanLook("PC_FanBladeGrey", new Color(Core.DefPhotoLift, Core.DefPhotoLift, 0.11f), 0f);
+                case "fan2": return FanLook("PC_FanBladeGrey", new Color(DefPhotoLift, DefPhotoLift, 0.11f), 0f);
                 case "fan3": return FanLook("PC_FanBladeSlim", new Color(0.07f, 0.07f, 0.075f), 0f);
                 case "fan1": case "fan4": case "fan6": return FanLook("PC_FanBladeBlack", new Color(0.02f, 0.02f, 0.022f), 0f);
                 default: return null;
@@ -203,11 +202,11 @@ namespace CryptoMod
                 // Every slot is rebuilt from its source name, so switching a fan to another model
                 // leaves nothing of the previous tint.
                 for (int s = 0; s < mats.Length && s < co.Mats.Length; s++) {
-                    var ln = co.Mats[s];
-                    if (ln.EndsWith("_RGB")) mats[s] = ring;                 // the illuminated ring of every model
-                    else if (blade != null && (ln.StartsWith("Blade") || ln.StartsWith("FanBlade"))) mats[s] = blade;
-                    else if (neutralHub != null && (ln == "Black" || ln == "FanHub")) mats[s] = neutralHub;   // a Noctua's hub takes its own colours
-                    else mats[s] = PcMat(ln);
+                    var matName = co.Mats[s];
+                    if (matName.EndsWith("_RGB")) mats[s] = ring;                 // the illuminated ring of every model
+                    else if (blade != null && (matName.StartsWith("Blade") || matName.StartsWith("FanBlade"))) mats[s] = blade;
+                    else if (neutralHub != null && (matName == "Black" || matName == "FanHub")) mats[s] = neutralHub;   // a Noctua's hub takes its own colours
+                    else mats[s] = PcMat(matName);
                 }
                 mr.sharedMaterials = mats;
             }
@@ -242,17 +241,17 @@ namespace CryptoMod
                 main = SpawnPart("pc_parts.ctm", cool, vis);
                 // Example: "COOL_aio3" gives the prefix "AIO_AIO3". Every object starting with it
                 // is spawned alongside the block.
-                if (cool.StartsWith("COOL_aio")) { var cn = "AIO_AIO" + cool.Substring(8); foreach (var c in parts) if (c.Name.StartsWith(cn)) Spawn(c, vis, false); }
+                if (cool.StartsWith("COOL_aio")) { var prefix = "AIO_AIO" + cool.Substring(8); foreach (var c in parts) if (c.Name.StartsWith(prefix)) Spawn(c, vis, false); }
             }
             else if (slot == 9 || slot == 10) { main = SpawnPart("pc_parts.ctm", "RAM_" + id, vis); if (main != null && slot == 10) main.localPosition += new Vector3(LayF("ram_step", 0), 0, 0); }
-            else if (slot == 12) main = SpawnPart("pc_parts.ctm", "SSD_" + id, vis);
-            else if (slot == Core.SlotHdd) main = SpawnPart("pc_parts.ctm", "HDD_" + id, vis);
-            else if (slot == Core.SlotBoard) {                            // the whole board
+            else if (slot == SlotSsd) main = SpawnPart("pc_parts.ctm", "SSD_" + id, vis);
+            else if (slot == SlotHdd) main = SpawnPart("pc_parts.ctm", "HDD_" + id, vis);
+            else if (slot == SlotBoard) {                            // the whole board
                 foreach (var c in LoadCtm("pc_case.ctm")) if (IsBoardObj(c.Name)) Spawn(c, vis, false);
                 TintBoard(vis, id);                                       // each board's own accent on its shroud
             }
-            else if (slot >= Core.SlotFan0) {                             // a case fan: its frame and rotor, tinted as its model
-                int fi = slot - Core.SlotFan0;
+            else if (slot >= SlotFan0) {                             // a case fan: its frame and rotor, tinted as its model
+                int fi = slot - SlotFan0;
                 foreach (var c in LoadCtm("pc_case.ctm")) if (c.Name.StartsWith("CASE_Fan") && FanIndexOf(c.Name) == fi) Spawn(c, vis, false);
                 TintFan(vis, id);
             }
@@ -296,7 +295,7 @@ namespace CryptoMod
             var r = RigOf(pc);
             // Parts: one visual per occupied slot, torn down the moment its slot empties
             // A slot hidden by the build room shows nothing while the bench is carrying this rig
-            int[] vslots = { 0, 1, 2, 3, 4, 7, 8, 9, 10, 12, Core.SlotHdd };
+            int[] vslots = { 0, 1, 2, 3, 4, 7, 8, 9, 10, SlotSsd, SlotHdd };
             foreach (int s in vslots)
             {
                 string want = buildHide[s] && buildPc == pc ? null : SlotPart(r, s);
@@ -314,12 +313,12 @@ namespace CryptoMod
                 if (s == 8 && cs.Vis[s] != null) { foreach (var t in cs.Vis[s].GetComponentsInChildren<Transform>(true)) if (t.name.StartsWith("AIO_") && t.name.EndsWith("_Rotor")) { cs.Rotors.Add(t); cs.RotorAxis.Add(Vector3.up); } }
             }
             // Board: its accent colour and PCIe count track the installed model
-            string bd = buildHide[11] && buildPc == pc ? null : r.Board;
+            string bd = buildHide[SlotBoard] && buildPc == pc ? null : r.Board;
             if (cs.Board.gameObject.activeSelf != (bd != null)) cs.Board.gameObject.SetActive(bd != null);
             // Re-tints only when the model changes, since TintBoard walks every board renderer.
             if (bd != null && bd != cs.BoardId) { TintBoard(cs.Board, bd); cs.BoardId = bd; }
             // Fans: each model's colours and glow, shown while occupied
-            for (int i = 0; i < 10; i++) { string fd = buildHide[14 + i] && buildPc == pc ? null : r.Fans[i]; bool on2 = fd != null; if (cs.Fan[i].gameObject.activeSelf != on2) cs.Fan[i].gameObject.SetActive(on2); if (on2 && cs.FanId[i] != fd) { TintFan(cs.Fan[i], fd); cs.FanId[i] = fd; } }
+            for (int i = 0; i < FanSlots; i++) { string fd = buildHide[SlotFan0 + i] && buildPc == pc ? null : r.Fans[i]; bool fanShown = fd != null; if (cs.Fan[i].gameObject.activeSelf != fanShown) cs.Fan[i].gameObject.SetActive(fanShown); if (fanShown && cs.FanId[i] != fd) { TintFan(cs.Fan[i], fd); cs.FanId[i] = fd; } }
             // Vents: a filler plate hides for every slot a seated card crosses
             for (int s = 1; s <= 13; s++)
             {
@@ -340,12 +339,12 @@ namespace CryptoMod
             }
             // Riser: a 4th GPU mounts the riser bracket with its ribbon
             var bo = Hardware.Get(r.Board);
-            if (cs.Parts.TryGetValue("CASE_Riser", out var rr))
+            if (cs.Parts.TryGetValue("CASE_Riser", out var riser))
             {
                 // On the bench a board with four or more slots shows the riser even while empty,
                 // so the fourth slot can be filled.
                 bool want = r.Gpu[3] != null || (buildPc == pc && bo != null && bo.Slots >= 4);
-                if (rr.gameObject.activeSelf != want) rr.gameObject.SetActive(want);
+                if (riser.gameObject.activeSelf != want) riser.gameObject.SetActive(want);
             }
             bool wiring = r.Psu != null && !(buildHide[7] && buildPc == pc);
             // The 24-pin and EPS cables need both a power supply and a board.
@@ -462,16 +461,16 @@ namespace CryptoMod
             foreach (var m in Resources.FindObjectsOfTypeAll<Material>())
             {
                 if (m == null || m.shader == null || m.shader.name != "Universal Render Pipeline/Lit") continue;
-                bool props = true;                          // read the state in one guarded pass: some shared materials reject the query
+                bool opaque = true;                          // read the state in one guarded pass: some shared materials reject the query
                 try {
-                    if (m.HasProperty("_Surface") && m.GetFloat("_Surface") > 0.5f) props = false;
-                    if (m.HasProperty("_AlphaClip") && m.GetFloat("_AlphaClip") > 0.5f) props = false;
+                    if (m.HasProperty("_Surface") && m.GetFloat("_Surface") > 0.5f) opaque = false;
+                    if (m.HasProperty("_AlphaClip") && m.GetFloat("_AlphaClip") > 0.5f) opaque = false;
                     // 2450 is the alpha-test queue; anything at or past it is cut-out or
                     // transparent.
-                    if (m.renderQueue >= 2450) props = false;
-                    if (m.IsKeywordEnabled("_SURFACE_TYPE_TRANSPARENT") || m.IsKeywordEnabled("_ALPHATEST_ON")) props = false;
+                    if (m.renderQueue >= 2450) opaque = false;
+                    if (m.IsKeywordEnabled("_SURFACE_TYPE_TRANSPARENT") || m.IsKeywordEnabled("_ALPHATEST_ON")) opaque = false;
                 } catch { }
-                if (!props) continue;
+                if (!opaque) continue;
                 // The first opaque Lit material is the fallback; a preferred name replaces it and
                 // ends the search.
                 if (plain == null) plain = m;

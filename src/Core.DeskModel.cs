@@ -90,7 +90,7 @@ namespace CryptoMod
             Material bezel = MakeMat("Bezel", new Color(TopT, TopT, 0.04f, 1f), ScrW, DefPhotoLift);
             Material key = MakeMat("Keycaps", new Color(0.86f, 0.87f, 0.89f, 1f), SewerChance, 0f);
             Material keyGreen = MakeMat("KeyGreen", new Color(0.30f, 0.80f, 0.48f, 1f), 0.3f, 0f);
-            Material shell = MakeMat("DeskMat", new Color(0.035f, 0.036f, 0.045f, 1f), 0.08f, 0f);
+            Material deskMat = MakeMat("DeskMat", new Color(0.035f, 0.036f, 0.045f, 1f), 0.08f, 0f);
             Material glass = MakeMat("Glass", new Color(0.02f, 0.02f, 0.03f, 1f), 0.95f, 0.2f);
             Material fabric = MakeMat("Fabric", new Color(0.075f, 0.078f, 0.085f, 1f), 0.12f, 0f);
             Material chrome = MakeMat("Chrome", new Color(0.62f, 0.63f, 0.66f, 1f), 0.85f, 1f);
@@ -101,7 +101,7 @@ namespace CryptoMod
 
             BuildDesk(k, wood, metal);
             BuildMonitor(k, bezel, plastic);
-            BuildDeskItems(k, plastic, key, keyGreen, shell);
+            BuildDeskItems(k, plastic, key, keyGreen, deskMat);
 
             // A real case model when it can be loaded; otherwise the box
             // model goes up instead.
@@ -260,11 +260,11 @@ namespace CryptoMod
             Box(k, M, "MonitorPanel", new Vector3(0f, MonY, MonZ), new Vector3(0.63f, 0.3825f, 0.03f), bezel);
             Box(k, M, "MonitorBack", new Vector3(0f, 1.065f, MonZ - 0.03f), new Vector3(0.32f, BoxGlow, 0.04f), plastic);
             Box(k, M, "MonitorNeck", new Vector3(0f, 0.9225f, MonZ - 0.06f), new Vector3(0.055f, 0.325f, 0.03f), plastic);
-            Box(k, M, "MonitorBase", new Vector3(0f, 0.758f, -0.21f - 0.03f), new Vector3(0.27f, 0.016f, 0.2f), plastic);
+            Box(k, M, "MonitorBase", new Vector3(0f, 0.758f, MonZ - 0.03f), new Vector3(0.27f, 0.016f, 0.2f), plastic);
         }
 
         // Keyboard, and a mouse to one side.
-        private void BuildDeskItems(PcKit k, Material plastic, Material keys, Material keyGreen, Material mat)
+        private void BuildDeskItems(PcKit k, Material plastic, Material keys, Material keyGreen, Material deskMat)
         {
             Matrix4x4 M = Matrix4x4.identity;
             float y = DeskH;
@@ -273,7 +273,7 @@ namespace CryptoMod
             // The mat, set under the keyboard and the mouse.
             Vector3 mp = new Vector3(-0.05f, DeskH + 0.0015f, 0.07f);
             Vector2 mq = new Vector2(0.92f, 0.38f);
-            Box(k, M, "DeskMat", mp, new Vector3(mq.x, 0.003f, mq.y), mat);
+            Box(k, M, "DeskMat", mp, new Vector3(mq.x, 0.003f, mq.y), deskMat);
             Vector3 kp = new Vector3(kx, y + 0.003f, kz);
             Box(k, M, "KeyboardBase", kp + new Vector3(0f, 0.011f, 0f), new Vector3(0.445f, 0.022f, 0.15f), plastic, new Vector3(-3f, 0f, 0f));
             // Five rows of keys, each starting from the same left edge.
@@ -304,9 +304,9 @@ namespace CryptoMod
                     x += w + gap;
                 }
             }
-            Vector3 mp2 = new Vector3(-0.36f, y + 0.003f, 0.09f);
-            Box(k, M, "Mouse", mp2 + new Vector3(0f, 0.014f, 0f), new Vector3(0.062f, 0.028f, 0.112f), plastic);
-            Box(k, M, "MouseTop", mp2 + new Vector3(0f, 0.031f, 0.012f), new Vector3(0.050f, 0.010f, 0.070f), plastic);
+            Vector3 mousePos = new Vector3(-0.36f, y + 0.003f, 0.09f);
+            Box(k, M, "Mouse", mousePos + new Vector3(0f, 0.014f, 0f), new Vector3(0.062f, 0.028f, 0.112f), plastic);
+            Box(k, M, "MouseTop", mousePos + new Vector3(0f, 0.031f, 0.012f), new Vector3(0.050f, 0.010f, 0.070f), plastic);
         }
 
         // The fallback case: a box with a glass front and a framed side window.
@@ -317,14 +317,14 @@ namespace CryptoMod
             // The glass over the front face, a little inset.
             Box(k, T, "CaseFront", new Vector3(0f, 0.25f, 0.239f), new Vector3(0.21800001f, 0.488f, 0.008f), glass);
             // Window frame on the side.
-            float wz = FrameLeft;   // middle height of the window
-            float wy = 0.44f;
-            float wx = 0.41f;
-            float wxx = -0.119f;
-            Box(k, T, "WindowFrameTop", new Vector3(wxx, wz + wy * 0.5f, 0f), new Vector3(0.008f, 0.012f, wx), metal);
-            Box(k, T, "WindowFrameBottom", new Vector3(wxx, wz - wy * 0.5f, 0f), new Vector3(0.008f, 0.012f, wx), metal);
-            Box(k, T, "WindowFrameFront", new Vector3(wxx, wz, wx * 0.5f), new Vector3(0.008f, wy, 0.012f), metal);
-            Box(k, T, "WindowFrameBack", new Vector3(wxx, wz, -wx * 0.5f), new Vector3(0.008f, wy, 0.012f), metal);
+            float winY = FrameLeft;   // middle height of the window
+            float winH = 0.44f;
+            float winD = 0.41f;
+            float winX = -0.119f;
+            Box(k, T, "WindowFrameTop", new Vector3(winX, winY + winH * 0.5f, 0f), new Vector3(0.008f, 0.012f, winD), metal);
+            Box(k, T, "WindowFrameBottom", new Vector3(winX, winY - winH * 0.5f, 0f), new Vector3(0.008f, 0.012f, winD), metal);
+            Box(k, T, "WindowFrameFront", new Vector3(winX, winY, winD * 0.5f), new Vector3(0.008f, winH, 0.012f), metal);
+            Box(k, T, "WindowFrameBack", new Vector3(winX, winY, -winD * 0.5f), new Vector3(0.008f, winH, 0.012f), metal);
             // Vent on the top.
             Box(k, T, "CaseTopVent", new Vector3(0f, 0.502f, 0f), new Vector3(0.19f, 0.004f, 0.39f), metal);
             // Feet.
@@ -333,8 +333,8 @@ namespace CryptoMod
                 // i % 2 picks the side and i < 2 picks front or back, giving all four corners
                 // once.
                 float fx = (i % 2 == 0 ? -1f : 1f) * 0.085f;
-                float fz2 = (i < 2 ? -1f : 1f) * 0.195f;
-                Box(k, T, "CaseFoot", new Vector3(fx, -0.006f, fz2), new Vector3(TopT, 0.012f, 0.06f), metal);
+                float fz = (i < 2 ? -1f : 1f) * 0.195f;
+                Box(k, T, "CaseFoot", new Vector3(fx, -0.006f, fz), new Vector3(TopT, 0.012f, 0.06f), metal);
             }
             // Three fans in a column on the front.
             float depth = 0.2445f; // just proud of the glass so they show on it
@@ -399,7 +399,7 @@ namespace CryptoMod
         {
             // An empty list, or a name that matches nothing, returns a zero-size Bounds at the
             // origin.
-            bool first = false;
+            bool started = false;
             Bounds b = new Bounds();
             foreach (KitPart p in parts)
             {
@@ -412,7 +412,7 @@ namespace CryptoMod
                 {
                     Vector3 c = mb.center + Vector3.Scale(mb.extents, new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
                     Vector3 wp = p.M.MultiplyPoint3x4(c);
-                    if (!first) { b = new Bounds(wp, Vector3.zero); first = true; }
+                    if (!started) { b = new Bounds(wp, Vector3.zero); started = true; }
                     else b.Encapsulate(wp);
                 }
             }
@@ -490,26 +490,26 @@ namespace CryptoMod
                 // Four card slots. rs.Gpu must hold at least four entries.
                 for (int i = 0; i < 4; i++)
                 {
-                    Transform slot = ((Transform)pc.InsideRoot).Find("Card" + i);
+                    Transform card = pc.InsideRoot.Find("Card" + i);
                     PartDef gdef = Hardware.Get(rs.Gpu[i]);
                     if (gdef == null)
                     {
-                        if (slot != null) slot.gameObject.SetActive(false);
+                        if (card != null) card.gameObject.SetActive(false);
                         continue;
                     }
-                    if (slot == null)
+                    if (card == null)
                     {
                         // A model that has no card for this slot yet.
                         float zn = 0.5f + i * 0.105f;
                         Image nf = NewImage("Card" + i, pc.InsideRoot, 0.08f, zn, 0.9f, zn + 0.085f, new Color(0.11f, 0.11f, 0.14f, 1f), false);
                         NewImage("Light", nf.transform, 0.03f, 0f, 0.97f, 0.22f, Color.white, false);
                         NewImage("Plate", nf.transform, 0f, 0f, 0.04f, 1f, new Color(0.5f, 0.52f, 0.56f, 1f), false);
-                        slot = nf.transform;
+                        card = nf.transform;
                     }
-                    slot.gameObject.SetActive(true);
+                    card.gameObject.SetActive(true);
                     // Cards made above always have a Light child. A model's own cards must have
                     // one too.
-                    Image light = slot.Find("Light").GetComponent<Image>();
+                    Image light = card.Find("Light").GetComponent<Image>();
                     // A running rig shows the accent at full alpha. An idle one dims it to 0.25.
                     light.color = new Color(gdef.Accent.r, gdef.Accent.g, gdef.Accent.b, running ? 1f : 0.25f);
                 }
@@ -549,7 +549,7 @@ namespace CryptoMod
             {
                 // Title-cases the status: the first letter is kept and the rest lowercased, so
                 // "IDLE" becomes "Idle". An empty status text would throw here.
-                string tr = rs.Status == RigStatus.Mining ? "Mining" : StatusText(rs.Status).Substring(0, 1) + StatusText(rs.Status).Substring(1).ToLowerInvariant();
+                string status = rs.Status == RigStatus.Mining ? "Mining" : StatusText(rs.Status).Substring(0, 1) + StatusText(rs.Status).Substring(1).ToLowerInvariant();
                 // Several coins show joined with " + ".
                 List<string> names = new List<string>();
                 // GPU coins count only while the case is running, ASIC coins whenever the rig is
@@ -573,7 +573,7 @@ namespace CryptoMod
                 // status word is shown.
                 pc.WidgetTitle.text = Lang.T(rs.Status == RigStatus.Mining && names.Count > 0
                     ? "Mining " + string.Join(" + ", names.ToArray())
-                    : tr);
+                    : status);
                 pc.WidgetSub.text = Lang.T(rs.On
                     ? "$" + rs.UsdPerDay.ToString("N0", Inv) + "/day   " + rs.Temp.ToString("0", Inv) + " C"
                     : "Open Miner to start");

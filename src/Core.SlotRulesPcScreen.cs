@@ -179,13 +179,13 @@ namespace CryptoMod
 					list.Add(SlotBoard);
 					break;
 				case PartKind.SSD:
-					list.Add(12);
+					list.Add(SlotSsd);
 					break;
 				case PartKind.HDD:
 					list.Add(SlotHdd);
 					break;
 				case PartKind.Fan:
-					for (int i = 0; i < 10; i++) list.Add(SlotFan0 + i);
+					for (int i = 0; i < FanSlots; i++) list.Add(SlotFan0 + i);
 					break;
 			}
 			return list;
@@ -207,7 +207,7 @@ namespace CryptoMod
 					if (Hardware.Get(r.Cpu) == null) return "Install the CPU first - the cooler sits on it.";
 					if (IsAio(d.Id))
 					{
-						for (int i = 7; i < 10; i++) if (r.Fans[i] != null) return "Take the top fans out first - the radiator goes there.";
+						for (int i = 7; i < FanSlots; i++) if (r.Fans[i] != null) return "Take the top fans out first - the radiator goes there.";
 					}
 					break;
 				case PartKind.RAM:
@@ -256,7 +256,7 @@ namespace CryptoMod
 				foreach (string g in r.Gpu) if (g != null) return "Take out the graphics cards first.";
 			}
 			if (slot == 4 && r.Cooler != null) return "Take the cooler off first - it sits on the CPU.";
-			if (slot == 12 && r.Gpu[0] != null) return "Take out the graphics card in PCIe slot 1 first - it covers the SSD.";
+			if (slot == SlotSsd && r.Gpu[0] != null) return "Take out the graphics card in PCIe slot 1 first - it covers the SSD.";
 			return null;
 		}
 
