@@ -39,7 +39,7 @@ public partial class Core : MelonMod
         var rt = inner.transform;
         // Top shelf first, so units[0] is drawn at the top. -100 is not a slot; it stands for one
         // row covering all ten fan slots. With 14 entries, each row gets H = 1/14 of the rack.
-        int[] units = { SlotBoard, 4, 8, 9, 10, 12, 0, 1, 2, 3, -100, 7, 5, 6 };
+        int[] units = { SlotBoard, 4, 8, 9, 10, SlotSsd, 0, 1, 2, 3, -100, 7, 5, 6 };
         float H = 1f / units.Length;
         for (int i = 0; i < units.Length; i++)
         {
@@ -48,31 +48,31 @@ public partial class Core : MelonMod
             int nf = 0; float fw = 0f; int firstFan = -1;
             // Counts the filled fan slots, sums their watts, and keeps the first filled index for
             // the row's click target.
-            if (fans) for (int x = 0; x < 10; x++)
+            if (fans) for (int x = 0; x < FanSlots; x++)
             { var p = Hardware.Get(r.Fans[x]); if (p != null) { nf++; fw += p.Watts; if (firstFan < 0) firstFan = x; } }
             var part = fans ? null : Hardware.Get(SlotPart(r, s));
             bool has = fans ? nf > 0 : part != null;
             // A rack row is highlighted only while nothing in the bin is selected. Any fan slot
             // index at or above SlotFan0 highlights the shared fans row.
-            bool dim = pc.SelBox == null && (fans ? pc.SelSlot >= SlotFan0 : pc.SelSlot == s);
+            bool selected = pc.SelBox == null && (fans ? pc.SelSlot >= SlotFan0 : pc.SelSlot == s);
             // Leaves a 9% gap of the row height above and below each row. With H ≈ 0.0714, that is
             // about 0.0064.
             float y0 = i * H + H * 0.09f, y1 = (i + 1) * H - H * 0.09f;
             // The selected row shifts right: 0.025 on the left edge and 0.01 on the right edge.
-            float xo = dim ? 0.025f : 0f;
-            var u = NewImage("U" + i, rt, 0.02f + xo, y0, 0.98f + xo * 0.4f, y1, dim ? HexColor("#3e4048") : HexColor("#30333a"), true);
+            float xo = selected ? 0.025f : 0f;
+            var u = NewImage("U" + i, rt, 0.02f + xo, y0, 0.98f + xo * 0.4f, y1, selected ? HexColor("#3e4048") : HexColor("#30333a"), true);
             var ut = u.transform;
             // With no fans fitted, firstFan is -1, so Max gives 0 and the click selects SlotFan0.
             int target = fans ? SlotFan0 + Mathf.Max(0, firstFan) : s;
             // Clears the bin selection, because a bin selection takes precedence over the slot on
             // the card.
             HitBtn("Hit", ut, 0f, 0f, 1f, 1f, new Color(1, 1, 1, 0.07f), () => { pc.SelSlot = target; pc.SelBox = null; ReopenApp(pc); });
-            if (dim) Frame("Sel", ut, 0f, 0f, 1f, 1f, rackSel, 2.5f);
+            if (selected) Frame("Sel", ut, 0f, 0f, 1f, 1f, rackSel, 2.5f);
             NewImage("Top", ut, 0.005f, 0f, 0.995f, 0.06f, new Color(1, 1, 1, 0.08f));
             NewIcon("Led", ut, 0.018f, 0.32f, 0.04f, 0.68f, Gfx.Circle, has ? HexColor("#3ee07a") : HexColor("#2c2c2c"));
             var tag = NewImage("Tag", ut, 0.055f, 0.2f, 0.185f, 0.8f, has ? TagColor(fans ? SlotFan0 : s) : HexColor("#6a6a6a"));
             MonoText("TagT", tag.transform, 0f, 0f, 1f, 1f, fans ? "FANS" : SlotShort(s), 1.8f, HexColor("#111111"), TextAnchor.MiddleCenter).fontStyle = FontStyle.Bold;
-            string name = fans ? nf + " / " + 10 + " case fans"
+            string name = fans ? nf + " / " + FanSlots + " case fans"
                 : part != null ? part.Short : s == 5 || s == 6 ? "-- empty --  click to plug in" : "-- empty --";
             MonoText("Name", ut, 0.2f, 0f, 0.66f, 1f, name, 1.9f, has ? HexColor("#eeeeee") : HexColor("#666666"));
             string right = ""; Color rc = HexColor("#aaaaaa");
@@ -91,7 +91,7 @@ public partial class Core : MelonMod
         }
 
         /* right: header, the two needles, then what is selected (and the parts bin below) */
-        var head = NewText("Head", t, 0.53f, 0.025f, 0.8f, 0.095f, "RACK " + pc.Id.ToString("00", Inv), 3.6f);
+        NewText("Head", t, 0.53f, 0.025f, 0.8f, 0.095f, "RACK " + pc.Id.ToString("00", Inv), 3.6f);
         var online = NewText("Online", t, 0.7f, 0.025f, 0.88f, 0.095f, "", 2f, HexColor("#3ee07a"));
         CloseX(pc, t, 0.9f, 0.03f, 0.975f, 0.09f, HexColor("#c0303c"));
 
@@ -197,8 +197,7 @@ public partial class Core : MelonMod
             var d = owned[idx]; string id = d.Id;
             // Rows start at 0.19, 0.39, 0.59 and 0.79, each 0.18 tall.
             float y0 = 0.19f + i * 0.2f;
-            var card2 = NewImage("P" + i, bt, 0.02f, y0, 0.98f, y0 + 0.18f, pc.SelBox == id ? HexColor("#3e4048") : HexColor("#30323a"), true);
-            var cv = card2.transform;
+            var cv = NewImage("P" + i, bt, 0.02f, y0, 0.98f, y0 + 0.18f, pc.SelBox == id ? HexColor("#3e4048") : HexColor("#30323a"), true).transform;
             HitBtn("Hit", cv, 0f, 0f, 1f, 1f, new Color(1, 1, 1, 0.07f), () => { pc.SelBox = id; ReopenApp(pc); });
             if (pc.SelBox == id) Frame("Sel", cv, 0f, 0f, 1f, 1f, rackSel, 2f);
             NewIcon("Ic", cv, 0.01f, 0.06f, 0.1f, 0.94f, Hardware.Icon(d), Color.white);
@@ -220,9 +219,9 @@ public partial class Core : MelonMod
         pc.WinRefresh = () =>
         {
             EvaluateRig(r, false);
-            bool kM = r.On && r.Status == RigStatus.Mining;
-            online.text = Lang.T("● " + (kM ? "ONLINE" : r.On ? StatusText(r.Status) : "OFFLINE"));
-            online.color = kM ? HexColor("#3ee07a") : r.On ? cDown : HexColor("#888888");
+            bool mining = r.On && r.Status == RigStatus.Mining;
+            online.text = Lang.T("● " + (mining ? "ONLINE" : r.On ? StatusText(r.Status) : "OFFLINE"));
+            online.color = mining ? HexColor("#3ee07a") : r.On ? cDown : HexColor("#888888");
             float pW = PsuWatts(r);
             var ck = Hardware.Get(r.Cooler);
             // With no cooler fitted, the rig is counted as having 70 W of cooling before fans.
@@ -232,9 +231,9 @@ public partial class Core : MelonMod
             // estimated load.
             float draw = r.CaseLoad > 0f ? r.CaseLoad : PotentialLoad(r);
             // The power gauge is red above capacity, warm above 90%, and yellow otherwise.
-            var pc2 = draw > pW ? cDown : draw > pW * 0.9f ? hwWarm : HexColor("#ffd23d");
+            var powColor = draw > pW ? cDown : draw > pW * 0.9f ? hwWarm : HexColor("#ffd23d");
             // A zero-watt supply pins the needle at full instead of dividing by zero.
-            SetGauge(powFill, powNeedle, pW > 0f ? draw / pW : 1f, pc2);
+            SetGauge(powFill, powNeedle, pW > 0f ? draw / pW : 1f, powColor);
             powVal.text = Lang.T(draw.ToString("0", Inv) + " / " + pW.ToString("0", Inv) + " W");
             powVal.color = draw > pW ? cDown : Color.white;
             // The cooling dial's full scale is 130% of capacity. For example, with cool = 100 and
@@ -244,9 +243,9 @@ public partial class Core : MelonMod
             SetGauge(heatFill, heatNeedle, cool > 0f ? draw / (cool * 1.3f) : 1f, hc);
             heatVal.text = Lang.T(draw.ToString("0", Inv) + " / " + cool.ToString("0", Inv) + " W");
             heatVal.color = draw > cool ? hc : Color.white;
-            string prob2 = BuildProblem(r);
-            check.text = Lang.T(prob2 != null ? ShortProblem(prob2) : "");
-            check.color = prob2 != null ? cDown : cUp;
+            string problem = BuildProblem(r);
+            check.text = Lang.T(problem != null ? ShortProblem(problem) : "");
+            check.color = problem != null ? cDown : cUp;
         };
     }
 
@@ -278,7 +277,6 @@ public partial class Core : MelonMod
         // Only the first check is a prefix match. The others are substring matches, and the first
         // one that matches wins, so order matters.
         fit = fit.TrimStart('!');
-        int c = fit.IndexOf(": ");
         if (fit.StartsWith("Too weak")) return "Too weak for your parts";
         if (fit.Contains("will NOT run")) return "Your processor is too weak for it";
         if (fit.Contains("holds it back")) return "Your processor slows it down";

@@ -18,7 +18,7 @@ namespace CryptoMod {
             logo.fontStyle = FontStyle.Bold;
             NewImage("TabLine", T, AnchorX(BaseSystemWatts), AnchorY(60), AnchorX(126), AnchorY(63), cAccent, false);
 
-            var walBtn = NewBtn("TabWallet", T, AnchorX(156), AnchorY(20), AnchorX(270), AnchorY(58), new Color(1, 1, 1, 0), "Wallet", 3.0f, cNavDim, () => ShowPage(2), 0.9f);
+            var walBtn = NewBtn("TabWallet", T, AnchorX(156), AnchorY(20), AnchorX(270), AnchorY(58), new Color(1, 1, 1, 0), "Wallet", 3.0f, cNavDim, () => ShowPage(PPort), 0.9f);
             walBtn.transform.GetChild(0).GetComponent<Text>().fontStyle = FontStyle.Bold;
             // Opening the news clears the unread count. Closing it leaves the count as it is.
             var newsBtn = NewBtn("TabNews", T, AnchorX(276), AnchorY(20), AnchorX(370), AnchorY(58), new Color(1, 1, 1, 0), "News", 3.0f, cNavDim, () => { newsOpen = !newsOpen; if (newsOpen) unread = 0; forceRefresh = true; }, 0.9f);
@@ -34,8 +34,8 @@ namespace CryptoMod {
             hChange.supportRichText = true;
             RoundAct(T, 96, 296, 72, "+", null, "Buy", () => OpenCoin(sel, true));
             RoundAct(T, 238, 296, 72, "-", null, "Sell", HomeSell);
-            RoundAct(T, 380, 296, 72, null, Gfx.Market, "Market", () => ShowPage(1));
-            RoundAct(T, 524, 296, 72, null, Gfx.History, "History", () => ShowPage(3));
+            RoundAct(T, 380, 296, 72, null, Gfx.Market, "Market", () => ShowPage(PMarket));
+            RoundAct(T, 524, 296, 72, null, Gfx.History, "History", () => ShowPage(PHist));
 
             // left: your coins
             NewText("YC", T, AnchorX(BaseSystemWatts), AnchorY(428), AnchorX(400), AnchorY(458), "Your coins", 2.5f, cText, TextAnchor.MiddleLeft);
@@ -66,12 +66,12 @@ namespace CryptoMod {
 
             // right: favourites (each with 24h sparkline)
             hFavTitle = NewText("FavT", T, AnchorX(640), AnchorY(20), AnchorX(1100), AnchorY(52), "Favourites", 2.6f, cText);
-            NewBtn("SeeAll", T, AnchorX(1320), AnchorY(20), AnchorX(1430), AnchorY(52), new Color(1, 1, 1, 0), "See all", 2.0f, cAccent, () => ShowPage(1), 0.9f);
+            NewBtn("SeeAll", T, AnchorX(1320), AnchorY(20), AnchorX(1430), AnchorY(52), new Color(1, 1, 1, 0), "See all", 2.0f, cAccent, () => ShowPage(PMarket), 0.9f);
             var favZoneImg = NewImage("FavZone", T, AnchorX(640), AnchorY(60), AnchorX(1430), AnchorY(596), new Color(0, 0, 0, 0), false);
             favZone = AddZone(favZoneImg.gameObject);
             // Seven visible favourite rows; longer lists scroll through them with favScroll.
-            hFav = new FavRow[7];
-            for (int i = 0; i < 7; i++) {
+            hFav = new FavRow[FavRows];
+            for (int i = 0; i < FavRows; i++) {
                 int slot = i;
                 var r = new FavRow();
                 float yA = 62 + i * 76;
@@ -116,7 +116,7 @@ namespace CryptoMod {
             // not owned forces buying.
             if (cardMode != null) buyMode = cardMode.Value;
             else if (coins[i].Owned <= 0f) buyMode = true;
-            ShowPage(0);
+            ShowPage(PDash);
         }
 
         void RefreshHome() {
@@ -141,7 +141,7 @@ namespace CryptoMod {
                 // Reference price is the point 1440 samples before the latest one, or the oldest
                 // point when the history is shorter. With 2000 points that is index 559; with 500
                 // points it is index 0.
-                float old = c.Pts[Mathf.Max(0, c.Pts.Count - 1 - 1440)];
+                float old = c.Pts[Mathf.Max(0, c.Pts.Count - 1 - Pts24H)];
                 delta += c.Owned * (c.Price - old);
             }
             // Below a cent of holdings, the line shows the card balance instead of a percentage.
@@ -199,12 +199,12 @@ namespace CryptoMod {
                 // Tops the list up to seven with non-stable coins not already in it. Favourites
                 // come first, in coin order. More than seven favourites are all kept and reached
                 // by scrolling.
-                for (int i = 0; i < coins.Count && favOrder.Count < 7; i++) if (!favOrder.Contains(i) && !coins[i].Stable) favOrder.Add(i);
+                for (int i = 0; i < coins.Count && favOrder.Count < FavRows; i++) if (!favOrder.Contains(i) && !coins[i].Stable) favOrder.Add(i);
             }
             // Keeps the scroll within range so the last view stays full. With 10 entries the
             // offset runs from 0 to 3; with 7 or fewer it is 0.
-            favScroll = Mathf.Clamp(favScroll, 0, Mathf.Max(0, favOrder.Count - 7));
-            for (int i = 0; i < 7; i++) {
+            favScroll = Mathf.Clamp(favScroll, 0, Mathf.Max(0, favOrder.Count - FavRows));
+            for (int i = 0; i < FavRows; i++) {
                 var r = hFav[i];
                 int at = favScroll + i;
                 bool on = at < favOrder.Count;
@@ -218,12 +218,12 @@ namespace CryptoMod {
                 r.name.text = Lang.T(c.Name);
                 r.sym.text = Lang.T(c.Symbol);
                 r.price.text = Lang.T(Mon(FmtPrice(c.Price)));
-                float ch = c.ChangePct(1440);
+                float ch = c.ChangePct(Pts24H);
                 r.chg.text = Lang.T(Pct(ch, "0.0"));
                 r.chg.color = ch >= 0 ? cUp : cDown;
                 // The sparkline is rebuilt only when sparkDirty is set. The text fields update on
                 // every refresh.
-                if (sparkDirty) { FillSeries(c, 1440, r.buf, r.buf.Length); r.spark.Pts = r.buf; r.spark.Count = r.buf.Length; r.spark.LineColor = cSpark; r.spark.SetVerticesDirty(); }
+                if (sparkDirty) { FillSeries(c, Pts24H, r.buf, r.buf.Length); r.spark.Pts = r.buf; r.spark.Count = r.buf.Length; r.spark.LineColor = cSpark; r.spark.SetVerticesDirty(); }
             }
         }
 
@@ -242,7 +242,7 @@ namespace CryptoMod {
             Style(bb, back);
             // Returns to the previous page unless there is none or it was this coin page, in which
             // case it goes home (page 5).
-            Wire(bb, () => ShowPage(prevPage >= 0 && prevPage != 0 ? prevPage : 5));
+            Wire(bb, () => ShowPage(prevPage >= 0 && prevPage != PDash ? prevPage : PHome));
             NewIcon("Arrow", back.transform, 0.3f, 0.28f, 0.66f, DeskD, Gfx.TriLeft, cDim);
             ctIcon = CoinDot("CIcon", T, AnchorX(84), AnchorY(RoomTemp), AnchorX(128), AnchorY(MeetSeeRange), out ctLetter, 2.0f);
             ctName = NewText("CName", T, AnchorX(142), AnchorY(24), AnchorX(600), AnchorY(52), "", 2.8f, cText); ctName.fontStyle = FontStyle.Bold;
@@ -326,7 +326,7 @@ namespace CryptoMod {
             cStats.supportRichText = true;
 
             // ---- right: trade panel ----
-            var panel = NewImage("TradePanel", T, AnchorX(980), AnchorY(24), AnchorX(1430), AnchorY(696), cPanel2, true);
+            NewImage("TradePanel", T, AnchorX(980), AnchorY(24), AnchorX(1430), AnchorY(696), cPanel2, true);
             NewText("OwnL", T, AnchorX(1002), AnchorY(44), AnchorX(1210), AnchorY(66), "You own", 2.0f, cDim);
             ownedTxt = NewText("Own", T, AnchorX(1002), AnchorY(66), AnchorX(1240), AnchorY(102), "", 2.9f, cText, TextAnchor.MiddleLeft, false);
             NewText("CardL", T, AnchorX(1240), AnchorY(44), AnchorX(1408), AnchorY(66), "Card", 2.0f, cDim, TextAnchor.MiddleRight);
@@ -367,12 +367,12 @@ namespace CryptoMod {
             Wire(bp, () => StepQty(1));
             NewText("P", pls.transform, 0, 0, 1, 1, "+", 2.8f, cText, TextAnchor.MiddleCenter);
             totalTxt = NewText("Worth", T, AnchorX(1060), AnchorY(222), AnchorX(1370), AnchorY(246), "", 1.9f, cDim, TextAnchor.MiddleCenter, false);
-            float[] ppc = { SewerChance, 0.50f, DeskH, 1.0f };
-            string[] plt = { "25%", "50%", "75%", "MAX" };
+            float[] fracs = { SewerChance, 0.50f, DeskH, 1.0f };
+            string[] pctLabels = { "25%", "50%", "75%", "MAX" };
             for (int i = 0; i < 4; i++) {
-                float pc = ppc[i];
+                float frac = fracs[i];
                 float px = 1008 + i * 104;
-                NewBtn("Pct" + i, T, AnchorX(px), AnchorY(258), AnchorX(px + 96), AnchorY(288), cPanel, plt[i], 1.8f, new Color(0.67f, 0.7f, 0.78f, 1), () => SetQtyPercent(pc), 0.85f);
+                NewBtn("Pct" + i, T, AnchorX(px), AnchorY(258), AnchorX(px + 96), AnchorY(288), cPanel, pctLabels[i], 1.8f, new Color(0.67f, 0.7f, 0.78f, 1), () => SetQtyPercent(frac), 0.85f);
             }
             // coins[sel] and qty are read at click time, not when the panel is built.
             RoundAct(T, 1100, 324, 84, "+", null, "Buy", () => ExecuteTrade(coins[sel], qty, true));

@@ -22,14 +22,14 @@ namespace CryptoMod
             // Groups keep this fixed order: graphics cards, processor, then the two ASIC slots.
             // Ids that Hardware.Get does not resolve are dropped, and a slot left empty adds no
             // group.
-            foreach(string part in new[]{"gpu","cpu","asic0","asic1"})
+            foreach(string key in new[]{"gpu","cpu","asic0","asic1"})
             {
                 List<PartDef> g=new List<PartDef>();
                 // Every graphics card shares one group, so they get one monitor and a summed hash
                 // rate.
-                if(part=="gpu") foreach(string id in r.Gpu) { PartDef d=Hardware.Get(id); if(d!=null) g.Add(d); }
-                else if(part=="cpu") { PartDef d=Hardware.Get(r.Cpu); if(d!=null) g.Add(d); }
-                else { PartDef d=Hardware.Get(r.Asic[part=="asic0"?0:1]); if(d!=null) g.Add(d); }
+                if(key=="gpu") foreach(string id in r.Gpu) { PartDef d=Hardware.Get(id); if(d!=null) g.Add(d); }
+                else if(key=="cpu") { PartDef d=Hardware.Get(r.Cpu); if(d!=null) g.Add(d); }
+                else { PartDef d=Hardware.Get(r.Asic[key=="asic0"?0:1]); if(d!=null) g.Add(d); }
                 if(g.Count>0) groups.Add(g);
             }
             // one monitor per part group, packed left to right
@@ -44,10 +44,9 @@ namespace CryptoMod
             for(int k=0;k<n;k++)
             {
                 float mx0=TopT+k*(mw+gap);
-                Image casebg=NewImage("Mon"+k,b,mx0,TopT,mx0+mw,0.33f,HexColor("#2a2c30"),true);
-                Transform cb2=casebg.transform;
+                Transform monT=NewImage("Mon"+k,b,mx0,TopT,mx0+mw,0.33f,HexColor("#2a2c30"),true).transform;
                 // with nothing that can mine, the screen says so
-                RawImage screen=NewRaw("Scr",cb2,TopT,0.06f,0.965f,0.94f,GradTex(HexColor("#0d2a12"),HexColor("#04100a"),true),Color.white);
+                RawImage screen=NewRaw("Scr",monT,TopT,0.06f,0.965f,0.94f,GradTex(HexColor("#0d2a12"),HexColor("#04100a"),true),Color.white);
                 Transform sc=screen.transform;
                 if(groups.Count==0)
                 {
@@ -58,7 +57,7 @@ namespace CryptoMod
                 // Only non-ASIC parts depend on the case running and on heat throttling. ASIC
                 // groups ignore both.
                 bool caseGroup=rep.Kind!=PartKind.ASIC;
-                Image spinner=NewIcon("Pic",sc,0.62f,0.05f,0.97f,0.42f,Hardware.Icon(rep),new Color(1,1,1,0.92f));
+                NewIcon("Pic",sc,0.62f,0.05f,0.97f,0.42f,Hardware.Icon(rep),new Color(1,1,1,0.92f));
                 string title = rep.Kind==PartKind.GPU ? grp.Count+" x GRAPHICS CARD"+(grp.Count>1?"S":"") : rep.Name.ToUpperInvariant();
                 MonoText("T",sc,0.05f,0.04f,0.62f,0.20f,title,2.2f,tGreen,TextAnchor.MiddleLeft,true);
                 MonoText("H",sc,0.05f,0.20f,0.62f,0.33f,Hardware.FmtHash(hash,rep.Algo)+"  "+Hardware.AlgoName(rep.Algo),1.8f,tGreenDim,TextAnchor.MiddleLeft,false);
@@ -149,19 +148,19 @@ namespace CryptoMod
                 EvaluateRig(r,false);
                 status.text=Lang.T("● "+StatusText(r.Status));
                 status.color=StatusColor(r.Status);
-                string ex=r.On ? "Temperature "+r.Temp.ToString("0",Inv)+" C"+(r.Throttle<0.99f?"  -  slowed down by heat":"") : "Mining is off.";
+                string detailLine=r.On ? "Temperature "+r.Temp.ToString("0",Inv)+" C"+(r.Throttle<0.99f?"  -  slowed down by heat":"") : "Mining is off.";
                 // Each later match replaces the text before it, so the power and case messages win
                 // over the temperature line.
-                if(r.On && r.Status==RigStatus.NoPower) ex="Parts need "+r.CaseLoad.ToString("0",Inv)+" W, power supply gives "+PsuWatts(r).ToString("0",Inv)+" W";
-                if(r.On && r.Status==RigStatus.Mining && !r.CaseRunning) ex="Only the ASIC miners run: "+CaseProblem(r);
-                detail.text=Lang.T(ex);
+                if(r.On && r.Status==RigStatus.NoPower) detailLine="Parts need "+r.CaseLoad.ToString("0",Inv)+" W, power supply gives "+PsuWatts(r).ToString("0",Inv)+" W";
+                if(r.On && r.Status==RigStatus.Mining && !r.CaseRunning) detailLine="Only the ASIC miners run: "+CaseProblem(r);
+                detail.text=Lang.T(detailLine);
                 howto.text=Lang.T(r.On?"pull the lever down to stop":"push the lever up to start");
                 // The knob and stick move to the top half when on and to the bottom half when off.
                 RectTransform kr=knob.rectTransform; kr.anchorMin=new Vector2(0.02f,r.On?0.64f:0.02f); kr.anchorMax=new Vector2(0.98f,r.On?0.98f:0.36f);
                 RectTransform sr=stick.rectTransform; sr.anchorMin=new Vector2(0.4f,r.On?0.45f:0.20f); sr.anchorMax=new Vector2(ScrW,r.On?0.80f:0.55f);
                 on.color=r.On?HexColor("#7dff9a"):HexColor("#557a5e");
-                bool lo=r.On && (r.Status==RigStatus.Mining);
-                SetLamp(lamp[0],lampT[0],lo,HexColor("#3ee07a"),groups.Count+" GROUP"+(groups.Count==1?"":"S")+(lo?" ONLINE":" READY"));
+                bool mining=r.On && r.Status==RigStatus.Mining;
+                SetLamp(lamp[0],lampT[0],mining,HexColor("#3ee07a"),groups.Count+" GROUP"+(groups.Count==1?"":"S")+(mining?" ONLINE":" READY"));
                 // The amber lamp also lights during cooldown, even when throttle is back near 1.
                 bool cut=r.On && (r.Throttle<0.99f || r.Cooldown);
                 SetLamp(lamp[1],lampT[1],cut,tAmber,r.Cooldown?"TOO HOT - COOLING DOWN":"THROTTLE (too hot)");
@@ -202,7 +201,7 @@ namespace CryptoMod
             if(slot==4) return HexColor("#3fd0ff");
             if(slot==8) return HexColor("#7ad9ff");
             if(slot==9 || slot==10) return HexColor("#ffd23d");
-            if(slot==12 || slot==SlotHdd) return HexColor("#ff9a3c");
+            if(slot==SlotSsd || slot==SlotHdd) return HexColor("#ff9a3c");
             if(slot<4) return HexColor("#3ee07a");
             if(slot==7) return HexColor("#ff5a5a");
             if(slot==5 || slot==6) return HexColor("#c8c8c8");

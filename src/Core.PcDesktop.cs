@@ -105,9 +105,9 @@ namespace CryptoMod
                 Array.Copy(pc.TempHist, 1, pc.TempHist, 0, 119); pc.TempHist[119] = r.Temp;
                 Array.Copy(pc.WattHist, 1, pc.WattHist, 0, 119); pc.WattHist[119] = r.On ? r.WallWatts : 0f;
             }
-            int ts = r.Cooldown ? 2 : (r.On && r.Throttle < 0.99f ? 1 : 0);
+            int tempState = r.Cooldown ? 2 : (r.On && r.Throttle < 0.99f ? 1 : 0);
             // The log only changes when the state changes, not on every frame.
-            if (ts != pc.TempState) { PcLog(pc, ts == 2 ? "TOO HOT - stopped, cooling down" : ts == 1 ? "temp " + r.Temp.ToString("0", Inv) + "C - slowing down" : "temp " + r.Temp.ToString("0", Inv) + "C ok"); pc.TempState = ts; }
+            if (tempState != pc.TempState) { PcLog(pc, tempState == 2 ? "TOO HOT - stopped, cooling down" : tempState == 1 ? "temp " + r.Temp.ToString("0", Inv) + "C - slowing down" : "temp " + r.Temp.ToString("0", Inv) + "C ok"); pc.TempState = tempState; }
             // Zero or less means the timer is not started yet, so it starts now rather than
             // reporting a share for all game time so far.
             if (pc.LastShareMin <= 0) pc.LastShareMin = totalGameMin;
@@ -264,14 +264,14 @@ namespace CryptoMod
                 chipT.text = Lang.T(mining ? (r.Throttle<0.99f?"HOT":"MINING") : (r.On? StatusText(r.Status) : "IDLE"));
                 chip.color = mining ? (r.Throttle<0.99f?tAmber:tGreen) : (r.On? tRed : tGreenFaint);
                 string sym, hash; float usd; MainEarner(r, out sym, out hash, out usd);
-                int cIdx = IndexOf(sym); coinT.text = Lang.T(cIdx >= 0 ? "COIN   " + sym + "  " + Money(coins[cIdx].Price) + "  " + (coins[cIdx].ChangePct(24*60) >= 0 ? "▲" : "▼") + Mathf.Abs(coins[cIdx].ChangePct(24*60)).ToString("0.0", Inv) + "%" : "COIN   -  (nothing can mine)");
+                int cIdx = IndexOf(sym); coinT.text = Lang.T(cIdx >= 0 ? "COIN   " + sym + "  " + Money(coins[cIdx].Price) + "  " + (coins[cIdx].ChangePct(Pts24H) >= 0 ? "▲" : "▼") + Mathf.Abs(coins[cIdx].ChangePct(Pts24H)).ToString("0.0", Inv) + "%" : "COIN   -  (nothing can mine)");
                 hashT.text = Lang.T("HASH   " + (mining ? hash : "-"));
                 float[] trend = new float[SlotCount];
-                int base2 = (int)((totalGameMin / 60) % 24);
+                int curHour = (int)((totalGameMin / 60) % 24);
                 // Slot 23 reads the current hour and slot 0 the hour after it, which is the oldest
                 // in the ring. For example, at hour 14, slot 0 reads Hour[15] and slot 23 reads
                 // Hour[14].
-                for (int s = 0; s < SlotCount; s++) trend[s] = r.Hour[(base2 + 1 + s) % 24];
+                for (int s = 0; s < SlotCount; s++) trend[s] = r.Hour[(curHour + 1 + s) % 24];
                 // The tiny floor keeps the division safe when every hour is zero.
                 float tmax = 0.0001f; foreach (float v in trend) tmax = Mathf.Max(tmax, v);
                 for (int s = 0; s < SlotCount; s++) {
@@ -290,10 +290,10 @@ namespace CryptoMod
                 powT.text = Lang.T("POWER " + w.ToString("0", Inv).PadLeft(4) + "W" + CharBar(cap > 0 ? w / cap : 0f, SlotFan0));
                 dayT.text = Lang.T((mining ? "" : "est. ") + Money(mining ? r.UsdPerDay : 0f) + "/DAY");
                 walT.text = Lang.T("WALLET " + Money(PendingUsd()) + " not sent yet");
-                string hintAsic = null; foreach (PartDef ha in Hardware.All) if (ha.Kind == PartKind.ASIC && SpareCount(ha.Id) > 0) { hintAsic = ha.Short; break; }
+                string hintAsic = null; foreach (PartDef part in Hardware.All) if (part.Kind == PartKind.ASIC && SpareCount(part.Id) > 0) { hintAsic = part.Short; break; }
                 // The ASIC hint shows while either slot is empty and the bag holds a spare ASIC.
-                bool hasSlots = r.Asic[0] != null && r.Asic[1] != null;
-                asicHint.text = Lang.T(hintAsic != null && !hasSlots ? "! " + hintAsic + " in your bag - open [2] HARDWARE to plug it in" : "");
+                bool slotsFull = r.Asic[0] != null && r.Asic[1] != null;
+                asicHint.text = Lang.T(hintAsic != null && !slotsFull ? "! " + hintAsic + " in your bag - open [2] HARDWARE to plug it in" : "");
                 // Show the last six entries, oldest at the top. The log is anchored lower-left, so
                 // the newest sits at the bottom.
                 if (pc.Log != null && pc.Log.Count > 0) { int n = Mathf.Min(6, pc.Log.Count); log.text = Lang.T(string.Join("\n", pc.Log.GetRange(pc.Log.Count - n, n).ToArray())); }
@@ -327,25 +327,25 @@ namespace CryptoMod
             pc.WinBg.raycastTarget = true;
             pc.WinContent = NewRT("Content", pc.Window.transform, 0f, 0f, 1f, 1f);
             // Transparent until a message is shown.
-            Image mb = NewImage("MsgBg", pc.Window.transform, 0.2f, 0.935f, 0.8f, 0.985f, new Color(0f, 0f, 0f, 0f), true);
-            pc.WinMsg = NewText("Msg", mb.transform, 0.02f, 0f, 0.98f, 1f, "", 2f, cGold, TextAnchor.MiddleCenter, true);
-            pc.WinMsgBg = mb;
+            Image msgBg = NewImage("MsgBg", pc.Window.transform, 0.2f, 0.935f, 0.8f, 0.985f, new Color(0f, 0f, 0f, 0f), true);
+            pc.WinMsg = NewText("Msg", msgBg.transform, 0.02f, 0f, 0.98f, 1f, "", 2f, cGold, TextAnchor.MiddleCenter, true);
+            pc.WinMsgBg = msgBg;
             pc.Window.SetActive(false);
 
             // lock screen (covers everything while not logged in)
             GameObject lk = NewRT("Lock", rt, 0f, 0f, 1f, 1f).gameObject;
             // Built last, so it covers both the desktop and any open app.
             pc.LockLayer = lk;
-            Transform z = lk.transform;
-            NewRaw("Bg", z, 0f, 0f, 1f, 1f, GradTex(HexColor("#0a1a0c"), tBg, true), Color.white);
-            MonoText("Host", z, 0.05f, 0.06f, 0.95f, 0.13f, "CRYPTO-OS v5.4  -  " + host, 2.2f, tGreenDim, TextAnchor.MiddleCenter, false);
-            pc.LockClock = MonoText("Clock", z, 0.1f, 0.18f, 0.9f, 0.45f, "--:--", 9f, tGreen, TextAnchor.MiddleCenter, true);
-            pc.LockDate = MonoText("Date", z, 0.1f, 0.45f, 0.9f, 0.53f, "", 2.8f, tGreen, TextAnchor.MiddleCenter, false);
-            pc.LockStatus = MonoText("Status", z, 0.1f, 0.56f, 0.9f, 0.63f, "", 2.4f, tAmber, TextAnchor.MiddleCenter, true);
-            Frame("Chip", z, 0.33f, 0.78f, 0.67f, 0.88f, tGreen, 2f);
-            MonoText("E", z, 0.33f, 0.78f, 0.67f, 0.88f, "PRESS E TO LOG IN", 2.4f, tGreen, TextAnchor.MiddleCenter, true);
-            Scanlines(z, 225f);
-            NewRaw("Vig", z, 0f, 0f, 1f, 1f, VignetteTex(), Color.black);
+            Transform lockT = lk.transform;
+            NewRaw("Bg", lockT, 0f, 0f, 1f, 1f, GradTex(HexColor("#0a1a0c"), tBg, true), Color.white);
+            MonoText("Host", lockT, 0.05f, 0.06f, 0.95f, 0.13f, "CRYPTO-OS v5.4  -  " + host, 2.2f, tGreenDim, TextAnchor.MiddleCenter, false);
+            pc.LockClock = MonoText("Clock", lockT, 0.1f, 0.18f, 0.9f, 0.45f, "--:--", 9f, tGreen, TextAnchor.MiddleCenter, true);
+            pc.LockDate = MonoText("Date", lockT, 0.1f, 0.45f, 0.9f, 0.53f, "", 2.8f, tGreen, TextAnchor.MiddleCenter, false);
+            pc.LockStatus = MonoText("Status", lockT, 0.1f, 0.56f, 0.9f, 0.63f, "", 2.4f, tAmber, TextAnchor.MiddleCenter, true);
+            Frame("Chip", lockT, 0.33f, 0.78f, 0.67f, 0.88f, tGreen, 2f);
+            MonoText("E", lockT, 0.33f, 0.78f, 0.67f, 0.88f, "PRESS E TO LOG IN", 2.4f, tGreen, TextAnchor.MiddleCenter, true);
+            Scanlines(lockT, 225f);
+            NewRaw("Vig", lockT, 0f, 0f, 1f, 1f, VignetteTex(), Color.black);
 
             // Run after every text on the screen exists.
             LetTextShrink(rt);

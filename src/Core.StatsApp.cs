@@ -72,10 +72,10 @@ namespace CryptoMod
             var moneyRow = NewRT("Money", cont, 0.02f, 0.855f, 0.98f, 0.975f).gameObject;
             for (int i = 0; i < 4; i++)
             {
-                float x = i * 0.250f + 0.004f, r2 = x + 0.242f;
-                Frame("MF" + i, moneyRow.transform, x, 0f, r2, 1f, moneyCol[i], 2f);
-                MonoText("ML" + i, moneyRow.transform, x + 0.010f, 0.05f, r2 - 0.010f, 0.40f, moneyNames[i], 1.8f, HexColor("#999999"), TextAnchor.MiddleLeft);
-                mv[i] = MonoText("MV" + i, moneyRow.transform, x + 0.010f, 0.38f, r2 - 0.010f, 0.95f, "", 3.0f, moneyCol[i], TextAnchor.MiddleLeft, true);
+                float x = i * 0.250f + 0.004f, x1 = x + 0.242f;
+                Frame("MF" + i, moneyRow.transform, x, 0f, x1, 1f, moneyCol[i], 2f);
+                MonoText("ML" + i, moneyRow.transform, x + 0.010f, 0.05f, x1 - 0.010f, 0.40f, moneyNames[i], 1.8f, HexColor("#999999"), TextAnchor.MiddleLeft);
+                mv[i] = MonoText("MV" + i, moneyRow.transform, x + 0.010f, 0.38f, x1 - 0.010f, 0.95f, "", 3.0f, moneyCol[i], TextAnchor.MiddleLeft, true);
             }
             // while an alarm is up, a diagnosis box replaces the money row
             var diag = NewImage("Diag", cont, 0.02f, 0.855f, 0.98f, 0.975f, HexColor("#2a0a0a"));
@@ -114,29 +114,29 @@ namespace CryptoMod
                 if (flatN != flatNow) { flatNow = flatN; UnityEngine.Object.Destroy(tr[1].texture); tr[1].texture = EcgTex(tCyan, flatNow); pc.AppOwned.Add(tr[1].texture); }
                 // Throttle 1 means full speed; anything under 0.99 counts as throttling. For
                 // example, 0.75 shows as a 25% cut below.
-                bool hum = r.On && (r.Throttle < 0.99f || r.Cooldown);   // throttling or tripped
+                bool hot = r.On && (r.Throttle < 0.99f || r.Cooldown);   // throttling or tripped
                 bool noPow = r.On && r.Status == RigStatus.NoPower;
-                alarm = hum || noPow;
+                alarm = hot || noPow;
                 int pctCut = Mathf.RoundToInt((1f - r.Throttle) * 100f);
                 // The order sets priority: cooldown, then throttling, then no power, then OK while
                 // mining, then the rig's own status, then standby.
-                chipT.text = Lang.T(r.Cooldown ? "! TOO HOT - STOPPED, COOLING DOWN" : hum ? "! TEMP HIGH - THROTTLING " + pctCut + "%"
+                chipT.text = Lang.T(r.Cooldown ? "! TOO HOT - STOPPED, COOLING DOWN" : hot ? "! TEMP HIGH - THROTTLING " + pctCut + "%"
                     : (noPow ? "! NO POWER" : (!flatN ? "ALARMS OK" : (r.On ? (StatusText(r.Status)) : "STANDBY - NOT MINING"))));
                 chip.color = alarm ? HexColor("#c0202c") : (!flatN ? HexColor("#1a3a1a") : HexColor("#222222"));
                 chipT.color = alarm ? UnityEngine.Color.white : (!flatN ? HexColor("#3ee07a") : HexColor("#aaaaaa"));
                 // graph 1: temperature, redline at the throttle point
-                UnityEngine.Color t1hist = hum ? tRed : HexColor("#3ee07a");
+                UnityEngine.Color tempColor = hot ? tRed : HexColor("#3ee07a");
                 // With no history yet, the trace draws a flat line at the current temperature.
-                var hist1 = pc.TempHist ?? new float[] { r.Temp, r.Temp };
+                var tempHist = pc.TempHist ?? new float[] { r.Temp, r.Temp };
                 // The vertical scale runs from 20 to MaxTemp, with ThrottleTemp drawn as the
                 // redline.
-                DrawTrace(texT, hist1, 20f, MaxTemp, t1hist, ThrottleTemp);
+                DrawTrace(texT, tempHist, 20f, MaxTemp, tempColor, ThrottleTemp);
                 float peak = 0f;
-                foreach (var v in hist1) peak = Mathf.Max(peak, v);
+                foreach (var v in tempHist) peak = Mathf.Max(peak, v);
                 big[0].text = Lang.T((r.Temp).ToString("0", Inv));
-                big[0].color = t1hist;
-                sub[0].text = Lang.T(hum ? "over limit " + ((int)ThrottleTemp) + " !" : "max " + peak.ToString("0", Inv) + "   limit " + ((int)ThrottleTemp));
-                rowBgs[0].color = hum ? new UnityEngine.Color(1, 0.16f, 0.16f, 0.12f) : tClear;
+                big[0].color = tempColor;
+                sub[0].text = Lang.T(hot ? "over limit " + ((int)ThrottleTemp) + " !" : "max " + peak.ToString("0", Inv) + "   limit " + ((int)ThrottleTemp));
+                rowBgs[0].color = hot ? new UnityEngine.Color(1, 0.16f, 0.16f, 0.12f) : tClear;
                 var algoHash = new Dictionary<Algo, float>();
                 bool anyDraw = r.On && r.CaseRunning;
                 foreach (var part in CaseParts(r))
@@ -145,17 +145,17 @@ namespace CryptoMod
                     // ASIC hash depends only on the rig being on and ignores throttle; unknown
                     // hardware ids are skipped.
                     algoHash[p.Algo] = (algoHash.TryGetValue(p.Algo, out var sv) ? sv : 0f) + (r.On ? p.Hash : 0f); }
-                MainEarner(r, out var algoN, out var coinN, out var usdD);
+                MainEarner(r, out _, out var hash, out _);
                 var algoStrings = new List<string>(); foreach (var kv in algoHash) algoStrings.Add(Hardware.AlgoName(kv.Key) + " " + Hardware.FmtHash(kv.Value, kv.Key));
-                big[1].text = Lang.T(!flatN ? (string)coinN : "--");
+                big[1].text = Lang.T(!flatN ? hash : "--");
                 sub[1].text = Lang.T(((algoStrings.Count) > 0) ? string.Join("   ", algoStrings.ToArray()) : "nothing installed");
                 // graph 2: wall-meter history vs the supply's rating (red when out of power)
                 float limit = PsuWatts(r);
-                var hist2 = pc.WattHist ?? new float[] { 0f, 0f };
+                var wattHist = pc.WattHist ?? new float[] { 0f, 0f };
                 // The scale top is at least the supply rating and 10% above the highest sample. A
                 // 500 W supply with a 600 W peak gives 660, and it never goes below MaxTemp.
-                float pk = limit; foreach (var v in hist2) pk = Mathf.Max(pk, v * 1.1f);
-                DrawTrace(texP, hist2, 0f, Mathf.Max(MaxTemp, pk), noPow ? tRed : tYellow, limit);
+                float pk = limit; foreach (var v in wattHist) pk = Mathf.Max(pk, v * 1.1f);
+                DrawTrace(texP, wattHist, 0f, Mathf.Max(MaxTemp, pk), noPow ? tRed : tYellow, limit);
                 big[2].text = Lang.T((r.On ? r.WallWatts : 0f).ToString("0", Inv));
                 sub[2].text = Lang.T(limit > 0 ? "of " + limit.ToString("0", Inv) + " W power supply" : "no power supply");
                 // graph 3: hourly income, last 24 in-game hours
@@ -182,11 +182,11 @@ namespace CryptoMod
                 {
                     var cl = Hardware.Get(r.Cooler);
                     // Without a cooler, MeetSeeRange stands in as the cooling figure.
-                    float wallOff = cl != null ? cl.Cooling : MeetSeeRange;
+                    float cooling = cl != null ? cl.Cooling : MeetSeeRange;
                     diagT.text = Lang.T(noPow
                         ? "DIAGNOSIS: the power supply is too weak (" + r.CaseLoad.ToString("0", Inv) + " W needed, " + limit.ToString("0", Inv) + " W available).  TREATMENT: a bigger power supply from Byte."
                         : "DIAGNOSIS: cooling too weak - parts make " + r.CaseLoad.ToString("0", Inv) + " W of heat, the cooler handles about "
-                          + wallOff.ToString("0", Inv)
+                          + cooling.ToString("0", Inv)
                           + " W.  TREATMENT: more case fans or a bigger / water cooler (Byte's van, then build mode).");
                 }
                 // The diagnosis box and the money row share the same rect, so exactly one of them
@@ -231,12 +231,12 @@ namespace CryptoMod
             content = NewRT("Content", rootRT, 0, 0, 1, AnchorY(716f));   // content area above the nav bar
             hdrTitle = NewText("Title", content, 0.022f, 0.012f, 0.4f, 0.08f, "", 3.4f, cText, TextAnchor.MiddleLeft, true);
             hdrTitle.fontStyle = FontStyle.BoldAndItalic;
-            var search = NewImage("SearchBox", content, 0.45f, 0.016f, 0.83f, 0.075f, cPanel2, true);
-            searchBox = search.gameObject;
-            NewIcon("SearchIcon", search.transform, 0.03f, 0.20f, 0.10f, 0.8f, Gfx.Search, cDim);
+            var searchBg = NewImage("SearchBox", content, 0.45f, 0.016f, 0.83f, 0.075f, cPanel2, true);
+            searchBox = searchBg.gameObject;
+            NewIcon("SearchIcon", searchBg.transform, 0.03f, 0.20f, 0.10f, 0.8f, Gfx.Search, cDim);
             // A new search resets both scroll positions and forces the lists and sparklines to
             // redraw.
-            searchField = NewInput("SearchInput", search.transform, 0.11f, 0.05f, 0.99f, 0.95f, "Search coin or ticker", false, v => { this.search = v; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });
+            searchField = NewInput("SearchInput", searchBg.transform, 0.11f, 0.05f, 0.99f, 0.95f, "Search coin or ticker", false, v => { this.search = v; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });
             searchField.GetComponent<UnityEngine.UI.Image>().color = new UnityEngine.Color(0, 0, 0, 0);
             // Toggling the favourites filter resets scrolling the same way a search does.
             var fav = NewIconBtn("FavFilter", content, 0.842f, 0.016f, 0.902f, 0.075f, Gfx.Star, cDim, cPanel2, () => { favOnly = !favOnly; stripScroll = 0; marketScroll = 0; forceRefresh = true; sparkDirty = true; });

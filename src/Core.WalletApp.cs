@@ -66,9 +66,9 @@ namespace CryptoMod
             else
             {
                 // Up to three cards at once: the front card and the ones behind it, fanned out.
-                int rowUp = Mathf.Min(3, rows.Count);
+                int cardCount = Mathf.Min(3, rows.Count);
                 float[,] lpPos = new float[,] { { 0.08f, SlideOut, -8f }, { 0.15f, 0.39f, -2f }, { 0.24f, 0.36f, +5f } };
-                for (int slot = rowUp - 1; slot >= 0; slot--)                        // furthest card first, so the front one draws on top
+                for (int slot = cardCount - 1; slot >= 0; slot--)                        // furthest card first, so the front one draws on top
                 {
                     // Cards behind the front one are the next coins in deck order, wrapping round.
                     // With four coins and sel 3, slots 0, 1 and 2 show rows[3], rows[0] and
@@ -77,7 +77,7 @@ namespace CryptoMod
                     // Maps a card's slot to a row of lpPos so the front card always takes position
                     // 2. With two cards the one behind takes 1, and position 0 is used only when
                     // three are shown.
-                    int lp = 2 - slot; if (rowUp == 2) lp = slot == 0 ? 2 : 1; if (rowUp == 1) lp = 2;    // which position a card takes
+                    int lp = 2 - slot; if (cardCount == 2) lp = slot == 0 ? 2 : 1; if (cardCount == 1) lp = 2;    // which position a card takes
                     refresh.Add(CoinCard(pc, win, ci, lpPos[lp, 0], lpPos[lp, 1], lpPos[lp, 2], front: slot == 0));
                 }
                 // Step through the coins.
@@ -102,8 +102,7 @@ namespace CryptoMod
                     }, 0.9f);
                 }
             }
-            Image comm = NewImage("Panel", win, 0.645f, 0.05f, 0.965f, 0.86f, new Color(0.07f, 0.07f, 0.12f, 0.94f), true);
-            Transform box = comm.transform;
+            Transform box = NewImage("Panel", win, 0.645f, 0.05f, 0.965f, 0.86f, new Color(0.07f, 0.07f, 0.12f, 0.94f), true).transform;
             NewBtn("All", box, 0.06f, 0.035f, 0.94f, 0.13f, HexColor("#2a8a3e"), "SEND ALL TO CRYPTO APP", 2.2f, Color.white, () => SendWalletAll(pc), 0.9f);
             NewText("Info", box, 0.06f, 0.14f, 0.94f, 0.22f, "Sent coins appear in the Crypto app on your phone, ready to sell.", 1.8f, HexColor("#9aa0b8"), TextAnchor.MiddleCenter);
             // Recent wallet transfers, up to eight.
@@ -140,17 +139,17 @@ namespace CryptoMod
             // Cards behind the front one are darkened a quarter of the way to black.
             Color accent = front ? c.Accent : Color.Lerp(c.Accent, Color.black, 0.25f);
             Image card = NewImage("Card" + c.Symbol, t, x0, y0, x0 + 0.33f, y0 + 0.4f, accent, border: true);
-            RectTransform rt = card.rectTransform; rt.localRotation = Quaternion.Euler(0f, 0f, -rot);
+            card.rectTransform.localRotation = Quaternion.Euler(0f, 0f, -rot);
             Outline shadow = card.gameObject.AddComponent<Outline>();
             shadow.effectColor = new Color(0f, 0f, 0f, 0.35f); shadow.effectDistance = new Vector2(4f, -6f);
-            RawImage diag = NewRaw("Shade", card.transform, 0f, 0f, 1f, 1f, DiagTex(), Color.white);       // diagonal shade
+            NewRaw("Shade", card.transform, 0f, 0f, 1f, 1f, DiagTex(), Color.white);       // diagonal shade
             NewIcon("Deco", card.transform, 0.7f, -0.02f, 1f, 0.42f, Gfx.Circle, new Color(1f, 1f, 1f, 0.08f));
             Image chip = NewIcon("Chip", card.transform, 0.06f, 0.07f, 0.17f, 0.25f, Gfx.Circle, new Color(0f, 0f, 0f, 0.3f));
             NewText("S", chip.transform, 0f, 0f, 1f, 1f, c.Symbol, 1.8f, Color.white, TextAnchor.MiddleCenter, bold: true);
             NewText("N", card.transform, 0.2f, 0.07f, 0.95f, 0.25f, c.Name, 2.8f, Color.white, bold: true);
             Text val = NewText("V", card.transform, 0.06f, 0.3f, 0.95f, ScrW, "", 6.2f, Color.white, bold: true);
             Text units = MonoText("U", card.transform, 0.06f, 0.6f, 0.95f, 0.74f, "", 2.4f, new Color(1f, 1f, 1f, 0.88f));
-            float change = c.ChangePct(24 * 60);     // change over the last day
+            float change = c.ChangePct(Pts24H);     // change over the last day
             NewText("Ch", card.transform, 0.06f, 0.8f, 0.55f, 0.93f, (change >= 0 ? "+" : "") + change.ToString("0.0", Inv) + "% today", 1.9f, new Color(1f, 1f, 1f, 0.85f), bold: true);
             // Only the front card can send, and only when something is waiting. Back cards instead
             // become a button that brings them to the front.
@@ -169,7 +168,7 @@ namespace CryptoMod
         {
             // Any texture passed in must be 640x112, since the whole buffer is written to it with
             // SetPixels32.
-            const int W = 640, H = 112;
+            const int W = TraceW, H = TraceH;
             // The buffer is kept between calls and only reallocated when its size differs.
             if (traceBuf == null || traceBuf.Length != W * H) traceBuf = new Color32[W * H];
             Color32 clear = new Color32(0, 0, 0, 0), redDim = new Color32(255, 74, 74, 200);
@@ -212,11 +211,11 @@ namespace CryptoMod
         // A heartbeat-style pulse trace (or a flat line) in the given color.
         private Texture2D EcgTex(Color c, bool flat)
         {
-            Texture2D t = new Texture2D(640, 112, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp };
+            Texture2D t = new Texture2D(TraceW, TraceH, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp };
             // Sixteen samples repeated six times give 96 values. A flat line sits at 0, the middle
             // of the -45 to 45 range, which is row 56.
-            float[] bpm = { 0, 0, 2, -2, 0, 0, BaseSystemWatts, -30, 6, 0, 0, 0, 4, 6, 3, 0 };   // the pulses
-            float[] v = new float[bpm.Length * 6]; for (int i = 0; i < v.Length; i++) v[i] = flat ? 0f : bpm[i % bpm.Length];
+            float[] beat = { 0, 0, 2, -2, 0, 0, BaseSystemWatts, -30, 6, 0, 0, 0, 4, 6, 3, 0 };   // the pulses
+            float[] v = new float[beat.Length * 6]; for (int i = 0; i < v.Length; i++) v[i] = flat ? 0f : beat[i % beat.Length];
             DrawTrace(t, v, -45f, 45f, c, -999f);   // no limit line
             return t;
         }
