@@ -81,7 +81,7 @@ namespace CryptoMod
             {
                 byteStage = ByteStage.Ignored;
                 // Next text one game day later: 1440 minutes is 24 hours.
-                byteNextMin = totalGameMin + 1440;
+                byteNextMin = totalGameMin + ByteRetryDelayMin;
             });
         }
 
@@ -140,7 +140,7 @@ namespace CryptoMod
         /// Wraps a managed Func as the IL2CPP delegate type the game expects.
         /// </summary>
         static SendableMessage.BoolCheck Check(Func<SendableMessage, bool> f)
-        { return DelegateSupport.ConvertDelegate<SendableMessage.BoolCheck>((Delegate)f); }
+        { return DelegateSupport.ConvertDelegate<SendableMessage.BoolCheck>(f); }
 
         // ===================== Message log and queue =====================
 
@@ -187,10 +187,9 @@ namespace CryptoMod
         // ===================== Save =====================
         void ByteAppendSave(StringBuilder sb)
         {
-            ByteStage st = byteStage;
             // Line format BYT;stage;known;nextMin;read;spent, written with the invariant culture.
             // Example: "BYT;2;1;-1;0;125.5". The "0.##" format drops trailing zeros.
-            sb.Append("BYT;").Append((int)st).Append(';').Append(byteKnown ? 1 : 0).Append(';').Append(byteNextMin).Append(';').Append(byteRead ? 1 : 0).Append(';').Append(CryptoSpent.ToString("0.##", Inv)).Append('\n');
+            sb.Append("BYT;").Append((int)byteStage).Append(';').Append(byteKnown ? 1 : 0).Append(';').Append(byteNextMin).Append(';').Append(byteRead ? 1 : 0).Append(';').Append(CryptoSpent.ToString("0.##", Inv)).Append('\n');
             // Player lines are written as 0 and Byte's lines as 1, which is what the parser
             // expects. The text is Base64 of UTF-8, so a semicolon or newline in it cannot break
             // the line format.
@@ -203,17 +202,16 @@ namespace CryptoMod
             {
                 // A BYT line with fewer than five fields is ignored as a whole.
                 if (f.Length < 5) return;
-                var st0 = (ByteStage)int.Parse(f[1], Inv);
                 // Out-of-range stage numbers are clamped to 0..4 instead of being kept as unknown
                 // values.
-                byteStage = (ByteStage)Mathf.Clamp((int)st0, 0, 4);
+                byteStage = (ByteStage)Mathf.Clamp(int.Parse(f[1], Inv), 0, 4);
                 byteKnown = f[2] == "1";
                 byteNextMin = long.Parse(f[3], Inv);
                 byteRead = f[4] == "1";
-                float bghost;
+                float spent;
                 // The spent field is optional; with only five fields, or if it fails to parse,
                 // cryptoSpent keeps its value.
-                if (f.Length >= 6 && float.TryParse(f[5], System.Globalization.NumberStyles.Float, Inv, out bghost)) cryptoSpent = bghost;
+                if (f.Length >= 6 && float.TryParse(f[5], System.Globalization.NumberStyles.Float, Inv, out spent)) cryptoSpent = spent;
             }
             else if (f[0] == "BYM") // the message history, oldest first
             {
@@ -281,16 +279,16 @@ namespace CryptoMod
             Quest q = null;
             try
             {
-                Quest tm = QuestTemplate();                          // a real quest's icon and marker prefabs
-                if (tm == null) return false;
+                Quest template = QuestTemplate();                    // a real quest's icon and marker prefabs
+                if (template == null) return false;
                 GameObject go = new GameObject(MeetQuestName);
                 go.SetActive(false);                                 // asleep until entries and events are set up
                 q = go.AddComponent<Quest>();
                 // Auto-initialisation is turned off so that the explicit InitializeQuest call
                 // below sets the title and entries.
                 SetMember(q, "autoInitialize", false);
-                q.IconPrefab = tm.IconPrefab;
-                q.PoIPrefab = tm.PoIPrefab;
+                q.IconPrefab = template.IconPrefab;
+                q.PoIPrefab = template.PoIPrefab;
                 q.TrackOnBegin = true;
                 q.AutoStartFirstEntry = true;
                 q.AutoCompleteOnAllEntriesComplete = false;
@@ -318,7 +316,7 @@ namespace CryptoMod
                     for (int i = all.Count - 1; i >= 0; i--)
                     {
                         var sp = all[i];
-                        if (sp != null && sp.Pointer == ((UnityEngine.Object)q).Pointer) all.RemoveAt(i);
+                        if (sp != null && sp.Pointer == q.Pointer) all.RemoveAt(i);
                     }
                 }
                 catch (Exception e) { LoggerInstance.Warning("Meeting quest save: " + e.Message); }
@@ -417,16 +415,16 @@ namespace CryptoMod
         {
             try
             {
-                var mine = new List<Quest>();
+                var stale = new List<Quest>();
                 foreach (Quest q in Quest.Quests)
                 {
                     Quest mq = IsMeetQuest(q) ? Compat.As<Quest>(q) : null;
                     // The current meeting quest is kept; every other one is collected.
-                    if (mq != null && mq != meetQuest) mine.Add(mq);
+                    if (mq != null && mq != meetQuest) stale.Add(mq);
                 }
                 foreach (Quest q in UnityEngine.Object.FindObjectsOfType<Quest>()) // including quests not yet registered
-                    if (IsMeetQuest(q) && q != meetQuest && !mine.Contains(q)) mine.Add(q);
-                foreach (Quest q in mine) MeetKillQuest(q);
+                    if (IsMeetQuest(q) && q != meetQuest && !stale.Contains(q)) stale.Add(q);
+                foreach (Quest q in stale) MeetKillQuest(q);
             }
             catch { }
             try

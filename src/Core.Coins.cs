@@ -86,7 +86,7 @@ namespace CryptoMod
             // Prices are fetched only when the cached reference prices are older than
             // RefCacheHours.
             if ((DateTime.UtcNow - refFetched).TotalHours > RefCacheHours) FetchReferencePrices(false);
-            LoggerInstance.Msg("Crypto Trader 1.1.2 for the normal (IL2CPP) branch loaded (" + coins.Count + " coins). Crypto data is stored per save file.");
+            LoggerInstance.Msg("Crypto Trader " + ModVersion + " for the " + Compat.Branch + " loaded (" + coins.Count + " coins). Crypto data is stored per save file.");
         }
 
         public override void OnLateUpdate()

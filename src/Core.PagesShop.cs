@@ -50,22 +50,22 @@ namespace CryptoMod
             // Any rangeSel outside 0..3 is labelled "view".
             string rangeNow = rangeSel >= 0 && rangeSel < 4 ? rangeNames[rangeSel] : "view";
             ctPrice.text = Lang.T(Mon(FmtPrice(c.Price)) + "  <size=" + RichSize(2.4f) + "><b><color=" + Hex(chg >= 0f ? cUp : cDown) + ">" + Pct(chg, "0.00") + "</color></b> <color=" + Hex(cDim) + ">" + rangeNow + "</color></size>");
-            ((Graphic)ctStarImg).color = (IsFav(c.Symbol) ? cGold : cDim);
+            ctStarImg.color = IsFav(c.Symbol) ? cGold : cDim;
 
-            for (int r = 0; r < 4; r++) ((Graphic)rangeImg[r]).color = r == rangeSel ? cAccent : cPanel2;
-            ((Graphic)styleImg[0]).color = !candleMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
-            ((Graphic)styleImg[1]).color = candleMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
+            for (int r = 0; r < 4; r++) rangeImg[r].color = r == rangeSel ? cAccent : cPanel2;
+            styleImg[0].color = !candleMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
+            styleImg[1].color = candleMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
             // The live button shows only when the chart is scrolled away from the newest point.
             liveImg.gameObject.SetActive(viewOffset != 0);
-            ((Graphic)sideBuyImg).color = buyMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
-            ((Graphic)sideSellImg).color = !buyMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
+            sideBuyImg.color = buyMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
+            sideSellImg.color = !buyMode ? cToggleOn : new Color(0f, 0f, 0f, 0f);
 
             // High and low of the last 24h.
             modeOwnLabel.text = Lang.T(c.Symbol.Length <= 5 ? c.Symbol : "Mine");
             float hi = float.MinValue, lo = float.MaxValue;
             // 1440 = 24 * 60 points, the last day at one point per game minute. With no points,
             // seenPts is 0 and hi/lo keep their start values.
-            int seenPts = Mathf.Min(1440, c.Pts.Count);
+            int seenPts = Mathf.Min(Pts24H, c.Pts.Count);
             for (int k = c.Pts.Count - seenPts; k < c.Pts.Count; k++)
             {
                 float p = c.Pts[k];
@@ -152,7 +152,7 @@ namespace CryptoMod
         }
 
         // -----------------------------------------------------------------
-        //  SETTINGS MORE (1.3.1) — phone-only options
+        //  SETTINGS MORE — phone-only options
         // -----------------------------------------------------------------
         static bool CurSuffix { get { return curIdx == 3; } }   // kr goes after the number, the rest before
 
@@ -206,16 +206,16 @@ namespace CryptoMod
         void RefreshMoreSettings()
         {
             // Fixed at 4, matching the four currency and four alert options.
-            for (int i = 0; i < 4; i++) ((Graphic)setCurImg[i]).color = i == curIdx ? cAccent : cPanel;
-            for (int i = 0; i < 4; i++) ((Graphic)setAlertImg[i]).color = i == alertIdx ? cAccent : cPanel;
-            ((Graphic)setHomeImg[0]).color = !homeMine ? cAccent : cPanel;
-            ((Graphic)setHomeImg[1]).color = homeMine ? cAccent : cPanel;
-            ((Graphic)setLangImg[0]).color = !Lang.Es ? cAccent : cPanel;
-            ((Graphic)setLangImg[1]).color = Lang.Es ? cAccent : cPanel;
+            for (int i = 0; i < 4; i++) setCurImg[i].color = i == curIdx ? cAccent : cPanel;
+            for (int i = 0; i < 4; i++) setAlertImg[i].color = i == alertIdx ? cAccent : cPanel;
+            setHomeImg[0].color = !homeMine ? cAccent : cPanel;
+            setHomeImg[1].color = homeMine ? cAccent : cPanel;
+            setLangImg[0].color = !Lang.Es ? cAccent : cPanel;
+            setLangImg[1].color = Lang.Es ? cAccent : cPanel;
         }
 
         // -----------------------------------------------------------------
-        //  LANGUAGE SWITCH  (1.3.2)
+        //  LANGUAGE SWITCH
         // -----------------------------------------------------------------
         // Every UI the mod has is a tree of Unity objects: it does not know a
         // language exists once the labels are set. A phone app, a computer and
@@ -259,7 +259,7 @@ namespace CryptoMod
                 // Marks the phone UI as not built, since its labels were set in the old language.
                 uiBuilt = false;
                 // Reopens on page 4, where the language row sits.
-                if (wasOpen) { SetAppOpen(true); ShowPage(4); }
+                if (wasOpen) { SetAppOpen(true); ShowPage(PSet); }
             }
             catch (Exception e) { LoggerInstance.Warning("Language (phone app): " + e.Message); }
         }
@@ -280,7 +280,7 @@ namespace CryptoMod
                 // Alerts wait for 720 points of history, so a coin with little data cannot report
                 // a daily move.
                 if (!IsFav(c.Symbol) || c.Pts.Count < 720) continue;
-                float chg = c.ChangePct(24 * 60);
+                float chg = c.ChangePct(Pts24H);
                 if (Mathf.Abs(chg) < need) continue;
                 long done;
                 // Cooldown example: alerted at minute 600, now 2000 gives 1400 < 1440, so it is
@@ -299,7 +299,7 @@ namespace CryptoMod
         }
 
         // -----------------------------------------------------------------
-        //  NAV PAGES  (1.3.3) — which page each nav button opens
+        //  NAV PAGES — which page each nav button opens
         // -----------------------------------------------------------------
 
         void ShowPage(int p)
@@ -309,14 +309,14 @@ namespace CryptoMod
             page = p;  newsOpen = false;
 
             // HOME (5) shows no header title.
-            pageHome.SetActive(p == 5);
-            pageDash.SetActive(p == 0);
-            pageMarket.SetActive(p == 1);
-            pagePort.SetActive(p == 2);
-            pageHist.SetActive(p == 3);
-            pageSet.SetActive(p == 4);
+            pageHome.SetActive(p == PHome);
+            pageDash.SetActive(p == PDash);
+            pageMarket.SetActive(p == PMarket);
+            pagePort.SetActive(p == PPort);
+            pageHist.SetActive(p == PHist);
+            pageSet.SetActive(p == PSet);
 
-            bool hdr = p == 1 || p == 2 || p == 3 || p == 4;
+            bool hdr = p == PMarket || p == PPort || p == PHist || p == PSet;
             hdrTitle.gameObject.SetActive(hdr);
             // PageNames is indexed for every page, including 0 and 5, whose title is then hidden.
             hdrTitle.text = Lang.T(PageNames[p]);
@@ -331,8 +331,8 @@ namespace CryptoMod
                 // skipped.
                 bool on = navPages[i] == p;
                 if (navLabel[i] == null) continue;
-                ((Graphic)navIcon[i]).color = on ? cText : cNavDim;
-                ((Graphic)navLabel[i]).color = on ? cText : cNavDim;
+                navIcon[i].color = on ? cText : cNavDim;
+                navLabel[i].color = on ? cText : cNavDim;
             }
 
             forceRefresh = true;
@@ -495,7 +495,7 @@ namespace CryptoMod
             // The globals are restored in finally, so a throwing build cannot leave the phone's
             // scale changed. cornerMult becomes 10 / 15.12, about 0.661.
             float oldU = U, oldMul = cornerMult, oldB = borderW;
-            U = 15f; cornerMult = 10f / Mathf.Max(1f, 15.120001f); borderW = 2f;
+            U = 15f; cornerMult = 10f / 15.120001f; borderW = 2f;
             try { build(); }
             finally { U = oldU; cornerMult = oldMul; borderW = oldB; }
         }
@@ -621,12 +621,12 @@ namespace CryptoMod
         {
             // Each call adds another EventTrigger to the object.
             EventTrigger et = go.AddComponent<EventTrigger>();
-            var pe = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
-            pe.callback.AddListener(Compat.UA<BaseEventData>(_ => enter()));
-            var px = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
-            px.callback.AddListener(Compat.UA<BaseEventData>(_ => exit()));
-            et.triggers.Add(pe);
-            et.triggers.Add(px);
+            var enterEntry = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+            enterEntry.callback.AddListener(Compat.UA<BaseEventData>(_ => enter()));
+            var exitEntry = new EventTrigger.Entry { eventID = EventTriggerType.PointerExit };
+            exitEntry.callback.AddListener(Compat.UA<BaseEventData>(_ => exit()));
+            et.triggers.Add(enterEntry);
+            et.triggers.Add(exitEntry);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace CryptoMod
             // Page count is the item count divided by 15, rounded up, and never below 1. For
             // example, 31 items give 3 pages, and 0 items give 1 page, so the clamp below always
             // has a valid range.
-            int pages = Mathf.Max(1, (shown.Count + 15 - 1) / 15);
+            int pages = Mathf.Max(1, (shown.Count + ShopPerPage - 1) / ShopPerPage);
             // A tab switch or a smaller item list can leave shopPage past the last page, so it is
             // pulled back in range before any slot is read.
             shopPage = Mathf.Clamp(shopPage, 0, pages - 1);
@@ -81,11 +81,11 @@ namespace CryptoMod
                 NewImage("ShelfShade", wood.transform, 0, 0.5f, 1, 1, HexColor("#4a3019"), false);
                 NewRaw("ShelfShadow", P, 0.165f, sy + 0.188f, 0.61f, sy + 0.200f, GradTex(new Color(0, 0, 0, 0.5f), new Color(0, 0, 0, 0f), false), Color.white);
             }
-            for (int slot = 0; slot < 15; slot++)
+            for (int slot = 0; slot < ShopPerPage; slot++)
             {
                 // Items are taken in blocks of 15 per page. For example, page 2, slot 0 reads item
                 // 30.
-                int idx = shopPage * 15 + slot;
+                int idx = shopPage * ShopPerPage + slot;
                 if (idx >= shown.Count) break;
                 var it = shown[idx];
                 // Five boxes per shelf, three shelves. For example, slot 7 sits on row 1, column
@@ -104,9 +104,8 @@ namespace CryptoMod
                 btn.colors = cb;
                 string id = it.Id;
                 Wire(btn, () => ShopAdd(id, 1));
-                var hov = it;
                 var hrt = box.rectTransform;
-                OnHover(box.gameObject, () => ShopHover(hov, hrt, true), () => ShopHover(hov, hrt, false));
+                OnHover(box.gameObject, () => ShopHover(it, hrt, true), () => ShopHover(it, hrt, false));
 
                 if (it.Icon != null)
                 {
@@ -150,7 +149,7 @@ namespace CryptoMod
             // here, then settle the bill underneath.
             var bag = NewImage("Bag", P, 0.625f, 0.115f, 0.835f, 0.775f, new Color(0.08f, 0.06f, 0.04f, 0.82f), true);
             var B = bag.transform;
-            var who = NewIcon(SupplierName, B, 0.04f, 0.02f, 0.25f, 0.13f, SupplierPicture(), Color.white);
+            NewIcon(SupplierName, B, 0.04f, 0.02f, 0.25f, 0.13f, SupplierPicture(), Color.white);
             NewText("Title", B, 0.27f, 0.02f, 0.97f, 0.075f, "Byte's van", 2.4f, HexColor("#ffd23d"), TextAnchor.MiddleLeft, true);
             // A meetEnd above zero is read as a closing time. Otherwise the van shows as open now.
             NewText("Open", B, 0.27f, 0.075f, 0.97f, 0.12f, meetEnd > 0 ? "open until " + MeetClock(meetEnd) : "open now", 1.8f, HexColor("#e8d8b8"), TextAnchor.MiddleLeft, false);
@@ -175,11 +174,10 @@ namespace CryptoMod
                 float cy = 0.19f + chips * 0.072f;
                 var chip = NewImage("Tag" + chips, B, 0.04f, cy, 0.96f, cy + 0.064f, HexColor("#f3ead2"), true);
                 chip.rectTransform.localRotation = Quaternion.Euler(0, 0, (chips % 3 - 1) * 1.2f);
-                string cid = rid;
                 NewText("N", chip.transform, 0.04f, 0, 0.56f, 1, ShortName(inf), 1.8f, HexColor("#2b2118"), TextAnchor.MiddleLeft, true);
                 NewText("Q", chip.transform, 0.56f, 0, 0.66f, 1, "x" + q, 1.8f, HexColor("#8a6a3a"), TextAnchor.MiddleLeft, true);
                 NewText("P", chip.transform, 0.64f, 0, 0.86f, 1, Cash(inf.Price * q), 1.8f, HexColor("#2b2118"), TextAnchor.MiddleRight, true);
-                NewBtn("Minus", chip.transform, 0.875f, 0.15f, 0.98f, 0.85f, HexColor("#c0303c"), "-", 2f, Color.white, () => ShopAdd(cid, -1), 0.9f);
+                NewBtn("Minus", chip.transform, 0.875f, 0.15f, 0.98f, 0.85f, HexColor("#c0303c"), "-", 2f, Color.white, () => ShopAdd(rid, -1), 0.9f);
                 chips++;
             }
             if (chips == 0) NewText("Empty", B, 0.06f, 0.20f, 0.94f, 0.42f, "Empty.\nClick a box on the shelf\nto put it in the bag.", 1.9f, HexColor("#c8b898"), TextAnchor.MiddleCenter, false);
@@ -195,8 +193,8 @@ namespace CryptoMod
             else if (!string.IsNullOrEmpty(shopInfo)) NewText("Info", B, 0.04f, 0.75f, 0.96f, 0.83f, shopInfo, 1.8f, cUp, TextAnchor.MiddleCenter, true);
             // This only picks the button colour. The button stays clickable either way, and
             // ShopPayInner repeats the total and cash checks itself.
-            bool can = total > 0 && total <= money;
-            NewBtn("Pay", B, 0.05f, 0.84f, 0.95f, 0.97f, can ? HexColor("#2a8a3e") : new Color(0.25f, 0.25f, 0.3f, 1f),
+            bool canPay = total > 0 && total <= money;
+            NewBtn("Pay", B, 0.05f, 0.84f, 0.95f, 0.97f, canPay ? HexColor("#2a8a3e") : new Color(0.25f, 0.25f, 0.3f, 1f),
                 total > 0 ? "PAY " + Cash(total) + " CASH" : "PAY CASH", 2.4f, Color.white, () => ShopPay(), 0.9f);
 
             // the hover sheet, off to the side
@@ -235,7 +233,7 @@ namespace CryptoMod
             shopCart.TryGetValue(id, out cur);
             // Each item's count stays within 0 to 10. Adding to an item already at 10 leaves it at
             // 10.
-            cur = Mathf.Clamp(cur + delta, 0, 10);
+            cur = Mathf.Clamp(cur + delta, 0, ShopMaxQty);
             if (cur > 0)
             {
                 shopCart[id] = cur;
@@ -367,22 +365,22 @@ namespace CryptoMod
 
                 // His own collision is switched off so you can walk through him;
                 // a trigger box below makes him interactable instead.
-                var solidSource = body.GetComponent<Il2CppScheduleOne.AvatarFramework.Avatar>();
-                try { if (solidSource != null) solidSource.SetAvatarCollidersEnabled(false); } catch { }
+                var avatar = body.GetComponent<Il2CppScheduleOne.AvatarFramework.Avatar>();
+                try { if (avatar != null) avatar.SetAvatarCollidersEnabled(false); } catch { }
                 // true includes inactive children, so colliders that are switched off now stay off
                 // when those children are enabled.
                 foreach (var c in body.GetComponentsInChildren<Collider>(true)) c.enabled = false;
                 var io = body.AddComponent<Il2CppScheduleOne.Interaction.InteractableObject>();
                 io.SetMessage(Lang.T(meetByteHere ? "Buy from Byte" : "Talk to Byte"));
                 io.MaxInteractionRange = 2.5f;
-                io.onInteractStart.AddListener(Compat.UA((System.Action)(() => OnSupplierInteract())));
+                io.onInteractStart.AddListener(Compat.UA(() => OnSupplierInteract()));
                 var box = body.AddComponent<BoxCollider>();
                 // BoxCollider sizes are in the body's local space. Dividing by its y scale gives
                 // world sizes. For example, at scale 0.5 the box is 3.7 local, which is 1.85 m
                 // tall. The 0.01 floor keeps a zero scale from dividing by zero.
-                float invScale = Mathf.Max(0.01f, body.transform.localScale.y);
-                box.center = new Vector3(0, 0.9f / invScale, 0);
-                box.size = new Vector3(0.7f / invScale, 1.85f / invScale, ScrW / invScale);
+                float scaleY = Mathf.Max(0.01f, body.transform.localScale.y);
+                box.center = new Vector3(0, 0.9f / scaleY, 0);
+                box.size = new Vector3(0.7f / scaleY, 1.85f / scaleY, ScrW / scaleY);
                 box.isTrigger = true;
                 // the interaction layer, so the game's interaction raycast can find him
                 box.gameObject.layer = InteractionLayer();
@@ -445,8 +443,8 @@ namespace CryptoMod
 
         private Il2CppScheduleOne.AvatarFramework.Avatar FindSourceAvatar(System.Text.StringBuilder log)
         {
-            Il2CppScheduleOne.AvatarFramework.Avatar source = null, distinct = null;
-            string sourceName = null, distinctName = null;
+            Il2CppScheduleOne.AvatarFramework.Avatar source = null, fallback = null;
+            string sourceName = null, fallbackName = null;
             var npcs = UnityEngine.Object.FindObjectsOfType<Il2CppScheduleOne.NPCs.NPC>();
             // Trent is the preferred body; otherwise a male character with no accessories
             // and no respirator, and failing that the first male character found.
@@ -489,12 +487,12 @@ namespace CryptoMod
                 // below.
                 if (clean && n.FirstName != "George") { source = av; sourceName = n.FirstName; break; }
                 // The fallback is the first male found, whether or not he is clean.
-                if (distinct == null) { distinct = av; distinctName = n.FirstName; }
+                if (fallback == null) { fallback = av; fallbackName = n.FirstName; }
             }
-            if (source == null) { source = distinct; sourceName = distinctName; }
-            // source equals distinct only when the fallback was used, because a clean match breaks
-            // out before distinct is set for that NPC.
-            if (source != null) log.Append("Body copied from ").Append(sourceName).Append(source == distinct ? " (no clean character found)" : "").Append(".\n");
+            if (source == null) { source = fallback; sourceName = fallbackName; }
+            // source equals fallback only when the fallback was used, because a clean match breaks
+            // out before fallback is set for that NPC.
+            if (source != null) log.Append("Body copied from ").Append(sourceName).Append(source == fallback ? " (no clean character found)" : "").Append(".\n");
             return source;
         }
     }

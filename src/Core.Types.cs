@@ -54,7 +54,7 @@ namespace CryptoMod
             /// <summary>
             /// Same length as PcCase3D.Fan and FanId, so a fan index is valid in all three arrays.
             /// </summary>
-            public string[] Fans = new string[10];
+            public string[] Fans = new string[FanSlots];
             public string Cpu, Psu, Cooler, Board;
             public string Ssd, Hdd;
             public bool On, Cooldown;
@@ -63,7 +63,7 @@ namespace CryptoMod
             /// <summary>
             /// Starting temperature is 26 and Throttle starts at 1.
             /// </summary>
-            public float Temp = 26f;
+            public float Temp = RoomTemp;
             public long UptimeMin;
             public RigStatus Status;
             public float CaseLoad;
@@ -147,10 +147,10 @@ namespace CryptoMod
             public readonly Dictionary<string, Transform> Parts = new Dictionary<string, Transform>();
             public readonly List<Transform> Rotors = new List<Transform>();
             public readonly List<Vector3> RotorAxis = new List<Vector3>();
-            public readonly Transform[] Fan = new Transform[10];
-            public readonly string[] FanId = new string[10];
-            public readonly Transform[] Vis = new Transform[24];
-            public readonly string[] VisId = new string[24];
+            public readonly Transform[] Fan = new Transform[FanSlots];
+            public readonly string[] FanId = new string[FanSlots];
+            public readonly Transform[] Vis = new Transform[SlotCount];
+            public readonly string[] VisId = new string[SlotCount];
             public bool InteriorOn = true;
             public Vector3 BasePos;
             public Collider Use;
@@ -255,7 +255,7 @@ namespace CryptoMod
                          "fine. i got other customers."), 2f, true);
             // Clearing and the cooldown go through ByteThen, not inline. With totalGameMin at
             // 1000, meetCooldownUntil becomes 1360.
-            ByteThen(delegate { MeetClear(); meetCooldownUntil = totalGameMin + 360; }, 0f);
+            ByteThen(delegate { MeetClear(); meetCooldownUntil = totalGameMin + CooldownCancel; }, 0f);
         }
         /// <summary>
         /// coin starts at -1, which is not a valid index.

@@ -23,7 +23,7 @@ namespace CryptoMod
         /// Being const, this value is copied into a calling mod when that mod is compiled. A caller
         /// therefore sees the version it was built against, not the one loaded at run time.
         /// </summary>
-        public const string Version = "1.1.2";
+        public const string Version = Core.ModVersion;
 
         /// <summary>
         /// This reads Core.Instance on every access rather than caching it, so each call sees the
@@ -232,7 +232,7 @@ namespace CryptoMod
 
         /// <summary>Put the computer box into the player's inventory.
         /// False if the mod isn't loaded or the item can't be given.</summary>
-        public static bool GiveComputerBox() { return Mod != null && Mod.InvGive("pc"); }
+        public static bool GiveComputerBox() { return Mod != null && Mod.InvGive(Core.PcItemId); }
 
         // ------------------------------------------------------------------
         // Byte Chat (crypto chat with Byte on the phone)
@@ -250,7 +250,7 @@ namespace CryptoMod
         // ---- The dealer in person ------------------------------------------------
 
         /// <summary>The dealer's name.</summary>
-        public static string SupplierName { get { return "Byte"; } }
+        public static string SupplierName { get { return Core.SupplierName; } }
 
         /// <summary>Whether Byte is currently spawned.</summary>
         public static bool IsSupplierSpawned { get { return Mod != null && Mod.SupplierSpawned; } }
