@@ -73,30 +73,30 @@ namespace CryptoMod
             if (iso == null) return o;
             try
             {
-                var tt = iso.GetIl2CppType();
-                if (tt == null) return o;
-                string nm = tt.FullName;
-                if (string.IsNullOrEmpty(nm)) return o;
+                var il2cppType = iso.GetIl2CppType();
+                if (il2cppType == null) return o;
+                string typeName = il2cppType.FullName;
+                if (string.IsNullOrEmpty(typeName)) return o;
                 // Misses are cached as null as well, so each type name scans the assemblies only
                 // once.
-                if (!typeByName.TryGetValue(nm, out var at))
+                if (!typeByName.TryGetValue(typeName, out var wrapperType))
                 {
-                    at = null;
+                    wrapperType = null;
                     foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                     {
                         // For native name "A.B", "Il2CppA.B" is tried before "A.B"; only
                         // Il2CppObjectBase subclasses are accepted.
-                        at = a.GetType("Il2Cpp" + nm, false) ?? a.GetType(nm, false);
-                        if (at != null && typeof(Il2CppObjectBase).IsAssignableFrom(at)) break;
-                        at = null;
+                        wrapperType = a.GetType("Il2Cpp" + typeName, false) ?? a.GetType(typeName, false);
+                        if (wrapperType != null && typeof(Il2CppObjectBase).IsAssignableFrom(wrapperType)) break;
+                        wrapperType = null;
                     }
 
-                    typeByName[nm] = at;
+                    typeByName[typeName] = wrapperType;
                 }
-                if (at == null || at == o.GetType()) return o;
-                if (!(o.GetType().IsAssignableFrom(at)) && !at.IsSubclassOf(typeof(Il2CppObjectBase))) return o;
+                if (wrapperType == null || wrapperType == o.GetType()) return o;
+                if (!(o.GetType().IsAssignableFrom(wrapperType)) && !wrapperType.IsSubclassOf(typeof(Il2CppObjectBase))) return o;
                 // The new wrapper points at the same native object; nothing native is copied.
-                return (Il2CppObjectBase)Activator.CreateInstance(at, ((Il2CppObjectBase)iso).Pointer);
+                return Activator.CreateInstance(wrapperType, iso.Pointer);
             }
             catch { return o; }
         }

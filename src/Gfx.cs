@@ -48,19 +48,19 @@ namespace CryptoMod
             });
             Portfolio = Shape(48, (x, y) =>
             {
-                float X = x + 0.1f, Y = y + 0.1f;
-                bool back = X * X + Y * Y <= 0.64f && (X <= 0 || Y <= 0);
-                float xx = x - 0.1f, yy = y - 0.1f;
-                bool front = xx > 0.04f && yy > 0.04f && xx * xx + yy * yy <= 0.55f;
+                float bx = x + 0.1f, by = y + 0.1f;
+                bool back = bx * bx + by * by <= 0.64f && (bx <= 0 || by <= 0);
+                float fx = x - 0.1f, fy = y - 0.1f;
+                bool front = fx > 0.04f && fy > 0.04f && fx * fx + fy * fy <= 0.55f;
                 return back || front;
             });
             History = Shape(48, (x, y) =>
             {
                 float r = Mathf.Sqrt(x * x + y * y);
                 bool ring = r <= 0.88f && r >= 0.68f;
-                bool hand = Mathf.Abs(x) <= 0.07f && y >= -0.05f && y <= 0.5f;
-                bool hand2 = Mathf.Abs(y) <= 0.07f && x >= -0.05f && x <= 0.38f;
-                return ring || hand || hand2;
+                bool minuteHand = Mathf.Abs(x) <= 0.07f && y >= -0.05f && y <= 0.5f;
+                bool hourHand = Mathf.Abs(y) <= 0.07f && x >= -0.05f && x <= 0.38f;
+                return ring || minuteHand || hourHand;
             });
             Settings = Shape(48, (x, y) =>
             {

@@ -110,13 +110,13 @@ namespace CryptoMod
             Add(X, "asic8", 5, "Bitmain Antminer S21 XP", "Antminer S21 XP", "Top-of-the-line Bitcoin miner.", 12000, 3645, Algo.Sha256, 270e12f, 640);
         }
 
-        static void Add(PartKind kind, string id, int tier, string name, string shrt, string blurb, float price, float watts = 0f,
+        static void Add(PartKind kind, string id, int tier, string name, string shortName, string blurb, float price, float watts = 0f,
             Algo algo = Algo.None, float hash = 0f, float earn = 0f, float cooling = 0f, float boost = 0f,
             string socket = null, string mem = null, int slots = 0, float eff = 1f, uint accent = 0)
         {
             // Without its own accent a part takes its kind's.
             if (accent == 0) accent = new uint[] { 0x76B900, 0x4A90E2, 0xF7A600, 0xC8C8C8, 0x5AC8FA, 0x34C759, 0x2E7D32, 0x8E8E93, 0x9E9E9E, 0x607D8B }[(int)kind];
-            var d = new PartDef { Id = id, Name = name, Short = shrt, Blurb = blurb, Kind = kind, Tier = tier, Price = price, Algo = algo,
+            var d = new PartDef { Id = id, Name = name, Short = shortName, Blurb = blurb, Kind = kind, Tier = tier, Price = price, Algo = algo,
                 Hash = hash, EarnPerDay = earn, Watts = watts, Cooling = cooling, Boost = boost, Socket = socket, Mem = mem, Slots = slots,
                 Efficiency = eff, Accent = new Color((accent >> 16 & 255) / 255f, (accent >> 8 & 255) / 255f, (accent & 255) / 255f) };
             All.Add(d);
@@ -209,8 +209,8 @@ namespace CryptoMod
 
         static bool Ring(float x, float y, float r0, float r1)
         {
-            float r = x * x + y * y;
-            return r >= r0 * r0 && r <= r1 * r1;
+            float distSq = x * x + y * y;
+            return distSq >= r0 * r0 && distSq <= r1 * r1;
         }
     }
 }

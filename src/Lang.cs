@@ -183,7 +183,7 @@ namespace CryptoMod
                 // The lookarounds keep matches on word edges: no ASCII letter may touch a key on
                 // either side, so "sell gives" is not found inside "resell gives". For a key such
                 // as "(stock)", the check applies to the characters outside the brackets. Matching
-                // is case-sensitive and the keys are escaped literals, so m2.Value is always one
+                // is case-sensitive and the keys are escaped literals, so m.Value is always one
                 // of the keys and the lookup in the replace step cannot miss.
                 phraseRe = new Regex("(?<![A-Za-z])(" + alt.ToString() + ")(?![A-Za-z])", RegexOptions.Compiled);
             }
@@ -223,13 +223,13 @@ namespace CryptoMod
                 if (core.StartsWith(markers[i]) && core.Length > markers[i].Length)
                 {
                     string inner = core.Substring(markers[i].Length);
-                    string t2 = Translate(inner, depth + 1);
+                    string translated = Translate(inner, depth + 1);
                     // The search ends here only when the inner text actually changed. If the text
                     // after the marker is unknown, the whole line, marker included, falls through
                     // to the templates. That is how "! {0} in your bag - ..." still matches with
                     // its marker in the source. "! " is listed before "!" so the space stays with
                     // the marker instead of being trimmed off the inner text.
-                    if (t2 != inner) return pre + markers[i] + t2 + post;
+                    if (translated != inner) return pre + markers[i] + translated + post;
                 }
             }
 
@@ -250,7 +250,7 @@ namespace CryptoMod
                 // each one is filled by a plain Replace.
                 for (int g = 1; g < m.Groups.Count; g++)
                 {
-                    string val = m.Groups[g].Value;
+                    string value = m.Groups[g].Value;
                     string tr;
                     // Values are translated only at depth 0 and 1. A value is first tried as a
                     // whole known sentence. Otherwise, if it contains a space after its first
@@ -259,10 +259,10 @@ namespace CryptoMod
                     // changes, so the result is "Compra de Hard drive (usado)". A one-word value
                     // such as a number, ticker or name changes only when it is itself an exact
                     // entry.
-                    if (depth < 2 && exact.TryGetValue(val, out tr)) val = tr;
-                    else if (depth < 2 && val.IndexOf(' ') > 0) val = Translate(val, depth + 1);
+                    if (depth < 2 && exact.TryGetValue(value, out tr)) value = tr;
+                    else if (depth < 2 && value.IndexOf(' ') > 0) value = Translate(value, depth + 1);
                     // Replace fills every occurrence of this placeholder in the Spanish text.
-                    o = o.Replace("{" + (g - 1) + "}", val);
+                    o = o.Replace("{" + (g - 1) + "}", value);
                 }
                 // These replacements build the Spanish contractions after values are filled in.
                 // "come to {0}. ..." with {0} = "the usual place" first gives "ven a el sitio de
@@ -296,8 +296,8 @@ namespace CryptoMod
                         // splits into "", "<b>", "Buy", "</b>", " now" and comes back as
                         // "<b>Comprar</b> ahora". The trimming step keeps the leading space of "
                         // now".
-                        string t2 = Translate(parts[p], depth + 1);
-                        if (t2 != parts[p]) { parts[p] = t2; any = true; }
+                        string translated = Translate(parts[p], depth + 1);
+                        if (translated != parts[p]) { parts[p] = translated; any = true; }
                     }
                     // If no piece changed, the whole core, tags included, goes on to the row split
                     // and then to the phrase step.
@@ -311,8 +311,8 @@ namespace CryptoMod
                     bool any = false;
                     for (int i = 0; i < rows.Length; i++)
                     {
-                        string t2 = Translate(rows[i], depth + 1);
-                        if (t2 != rows[i]) { rows[i] = t2; any = true; }
+                        string translated = Translate(rows[i], depth + 1);
+                        if (translated != rows[i]) { rows[i] = translated; any = true; }
                     }
                     // Unchanged rows are kept as they were. If no row changed, the whole text goes
                     // on to the phrase step.
@@ -326,7 +326,7 @@ namespace CryptoMod
                 // This is one pass over the core: matches do not overlap and replaced text is not
                 // scanned again. The step runs at every depth, so it also reaches template values
                 // and split rows that matched nothing else.
-                string t = phraseRe.Replace(core, m2 => phrases[m2.Value]);
+                string t = phraseRe.Replace(core, m => phrases[m.Value]);
                 if (t != core) return pre + t + post;
             }
             // The same instance comes back when nothing applied. Callers test with !=, which
@@ -341,13 +341,13 @@ namespace CryptoMod
         /// and count as unknown. s must not be null, because Translate passes it straight to a
         /// dictionary lookup.
         /// </summary>
-        internal static bool Known(string s) { Init(); bool e = Es; Es = true; string t = Translate(s, 0); Es = e; return t != s; }
+        internal static bool Known(string s) { Init(); bool wasEs = Es; Es = true; string t = Translate(s, 0); Es = wasEs; return t != s; }
         /// <summary>
         /// This forces Spanish for one lookup through the full public path. It clears the cache
         /// before and after, so the answer is computed fresh and leaves no entry behind. The cached
         /// results of normal play are lost as a side effect.
         /// </summary>
-        internal static string Test(string s) { Init(); bool e = Es; Es = true; cache.Clear(); string t = T(s); Es = e; cache.Clear(); return t; }
+        internal static string Test(string s) { Init(); bool wasEs = Es; Es = true; cache.Clear(); string t = T(s); Es = wasEs; cache.Clear(); return t; }
 
         // ----------------------------------------------------------- data
         private static readonly string[] EsExact = new string[]

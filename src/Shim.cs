@@ -16,7 +16,7 @@ namespace CryptoMod
         internal RectTransform rt;
         internal RawImage img;
         internal Texture2D tex;
-        internal Color32[] px;
+        internal Color32[] pixels;
         internal int W, H;
         internal bool dirty = true;
 
@@ -58,14 +58,14 @@ namespace CryptoMod
                 tex = new Texture2D(W, H, TextureFormat.RGBA32, false);
                 tex.wrapMode = TextureWrapMode.Clamp;
                 tex.filterMode = FilterMode.Bilinear;
-                px = new Color32[W * H];
+                pixels = new Color32[W * H];
                 img.texture = tex;
             }
-            Array.Clear(px, 0, px.Length);
+            Array.Clear(pixels, 0, pixels.Length);
             // unit is UI width per texture pixel, so Thin / unit gives a thickness in texture
             // pixels. The 0.01 floor keeps it finite when the rect width is 0.
             Draw(Mathf.Max(0.01f, Mathf.Abs(r.width) / W));
-            tex.SetPixels32(px);
+            tex.SetPixels32(pixels);
             tex.Apply(false);
         }
 
@@ -77,7 +77,7 @@ namespace CryptoMod
             float sa = Mathf.Clamp01(c.a * a);
             if (sa <= 0) return;
             int i = y * W + x;
-            Color32 d = px[i];
+            Color32 d = pixels[i];
             float da = d.a / 255f;
             // Straight "over" compositing on non-premultiplied colour. oa is never zero here
             // because sa > 0 has already been checked. Onto an empty pixel (da = 0) the result is
@@ -87,7 +87,7 @@ namespace CryptoMod
             float r = (c.r * sa + (d.r / 255f) * da * inv) / oa;
             float g = (c.g * sa + (d.g / 255f) * da * inv) / oa;
             float b = (c.b * sa + (d.b / 255f) * da * inv) / oa;
-            px[i] = new Color32((byte)Mathf.Clamp(r * 255, 0, 255),
+            pixels[i] = new Color32((byte)Mathf.Clamp(r * 255, 0, 255),
                                 (byte)Mathf.Clamp(g * 255, 0, 255),
                                 (byte)Mathf.Clamp(b * 255, 0, 255),
                                 (byte)Mathf.Clamp(oa * 255, 0, 255));
@@ -282,12 +282,12 @@ namespace CryptoMod
             }
             float range = Mathf.Max(hi - lo, 1e-12f);
             float plotW = W - (ShowAxis ? W * AxisFrac : 0f);
-            float pad0 = ShowGrid ? 0.05f : 0.06f;
+            float padV = ShowGrid ? 0.05f : 0.06f;
             if (ShowGrid)
             {
                 for (int i = 0; i <= 4; i++)
                 {
-                    float y = H * (pad0 + i / 4f * (1f - 2f * pad0));
+                    float y = H * (padV + i / 4f * (1f - 2f * padV));
                     Fill(0, y - ph * 0.3f, plotW, y + ph * 0.3f, new Color(1, 1, 1, 0.07f));
                 }
             }
@@ -297,21 +297,21 @@ namespace CryptoMod
             float dx = plotW / (Count - 1);
             Color c = LineColor; c.a *= Alpha;
             Color fill = LineColor; fill.a = FillAlpha * Alpha;
-            Color fill0 = LineColor; fill0.a = 0f;
-            float px = 0, py = 0;
+            Color fillBottom = LineColor; fillBottom.a = 0f;
+            float prevX = 0, prevY = 0;
             // All area fills come before any line, so the strokes are drawn on top of them. After
-            // this loop, py holds the last point's height, which the live line uses.
+            // this loop, prevY holds the last point's height, which the live line uses.
             for (int i = 0; i < Count; i++)
             {
-                float x = dx * i, y = H * (pad0 + (Pts[i] - lo) / range * (1f - 2f * pad0));
-                if (i > 0 && FillAlpha > 0) Area(px, py, x, y, fill, fill0);
-                px = x; py = y;
+                float x = dx * i, y = H * (padV + (Pts[i] - lo) / range * (1f - 2f * padV));
+                if (i > 0 && FillAlpha > 0) Area(prevX, prevY, x, y, fill, fillBottom);
+                prevX = x; prevY = y;
             }
             for (int i = 1; i < Count; i++)
             {
                 float x0 = dx * (i - 1), x1 = dx * i;
-                float y0 = H * (pad0 + (Pts[i - 1] - lo) / range * (1f - 2f * pad0));
-                float y1 = H * (pad0 + (Pts[i] - lo) / range * (1f - 2f * pad0));
+                float y0 = H * (padV + (Pts[i - 1] - lo) / range * (1f - 2f * padV));
+                float y1 = H * (padV + (Pts[i] - lo) / range * (1f - 2f * padV));
                 Line(x0, y0, x1, y1, ph, c);
             }
             if (LiveLine)
@@ -319,7 +319,7 @@ namespace CryptoMod
                 Color lc = LineColor; lc.a = 0.5f * Alpha;
                 float dash = Mathf.Max(4f, ph * 4f), gap = dash * 0.8f;
                 for (float x = plotW; x > 0; x -= dash + gap)
-                    Fill(Mathf.Max(0, x - dash), py - ph * 0.3f, x, py + ph * 0.3f, lc);
+                    Fill(Mathf.Max(0, x - dash), prevY - ph * 0.3f, x, prevY + ph * 0.3f, lc);
             }
         }
     }
@@ -451,7 +451,7 @@ namespace CryptoMod
             boxSize = model != null ? model.bounds.size : size / 100f;
             box = bx.transform;
             // Only the "pc" part reacts to clicks in Tick.
-            isComputer = partId == "pc";
+            isComputer = partId == Core.PcItemId;
             equippedAt = Time.realtimeSinceStartup;
             Place();
         }
@@ -486,9 +486,9 @@ namespace CryptoMod
             float longest = Mathf.Max(s.x, Mathf.Max(s.y, s.z));
             // Distance grows with box size. A longest side of 0.5 gives 0.30 + 0.425 = 0.725 plus
             // HeldOffset.z, and the box is lowered by a quarter of its longest side.
-            float think = 0.30f + longest * 0.85f + Core.HeldOffset.z;
+            float distance = 0.30f + longest * 0.85f + Core.HeldOffset.z;
             box.position = basis.position
-                         + basis.forward * think
+                         + basis.forward * distance
                          + basis.up * (Core.HeldOffset.y - longest * 0.25f)
                          + basis.right * Core.HeldOffset.x;
             box.rotation = basis.rotation * Quaternion.Euler(Core.HeldPitch, Core.HeldYaw, 0f);
