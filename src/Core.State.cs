@@ -28,7 +28,7 @@ namespace CryptoMod
 {
     public partial class Core : MelonMod
     {
-        #region Device photos
+        #region Byte's photo
 
         static string PhotoSettingsFile { get { return Path.Combine(MelonEnvironment.UserDataDirectory, "CryptoTrader_PhotoCamera.txt"); } }
 
@@ -65,13 +65,12 @@ namespace CryptoMod
         }
 
         /// <summary>
-        /// Yaw 0 and Light 3 match the field initialisers; the other defaults come from the Def
-        /// constants.
+        /// The defaults are the Def constants, which the field initialisers use too.
         /// </summary>
         internal static void ResetPhotoSettings()
         {
             PhotoFov = DefPhotoFov; PhotoDistance = DefPhotoDistance;
-            PhotoYaw = 0; PhotoLift = DefPhotoLift; PhotoLight = 3;
+            PhotoYaw = DefPhotoYaw; PhotoLift = DefPhotoLift; PhotoLight = DefPhotoLight;
         }
 
         internal bool SupplierPhotoBusy { get { return supplierPhotoBusy; } }
@@ -150,7 +149,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Game data
+        #region State — Byte, market and app
 
         ByteStage byteStage = ByteStage.NotMet;
         bool byteRead = true;
@@ -180,7 +179,7 @@ namespace CryptoMod
 
         int rangeSel = 1;
         int sortKey = 3;
-        int viewSpan = 1440;        // in-game minutes of 1-min candles to show
+        int viewSpan = Pts24H;        // in-game minutes of 1-min candles to show
         bool buyMode = true;
         string search = "";
         bool sparkDirty = true;
@@ -217,16 +216,16 @@ namespace CryptoMod
         Text[] cardSub = new Text[4];
 
         Text[] pCardVal = new Text[4];
-        GameObject[] pRow = new GameObject[6];
-        Image[] pIcon = new Image[6];
-        Text[][] pTxt = new Text[6][];
-        Image[] pRowBg = new Image[6];
+        GameObject[] pRow = new GameObject[PortRows];
+        Image[] pIcon = new Image[PortRows];
+        Text[][] pTxt = new Text[PortRows][];
+        Image[] pRowBg = new Image[PortRows];
         readonly List<int> portOrder = new List<int>();
         int portSel = -1;
 
-        GameObject[] hRow = new GameObject[9];
-        Image[] hKindBg = new Image[9];
-        Text[][] hTxt = new Text[9][];
+        GameObject[] hRow = new GameObject[HistRows];
+        Image[] hKindBg = new Image[HistRows];
+        Text[][] hTxt = new Text[HistRows][];
 
         Image[] setStyleImg = new Image[2];
         Image[] setEvImg = new Image[2];
@@ -235,7 +234,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region State — meeting & visits
+        #region State — items, meeting and computers
 
         readonly Dictionary<string, StorableItemDefinition> itemDefs = new Dictionary<string, StorableItemDefinition>();
 
@@ -251,16 +250,16 @@ namespace CryptoMod
 
         #endregion
 
-        #region State — scrap yard
+        #region State — build view
 
-        float buildSlide = 0.420f;
+        float buildSlide = SlideOut;
         readonly List<Tween> tweens = new List<Tween>();
         string buildMsg = "";
         Color buildMsgCol = Color.white;
 
         // Slots hidden over just now, so one being taken away never reappears
         // for the length of a tween.
-        readonly bool[] buildHide = new bool[24];
+        readonly bool[] buildHide = new bool[SlotCount];
 
         readonly List<Transform> ghosts = new List<Transform>();
         readonly List<int> ghostSlot = new List<int>();
@@ -278,38 +277,38 @@ namespace CryptoMod
 
         #endregion
 
-        #region State — PC gallery
+        #region State — PC textures
 
         readonly Dictionary<string, Texture2D> pcTex = new Dictionary<string, Texture2D>();
 
         #endregion
 
-        #region State — wallet
+        #region State — wallet log and pages
 
         List<string[]> walletLog = new List<string[]>();   // date, bought, sold, net, start, end
         long walletHour = -1;
         /// <summary>
         /// 5 is Home in PageNames.
         /// </summary>
-        int prevPage = 5;
+        int prevPage = PHome;
         /// <summary>
         /// Values index PageNames, so Home maps to 5 and Settings to 4; History (3) has no nav
         /// button.
         /// </summary>
-        readonly int[] navPages = { 5, 2, 0, 1, 4 };   // Home, Wallet, Coin, Market, Settings
+        readonly int[] navPages = { PHome, PPort, PDash, PMarket, PSet };   // Home, Wallet, Coin, Market, Settings
 
         #endregion
 
-        #region State — polish
+        #region State — home list, sell all and alerts
 
         readonly List<int> favOrder = new List<int>();          // dashboard columns, saved
-        readonly Text[] pSellAllLabel = new Text[6];
+        readonly Text[] pSellAllLabel = new Text[PortRows];
         int sellAllCoin = -1;
         readonly Dictionary<string, long> alertedAt = new Dictionary<string, long>();
 
         #endregion
 
-        #region Shop
+        #region Settings and shop
 
         Image[] setCurImg = new Image[4];
         Image[] setAlertImg = new Image[4];
@@ -340,7 +339,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Device photos
+        #region Byte's look and photo camera
 
         /// <summary>
         /// One chosen option per entry of SupSlots, as an index into the matching list in
@@ -464,11 +463,11 @@ namespace CryptoMod
             new Color(0.68f, 0.50f, 0.37f), new Color(0.50f, 0.34f, 0.24f), new Color(0.32f, 0.21f, 0.15f)
         };
 
-        internal static float PhotoFov = 11.25f;
-        internal static float PhotoDistance = 1.73f;
+        internal static float PhotoFov = DefPhotoFov;
+        internal static float PhotoDistance = DefPhotoDistance;
         internal static float PhotoYaw;
-        internal static float PhotoLift = 0.1f;
-        internal static float PhotoLight = 3f;
+        internal static float PhotoLift = DefPhotoLift;
+        internal static float PhotoLight = DefPhotoLight;
 
         static readonly Vector3 PhotoSpot = new Vector3(0, 1400f, 0);
 
@@ -502,7 +501,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Skin — invariant
+        #region Caches and the held box
 
         static readonly Dictionary<string, MemberInfo> memberCache = new Dictionary<string, MemberInfo>();
 
@@ -522,7 +521,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Meeting & visits
+        #region Meet spots
 
         static readonly MeetSpot[] BuiltInSpots = new[]
         {
@@ -553,7 +552,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Case theatre
+        #region Part removal order
 
         /// <summary>
         /// Slot indices, all within the 24 entries of buildHide.
@@ -562,7 +561,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Cases
+        #region Build steps and colours
 
         static readonly string[] BuildSteps = { "Motherboard", "Processor", "Cooler", "Memory", "SSD", "Power supply", "Extras" };
         static readonly Color bInk = new Color(0.067f, 0.067f, 0.067f, 1f);          // #111
@@ -581,7 +580,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Desk travel
+        #region Case kit
 
         static readonly Vector3 CaseKitPos = new Vector3(0.355f, 0f, -0.13f);
 
@@ -614,13 +613,13 @@ namespace CryptoMod
 
         #endregion
 
-        #region Toolset
+        #region Stock parts
 
         internal static readonly string[] StockSet = { "mb0", "cpu0", "cool0", "ram0", "ssd0", "psu0", "fan0", "fan0", "fan0" };
 
         #endregion
 
-        #region Toolset — tabs
+        #region Computer screen colours
 
         static readonly Color osPanel = new Color(0.070f, 0.065f, 0.110f, 0.94f);   // app panel
         static readonly Color osBar = new Color(0.045f, 0.040f, 0.075f, 0.92f);     // top and taskbar
@@ -647,7 +646,7 @@ namespace CryptoMod
 
         #endregion
 
-        #region Toolset — chrome
+        #region Computer apps
 
         static readonly Color rowBg = new Color(1f, 1f, 1f, 0.045f);
         static readonly Color hwOff = new Color(1f, 1f, 1f, 0.14f);
